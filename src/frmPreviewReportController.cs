@@ -1,0 +1,251 @@
+using System;
+using System.IO;
+using System.Text;
+using AppKit;
+using Foundation;
+
+namespace Mac_MarcEdit {
+	[Register ("frmPreviewReportController")]
+	public partial class frmPreviewReportController : NSWindowController {
+		/// <summary>
+		/// Rows shown in listresults; pages are appended here, never replaced, except when LoadGrid
+		/// clears it.
+		/// </summary>
+		TableControllerDataSource DataSource = new TableControllerDataSource(null);
+		private int total_records;
+		/// <summary>
+		/// Index in list_results where the next Load More page begins.
+		/// </summary>
+		private int next_load_start = 0;
+		private meedit60.meedit60.Preview_Results pre_results;
+
+		public frmPreviewReportController (IntPtr handle) : base (handle)
+		{
+		}
+
+		[Export ("initWithCoder:")]
+		public frmPreviewReportController (NSCoder coder) : base (coder)
+		{
+		}
+
+		public frmPreviewReportController () : base("frmPreviewReport")
+		{
+		}
+
+		public override void AwakeFromNib ()
+		{
+            Window.BackgroundColor = NSColor.White;
+			listresults.DataSource = DataSource;
+			listresults.Delegate = new TableViewDelegate(this, DataSource);
+		
+			cmdSaveResults.Activated += CmdSaveResults_Activated1;
+			cmdLoadMore.Activated += CmdLoadMore_Activated;
+			cmdSearchData.Activated += CmdSearchData_Activated;
+			base.AwakeFromNib ();
+		}
+
+		void CmdSearchData_Activated (object sender, EventArgs e)
+		{
+			int I = 0;
+			// The last row is excluded from both search and save, so a match or line in that row
+			// is never reached.
+			int iCount = (int)DataSource.GetRowCount(listresults) - 1;
+			if ((int)listresults.SelectedRow > -1) {
+				// Search starts just after the selection so repeated clicks step to the next
+				// match; it does not wrap.
+				I = ((int)listresults.SelectedRow) + 1;
+			}
+
+			for (int i = I; i < iCount; i++) {
+				// Matches only column 1 (the data text), case-sensitive and ordinal by culture
+				// rules of IndexOf.
+				if (DataSource.GetItem(i, 1).IndexOf(txtSearchData.StringValue) > -1){
+					listresults.SelectRow(i,true);
+					return;
+				}
+			}
+		}
+
+		void CmdLoadMore_Activated (object sender, EventArgs e)
+		{
+            helpers hp = new helpers();
+            int count = 0;
+
+			int ictr = next_load_start;
+			int iEnd = 0;
+			// With Count 1200 and start 500, 1200-999 > 0 so rows 500 to 999 load and start moves
+			// to 1000; the next click loads the rest and disables the button.
+			if (pre_results.list_results.Count - (499 + next_load_start) > 0 ){
+				iEnd = next_load_start + 500;
+                next_load_start += 500;
+			} else {
+				iEnd = pre_results.list_results.Count;
+				cmdLoadMore.Enabled = false;
+				
+			}
+			
+			for (int i = ictr; i < iEnd; i++){
+                meedit60.meedit60.Preview_Results_Type item = pre_results.list_results[i];
+                string[] args = { item.id.ToString(), item.data };
+                TObject o = new TObject(args[0], args[1], "","","","","","","","");
+				DataSource.AddRow(o, false);
+				// Every 100th row updates status and pumps events so the window stays responsive
+				// during long loads.
+				if (i % 100 == 0) {
+					lbStatus.StringValue = "Status: " + (i + 1).ToString() + " of " + this.pre_results.iPotentialChanges.ToString() + " processed." ;
+					hp.DoEvents();
+				}
+				count += 1;
+			}
+
+			listresults.ReloadData();
+			lbStatus.StringValue = "Status: " + this.listresults.RowCount.ToString() + " of " + this.pre_results.iPotentialChanges.ToString() + " have been loaded.";
+
+		}
+
+		void CmdSaveResults_Activated1 (object sender, EventArgs e)
+		{
+            helpers hp = new helpers();
+            string tmpPath = "";
+			// The saved "save" folder seeds the dialog, defaulting to the shared Documents folder.
+			cxmlini.GetSettings(hp.XMLPath(), "settings", "save", System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDocuments), ref tmpPath);
+            string tmp_path = hp.SaveDialog(Window, "Save File", tmpPath, new string[] { "txt", "*.*" });
+            // UTF-8 without a byte order mark; an existing file is overwritten.
+            using (StreamWriter write = new StreamWriter(tmp_path, false, new UTF8Encoding(false)))
+            {
+                for (int i = 0; i < (int)DataSource.GetRowCount(listresults) - 1 ; i++) {
+                    string line = "";
+                    line = DataSource.GetItem(i, 0) + "\t" + DataSource.GetItem(i, 1);
+                    write.WriteLine(line);
+                }
+            }
+            hp.MessageBox(this, "Data has been saved to: " + tmp_path, "", false, false);
+		}
+
+		public new frmPreviewReport Window {
+			get { return (frmPreviewReport)base.Window; }
+		}
+
+		/// <summary>
+		/// start_load 0 parses the preview log and refills the summary labels; any other value
+		/// reuses pre_results, which must already be set.
+		/// </summary>
+		public void LoadGrid(string tmp_previewlog, int lCount, int start_load = 0)
+		{
+            
+            helpers hp = new helpers();
+
+			// Clears existing rows, so calling LoadGrid again restarts the grid rather than
+			// appending.
+			DataSource.ClearAllItems();
+
+            meedit60.meedit60 mObj = hp.CreateMEditObject(null);
+            if (start_load == 0) {
+                this.pre_results = mObj.ProcessPreviewLog(tmp_previewlog, lCount);
+                lbAnalyze.StringValue = pre_results.iPercentAnalyzed.ToString();
+                lbPotentialChanges.StringValue = pre_results.iPotentialChanges.ToString();
+            }
+			
+
+			lbStatus.StringValue = "Status: Loading Results to Grid...Please Wait.";
+			hp.DoEvents();
+
+			int iCount = pre_results.list_results.Count - 1;
+
+			// One page is rows start_load to start_load+499 inclusive, i.e. 500 rows.
+			int iEnd = start_load + 499;
+
+			// Load More is shown only when rows remain beyond this page; when the page reaches the
+			// end the button keeps its nib state.
+			if (iEnd < iCount) {
+				cmdLoadMore.Hidden = false;
+				next_load_start = iEnd + 1;
+				iCount = iEnd;
+			}
+
+			int count = 0;
+			for (int i = start_load; i <= iCount; i++){
+				meedit60.meedit60.Preview_Results_Type item = pre_results.list_results[i];
+                string[] args = { item.id.ToString(), item.data };
+                
+                TObject o = new TObject(args[0], args[1], "", "", "", "", "", "", "", "");
+				DataSource.AddRow(o, false);
+				if (i % 100 == 0) {
+					lbStatus.StringValue = "Status: " + (i + 1).ToString() + " of " + this.pre_results.iPotentialChanges.ToString() + " processed.";
+					hp.DoEvents();
+				}
+				count += 1;
+			}
+
+			listresults.ReloadData();
+            lbStatus.StringValue = "Status: " + this.listresults.RowCount.ToString() + " of " + this.pre_results.iPotentialChanges.ToString() + " have been loaded.";
+		}
+
+		[Outlet]
+		AppKit.NSButton cmdLoadMore { get; set; }
+
+		[Outlet]
+		AppKit.NSButton cmdSaveResults { get; set; }
+
+		[Outlet]
+		AppKit.NSButton cmdSearchData { get; set; }
+
+		[Outlet]
+		AppKit.NSTextField lbAnalyze { get; set; }
+
+		[Outlet]
+		AppKit.NSTextField lbPotentialChanges { get; set; }
+
+		[Outlet]
+		AppKit.NSTextField lbStatus { get; set; }
+
+		[Outlet]
+		AppKit.NSTableView listresults { get; set; }
+
+		[Outlet]
+		AppKit.NSTextField txtSearchData { get; set; }
+
+		void ReleaseDesignerOutlets ()
+		{
+			if (cmdLoadMore != null) {
+				cmdLoadMore.Dispose ();
+				cmdLoadMore = null;
+			}
+
+			if (cmdSaveResults != null) {
+				cmdSaveResults.Dispose ();
+				cmdSaveResults = null;
+			}
+
+			if (cmdSearchData != null) {
+				cmdSearchData.Dispose ();
+				cmdSearchData = null;
+			}
+
+			if (lbAnalyze != null) {
+				lbAnalyze.Dispose ();
+				lbAnalyze = null;
+			}
+
+			if (lbPotentialChanges != null) {
+				lbPotentialChanges.Dispose ();
+				lbPotentialChanges = null;
+			}
+
+			if (lbStatus != null) {
+				lbStatus.Dispose ();
+				lbStatus = null;
+			}
+
+			if (listresults != null) {
+				listresults.Dispose ();
+				listresults = null;
+			}
+
+			if (txtSearchData != null) {
+				txtSearchData.Dispose ();
+				txtSearchData = null;
+			}
+		}
+	}
+}
