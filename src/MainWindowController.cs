@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using AppKit;
 using Foundation;
+using marcengine = mengine60.mengine60;
 
 namespace Mac_MarcEdit
 {
@@ -1772,7 +1773,7 @@ namespace Mac_MarcEdit
         {
             helpers objH = new helpers();
             string strValue = "";
-            cxmlini.GetSettings(objH.ConfigPath(), "z3950", "dependency_check", "yes", ref strValue);
+            cxmlini.GetSettings(objH.XMLPath(), "z3950", "dependency_check", "yes", ref strValue);
             // The dependency check runs until the user turns it off. Any value other than "yes"
             // skips it.
             if (strValue.ToLower() == "yes")
@@ -1792,7 +1793,7 @@ namespace Mac_MarcEdit
                     // config file, and then the client opens.
                     if (sReturn)
                     {
-                        cxmlini.SaveSettings(objH.ConfigPath(), "z3950", "dependency_check", "no");
+                        cxmlini.SaveSettings(objH.XMLPath(), "z3950", "dependency_check", "no");
                     }
                     else
                     {

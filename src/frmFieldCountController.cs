@@ -6,7 +6,6 @@ using System.IO;
 using Foundation;
 
 using AppKit;
-using MarcEdit.Tools;
 
 namespace Mac_MarcEdit
 {

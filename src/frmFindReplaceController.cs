@@ -3,10 +3,8 @@ using System.IO;
 using System.Collections;
 using System.Text;
 using static meedit60.meedit60;
-using meEdit;
 using AppKit;
 using Foundation;
-using Mac_MarcEdit.Components;
 
 namespace Mac_MarcEdit
 {

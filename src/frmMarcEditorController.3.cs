@@ -8,22 +8,11 @@ using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Timers;
-using MarcEdit.Core;
-using meparsemarkup60;
-using Zoom.Net;
 using ICSharpCode.SharpZipLib.Zip;
 using ICSharpCode.SharpZipLib.Core;
-using FileMover;
-using me_sru;
-using me_z3950;
-using check_url;
-using RecordEdit;
 using meedit60;
-using org.marc8ToUnicode;
 using static meedit60.meedit60;
 using static System.Convert;
-using search_database;
-using org.unicodetomarc8;
 
 namespace Mac_MarcEdit
 {
@@ -390,7 +379,7 @@ namespace Mac_MarcEdit
 				{
 					try
 					{
-						oHelper.ExtractEmbeddedResource(oHelper.ConfigPath(), "Mac_MarcEdit", "smartlist.txt");
+						oHelper.ExtractEmbeddedResource(oHelper.ConfigPath(), "Mac_MarcEdit", new string[] { "smartlist.txt" });
 					}
 					catch
 					{
@@ -985,7 +974,7 @@ namespace Mac_MarcEdit
 		{
 			frmJumpListController screen = new frmJumpListController();
 			screen.MarcEditor_Window = this;
-			screen.enums = bytePointers;
+			screen.enums = new ArrayList(bytePointers);
 			screen.Window.Center();
 			screen.ShowWindow(this);
 		}

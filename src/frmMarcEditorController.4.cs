@@ -10,10 +10,8 @@ using System.Diagnostics;
 using System.Runtime.Serialization.Json;
 using System.Xml.Serialization;
 using System.Collections.Generic;
-using meta;
 using Interfaces;
 
-using dlgCore = Mono.Unix.Native;
 
 using CoreGraphics;
 

@@ -9,7 +9,6 @@ using AppKit;
 using Foundation;
 using Mac_MarcEdit;
 using MarcEdit.Essentials;
-using cluster_api_mono;
 
 namespace Mac_MarcEdit {
 

@@ -6,10 +6,7 @@ using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 using MarcEdit.Essentials;
-using marcValidator;
 using System.Collections;
-using MarcEdit.Editor.GoldTooth;
-using MarcEdit.Validation.Graph;
 using Interfaces;
 using FormatHandler;
 

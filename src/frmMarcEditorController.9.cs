@@ -2,16 +2,9 @@ using System;
 using Foundation;
 using AppKit;
 using System.IO;
-using MarcEditRDAHelper;
-using ClusteringNamespace;
-using MarcEdit_Net_API;
 using System.Collections;
 using Interfaces;
-using MarcEditPluginNamespace;
-using PluginCore;
-using macssaveopenNS;
 using System.Net.Http;
-using Ude;
 using System.Text;
 using System.IO.Compression;
 

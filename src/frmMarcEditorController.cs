@@ -24,15 +24,6 @@ namespace Mac_MarcEdit
         private bool pmanual_change;
         private System.Collections.Hashtable records_keys;
 
-        public enum file_types
-        {
-            none = 0,
-            preview = 1,
-            main = 2,
-            head = 3,
-            body = 4,
-            dupe = 5
-        };
 
         private file_types pedit_stream;
 

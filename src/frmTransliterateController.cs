@@ -3,10 +3,6 @@ using System.IO;
 using System.Collections.Generic;
 using AppKit;
 using Foundation;
-using ReusableCocoaWidgets;
-using AppHelpers;
-using ConfigSettings;
-using meTransliterate;
 
 namespace Mac_MarcEdit
 {
@@ -102,10 +98,9 @@ namespace Mac_MarcEdit
 
 			helpers oHelper = new helpers();
 			string sValue = "";
-			CXMLini Data = new CXMLini();
 			// Comma-separated three-character tags. Only fields whose tag is in this list get a
 			// linked 880.
-			Data.GetSettings(oHelper.XMLPath(), "settings", "transliteration_fields", "100,110,111,130,240,245,246,250,260,264,440,490,600,610,611,630,651,700,710,711,730,740,800,830", ref sValue);
+			cxmlini.GetSettings(oHelper.XMLPath(), "settings", "transliteration_fields", "100,110,111,130,240,245,246,250,260,264,440,490,600,610,611,630,651,700,710,711,730,740,800,830", ref sValue);
 			
 			if (!string.IsNullOrEmpty(sValue))
 			{
@@ -117,7 +112,7 @@ namespace Mac_MarcEdit
 			
 			// Each character is a subfield code that is copied into the 880 without conversion,
 			// whatever the tag.
-			Data.GetSettings(oHelper.XMLPath(), "settings", "transliteration_subfields_exclude", "uvxy0123456789", ref sValue);
+			cxmlini.GetSettings(oHelper.XMLPath(), "settings", "transliteration_subfields_exclude", "uvxy0123456789", ref sValue);
 			if (!string.IsNullOrEmpty(sValue)) 
 			{
 				gAlwaysExcludeSubfields = sValue;
@@ -129,7 +124,7 @@ namespace Mac_MarcEdit
 			
 			// Comma-separated tag$code pairs, such as 100$e, that are copied into the 880 without
 			// conversion for that tag only.
-			Data.GetSettings(oHelper.XMLPath(), "settings", "transliteration_subfields_exclude_by_tag", "100$e,110$e,111$j,246$i,260$c,264$c,650$a,700$e,700$i,710$e,710$i,711$i,711$j,730$i", ref sValue);
+			cxmlini.GetSettings(oHelper.XMLPath(), "settings", "transliteration_subfields_exclude_by_tag", "100$e,110$e,111$j,246$i,260$c,264$c,650$a,700$e,700$i,710$e,710$i,711$i,711$j,730$i", ref sValue);
 			if (!string.IsNullOrEmpty(sValue)) 
 			{
 				gExcludeByTag = sValue;	

@@ -431,7 +431,7 @@ namespace Mac_MarcEdit
         {
             //Return user profile path
             string sFolder = string.Empty;
-            sFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            sFolder = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
             if (!sFolder.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 sFolder += Path.DirectorySeparatorChar.ToString();
             return sFolder;
@@ -454,7 +454,7 @@ namespace Mac_MarcEdit
         {
             //Return user profile path
             string sFolder = string.Empty;
-            sFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            sFolder = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
             if (!sFolder.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 sFolder += Path.DirectorySeparatorChar.ToString();
 
@@ -469,7 +469,7 @@ namespace Mac_MarcEdit
         public string OldUserDataPath()
         {
             string sFolder = string.Empty;
-            sFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            sFolder = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
             if (!sFolder.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 sFolder += Path.DirectorySeparatorChar.ToString();
 
@@ -1101,6 +1101,11 @@ namespace Mac_MarcEdit
             catch { return ""; }
         }
 
+        public static bool BlankString(string s)
+        {
+            return string.IsNullOrEmpty(s) || s.Trim().Length == 0;
+        }
+
         public bool IsNumeric(string s, string allowed = "")
         {
 			if (string.IsNullOrEmpty(s))
@@ -1430,7 +1435,7 @@ namespace Mac_MarcEdit
         #region Extract MarcEdit Configurations
         public void ExtractProgramSettings(bool boverwrite = false)
         {
-			string sHome = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+			string sHome = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
 			if (!sHome.EndsWith(Path.DirectorySeparatorChar.ToString()))
 				sHome += Path.DirectorySeparatorChar.ToString();
 
@@ -1640,9 +1645,9 @@ namespace Mac_MarcEdit
 			string sXsltEngine = "";
 			cxmlini.GetSettings(oHelper.XMLPath(), "settings", "xslt_engine", "msxml", ref sXsltEngine);
 			if (sXsltEngine.ToLower() == "saxon")
-				oEngine.Set_XSLT_Engine = mengine60.mengine60.XSLT_ENGINE.saxon;
+				oEngine.Set_XSLT_Engine = mengine60.mengine60.XSLT_ENGINE.SAXON;
 			else
-				oEngine.Set_XSLT_Engine = mengine60.mengine60.XSLT_ENGINE.msxml;
+				oEngine.Set_XSLT_Engine = mengine60.mengine60.XSLT_ENGINE.MSXML;
 
 			string sDiacritics = "";
 			string sEncoding = "";
@@ -2868,7 +2873,8 @@ namespace Mac_MarcEdit
 			none = 0,
 			mods3 = 1,
 			dc = 2,
-			marc21xml = 3
+			marc21xml = 3,
+			unknown = 4
 		}
 
 		public enum YAZ_STATUS
