@@ -444,23 +444,23 @@ namespace Mac_MarcEdit
 					di = new DirectoryInfo(tempFolder);
 					if (di.Name == "configs")
 					{
-						clsHelper.CopyAllFolders(new DirectoryInfo(tempFolder), new DirectoryInfo(clsHelper.ConfigPath()),null, false);
+						clsHelper.CopyAllFolders(new DirectoryInfo(tempFolder), new DirectoryInfo(clsHelper.ConfigPath()),null, true);
 					}
 					else if (di.Name == "xslt")
 					{
 						try
 						{
-							clsHelper.CopyAllFolders(new DirectoryInfo(tempFolder), new DirectoryInfo(clsHelper.XSLTPath()), null, false);
+							clsHelper.CopyAllFolders(new DirectoryInfo(tempFolder), new DirectoryInfo(clsHelper.XSLTPath()), null, true);
 						}
 						catch { }
 					}
-					else if (di.Name == "template")
+					else if (di.Name.ToLower() == "template")
 					{
 						clsHelper.CopyFolder(tempFolder, clsHelper.UserDataPath() + di.Name, true);
 					}
 					else if (di.Name == "macros")
 					{
-						clsHelper.CopyAllFolders(new DirectoryInfo(tempFolder), new DirectoryInfo(clsHelper.TaskDataPath(false)), null, false);
+						clsHelper.CopyAllFolders(new DirectoryInfo(tempFolder), new DirectoryInfo(clsHelper.TaskDataPath(false)), null, true);
 					}
 
 				}

@@ -676,6 +676,15 @@ namespace Mac_MarcEdit
             cmdMainHarvest.Activated += CmdMainHarvest_Activated;
             cmdMainValidator.Activated += CmdMainValidator_Activated;
             cmbNeedHelp.Activated += CmbNeedHelp_Activated;
+            cmdWorkWithLinkedData.Activated += CmdWorkWithLinkedData_Activated;
+            cmdConvertCharacters.Activated += CmdConvertCharacters_Activated;
+            cmdMergeMARCdata.Activated += CmdMergeMARCdata_Activated;
+            cmdHarvestOAIData.Activated += CmdHarvestOAIData_Activated;
+            cmdEditMarcFile.Activated += CmdEditMarcFile_Activated;
+            mnuHelpButton.Activated += MnuHelpButton_Activated;
+            ValidatorButton.Activated += ValidatorButton_Activated;
+            MARCJoinButton.Activated += MARCJoinButton_Activated;
+            MARCSplitButton.Activated += MARCSplitButton_Activated;
 
             RDAButton.Activated += RDAButton_Activated;
             GoHome.Activated += GoHome_Activated;

@@ -67,9 +67,12 @@ namespace Mac_MarcEdit
                 XmlNode objSection = objDoc.DocumentElement.SelectSingleNode(sSection);
                 if (objSection == null)
                     objSection = objDoc.DocumentElement.AppendChild(objDoc.CreateElement(sSection));
-                XmlNode objKey = objSection.SelectSingleNode(sKey);
-                if (objKey == null)
-                    objKey = objSection.AppendChild(objDoc.CreateElement(sKey));
+                XmlNode objKey = objSection;
+                foreach (string sPart in sKey.Split('/'))
+                {
+                    XmlNode objNext = objKey.SelectSingleNode(sPart);
+                    objKey = objNext ?? objKey.AppendChild(objDoc.CreateElement(sPart));
+                }
                 objKey.InnerText = sValue ?? "";
                 SaveDocument(objDoc, sFile);
             }

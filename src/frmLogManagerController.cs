@@ -11,9 +11,16 @@ namespace Mac_MarcEdit
         public string current_log_file { get; set; }
         public string masked_file { get; set; }
 
+        [Outlet]
+        NSTextField txtLogPath { get; set; }
+
+        [Outlet]
+        NSTextField txtCurrentLog { get; set; }
+
         public void LoadValues(string sLogPath, string sCurrentLog)
         {
-            throw new NotImplementedException();
+            txtLogPath.StringValue = sLogPath;
+            txtCurrentLog.StringValue = sCurrentLog;
         }
 
         public frmLogManagerController() : base("frmLogManager")

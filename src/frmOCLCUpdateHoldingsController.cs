@@ -9,9 +9,12 @@ namespace Mac_MarcEdit
     {
         public frmMarcEditorController FrmG { get; set; }
 
+        [Outlet]
+        NSTextField txtSource { get; set; }
+
         public void SetWindowOptions(string sOption)
         {
-            throw new NotImplementedException();
+            txtSource.StringValue = sOption;
         }
 
         public frmOCLCUpdateHoldingsController() : base("frmOCLCUpdateHoldings")

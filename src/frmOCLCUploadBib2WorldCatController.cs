@@ -9,9 +9,16 @@ namespace Mac_MarcEdit
     {
         public frmMarcEditorController FrmG { get; set; }
 
+        [Outlet]
+        NSTextField txtSource { get; set; }
+
+        [Outlet]
+        NSButton ckLocal { get; set; }
+
         public void SetWindowOptions(string sOption, bool bLocal)
         {
-            throw new NotImplementedException();
+            txtSource.StringValue = sOption;
+            ckLocal.State = bLocal ? NSCellStateValue.On : NSCellStateValue.Off;
         }
 
         public frmOCLCUploadBib2WorldCatController() : base("frmOCLCUploadBib2WorldCat")

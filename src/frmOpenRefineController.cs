@@ -7,9 +7,16 @@ namespace Mac_MarcEdit
     [Register("frmOpenRefineController")]
     public class frmOpenRefineController : NSWindowController
     {
-        public void SetRadioValue(NSCellStateValue lExport, NSCellStateValue lImport)
+        [Outlet]
+        NSButton rdImport { get; set; }
+
+        [Outlet]
+        NSButton rdExport { get; set; }
+
+        public void SetRadioValue(NSCellStateValue lImport, NSCellStateValue lExport)
         {
-            throw new NotImplementedException();
+            rdImport.State = lImport;
+            rdExport.State = lExport;
         }
 
         public frmOpenRefineController() : base("frmOpenRefine")

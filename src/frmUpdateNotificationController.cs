@@ -7,9 +7,12 @@ namespace Mac_MarcEdit
     [Register("frmUpdateNotificationController")]
     public class frmUpdateNotificationController : NSWindowController
     {
+        [Outlet]
+        NSTextView txtMessage { get; set; }
+
         public void LoadMessage(string sMessage)
         {
-            throw new NotImplementedException();
+            txtMessage.Value = sMessage;
         }
 
         public frmUpdateNotificationController() : base("frmUpdateNotification")

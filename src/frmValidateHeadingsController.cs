@@ -7,9 +7,15 @@ namespace Mac_MarcEdit
     [Register("frmValidateHeadingsController")]
     public class frmValidateHeadingsController : NSWindowController
     {
+        public frmMarcEditorController MarcEditor_Window { get; set; }
+
+        [Outlet]
+        NSTextField txtSource { get; set; }
+
         public void LoadForm(frmMarcEditorController objEditor)
         {
-            throw new NotImplementedException();
+            MarcEditor_Window = objEditor;
+            txtSource.StringValue = objEditor.Loaded_File ?? "";
         }
 
         public frmValidateHeadingsController() : base("frmValidateHeadings")

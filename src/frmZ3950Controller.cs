@@ -12,9 +12,12 @@ namespace Mac_MarcEdit
         public bool isILS { get; set; }
         public bool IsAlma { get; set; }
 
+        [Outlet]
+        NSTextField txtDefaultServer { get; set; }
+
         public void LoadDefault(int lDefault)
         {
-            throw new NotImplementedException();
+            txtDefaultServer.StringValue = lDefault.ToString();
         }
 
         public frmZ3950Controller() : base("frmZ3950")

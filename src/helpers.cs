@@ -139,7 +139,7 @@ namespace Mac_MarcEdit
             try
             {
                 clsHttpConnect pDownloader = new clsHttpConnect();
-                return pDownloader.DownloadFile(url, "MarcEdit 3.5 Client").Result;
+                return pDownloader.GetUrlString(url, "MarcEdit 3.5 Client").Result;
        
              }
             catch
@@ -1204,7 +1204,8 @@ namespace Mac_MarcEdit
 
 						var task = new Task<bool>(() =>
 						{
-							if (!string.IsNullOrEmpty(GetURL(url_to_check)))
+							string sAnswer = GetURL(url_to_check);
+							if (!string.IsNullOrEmpty(sAnswer) && !sAnswer.StartsWith("Error Reading"))
 								return true;
 							return false;
 						});
@@ -1995,7 +1996,7 @@ namespace Mac_MarcEdit
 					{
 						try
 						{
-							new FastZip().ExtractZip(sFile, UserDataPath() + "plugins" + Path.DirectorySeparatorChar, "");
+							new FastZip().ExtractZip(sFile, PluginPath(), "");
 							File.Delete(sFile);
 						}
 						catch
@@ -2132,7 +2133,7 @@ namespace Mac_MarcEdit
 			try
 			{
 				string[] files = Directory.GetFiles(sPluginPath);
-				Assembly objReflection = null;
+				AssemblyName objReflection = null;
 				Assembly objLoaded = null;
 				foreach (string sFile in files)
 				{
@@ -2140,11 +2141,11 @@ namespace Mac_MarcEdit
 					{
 						try
 						{
-							objReflection = Assembly.ReflectionOnlyLoadFrom(sFile);
+							objReflection = AssemblyName.GetAssemblyName(sFile);
 							objLoaded = null;
-							if (domains.ContainsKey(objReflection.GetName().Name))
+							if (domains.ContainsKey(objReflection.Name))
 							{
-								objLoaded = ((plugin_funct)domains[objReflection.GetName().Name]).assembly;
+								objLoaded = ((plugin_funct)domains[objReflection.Name]).assembly;
 							}
 							else
 							{

@@ -143,7 +143,7 @@ namespace AppKit
         internal static bool bQuit;
         private static int iDepth;
         private static int iAnswer;
-        private static string sFile;
+        private static readonly Queue<string> qFiles = new Queue<string>();
         private static Task<string> tRead;
 
         // A start begins with no window open and no answer pending.
@@ -155,7 +155,7 @@ namespace AppKit
                 objKey = null;
             }
             iAnswer = 0;
-            sFile = null;
+            qFiles.Clear();
         }
 
         internal static void OpenWindow(NSWindow w)
@@ -189,9 +189,7 @@ namespace AppKit
 
         internal static string TakeFile()
         {
-            string s = sFile;
-            sFile = null;
-            return s;
+            return qFiles.Count > 0 ? qFiles.Dequeue() : null;
         }
 
         internal static Type FindRegistered(string sName, Type tBase)
@@ -372,7 +370,7 @@ namespace AppKit
                     Show(objKeyWindow);
                     return;
                 case "file":
-                    sFile = sRest.Length == 0 ? null : sRest;
+                    qFiles.Enqueue(sRest.Length == 0 ? null : sRest);
                     return;
                 case "answer":
                     if (!int.TryParse(sRest, out iAnswer) || iAnswer < 1)
@@ -402,6 +400,8 @@ namespace AppKit
                 return;
             }
             object o = FindOutlet(sName, objKeyWindow, arrOpen);
+            if (o == null && sCmd == "click")
+                o = FindMenuItem(sRest, arrOpen);
             if (o == null)
             {
                 Console.Out.WriteLine("error: no outlet " + sName);
@@ -456,6 +456,48 @@ namespace AppKit
                     if (p.Name == sName && typeof(NSMenuItem).IsAssignableFrom(p.PropertyType))
                         return p.GetValue(objOwner);
                 }
+            }
+            return null;
+        }
+
+        // A menu item the program added at run time has no outlet: it is found by its title in the
+        // menus that hold the outlets' items.
+        private static NSMenuItem FindMenuItem(string sTitle, NSWindow[] arrOpen)
+        {
+            List<object> lOwners = new List<object>();
+            if (objDelegate != null)
+                lOwners.Add(objDelegate);
+            foreach (NSWindow w in arrOpen)
+            {
+                if (w.objController != null)
+                    lOwners.Add(w.objController);
+            }
+            foreach (object objOwner in lOwners)
+            {
+                foreach (PropertyInfo p in Outlets(objOwner))
+                {
+                    NSMenuItem objItem = p.GetValue(objOwner) as NSMenuItem;
+                    NSMenuItem objFound = objItem == null ? null : FindInMenu(objItem.objMenu, sTitle);
+                    if (objFound == null && objItem != null)
+                        objFound = FindInMenu(objItem.Submenu, sTitle);
+                    if (objFound != null)
+                        return objFound;
+                }
+            }
+            return null;
+        }
+
+        private static NSMenuItem FindInMenu(NSMenu objMenu, string sTitle)
+        {
+            if (objMenu == null)
+                return null;
+            foreach (NSMenuItem objItem in objMenu.lItems)
+            {
+                if (objItem.Title == sTitle)
+                    return objItem;
+                NSMenuItem objFound = FindInMenu(objItem.Submenu, sTitle);
+                if (objFound != null)
+                    return objFound;
             }
             return null;
         }
