@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Reflection.Emit;
@@ -54,13 +55,15 @@ namespace Tests
             Start();
             string sOut = Harness.Run("click mnuToolsOpenRefineExport\nshow\nclick mnuAdvancedLogManagement\nshow\n" +
                 "focus 1\nclick MARCSplitButton\nfocus 1\nclick ValidatorButton\nfocus 1\npick cmbNeedHelp 7\n" +
-                "click mnuSharedAboutMarcEdit\nclick mnuSharedPluginManager\nclick mnuHelpSystemInfo\nwindows\nquit\n");
+                "click mnuSharedAboutMarcEdit\nclick mnuSharedPluginManager\nclick mnuHelpSystemInfo\nfocus 1\nclick cmdZ3950\nwindows\nquit\n");
 
             Assert.DoesNotContain("error:", sOut);
             Assert.Contains("rdImport (NSButton): \"\" off\nrdExport (NSButton): \"\" on", sOut.Replace("\r", ""));
             Assert.Contains("txtLogPath (NSTextField): \"\"", sOut);
-            foreach (string s in new string[] { "frmMARCUtilitiesController", "frmAboutController", "frmPluginManagerController", "Results" })
+            foreach (string s in new string[] { "frmMARCUtilitiesController", "frmAboutController", "frmPluginManagerController", "Results", "frmZ3950Controller" })
                 Assert.Contains(s, sOut);
+            Assert.Contains("alert: Z39.50 Dependency Error: Have you installed Yaz", sOut);
+            Assert.Equal("no", Harness.Settings("z3950", "dependency_check"));
             Assert.Equal(2, sOut.Split("frmValidatorController").Length - 1);
         }
 
@@ -211,6 +214,31 @@ namespace Tests
 
             Assert.True(File.Exists(Path.Combine(sData, "plugins35", "sampleplugin.dll")));
             Assert.Contains("sample plug-in started by MainWindowController", sOut);
+
+            File.WriteAllText(Path.Combine(sData, "plugins", "_remove.txt"), "Sample Plug-in\t" + Path.Combine(sData, "plugins35", "sampleplugin.dll") + "\n");
+            sOut = Harness.Run("click Sample Plug-in\nquit\n");
+            Assert.False(File.Exists(Path.Combine(sData, "plugins35", "sampleplugin.dll")));
+            Assert.Contains("error: no outlet Sample", sOut);
+        }
+
+        [Fact]
+        public void ClearTempResetSettingsAndShowTheMainWindowAgain()
+        {
+            string sData = Start();
+            string sTmp = Path.Combine(Harness.Home, "tmp");
+            foreach (string s in new string[] { "a.tmp", "marcwork", "keep.txt", "MARC.dat" })
+                File.WriteAllText(Path.Combine(sTmp, s), "x");
+            File.Delete(Path.Combine(sData, "configs", "help_topics.txt"));
+            Mac_MarcEdit.cxmlini.SaveSettings(Path.Combine(sData, "configs", "config.xml"), "settings", "recordsperpage", "7");
+
+            string sOut = Harness.Run("answer 2\nclick mnuSharedClearTemp\nclick mnuShareResetConfigData\nwindows\nclose\nwindows\nclick mnuSharedStartMarcEdit\nwindows\nquit\n");
+            Assert.True(File.Exists(Path.Combine(sTmp, "a.tmp")));
+            Harness.Run("click mnuSharedClearTemp\nquit\n");
+
+            Assert.Equal(new string[] { "MARC.dat", "keep.txt" }, Array.ConvertAll(Directory.GetFiles(sTmp), delegate (string s) { return Path.GetFileName(s); }).OrderBy(s => s, StringComparer.Ordinal));
+            Assert.True(File.Exists(Path.Combine(sData, "configs", "help_topics.txt")));
+            Assert.Equal("7", Harness.Settings("settings", "recordsperpage"));
+            Assert.Equal(2, sOut.Split("MainWindowController").Length - 1);
         }
 
         [Fact]
