@@ -83,6 +83,13 @@ namespace Mac_MarcEdit
 			mnuToolsUnimarc.Activated += this.MnuToolsUnimarc_Activated;
 
 			cmbFunctionList.SelectItem(0);
+			// The encoding choices the window's layout held; ExecuteProcess reads "marc8", "utf8"
+			// or "codepage (label)".
+			foreach (string sItem in new string[] { "marc8", "utf8", "1252 (Western European)", "1251 (Cyrillic)", "28591 (ISO-8859-1)" })
+			{
+				cmb_file_encoding.Add(NSObject.FromObject(sItem));
+			}
+			cmb_file_encoding.SelectItem(0);
 
 			helpers h = new helpers();
 			h.SizeLabels(Window, null);
@@ -616,6 +623,7 @@ namespace Mac_MarcEdit
 							sw.Close();
 							dtEnd = DateTime.Now;
 							tsProcess = dtEnd.Subtract(dtStart);
+							nCount = -1000;
 						}
 						catch
 						{
@@ -751,6 +759,7 @@ namespace Mac_MarcEdit
 									nResult = objengine.ReadXMLtoXML(ref sSource, ref sDest, ref spath, bUseRemote, out nReturn, null, null);
 									dtEnd = DateTime.Now;
 									tsProcess = dtEnd.Subtract(dtStart);
+									nCount = -1000;
 								}
 								else
 								{

@@ -47,5 +47,29 @@ namespace Tests
             Mac_MarcEdit.cxmlini.GetSettings(Path.Combine(Home, "marcedit35", "configs", "config.xml"), sSection, sKey, "(none)", ref sValue);
             return sValue;
         }
+
+        // Writes ISO 2709 records (leader/09 blank) to a file in Home; a record is its fields, one
+        // a line, each tag + data, one char a byte.
+        public static string MarcFile(string sName, params string[] records)
+        {
+            MemoryStream ms = new MemoryStream();
+            foreach (string sRecord in records)
+            {
+                string sDir = "";
+                string sData = "";
+                foreach (string sField in sRecord.Split('\n'))
+                {
+                    sDir += sField.Substring(0, 3) + (sField.Length - 2).ToString("0000") + sData.Length.ToString("00000");
+                    sData += sField.Substring(3) + "\u001E";
+                }
+                int iBase = 25 + sDir.Length;
+                string s = (iBase + sData.Length + 1).ToString("00000") + "nam  22" + iBase.ToString("00000") + " a 4500" + sDir + "\u001E" + sData + "\u001D";
+                byte[] b = System.Text.Encoding.Latin1.GetBytes(s);
+                ms.Write(b, 0, b.Length);
+            }
+            string sPath = Path.Combine(Home, sName);
+            File.WriteAllBytes(sPath, ms.ToArray());
+            return sPath;
+        }
     }
 }

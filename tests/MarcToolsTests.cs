@@ -1,0 +1,89 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace Tests
+{
+    public class MarcToolsTests
+    {
+        private static string Start()
+        {
+            Harness.NewHome();
+            Harness.Run("click cmdNext\nclick cmdFinished\nquit\n");
+            return Harness.MarcFile("in.mrc", EngineTests.Records);
+        }
+
+        private static string Tools(string sFunction, string sSource, string sSave, string sMore = "")
+        {
+            return Harness.Run("click MarcToolsButton\nset txtSource " + sSource + "\nset txtSave " + sSave + "\npick cmbFunctionList " + sFunction + "\nclick cmdExecute\nshow\n" + sMore + "quit\n");
+        }
+
+        [Fact]
+        public void MarcBreakerAndMarcMakerRunThroughTheWindowAndEditRecordsOpensTheEditor()
+        {
+            string sSource = Start();
+            string sMrk = Path.Combine(Harness.Home, "out.mrk");
+            string sBack = Path.Combine(Harness.Home, "back.mrc");
+
+            string sOut = Tools("MarcBreaker", sSource, sMrk, "click cmdEditRecords\nwindows\n");
+            Assert.Contains("txtResults (NSTextField): \"3 processed in", sOut);
+            Assert.Contains("=100  1\\$aM{umlaut}uller, Hans.", File.ReadAllText(sMrk));
+            Assert.Contains("frmMarcEditorController", sOut);
+
+            sOut = Tools("MarcMaker", sMrk, sBack);
+            Assert.Contains("txtResults (NSTextField): \"3 processed in", sOut);
+            Assert.Equal(File.ReadAllBytes(sSource), File.ReadAllBytes(sBack));
+        }
+
+        [Fact]
+        public void BreakerReadsATruncatedFileLooselyAndWarns()
+        {
+            byte[] b = File.ReadAllBytes(Start());
+            string sCut = Path.Combine(Harness.Home, "cut.mrc");
+            File.WriteAllBytes(sCut, b.AsSpan(0, b.Length - 20).ToArray());
+
+            string sOut = Tools("MarcBreaker", sCut, Path.Combine(Harness.Home, "cut.mrk"));
+            Assert.Contains("\"3 processed in", sOut);
+            Assert.Contains("loose breaking algorithm", sOut);
+        }
+
+        [Fact]
+        public void FunctionListStylesheetRunsThroughTheWindow()
+        {
+            string sSource = Start();
+            string sDest = Path.Combine(Harness.Home, "dc.xml");
+
+            string sOut = Tools("MARC=>Dublin Core", sSource, sDest);
+            Assert.Contains("Records have been processed in", sOut);
+            string sXml = File.ReadAllText(sDest);
+            Assert.Contains("<dc:creator>M", sXml);
+            Assert.Contains("society /</dc:title>", sXml);
+        }
+
+        [Fact]
+        public void BlankOrMissingSourceBlankSaveAndSameFileAreRefused()
+        {
+            string sSource = Start();
+            string sOut = Harness.Run("click MarcToolsButton\nclick cmdExecute\nset txtSource " + sSource + ".none\nclick cmdExecute\nset txtSource " + sSource
+                + "\nclick cmdExecute\nset txtSave " + sSource + "\nclick cmdExecute\nquit\n");
+
+            Assert.Contains("alert: : Source file cannot be left blank.", sOut);
+            Assert.Contains("alert: : Source file cannot be found.", sOut);
+            Assert.Contains("alert: : Save file cannot be left blank.", sOut);
+            Assert.Contains("alert: : Source file and save file cannot point to the same file.", sOut);
+            Assert.Single(Directory.GetFiles(Harness.Home));
+        }
+
+        [Fact]
+        public void CommandLineBreaksAFileAndRefusesAMissingOne()
+        {
+            string sSource = Start();
+            string sDest = Path.Combine(Harness.Home, "cl.mrk");
+
+            Assert.Contains("3 records processed.", Harness.Run("", "-s", sSource, "-d", sDest));
+            Assert.Contains("=245  10$aCaf{acute}e society /", File.ReadAllText(sDest));
+            Assert.Contains("Error: source file cannot be found", Harness.Run("", "-s", sSource + ".none", "-d", sDest + "2"));
+            Assert.False(File.Exists(sDest + "2"));
+        }
+    }
+}
