@@ -61,7 +61,7 @@ namespace Tests
         }
 
         [Fact]
-        public void TruncatedRecordGivesItsErrorCodeAndIsReadLooselyWhenAsked()
+        public void TruncatedRecordAndNonMarcTextGiveTheirErrorCodes()
         {
             Harness.NewHome();
             string sGood = Harness.MarcFile("good.mrc", Records);
@@ -79,6 +79,9 @@ namespace Tests
             Assert.True(objEngine.UsedErrorHander);
             objEngine.ReadMarc(ref sMissing, ref sDest, out lError);
             Assert.Equal(-4, lError);
+            File.WriteAllText(sSource, "=LDR  not a MARC record\n");
+            objEngine.ReadMarc(ref sSource, ref sDest, out lError);
+            Assert.Equal(-11, lError);
         }
     }
 }

@@ -304,6 +304,12 @@ namespace mengine60
                         MarcRecord rec = ParseStrict(b);
                         if (rec == null)
                         {
+                            // Not a MARC record at all (no record length): not read loosely either.
+                            if (Digits(b, 0, 5) < 0)
+                            {
+                                lError = -11;
+                                return iCount;
+                            }
                             if (bStrictCheck && !READMARC_UNSAFE)
                             {
                                 lError = -5000;
