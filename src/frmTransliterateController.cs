@@ -842,6 +842,18 @@ namespace Mac_MarcEdit
 						Results = oUkranian.Transliterated2Ukrainian(Source);
 						txtDestinationData.Value = Results;
 						break;
+					case Transliterate_Type.classicalgreek2latin:
+						txtDestinationData.Value = oGreek.Greek2Transliterated(Source);
+						break;
+					case Transliterate_Type.latin2classicalgreek:
+						txtDestinationData.Value = oGreek.Transliterated2Greek(Source);
+						break;
+					case Transliterate_Type.serbian2latin:
+						txtDestinationData.Value = new clsSerbian().Serbian2Transliterated(Source);
+						break;
+					case Transliterate_Type.latin2serbian:
+						txtDestinationData.Value = new clsSerbian().Transliterated2Serbian(Source);
+						break;
 					default:
 						break;
 				}
