@@ -1,0 +1,49 @@
+using System;
+using Xunit;
+
+namespace Tests
+{
+    public class TransliterationTests
+    {
+        private const string Wizard = "click cmdNext\nclick cmdFinished\n";
+
+        [Fact]
+        public void RussianWithSoftSignAndYoGoesToRomanizationAndBack()
+        {
+            Harness.NewHome();
+            string sOut = Harness.Run(Wizard + "click MarcEditorButton\nclick fromRussianMenu\nset txtSourceData Пьёт Щукин\nclick cmdProcess\nshow\nclose\n"
+                + "click toRussianMenu\nset txtSourceData P\u02B9\u00EBt Shchukin\nclick cmdProcess\nshow\nquit\n");
+
+            Assert.Contains("| P\u02B9\u00EBt Shchukin", sOut.Substring(sOut.IndexOf("txtDestinationData")));
+            Assert.Contains("| Пьёт Щукин", sOut.Substring(sOut.LastIndexOf("txtDestinationData")));
+            Assert.Contains("alert: : Results have been copied to the clipboard", sOut);
+        }
+
+        [Fact]
+        public void GreekRecordGetsALinked880AndArabicLettersAreRomanized()
+        {
+            Harness.NewHome();
+            string sOut = Harness.Run(Wizard + "click MarcEditorButton\nclick fromGreekTransliterate\nset txtSourceData =245  10$aὍμηρος ἄγγελος\\n=500  \\\\$aΣημείωση\nclick cmdProcess\nshow\nclose\n"
+                + "click mnuToolsTransliterateFromArabic\nset txtSourceData كِتاب محمّد سهل\nclick cmdProcess\nshow\nquit\n");
+
+            string sGreek = sOut.Substring(sOut.IndexOf("txtDestinationData"));
+            Assert.Contains("| =245  10$6880-01$aὍμηρος ἄγγελος", sGreek);
+            Assert.Contains("| =500  \\\\$aΣημείωση", sGreek);
+            Assert.Contains("| =880  10$6245-01$aHom\u0113ros angelos", sGreek);
+            // A shadda doubles its letter; a prime parts s+h from the digraph sh.
+            Assert.Contains("| kit\u0101b m\u1E25mmd", sOut.Substring(sOut.LastIndexOf("txtDestinationData")));
+            Assert.Contains("s\u02B9hl", sOut.Substring(sOut.LastIndexOf("txtDestinationData")));
+        }
+
+        [Fact]
+        public void TablesKeepCapitalsAndPartLettersThatWouldReadAsADigraph()
+        {
+            Assert.Equal("SHCHUKIN T\u0361sar\u02B9", new Mac_MarcEdit.clsRussian().Russian2Transliterated("ЩУКИН Царь"));
+            Assert.Equal("ЩУКИН Царь", new Mac_MarcEdit.clsRussian().Transliterated2Russian("SHCHUKIN T\u0361sar\u02B9"));
+            Assert.Equal("Z\u00B7hurs\u02B9ky\u012D Zhuk", new Mac_MarcEdit.clsUkrainian().Ukrainian2Transliterated("Згурський Жук"));
+            Assert.Equal("Згурський Жук", new Mac_MarcEdit.clsUkrainian().Transliterated2Ukrainian("Z\u00B7hurs\u02B9ky\u012D Zhuk"));
+            Assert.Equal("Ὁμηρος", new Mac_MarcEdit.clsGreek().Transliterated2Greek("Hom\u0113ros"));
+            Assert.Equal("Ljubljana", new Mac_MarcEdit.clsSerbian().Serbian2Transliterated("Љубљана"));
+        }
+    }
+}
