@@ -36,6 +36,19 @@ namespace Tests
         }
 
         [Fact]
+        public void WholeEditorFileGetsLinked880FieldsAndIsLoadedBack()
+        {
+            Harness.NewHome();
+            string sOut = Harness.Run(Wizard + "click MarcEditorButton\nset rEdit =LDR  00000nam  2200000   4500\\n=245  10$6880-09$aВойна и мир\\n=880  10$6245-09$aстарое\\n\n"
+                + "click fromRussianMenu\ncheck ckProcessFullFile on\nclick cmdProcess\nwindows\nshow\nquit\n");
+
+            Assert.Contains("alert: : Updated file has been loaded.", sOut);
+            Assert.DoesNotContain("frmTransliterate", sOut.Substring(sOut.IndexOf("Updated file")));
+            Assert.Contains("  | =245  10$6880-01$aВойна и мир\n  | =880  10$6245-01$aVo\u012Dna i mir\n", sOut.Replace("\r", ""));
+            Assert.DoesNotContain("старое", sOut.Substring(sOut.IndexOf("Updated file")));
+        }
+
+        [Fact]
         public void TablesKeepCapitalsAndPartLettersThatWouldReadAsADigraph()
         {
             Assert.Equal("SHCHUKIN T\u0361sar\u02B9", new Mac_MarcEdit.clsRussian().Russian2Transliterated("ЩУКИН Царь"));
