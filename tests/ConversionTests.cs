@@ -61,7 +61,7 @@ namespace Tests
                 + "check ck_const on\nset txt_map_to 500$a\nset txt_punc Made from XML.\nclick cmd_add_arg\nclick cmd_next_page3\nclose\nclick cmdClose\n"
                 + "set cmb_file_encoding utf8\nset txtSource " + sXml + "\nset txtSave " + sMarc + "\npick cmbFunctionList From XML\nclick cmdExecute\nshow\nquit\n");
 
-            Assert.Contains("From XML\t" + sProfile + "\t2\t0", File.ReadAllText(Path.Combine(sHome, "marcedit35", "configs", "function_list.dat")));
+            Assert.Contains("From XML\t" + sProfile + "\t2\t0", File.ReadAllText(new Mac_MarcEdit.helpers().ConfigPath() + "function_list.dat"));
             Assert.Contains("txtResults (NSTextField): \"2 processed", sOut);
             string sRecords = File.ReadAllText(sMarc);
             Assert.Contains("10\u001faA history of Rome\u001e1 \u001faSmith, John\u001e  \u001faMade from XML.\u001e\u001d", sRecords);
