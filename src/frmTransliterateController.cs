@@ -848,12 +848,6 @@ namespace Mac_MarcEdit
 					case Transliterate_Type.latin2classicalgreek:
 						txtDestinationData.Value = oGreek.Transliterated2Greek(Source);
 						break;
-					case Transliterate_Type.serbian2latin:
-						txtDestinationData.Value = new clsSerbian().Serbian2Transliterated(Source);
-						break;
-					case Transliterate_Type.latin2serbian:
-						txtDestinationData.Value = new clsSerbian().Transliterated2Serbian(Source);
-						break;
 					default:
 						break;
 				}

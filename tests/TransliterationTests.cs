@@ -56,7 +56,6 @@ namespace Tests
             Assert.Equal("Z\u00B7hurs\u02B9ky\u012D Zhuk", new Mac_MarcEdit.clsUkrainian().Ukrainian2Transliterated("Згурський Жук"));
             Assert.Equal("Згурський Жук", new Mac_MarcEdit.clsUkrainian().Transliterated2Ukrainian("Z\u00B7hurs\u02B9ky\u012D Zhuk"));
             Assert.Equal("Ὁμηρος", new Mac_MarcEdit.clsGreek().Transliterated2Greek("Hom\u0113ros"));
-            Assert.Equal("Ljubljana", new Mac_MarcEdit.clsSerbian().Serbian2Transliterated("Љубљана"));
         }
     }
 }
