@@ -842,6 +842,12 @@ namespace Mac_MarcEdit
 						Results = oUkranian.Transliterated2Ukrainian(Source);
 						txtDestinationData.Value = Results;
 						break;
+					case Transliterate_Type.classicalgreek2latin:
+						txtDestinationData.Value = oGreek.Greek2Transliterated(Source);
+						break;
+					case Transliterate_Type.latin2classicalgreek:
+						txtDestinationData.Value = oGreek.Transliterated2Greek(Source);
+						break;
 					default:
 						break;
 				}
