@@ -1134,7 +1134,7 @@ namespace Mac_MarcEdit
                 return;
             }
 
-            pCaller.RunPlugin(plugin, this);
+            pCaller.RunPlugin(plugin, this, this);
         }
        
         #endregion

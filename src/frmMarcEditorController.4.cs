@@ -26,7 +26,7 @@ namespace Mac_MarcEdit
             string ils_flavor = "";
             helpers oHelper = new helpers();
 
-            cxmlini.GetSettings(oHelper.XMLPath(), "settings",
+            cxmlini.GetSettings(oHelper.IntegrationConfigPath(), "integrations",
                                 "ils_name", "", ref ils_flavor);
 
             // Only Koha asks for a control field. The local and Alma branches later replace the
@@ -487,13 +487,13 @@ namespace Mac_MarcEdit
 
                         //Get UserName settings
                         cxmlini.GetSettings(oHelper.IntegrationConfigPath(),
-                            "settings", "ils_hostname", "", ref sHostname);
+                            "integrations", "ils_hostname", "", ref sHostname);
                         cxmlini.GetSettings(oHelper.IntegrationConfigPath(),
-                            "settings", "ils_username", "", ref sUsername);
+                            "integrations", "ils_username", "", ref sUsername);
                         cxmlini.GetSettings(oHelper.IntegrationConfigPath(),
-                            "settings", "ils_password", "", ref sPassword);
+                            "integrations", "ils_password", "", ref sPassword);
                         cxmlini.GetSettings(oHelper.IntegrationConfigPath(),
-                            "settings", "ils_ignore_ssl", "-1", ref allow_ssl);
+                            "integrations", "ils_ignore_ssl", "-1", ref allow_ssl);
 
                         sPassword = oHelper.Decrypt(sPassword, "ENCRYPTION_KEY_PLACEHOLDER");
 

@@ -252,6 +252,69 @@ namespace Tests
             Assert.Contains("txtSource (NSTextField): \"" + sMrc + "\"", sOut);
         }
 
+        [Fact]
+        public void EditorExportsOpenRefineDataAndImportsItBackAsTheSameRecords()
+        {
+            Start();
+            string sMrk = Path.Combine(Harness.Home, "in.mrk");
+            File.WriteAllText(sMrk, Mnemonic);
+            string sTsv = Path.Combine(Harness.Home, "out.tsv");
+            string sJson = Path.Combine(Harness.Home, "out.json");
+
+            string sOut = Harness.Run("file " + sTsv + "\nclick mnuFileExportOpenRefine\nfile " + sJson + "\nclick mnuFileExportOpenRefine\n" +
+                "focus 1\nclick MarcEditorButton\nfile " + sTsv + "\nclick mnuFileImportOpenRefine\nshow\nquit\n", sMrk).Replace("\r", "");
+
+            Assert.StartsWith("Record\tField\tTag\tIndicators\tSubfield\tValue", File.ReadAllText(sTsv));
+            Assert.Contains("\"tag\": \"245\"", File.ReadAllText(sJson));
+            Assert.Contains("Records have been Imported.", sOut);
+            string sShown = sOut.Substring(sOut.IndexOf("rEdit (NSTextView):"));
+            Assert.Contains("  | " + Mnemonic.Replace("\n", "\n  | "), sShown);
+        }
+
+        [Fact]
+        public void IlsUploadCreatesThenUpdatesTheRecordsInTheLibrarySystem()
+        {
+            string sData = Start();
+            string sIntegrations = Path.Combine(sData, "configs", "integrations.xml");
+            string sKoha = Path.Combine(Harness.Home, "koha");
+            Mac_MarcEdit.cxmlini.SaveSettings(sIntegrations, "integrations", "ils_name", "koha");
+            Mac_MarcEdit.cxmlini.SaveSettings(sIntegrations, "integrations", "ils_hostname", sKoha);
+            string sMrk = Path.Combine(Harness.Home, "in.mrk");
+            string sRecords = "=LDR  00000nam a2200000 a 4500\n=245  00$aOld title.\n=999  \\\\$d101\n\n=LDR  00000nam a2200000 a 4500\n=245  00$aOther.\n=999  \\\\$d102\n";
+            File.WriteAllText(sMrk, sRecords);
+
+            string sOut = Harness.Run("click mnuILSUpdate\nquit\n", sMrk);
+            Assert.Contains("Records Processed: 2", sOut);
+            Assert.Equal(2, Directory.GetFiles(sKoha).Length);
+
+            File.WriteAllText(sMrk, sRecords.Replace("Old title.", "New title."));
+            Harness.Run("click mnuILSUpdate\nquit\n", sMrk);
+            string[] arrHeld = Directory.GetFiles(sKoha);
+            Assert.Equal(2, arrHeld.Length);
+            string sHeld = File.ReadAllText(Array.Find(arrHeld, delegate (string s) { return File.ReadAllText(s).Contains(">101<"); }));
+            Assert.Contains("New title.", sHeld);
+            Assert.DoesNotContain("Old title.", sHeld);
+            Assert.Equal("999", Harness.Settings("settings", "ils_control_field"));
+
+            Mac_MarcEdit.cxmlini.SaveSettings(sIntegrations, "integrations", "ils_name", "other");
+            File.WriteAllText(sMrk, sRecords.Replace("=999  \\\\$d102", "=999  \\\\$d103"));
+            Assert.DoesNotContain("alert:", Harness.Run("click mnuILSUpdate\nquit\n", sMrk));
+            Assert.Equal(2, Directory.GetFiles(sKoha).Length);
+        }
+
+        [Fact]
+        public void EditorRunsAPluginHandingItselfIn()
+        {
+            string sData = Start();
+            BuildPlugin(Path.Combine(sData, "plugins35", "sampleplugin.dll"), true);
+            string sMrk = Path.Combine(Harness.Home, "in.mrk");
+            File.WriteAllText(sMrk, Mnemonic);
+
+            string sOut = Harness.Run("click Sample Plug-in\nquit\n", sMrk);
+
+            Assert.Contains("sample plug-in started by frmMarcEditorController", sOut);
+        }
+
         private static string ZipNames(string sZip)
         {
             string s = "";
@@ -264,8 +327,9 @@ namespace Tests
         }
 
         // A plug-in is outside code: this one is the smallest the loader takes, a Connection with
-        // parent_window and a Startup that says who started it.
-        private static void BuildPlugin(string sPath)
+        // parent_window and a Startup that says who started it (the editor it is handed, or the
+        // parent window).
+        private static void BuildPlugin(string sPath, bool bEditor = false)
         {
             CustomAttributeBuilder objTitle = new CustomAttributeBuilder(typeof(AssemblyTitleAttribute).GetConstructor(new Type[] { typeof(string) }), new object[] { "Sample Plug-in" });
             PersistedAssemblyBuilder ab = new PersistedAssemblyBuilder(new AssemblyName("sampleplugin"), typeof(object).Assembly, new CustomAttributeBuilder[] { objTitle });
@@ -279,10 +343,15 @@ namespace Tests
             il.Emit(OpCodes.Stfld, fb);
             il.Emit(OpCodes.Ret);
             tb.DefineProperty("parent_window", PropertyAttributes.None, typeof(object), null).SetSetMethod(mSet);
-            il = tb.DefineMethod("Startup", MethodAttributes.Public, null, Type.EmptyTypes).GetILGenerator();
+            il = tb.DefineMethod("Startup", MethodAttributes.Public, null, bEditor ? new Type[] { typeof(Interfaces.IHost) } : Type.EmptyTypes).GetILGenerator();
             il.Emit(OpCodes.Ldstr, "sample plug-in started by ");
-            il.Emit(OpCodes.Ldarg_0);
-            il.Emit(OpCodes.Ldfld, fb);
+            if (bEditor)
+                il.Emit(OpCodes.Ldarg_1);
+            else
+            {
+                il.Emit(OpCodes.Ldarg_0);
+                il.Emit(OpCodes.Ldfld, fb);
+            }
             il.Emit(OpCodes.Callvirt, typeof(object).GetMethod("GetType"));
             il.Emit(OpCodes.Callvirt, typeof(Type).GetProperty("Name").GetGetMethod());
             il.Emit(OpCodes.Call, typeof(string).GetMethod("Concat", new Type[] { typeof(string), typeof(string) }));

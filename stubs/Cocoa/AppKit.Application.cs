@@ -401,7 +401,7 @@ namespace AppKit
             }
             object o = FindOutlet(sName, objKeyWindow, arrOpen);
             if (o == null && sCmd == "click")
-                o = FindMenuItem(sRest, arrOpen);
+                o = FindMenuItem(sRest, objKeyWindow, arrOpen);
             if (o == null)
             {
                 Console.Out.WriteLine("error: no outlet " + sName);
@@ -461,10 +461,12 @@ namespace AppKit
         }
 
         // A menu item the program added at run time has no outlet: it is found by its title in the
-        // menus that hold the outlets' items.
-        private static NSMenuItem FindMenuItem(string sTitle, NSWindow[] arrOpen)
+        // menus that hold the outlets' items, the key window's first.
+        private static NSMenuItem FindMenuItem(string sTitle, NSWindow objKeyWindow, NSWindow[] arrOpen)
         {
             List<object> lOwners = new List<object>();
+            if (objKeyWindow != null && objKeyWindow.objController != null)
+                lOwners.Add(objKeyWindow.objController);
             if (objDelegate != null)
                 lOwners.Add(objDelegate);
             foreach (NSWindow w in arrOpen)
@@ -476,8 +478,9 @@ namespace AppKit
             {
                 foreach (PropertyInfo p in Outlets(objOwner))
                 {
-                    NSMenuItem objItem = p.GetValue(objOwner) as NSMenuItem;
-                    NSMenuItem objFound = objItem == null ? null : FindInMenu(objItem.objMenu, sTitle);
+                    object objValue = p.GetValue(objOwner);
+                    NSMenuItem objItem = objValue as NSMenuItem;
+                    NSMenuItem objFound = FindInMenu(objItem == null ? objValue as NSMenu : objItem.objMenu, sTitle);
                     if (objFound == null && objItem != null)
                         objFound = FindInMenu(objItem.Submenu, sTitle);
                     if (objFound != null)
