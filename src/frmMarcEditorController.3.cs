@@ -91,6 +91,8 @@ namespace Mac_MarcEdit
 
 			try
 			{
+				// Makes the desktop folder when it is missing.
+				System.Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory, System.Environment.SpecialFolderOption.Create);
 				// copy over the file of interest - that is, the last file worked with
 				if (System.IO.File.Exists(gModFile))
 				{

@@ -1232,6 +1232,8 @@ namespace Mac_MarcEdit
                         MaxPage = 0;
                         TotalRecords = 0;
                         this.Page_Table.Clear();
+                        File_Positions.Clear();
+                        Loaded_File = previewed_mrc_file_name = "";
 
                         // Every path that closes the document starts a new log session.
                         CreateNewLogSession();
@@ -1245,6 +1247,8 @@ namespace Mac_MarcEdit
                         MaxPage = 0;
                         TotalRecords = 0;
                         this.Page_Table.Clear();
+                        File_Positions.Clear();
+                        Loaded_File = previewed_mrc_file_name = "";
                         txt_change = false;
 
                         CreateNewLogSession();
@@ -1260,6 +1264,8 @@ namespace Mac_MarcEdit
                 MaxPage = 0;
                 TotalRecords = 0;
                 this.Page_Table.Clear();
+                File_Positions.Clear();
+                Loaded_File = previewed_mrc_file_name = "";
                 CreateNewLogSession();
             }
 		}

@@ -602,6 +602,10 @@ namespace Mac_MarcEdit {
 			if (setFileName == true)
 			{
 				previewed_mrc_file_name = "";
+				CurrentPage = 0;
+				MaxPage = 0;
+				gModFile = "";
+				gTempSpecial = "";
 			}
 
 			string runPreview = "1";

@@ -844,6 +844,8 @@ namespace Mac_MarcEdit
                         datetime2 = DateTime.Now;
                         ts = datetime2.Subtract(datetime1);
                         lbStatus.StringValue = recordCount.ToString() + " records processed in " + ts.TotalSeconds.ToString("0.000000") + " seconds.";
+                        // The saved file is read back, so paging shows the records as saved.
+                        LoadFile(previewed_mrc_file_name, false, true, false);
                     }
                     else
                     {

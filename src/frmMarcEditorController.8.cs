@@ -373,6 +373,7 @@ namespace Mac_MarcEdit {
 					this.pback_totalrecords = 0;
 					this.pback_maxpage = 0;
 					this.pback_currentpage = 0;
+					this.Loaded_File = sfilename;
 				}
 				else
 				{
@@ -500,9 +501,7 @@ namespace Mac_MarcEdit {
 				}
 				txt_change = false;
 				manual_change = false;
-				// The save directory stored is the one of sfilename, which is a temp location when
-				// a conversion ran.
-				cxmlini.SaveSettings(help.XMLPath(), "settings", "save", System.IO.Path.GetDirectoryName(sfilename));
+				cxmlini.SaveSettings(help.XMLPath(), "settings", "save", System.IO.Path.GetDirectoryName(orgfilename));
 			}
 			return true;
 		}
