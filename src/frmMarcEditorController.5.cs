@@ -1216,7 +1216,6 @@ namespace Mac_MarcEdit
 				{
                     frmMarcEditorController edit = new frmMarcEditorController();
                     edit.Window.Center();
-                    edit.AwakeFromNib();
                     
                     edit.MnuFileOpen_Activated(sender, new EventArgs());
                     edit.ShowWindow(clsGlobal.global_main_window_object);

@@ -104,6 +104,17 @@ namespace Tests
         }
 
         [Fact]
+        public void WithNewWindowSetASecondFileOpensInAnotherEditorThatPagesOnce()
+        {
+            string sHome = Setup(5, "recordsperpage", "2", "new_window", "1");
+            string sOpen = "file " + sHome + "/in.mrc\nclick mnuFileOpen\n";
+            string sOut = Harness.Run("click MarcEditorButton\n" + sOpen + sOpen + "windows\nclick cmdNext\nshow\nquit\n");
+
+            Assert.Contains("3* frmMarcEditor", sOut);
+            Assert.Contains("txtFirstPage (NSTextField): \"2\"", sOut);
+        }
+
+        [Fact]
         public void ClosingAsksAboutUnsavedTextAndAClosedFileIsNotSavedInto()
         {
             string sHome = Setup(5, "recordsperpage", "2");
