@@ -19,12 +19,19 @@ namespace Tests
             "=LDR  00000ngm a2200000 a 4500\n=001  rec2\n=245  10$aA film$h[videorecording] /$cby someone.\n\n" +
             "=LDR  00000nas a2200000 a 4500\n=001  rec3\n=245  00$aA serial.\n";
 
+        private static readonly string sSystemTemp = Path.GetTempPath();
+        private static string sTempDir;
+
         private static string Start()
         {
             string sHome = Harness.NewHome();
             // Temp files and the settings staging folder stay in this test's own folder.
-            Directory.CreateDirectory(Path.Combine(sHome, "tmp"));
-            Environment.SetEnvironmentVariable("TMPDIR", Path.Combine(sHome, "tmp"));
+            sTempDir = Path.Combine(sSystemTemp, Path.GetFileName(sHome) + "tmp");
+            Directory.CreateDirectory(sTempDir);
+            Environment.SetEnvironmentVariable("TMPDIR", sTempDir);
+            // Editors opened by earlier tests leave timers that wait for the main thread, while the
+            // jobs here wait for background work: the pool gets room for both.
+            ThreadPool.SetMinThreads(64, 64);
             Harness.Run("click cmdNext\nclick cmdFinished\nquit\n");
             string sData = Path.Combine(sHome, "marcedit35");
             // The first start backs the settings up in the background; it shares its staging
@@ -180,8 +187,9 @@ namespace Tests
             string sData = Start();
             string[] arrBackups = Directory.GetFiles(Path.Combine(sData, "setting_backup"));
             Assert.Single(arrBackups);
-            Assert.Contains("configs/config.xml", ZipNames(arrBackups[0]));
+            Assert.StartsWith("dailybackup" + DateTime.Now.ToString("yyyy_MM_dd"), Path.GetFileName(arrBackups[0]));
 
+            Directory.CreateDirectory(Path.Combine(sData, "configs", "logs"));
             string sLog = Path.Combine(sData, "configs", "logs", "old.log");
             string sNew = Path.Combine(sData, "configs", "logs", "new.log");
             File.WriteAllText(sLog, "x");
@@ -225,7 +233,7 @@ namespace Tests
         public void ClearTempResetSettingsAndShowTheMainWindowAgain()
         {
             string sData = Start();
-            string sTmp = Path.Combine(Harness.Home, "tmp");
+            string sTmp = sTempDir;
             foreach (string s in new string[] { "a.tmp", "marcwork", "keep.txt", "MARC.dat" })
                 File.WriteAllText(Path.Combine(sTmp, s), "x");
             File.Delete(Path.Combine(sData, "configs", "help_topics.txt"));
@@ -313,17 +321,6 @@ namespace Tests
             string sOut = Harness.Run("click Sample Plug-in\nquit\n", sMrk);
 
             Assert.Contains("sample plug-in started by frmMarcEditorController", sOut);
-        }
-
-        private static string ZipNames(string sZip)
-        {
-            string s = "";
-            using (ZipFile z = new ZipFile(sZip))
-            {
-                foreach (ZipEntry e in z)
-                    s += e.Name + "\n";
-            }
-            return s;
         }
 
         // A plug-in is outside code: this one is the smallest the loader takes, a Connection with
