@@ -161,7 +161,7 @@ namespace Mac_MarcEdit
                             // the update key. If a record has several, the last one wins.
                             if (sLine.StartsWith("=" + field_data))
                             {
-                                sUpdateValue = sLine.Split("$".ToCharArray())[1].Substring(3);
+                                sUpdateValue = sLine.Split("$".ToCharArray())[1].Substring(1);
                             }
                             else
                             {

@@ -308,6 +308,11 @@ namespace Tests
             File.WriteAllText(sMrk, sRecords.Replace("=999  \\\\$d102", "=999  \\\\$d103"));
             Assert.DoesNotContain("alert:", Harness.Run("click mnuILSUpdate\nquit\n", sMrk));
             Assert.Equal(2, Directory.GetFiles(sKoha).Length);
+
+            Mac_MarcEdit.cxmlini.SaveSettings(sIntegrations, "integrations", "ils_name", "local");
+            File.WriteAllText(sMrk, "=LDR  00000nam a2200000 a 4500\n=245  00$aLocal.\n=901  \\\\$akey1\n\n");
+            Harness.Run("click mnuILSUpdate\nquit\n", sMrk);
+            Assert.EndsWith("=245  00$aLocal.\n=901  \\\\$akey1\n", File.ReadAllText(Path.Combine(sKoha, "key1.mrk")));
         }
 
         [Fact]
