@@ -47,9 +47,7 @@ namespace Mac_MarcEdit {
 		void CmdSearchData_Activated (object sender, EventArgs e)
 		{
 			int I = 0;
-			// The last row is excluded from both search and save, so a match or line in that row
-			// is never reached.
-			int iCount = (int)DataSource.GetRowCount(listresults) - 1;
+			int iCount = (int)DataSource.GetRowCount(listresults);
 			if ((int)listresults.SelectedRow > -1) {
 				// Search starts just after the selection so repeated clicks step to the next
 				// match; it does not wrap.
@@ -113,7 +111,7 @@ namespace Mac_MarcEdit {
             // UTF-8 without a byte order mark; an existing file is overwritten.
             using (StreamWriter write = new StreamWriter(tmp_path, false, new UTF8Encoding(false)))
             {
-                for (int i = 0; i < (int)DataSource.GetRowCount(listresults) - 1 ; i++) {
+                for (int i = 0; i < (int)DataSource.GetRowCount(listresults); i++) {
                     string line = "";
                     line = DataSource.GetItem(i, 0) + "\t" + DataSource.GetItem(i, 1);
                     write.WriteLine(line);

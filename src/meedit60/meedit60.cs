@@ -474,7 +474,7 @@ namespace meedit60
                     string sMessage = parts.Length > 1 ? parts[1] : "";
                     string sOriginal = parts.Length > 2 ? parts[2] : "";
                     string sChange = parts.Length > 3 ? string.Join("\t", parts, 3, parts.Length - 3) : "";
-                    item.data = sMessage + ": " + (sOriginal.Length > 0 ? sOriginal + " => " : "") + sChange;
+                    item.data = sMessage + ": " + sOriginal + (sOriginal.Length > 0 && sChange.Length > 0 ? " => " : "") + sChange;
                     oResults.list_results.Add(item);
                 }
             }
