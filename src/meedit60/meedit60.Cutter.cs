@@ -350,7 +350,7 @@ namespace meedit60
                 }
             }
             List<string> lRec = new List<string>();
-            lRec.Add("=LDR  00000nmi  2200000 i 4500");
+            lRec.Add("=LDR  00000nmi\\a2200000\\i\\4500");
             lRec.Add("=008  " + new string(a008));
             lRec.Add("=245  0" + iNonFiling + "$a" + sTitle.TrimEnd('.') + ".");
             if (sPublisher.Length > 0 || mYear.Success)

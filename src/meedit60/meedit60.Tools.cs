@@ -441,7 +441,8 @@ namespace meedit60
         {
             bLogOn = true;
             string[] aTags = (sField ?? "").Split(new char[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            StreamWriter swBad = string.IsNullOrEmpty(sBadFile) ? null : new StreamWriter(sBadFile, true, WriteEncoding());
+            string sBad = sBadFile;
+            StreamWriter swBad = null;
             int iCount = 0;
             string sResult;
             try
@@ -464,8 +465,12 @@ namespace meedit60
                         return lRec;
                     iCount++;
                     Log(iRec, lRec[0], "", "Record with invalid characters removed");
-                    if (swBad != null)
+                    if (!string.IsNullOrEmpty(sBad))
+                    {
+                        if (swBad == null)
+                            swBad = new StreamWriter(sBad, true, WriteEncoding());
                         WriteRecord(swBad, lRec);
+                    }
                     return null;
                 });
             }
@@ -761,17 +766,36 @@ namespace meedit60
         }
 
         /// <summary>
-        /// Sorts the fields of every record by tag, the leader first. With both 880 options on,
-        /// an 880 files after the field its $6 links to. Returns the new file.
+        /// Sorts by tag the fields fnMovable picks, in the places they hold; the others stay.
+        /// </summary>
+        private string SortFieldsIn(string sSource, Predicate<string> fnMovable, bool bLinked)
+        {
+            return ProcessRecords(sSource, (lRec, iRec) =>
+            {
+                List<int> lSlots = new List<int>();
+                List<string> lMovable = new List<string>();
+                for (int i = 0; i < lRec.Count; i++)
+                {
+                    if (!fnMovable(Tag(lRec[i])))
+                        continue;
+                    lSlots.Add(i);
+                    lMovable.Add(lRec[i]);
+                }
+                MergeSort(lMovable, (a, b) => string.CompareOrdinal(FieldSortKey(a, bLinked), FieldSortKey(b, bLinked)));
+                for (int i = 0; i < lSlots.Count; i++)
+                    lRec[lSlots[i]] = lMovable[i];
+                return lRec;
+            });
+        }
+
+        /// <summary>
+        /// Sorts the fields of every record by tag, the leader first; bSort false sorts only the
+        /// leader and 0xx fields. With both 880 options on, an 880 files after the field its $6
+        /// links to. Returns the new file.
         /// </summary>
         public string SortFields(ref string sSource, bool b880Order, bool b880InUse, bool bSort)
         {
-            bool bLinked = b880Order && b880InUse;
-            return ProcessRecords(sSource, (lRec, iRec) =>
-            {
-                MergeSort(lRec, (a, b) => string.CompareOrdinal(FieldSortKey(a, bLinked), FieldSortKey(b, bLinked)));
-                return lRec;
-            });
+            return SortFieldsIn(sSource, sTag => bSort || sTag.ToUpper() == "LDR" || sTag.StartsWith("0"), b880Order && b880InUse);
         }
 
         /// <summary>
@@ -781,23 +805,7 @@ namespace meedit60
         public string SortCustomFields(ref string sSource, ref string[] sFields)
         {
             string[] aExclude = sFields ?? new string[0];
-            return ProcessRecords(sSource, (lRec, iRec) =>
-            {
-                List<int> lSlots = new List<int>();
-                List<string> lMovable = new List<string>();
-                for (int i = 0; i < lRec.Count; i++)
-                {
-                    string sTag = Tag(lRec[i]);
-                    if (Array.Exists(aExclude, p => TagMatch(sTag, p)))
-                        continue;
-                    lSlots.Add(i);
-                    lMovable.Add(lRec[i]);
-                }
-                MergeSort(lMovable, (a, b) => string.CompareOrdinal(FieldSortKey(a, g880SpecialRules), FieldSortKey(b, g880SpecialRules)));
-                for (int i = 0; i < lSlots.Count; i++)
-                    lRec[lSlots[i]] = lMovable[i];
-                return lRec;
-            });
+            return SortFieldsIn(sSource, sTag => !Array.Exists(aExclude, p => TagMatch(sTag, p)), g880SpecialRules);
         }
 
         #endregion
