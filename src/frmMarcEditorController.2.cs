@@ -389,7 +389,7 @@ namespace Mac_MarcEdit
             mEdit.FileEncoding = pEncoding;
             tempFileName = pCaller.GenerateTempFile();
             this.SaveFile(tempFileName, false, false);
-            errMsg = mEdit.SortByTitle(ref tempFileName, sTitleTag, true, false);
+            errMsg = mEdit.SortFields(ref tempFileName, false, false, false);
             if (errMsg.Length > 0)
             {
                 pCaller.SetSpecialUndo(this, 1, tempFileName, errMsg);
@@ -720,7 +720,7 @@ namespace Mac_MarcEdit
             // The count message shows even for zero.
             if (x > 0)
             {
-                pCaller.SetSpecialUndo(this, x, strTempFile2, strTempFile);
+                pCaller.SetSpecialUndo(this, x, strTempFile, strTempFile2);
             }
             pCaller.MessageBox(this, "ISBN-13 Fields Created: " + x.ToString(), "");
         }

@@ -1178,12 +1178,6 @@ namespace Mac_MarcEdit
             }
             sr.Close();
             sw.Close();
-            
-            try
-            {
-                System.IO.File.Delete(Argument1);
-            }
-            catch { }
 
             // Undo is registered only if at least one leader was found.
             if (bFound)

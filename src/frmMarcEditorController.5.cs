@@ -446,7 +446,7 @@ namespace Mac_MarcEdit
 				{
 					if (temp_line.ToLower().StartsWith("=ldr") || temp_line.StartsWith("=000"))
 					{
-						lf = temp_line;
+						lf = "";
 					}
 
 					if (temp_line.StartsWith("=" + field_str))

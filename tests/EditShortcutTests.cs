@@ -1,0 +1,200 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace Tests
+{
+    public class EditShortcutTests
+    {
+        private const string LDR = "=LDR  00000nam\\a2200000\\a\\4500\n";
+
+        // Opens a mnemonic file holding sRecords in the editor on a fresh HOME and runs the commands.
+        private static string Edit(string sRecords, string sCommands)
+        {
+            return Edit(Encoding.UTF8.GetBytes(sRecords), sCommands);
+        }
+
+        private static string Edit(byte[] bRecords, string sCommands)
+        {
+            string sFile = Path.Combine(Harness.NewHome(), "t.mrk");
+            File.WriteAllBytes(sFile, bRecords);
+            return Harness.Run("click cmdNext\nclick cmdFinished\nclick MarcEditorButton\nfile " + sFile + "\nclick mnuFileOpen\n" + sCommands + "quit\n");
+        }
+
+        // The editor's text at each "show" of the editor window.
+        private static List<string> Texts(string sOut)
+        {
+            List<string> lTexts = new List<string>();
+            string[] aParts = sOut.Split("window: frmMarcEditor ");
+            for (int i = 1; i < aParts.Length; i++)
+            {
+                StringBuilder sb = new StringBuilder();
+                foreach (string sLine in aParts[i].Split('\n'))
+                {
+                    if (sLine.StartsWith("  | "))
+                        sb.Append(sLine.Substring(4)).Append('\n');
+                }
+                lTexts.Add(sb.ToString().TrimEnd('\n'));
+            }
+            return lTexts;
+        }
+
+        private static string Ids(string sText)
+        {
+            return string.Join(" ", Regex.Matches(sText, "=001  (\\w+)").Select(m => m.Groups[1].Value));
+        }
+
+        private static string Tags(string sText, string sId)
+        {
+            string sRecord = Array.Find(sText.Split("\n\n"), r => r.Contains("=001  " + sId + "\n"));
+            return string.Join(" ", Regex.Matches(sRecord, "^=(\\w{3})", RegexOptions.Multiline).Select(m => m.Groups[1].Value));
+        }
+
+        [Fact]
+        public void RecordToolsDeleteLimitMarkAndAddLeadersAndSpecialUndoBringsTheTextBack()
+        {
+            byte[] bBad = Encoding.UTF8.GetBytes(LDR + "=001  r1\n=245  10$aBad ");
+            byte[] bRest = Encoding.UTF8.GetBytes("\n\n=001  r2\n=245  10$aNo leader\n\n" + LDR + "=001  r3\n=945  \\\\$a1\n=945  \\\\$a2\n\n" + LDR + "=001  r4\n\n");
+            byte[] bFile = new byte[bBad.Length + 1 + bRest.Length];
+            bBad.CopyTo(bFile, 0);
+            bFile[bBad.Length] = 0xFF;
+            bRest.CopyTo(bFile, bBad.Length + 1);
+            string sOut = Edit(bFile, "click mnuEditDeleteRecordByBadUTF8\nset txtInput 245\nclick cmdOK\nclick mnuEditShortcutsFieldInsertGenericLDR\nclick cmdOK\n"
+                + "click mnuEditFieldEditsLimitFieldNumber\nclick cmdOK\nclick mnuEditFieldEditsLimitFieldNumber\nset txtInput 945=1\nclick cmdOK\n"
+                + "click mnuEditDeleteRecordByRange\nclick cmdOK\nclick mnuEditDeleteRecordByRange\nset txtInput 3\nclick cmdOK\nclick mnuEditShortcutsMarkRecords\nshow\nclick mnuEditSpecialUndo\nshow\n");
+
+            List<string> lTexts = Texts(sOut);
+            Assert.Equal("r2 r3", Ids(lTexts[0]));
+            Assert.Contains("# Record Number: 1\n\n=LDR  00000nam  2200000   45e0\n=001  r2\n", lTexts[0]);
+            Assert.Contains("# Record Number: 2\n\n" + LDR + "=001  r3\n=945  \\\\$a1", lTexts[0]);
+            Assert.Contains("alert: User Input Error: Field/limit data cannot be left blank", sOut);
+            Assert.Contains("=001  r1", File.ReadAllText(Directory.GetFiles(Harness.Home, "t.mrk_bad*")[0]));
+            Assert.Equal("r2 r3", Ids(lTexts[1]));
+            Assert.DoesNotContain("# Record Number", lTexts[1]);
+        }
+
+        [Fact]
+        public void CleaningToolsFixCharactersPunctuationEntitiesMnemonicsAndEmptyFields()
+        {
+            string sOut = Edit(LDR + "=001  c1\n=245  14$aThe \u201Csmart\u201D title &amp; more /$cby Ann Zeta.\n=500  \\\\$a\n=650  \\0$aCats (dollar} dogs.\n\n",
+                "answer 2\nclick mnuEditShortCutsClearSmartCharacters\nanswer 2\nclick mnuEditShortcutCleanISBD\nclick mnuEditShortCutsReplaceHTMLEntities\n"
+                + "click mnuEditShortCutMnemonicErrors\nclick mnuToolsRemoveEmptyFields_Subfields\nshow\nclick mnuEditSpecialUndo\nshow\n");
+
+            List<string> lTexts = Texts(sOut);
+            Assert.Equal(LDR + "=001  c1\n=245  14$aThe \"smart\" title & more$cby Ann Zeta\n=650  \\0$aCats {dollar} dogs.", lTexts[0]);
+            Assert.Contains("=500  \\\\$a\n", lTexts[1]);
+
+            sOut = Edit("245 10 |a Loose title / |c by someone.\n100 1  |a Smith, John.\n\n\n\n245 00 |a Another.\n", "click mnuToolsNormalizeLC\nclick mnuToolsRemoveBlankLines\nshow\n");
+            Assert.Equal("=245  10$aLoose title /$cby someone.\n=100  1\\$aSmith, John.\n\n=245  00$aAnother.", Texts(sOut)[0]);
+
+            sOut = Edit("245 10_aMicro title /_cby me.^\n650  0_aCats.^`\n", "click mnuToolsNormalizeMicrolif\nshow\n");
+            Assert.Equal("=245  10$aMicro title /$cby me.\n=650  \\0$aCats.", Texts(sOut)[0]);
+        }
+
+        [Fact]
+        public void CaseChangesWorkOnTheFieldAndSubfieldAskedFor()
+        {
+            string sOut = Edit(LDR + "=100  1\\$aZETA, Ann.\n=245  10$athe Title$bsub TITLE$cby ann zeta\n=500  \\\\$alower start\n\n",
+                "click mnuEditChangeCasetoUpper\nset txtInput 245$a\nclick cmdOK\nclick mnuEditChangeCasetoLower\nset txtInput 100$a\nclick cmdOK\n"
+                + "click mnuEditChangeCaseInitial\nset txtInput 245$b\nclick cmdOK\nclick mnuEditChangeCaseTitle\nset txtInput 245$c\nclick cmdOK\n"
+                + "click mnuEditChangeCaseCapitalizeInitial\nset txtInput 500$a\nclick cmdOK\nclick mnuEditChangeCasetoUpper\nclick cmdOK\n"
+                + "click mnuEditChangeCasetoUpper\nset txtInput 245\nclick cmdOK\nshow\n");
+
+            Assert.Equal(LDR + "=100  1\\$azeta, ann.\n=245  10$aTHE TITLE$bSub title$cBy Ann Zeta\n=500  \\\\$aLower start", Texts(sOut)[0]);
+            Assert.Contains("alert: User Input Error: Field/Subfield cannot be left blank", sOut);
+            Assert.Contains("alert: User Input Error: Function requires a field/subfield pair.", sOut);
+        }
+
+        [Fact]
+        public void NumbersAddTheIsbn13OfAnIsbn10AndConvert034ToDecimalDegrees()
+        {
+            string sOut = Edit(LDR + "=020  \\\\$a0306406152$q(pbk.)\n=034  1\\$aa$dW1234500$eW1230000$fN0450000$gN0443000\n\n",
+                "click mnuEditShortCutISBN13\nclick cmdOK\nclick mnuEditEditShortCutsMathToDecimalDegrees\nclick cmdOK\nshow\n"
+                + "click mnuEditEditShortCutsMathToDecimalDegrees\nset txtInput 034:d\nclick cmdOK\n");
+
+            Assert.Equal(LDR + "=020  \\\\$a0306406152$q(pbk.)\n=020  \\\\$a9780306406157$q(pbk.)\n=034  1\\$aa$d-123.7500$e-123.0000$f+045.0000$g+044.5000", Texts(sOut)[0]);
+            Assert.Contains("alert: : Function requires the definition of a field and four coordinates.", sOut);
+        }
+
+        [Fact]
+        public void RecordsSortByEachOrderAndFieldsSortWithinRecords()
+        {
+            string sOut = Edit(LDR + "=245  14$aThe Zebra\n=100  1\\$aBeta\n=090  \\\\$aQA9\n=001  c2\n=500  \\\\$ac\n\n"
+                + LDR + "=001  c3\n=090  \\\\$aQA123\n=100  1\\$aAlpha\n=245  10$aMiddle\n=500  \\\\$aa\n\n"
+                + LDR + "=001  c1\n=090  \\\\$aQA76\n=100  1\\$aGamma\n=245  10$aApple\n=500  \\\\$ab\n\n",
+                "click mnuRecordOrderAuthor\nshow\nclick mnuRecordOrderControlNumber\nshow\nclick mnuRecordOrderTitle\nshow\nclick mnuRecordOrderCallNumber\nshow\n"
+                + "click mnuRecordOrderCustom\nset txtInput 500$a\nclick cmdOK\nshow\nclick mnuRecordSortWithin0xxFields\nshow\n"
+                + "click mnuRecordSortWithinCustom\nset txtInput 245\nclick cmdOK\nshow\nclick mnuRecordSortWithinAllFields\nshow\n");
+
+            List<string> lTexts = Texts(sOut);
+            Assert.Equal("c3 c2 c1", Ids(lTexts[0]));
+            Assert.Equal("c1 c2 c3", Ids(lTexts[1]));
+            Assert.Equal("c1 c3 c2", Ids(lTexts[2]));
+            Assert.Equal("c2 c1 c3", Ids(lTexts[3]));
+            Assert.Equal("c3 c1 c2", Ids(lTexts[4]));
+            Assert.Equal("LDR 245 100 001 090 500", Tags(lTexts[5], "c2"));
+            Assert.Equal("LDR 245 001 090 100 500", Tags(lTexts[6], "c2"));
+            Assert.Equal("LDR 001 090 100 245 500", Tags(lTexts[7], "c2"));
+        }
+
+        [Fact]
+        public void FixedFieldEditorWritesItsFieldIntoTheRecordAtTheCaret()
+        {
+            string s008 = "200101s2020\\\\\\\\xxu" + new string('\\', 11) + "000\\0\\eng\\d";
+            string sOut = Edit(LDR + "=001  f1\n=245  10$aFixed\n\n",
+                "click mnuEdit006Book\nset txtInput 008\nclick cmdOK\npick tblElements 33\nset txtValue 1\nclick cmdSave\n"
+                + "click mnuEdit006Score\nset txtInput 006\nclick cmdOK\nclick cmdSave\nclick mnuEdit006SR\nset txtInput x\nclick cmdOK\nshow\n"
+                + "set rEdit =008  " + s008 + "\nclick mnuEdit006Edit\npick tblElements 23\nset txtValue o\nclick cmdSave\nshow\n");
+
+            List<string> lTexts = Texts(sOut);
+            string sNew = DateTime.Now.ToString("yyMMdd") + new string('\\', 27) + "1" + new string('\\', 6);
+            Assert.Equal(LDR + "=001  f1\n=006  c" + new string('\\', 17) + "\n=008  " + sNew + "\n=245  10$aFixed", lTexts[0]);
+            Assert.Contains("alert: User input error: The insert field must be an 006 or 008 field.", sOut);
+            Assert.Equal("=008  " + s008.Substring(0, 23) + "o" + s008.Substring(24), lTexts[1]);
+        }
+
+        [Fact]
+        public void ClipboardTextConvertsToMarc8MnemonicsAndBack()
+        {
+            Harness.NewHome();
+            AppKit.NSPasteboard.GeneralPasteboard.SetStringForType("Caf\u00E9 $5", "NSStringPboardType");
+            Harness.Run("click cmdNext\nclick cmdFinished\nclick MarcEditorButton\nclick mnuEditConvertClipboard2Marc8\nquit\n");
+            Assert.Equal("Caf{acute}e $5", AppKit.NSPasteboard.GeneralPasteboard.GetStringForType("NSStringPboardType"));
+
+            Harness.Run("click MarcEditorButton\nclick mnuEditConvertClipboard2UTF8\nquit\n");
+            Assert.Equal("Caf\u00E9 $5", AppKit.NSPasteboard.GeneralPasteboard.GetStringForType("NSStringPboardType").Normalize());
+        }
+
+        [Fact]
+        public void ARecordIsBuiltFromAWebPage()
+        {
+            TcpListener objPort = new TcpListener(IPAddress.Loopback, 0);
+            objPort.Start();
+            string sUrl = "http://127.0.0.1:" + ((IPEndPoint)objPort.LocalEndpoint).Port + "/page/";
+            objPort.Stop();
+            HttpListener objServer = new HttpListener();
+            objServer.Prefixes.Add(sUrl);
+            objServer.Start();
+            Task.Run(() =>
+            {
+                HttpListenerContext objContext = objServer.GetContext();
+                byte[] b = Encoding.UTF8.GetBytes("<html><head><title>A Local Page</title><meta name=\"author\" content=\"Doe, Jane\"><meta name=\"keywords\" content=\"tests, pages\"></head><body></body></html>");
+                objContext.Response.OutputStream.Write(b, 0, b.Length);
+                objContext.Response.Close();
+            });
+            string sOut = Edit(LDR + "=001  w1\n\n", "click mnuToolsGenerateMARCfromURL\nset txtInput " + sUrl + "\nclick cmdOK\nshow\n");
+            objServer.Stop();
+
+            string sText = Texts(sOut)[0];
+            Assert.Contains("=245  02$aA Local Page.\n", sText);
+            Assert.Contains("=653  \\\\$atests\n=653  \\\\$apages\n=720  \\\\$aDoe, Jane\n=856  40$u" + sUrl, sText);
+        }
+    }
+}
