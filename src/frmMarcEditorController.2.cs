@@ -816,6 +816,7 @@ namespace Mac_MarcEdit
             {
                 System.Diagnostics.Process rulesEdit = new System.Diagnostics.Process();
                 rulesEdit.StartInfo.FileName = pCaller.ConfigPath() + "remove_isbd_punc.txt";
+                rulesEdit.StartInfo.UseShellExecute = true;
                 // WaitForExit blocks until the started process ends, so the rules are read only
                 // after that.
                 rulesEdit.Start();

@@ -399,7 +399,7 @@ namespace Mac_MarcEdit
 				string current_path = oHelper.ConfigPath() + "smartlist.txt";
 				Process p = new Process
 				{
-					StartInfo = { FileName = current_path }
+					StartInfo = { FileName = current_path, UseShellExecute = true }
 				};
 
 				p.Start();
