@@ -87,6 +87,10 @@ namespace Mac_MarcEdit
             // Selects the tab passed to the constructor. The parameterless constructors leave it
             // at 0.
             tabContainer.SelectAt(p_itab);
+            // The condition choices the window's layout held.
+            cmbConditionalType.Add(NSObject.FromObject("HAS"));
+            cmbConditionalType.Add(NSObject.FromObject("REGEX"));
+            cmbConditionalType.SelectItem(0);
             cmdReplaceClose.Activated += CmdReplaceClose_Activated;
             cmdReplaceAll.Activated += CmdReplaceAll_Activated;
             cmdFindClose.Activated += CmdFindClose_Activated;

@@ -102,9 +102,11 @@ namespace Mac_MarcEdit
 					string line = sr.ReadLine();
 					
 					// A blank line ends a record. The last line of the file also closes the
-					// record, but that line itself is not added to it, so a file without a
-					// trailing blank line loses its final line.
+					// record, after it is added to it.
 					if (line.Trim().Length == 0 || sr.Peek() == -1) {
+						if (line.Trim().Length > 0) {
+							record = record + line + Environment.NewLine;
+						}
 						if (selected.Contains(record_count)) {
 							sw.WriteLine(record);
 						}

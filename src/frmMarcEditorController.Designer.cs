@@ -55,7 +55,7 @@ namespace Mac_MarcEdit {
                                 subfield = subfield.Substring(0, subfield.IndexOf(" "));
                             }
 
-                            if (isbn.TryValidate(subfield)) { break; }
+                            if (isbn.TryValidateIssn(subfield)) { break; }
                             if (errors.ContainsKey("Record #" + counter.ToString().PadLeft(7, '0'))) {
 
                                 errors["Record #" + counter.ToString().PadLeft(7, '0')] = errors["Record #" + counter.ToString().PadLeft(7, '0')] + Environment.NewLine + "\t" + subfield;
@@ -72,7 +72,7 @@ namespace Mac_MarcEdit {
                                 subfield = subfield.Substring(0, subfield.IndexOf(" "));
                             }
 
-                            if (isbn.TryValidate(subfield)) { break; }
+                            if (isbn.TryValidateIssn(subfield)) { break; }
                             if (errors.ContainsKey("Record #" + counter.ToString().PadLeft(7, '0'))) {
                                 errors["Record #" + counter.ToString().PadLeft(7, '0')] = errors["Record #" + counter.ToString().PadLeft(7, '0')] + Environment.NewLine + "\t" + subfield;
 

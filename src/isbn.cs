@@ -143,5 +143,21 @@ namespace Mac_MarcEdit
 
             return IsValid;
         }
+
+        public static bool TryValidateIssn(string issn)
+        {
+            issn = (issn ?? "").Replace("-", string.Empty).ToUpper();
+            int total = 0;
+            if (issn.Length != 8)
+                return false;
+            for (int i = 0; i < 7; i++)
+            {
+                if (!char.IsDigit(issn[i]))
+                    return false;
+                total += (issn[i] - '0') * (8 - i);
+            }
+            int checkDigit = (11 - total % 11) % 11;
+            return issn[7] == (checkDigit == 10 ? 'X' : (char)('0' + checkDigit));
+        }
 	}
 }

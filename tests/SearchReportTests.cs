@@ -1,0 +1,168 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace Tests
+{
+    public class SearchReportTests
+    {
+        private const string LDR = "=LDR  00000n{0}\\a2200000\\a\\4500\n";
+
+        // A fresh HOME after the first start and in.mrk of five records: 1 a book (valid ISBN,
+        // two 650s), 2 a video (bad ISBN), 3 a score, 4 a serial (valid ISSN), 5 a book (bad ISSN).
+        private static string Setup()
+        {
+            string sHome = Harness.NewHome();
+            Harness.Run("click cmdNext\nclick cmdFinished\nquit\n");
+            string sText = string.Format(LDR, "am") + "=001  rec1\n=020  \\\\$a0306406152\n=100  1\\$aCarter, John.\n=245  14$aThe blue book.\n=650  \\0$aBooks.\n=650  \\0$aReading.\n\n"
+                + string.Format(LDR, "gm") + "=001  rec2\n=020  \\\\$a0306406153\n=245  00$aBlue films.\n\n"
+                + string.Format(LDR, "cm") + "=001  rec3\n=100  1\\$aCecil, Anne.\n=245  10$aSongs.\n\n"
+                + string.Format(LDR, "as") + "=001  rec4\n=022  \\\\$a0378-5955\n=245  00$aJournal of blue.\n\n"
+                + string.Format(LDR, "am") + "=001  rec5\n=022  \\\\$a0378-5954\n=245  10$aLast book.\n\n";
+            File.WriteAllText(Path.Combine(sHome, "in.mrk"), sText);
+            return sHome;
+        }
+
+        private static string Open(string sHome, string sCommands)
+        {
+            return Harness.Run("click MarcEditorButton\nfile " + sHome + "/in.mrk\nclick mnuFileOpen\n" + sCommands + "quit\n");
+        }
+
+        [Fact]
+        public void FindAllListsEveryHitWithItsRecordNumberAndTheJumpListJumpsAndExtracts()
+        {
+            string sHome = Setup();
+            Mac_MarcEdit.cxmlini.SaveSettings(Path.Combine(sHome, "marcedit35", "configs", "config.xml"), "settings", "recordsperpage", "1");
+            File.WriteAllText(Path.Combine(sHome, "in.mrk"), string.Format(LDR, "am") + "=245  00$aBlue one.\n\n" + string.Format(LDR, "am") + "=245  00$aNone.\n\n"
+                + string.Format(LDR, "am") + "=245  00$aBlue two.");
+            string sOut = Open(sHome, "click mnuEditFind\nset txtFindFindText blue\nclick cmdFindAll\nshow\npick tableViewContainer 1\nclick cmdJumpTo\nfile " + sHome
+                + "/hits.mrk\nclick cmdExtract\nfocus 2\nshow\n");
+
+            Assert.Contains("[0] =245  00$aBlue one. | 1 |", sOut);
+            Assert.Contains("[1] =245  00$aBlue two. | 3 |", sOut);
+            Assert.Contains("2 rows", sOut);
+            Assert.Contains("txtFirstPage (NSTextField): \"3\"", sOut);
+            string sHits = File.ReadAllText(Path.Combine(sHome, "hits.mrk"));
+            Assert.Contains("Blue one.", sHits);
+            Assert.Contains("=245  00$aBlue two.", sHits);
+            Assert.DoesNotContain("None", sHits);
+        }
+
+        [Fact]
+        public void ReplaceAllWithARegexGroupChangesExactlyTheMatchingRecordsAndABadPatternIsRefused()
+        {
+            string sHome = Setup();
+            string sOut = Open(sHome, "click mnuEditReplace\ncheck ckReplaceUseRegularExpressions on\nclick ckReplaceUseRegularExpressions\nset txtReplaceFind (blue\nclick cmdReplaceAll\n"
+                + "set txtReplaceFind (B|b)lue (\\w+)\nset txtReplaceReplace $2 $1\nclick cmdReplaceAll\nfocus 2\nshow\n");
+
+            Assert.Contains("alert: : Invalid regular expression:", sOut);
+            Assert.Contains("alert: Operation Completed: 2 modifications were made.", sOut);
+            Assert.Contains("| =245  14$aThe book b.", sOut);
+            Assert.Contains("| =245  00$afilms B.", sOut);
+            Assert.Contains("| =245  00$aJournal of blue.", sOut);
+        }
+
+        [Fact]
+        public void ReplaceFromListFilesOnlyWhereTheConditionHoldsPreviewsAndCopiesATaskLine()
+        {
+            string sHome = Setup();
+            File.WriteAllText(Path.Combine(sHome, "find.txt"), "book\nblue\n");
+            File.WriteAllText(Path.Combine(sHome, "repl.txt"), "volume\nred\n");
+            File.WriteAllText(Path.Combine(sHome, "cond.txt"), "rec1\nrec4\n");
+            string sOut = Open(sHome, "click mnuEditReplace\ncheck ckExactWordMatch on\nclick ckExactWordMatch\ncheck ckFile on\nclick ckFile\nfile " + sHome + "/find.txt\nclick cmdROpen\nfile "
+                + sHome + "/repl.txt\nclick cmdRReplaceOpen\ncheck ckPerformConditional on\nclick ckPerformConditional\nfile " + sHome + "/cond.txt\nclick cmdRConditionalOpen\n"
+                + "click cmdPreviewResults\nshow\nclose\nclick cmdReplaceAll\nfocus 2\nshow\nfocus 3\nset txtReplaceFind Songs\ncheck ckFile off\nclick ckFile\nclick cmdAddToTask\n");
+
+            Assert.Contains("Replaced: =245  14$aThe blue book. => =245  14$aThe blue volume.", sOut);
+            Assert.Contains("Replaced: =245  00$aJournal of blue. => =245  00$aJournal of red.", sOut);
+            Assert.Contains("alert: Operation Completed: 2 modifications were made.", sOut);
+            Assert.Contains("| =245  14$aThe blue volume.", sOut);
+            Assert.Contains("| =650  \\0$aBooks.", sOut);
+            Assert.Contains("| =245  10$aLast book.", sOut);
+            Assert.StartsWith("REPLACE\tSongs\t", new Mac_MarcEdit.helpers().GetClipboardText());
+        }
+
+        [Fact]
+        public void FieldCountCountsARepeatedFieldOncePerRecordAndInTotal()
+        {
+            string sHome = Setup();
+            string sOut = Open(sHome, "click mnuReportsFieldCount\nshow\npick tableView 6\nfile " + sHome + "/count.txt\nclick cmdGenerateReport\n");
+
+            Assert.Contains("Field 650: 2 occurrences.  Found in 1 records.", sOut);
+            Assert.Contains("Field 245: 5 occurrences.  Found in 5 records.", sOut);
+            Assert.Contains("alert: Count Results: Field 650: 2", sOut);
+            Assert.Contains("\tInd2 --  0: 2", sOut);
+            string sReport = File.ReadAllText(Path.Combine(sHome, "count.txt"));
+            Assert.Contains("650\t\t1\t2\n\t$a\t\t2", sReport.Replace("\r", ""));
+        }
+
+        [Fact]
+        public void MaterialTypeReportTotalsAMixedFileAndListsOneType()
+        {
+            string sHome = Setup();
+            string sOut = Open(sHome, "click mnuReportsMaterialTypesGenerateReport\nshow\nclose\nclick mnuReportsMaterialTypeBooks\nshow\n");
+
+            Assert.Contains("| Books: 2", sOut);
+            Assert.Contains("| Continuing Resources: 1", sOut);
+            Assert.Contains("| Scores: 1", sOut);
+            Assert.Contains("| Visual Materials: 1", sOut);
+            Assert.Contains("| 1 |", sOut);
+            Assert.Contains("| 5 |", sOut);
+            Assert.Contains("2 rows", sOut);
+        }
+
+        [Fact]
+        public void InvalidIsbnsAndIssnsAreListedAndValidOnesAreNot()
+        {
+            string sHome = Setup();
+            string sOut = Open(sHome, "click mnuReportsValidateISBNs\nset txtInput 020$a\nclick cmdOK\nshow\nclose\nclick mnuReportsValidateISSN\nset txtInput 022\nclick cmdOK\nshow\n");
+
+            Assert.Contains("| Record # 2\n  | \t0306406153", sOut.Replace("\r", ""));
+            Assert.DoesNotContain("0306406152", sOut);
+            Assert.Contains("| Record # 5\n  | \t0378-5954", sOut.Replace("\r", ""));
+            Assert.DoesNotContain("0378-5955", sOut.Substring(sOut.IndexOf("ISSNs failing")));
+        }
+
+        [Fact]
+        public void RecordsMissingAFieldAndRecordsRepeatingOneAreListed()
+        {
+            string sHome = Setup();
+            string sOut = Open(sHome, "click mnuEditFieldEditsFindRecords\nset txtInput 100\nclick cmdOK\nshow\nclose\nclick mnuEditEditShortcutsFindDuplicateTags\nset txtInput 650$a\nclick cmdOK\nshow\n");
+
+            string sMissing = sOut.Substring(0, sOut.LastIndexOf("window: frmJumpList"));
+            Assert.Contains("3 rows", sMissing);
+            Assert.Contains("[0] =245  00$aBlue films. | 2 |", sMissing);
+            Assert.Contains("[1] =245  00$aJournal of blue. | 4 |", sMissing);
+            Assert.Contains("1 rows", sOut.Substring(sOut.LastIndexOf("window: frmJumpList")));
+            Assert.Contains("[0] =245  14$aThe blue book. | 1 |", sOut.Substring(sOut.LastIndexOf("window: frmJumpList")));
+        }
+
+        [Fact]
+        public void LcCuttersForKnownNamesAreAddedToTheCallNumber()
+        {
+            string sHome = Setup();
+            string sOut = Open(sHome, "click mnuToolsGenerateCutters\nset txtCutterField 090$b\ncheck rdMainEntry on\nclick cmdProcess\nshow\n");
+
+            Assert.Contains("| =090  \\\\$b.C37", sOut);
+            Assert.Contains("| =090  \\\\$b.C43", sOut);
+        }
+
+        [Fact]
+        public void TwoOfFiveRecordsAreExtractedToANewFileOrDroppedFromTheEditor()
+        {
+            string sHome = Setup();
+            string sOut = Open(sHome, "click mnuFileExtractSelected\npick tableRecords 1\npick tableRecords 2\npick tableRecords 4\npick tableRecords 2\nshow\nfile " + sHome
+                + "/two.mrk\nclick cmdProcess\ncheck ckDelete on\nclick ckDelete\nclick cmdProcess\nfocus 2\nshow\n");
+
+            Assert.Contains("\"2 of 5 records selected\"", sOut);
+            string sTwo = File.ReadAllText(Path.Combine(sHome, "two.mrk"));
+            Assert.Contains("=001  rec2", sTwo);
+            Assert.Contains("=001  rec5", sTwo);
+            Assert.DoesNotContain("rec3", sTwo);
+            Assert.Equal(2, sTwo.Split("=LDR").Length - 1);
+            string sEditor = sOut.Substring(sOut.LastIndexOf("rEdit (NSTextView)"));
+            Assert.Contains("=001  rec4", sEditor);
+            Assert.DoesNotContain("rec5", sEditor);
+        }
+    }
+}
