@@ -116,7 +116,7 @@ namespace meedit60
             if (lSanborn != null)
                 return lSanborn;
             List<KeyValuePair<string, string>> lTable = new List<KeyValuePair<string, string>>();
-            string sFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "marcedit35", "configs", "cutter_sanborn.txt");
+            string sFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "marcedit35", "configs", "cutter_sanborn.txt");
             if (File.Exists(sFile))
             {
                 foreach (string sLine in File.ReadAllLines(sFile, Encoding.UTF8))
@@ -136,8 +136,7 @@ namespace meedit60
 
         /// <summary>
         /// Cutter-Sanborn number: the initial and the number of the last table entry that files at
-        /// or before the name. Letters the table lacks get a three-figure number spread evenly
-        /// over the alphabet, which keeps filing order.
+        /// or before the name; none when the table holds no entry for it.
         /// </summary>
         private static string SanbornCutter(string sName)
         {
@@ -154,16 +153,7 @@ namespace meedit60
                 sNumber = kv.Value;
             }
             if (sNumber == null)
-            {
-                double dPos = 0;
-                double dScale = 1;
-                for (int i = 1; i < 4; i++)
-                {
-                    dScale /= 26;
-                    dPos += (i < s.Length ? s[i] - 'a' : 0) * dScale;
-                }
-                sNumber = Math.Max(11, (int)(dPos * 999)).ToString();
-            }
+                return "";
             if (sNumber.Length > 0 && char.IsLetter(sNumber[0]))
                 return sNumber;
             return char.ToUpperInvariant(s[0]) + sNumber;
