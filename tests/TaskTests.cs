@@ -8,51 +8,91 @@ namespace Tests
 {
     public class TaskTests
     {
-        private static string Records(int iCount)
+        private const string Source = "=LDR  00000nam  2200000   4500\n=001  a1\n=245  10$aTitle colour\n\n=LDR  00000nam  2200000   4500\n=001  a2\n=245  10$aOther\n=590  \\\\$alocal\n\n";
+
+        /// <summary>
+        /// Starts on a fresh HOME with a small file; returns its path.
+        /// </summary>
+        private static string Start()
         {
+            Harness.NewHome();
+            Harness.Run("click cmdNext\nclick cmdFinished\nquit\n");
+            string sFile = Path.Combine(Harness.Home, "small.mrk");
+            File.WriteAllText(sFile, Source);
+            return sFile;
+        }
+
+        /// <summary>
+        /// The editor's text as the last "show" of the session printed it.
+        /// </summary>
+        private static string EditorText(string sOut)
+        {
+            int i = sOut.LastIndexOf("rEdit (NSTextView):");
             StringBuilder sb = new StringBuilder();
-            for (int i = 1; i <= iCount; i++)
-                sb.Append("=LDR  00000nam  2200000   4500\n=001  rec" + i + "\n=245  10$aTitle " + i + " colour\n" + (i % 2 == 0 ? "=590  \\\\$alocal\n" : "") + "\n");
+            foreach (string sLine in sOut.Substring(i).Split('\n'))
+            {
+                if (sLine.StartsWith("  | "))
+                    sb.Append(sLine.Substring(4) + "\n");
+            }
             return sb.ToString();
         }
 
-        private static ArrayList Tasks(params string[] sLines)
+        [Fact]
+        public void SavedTaskRunsFromTheTasksMenuLikeTheEditsByHandAndReportsAnUnknownLine()
         {
-            ArrayList arr = new ArrayList();
-            foreach (string s in sLines)
-                arr.Add(s.Split('\t'));
-            return arr;
+            string sFile = Start();
+            string sByHand = EditorText(Harness.Run("click mnuToolsAddDeleteField\nset cmdAddDeleteField 500\nset txtAddDeleteFieldData \\\\$aNew note\nclick cmdAddDelete_AddField\nclose\n" +
+                "click mnuEditReplace\nset txtReplaceFind colour\nset txtReplaceReplace color\nclick cmdReplaceAll\nclose\n" +
+                "click mnuToolsAddDeleteField\nset cmdAddDeleteField 590\nclick cmdAddDelete_DeleteField\nclose\nshow\nquit\n", sFile));
+            string sTasks = Path.Combine(Harness.Home, "marcedit35", "macros");
+            Directory.CreateDirectory(sTasks);
+            File.WriteAllText(Path.Combine(sTasks, "_tasks.txt"), "Three edits\tthree.txt\n");
+            File.WriteAllText(Path.Combine(sTasks, "three.txt"), "ADD\t500\t\\\\$aNew note\t0\t\nREPLACE\tcolour\tcolor\t8\t\t8\nFROBNICATE\t245\nDELETE\t590\t\t2\tfalse\tfalse\tfalse\tfalse\tfalse\n");
+
+            string sOut = Harness.Run("show\npick mnuTaskMenu Three edits\nshow\nfocus 2\nshow\nclick mnuEditSpecialUndo\nshow\nquit\n", sFile);
+
+            Assert.Contains("mnuTaskMenu (NSMenu): [Three edits]", sOut);
+            Assert.Contains("=500  \\\\$aNew note", sByHand);
+            Assert.DoesNotContain("=590", sByHand);
+            string sResults = sOut.Substring(sOut.IndexOf("window: NSWindow \"Results\""));
+            Assert.Contains("Unknown task, not run: FROBNICATE\t245", sResults);
+            Assert.Contains("Results: 2 fields were added.", sResults);
+            Assert.Equal(sByHand, EditorText(sOut.Substring(0, sOut.LastIndexOf("window: frmMarcEditor"))));
+            Assert.Equal(Source, EditorText(sOut).TrimEnd('\n') + "\n\n");
         }
 
         [Fact]
-        public void BrokerRunsTheLinesAsTheWindowsWouldAndReportsAnUnknownLine()
+        public void EditsCopiedAsTaskLinesAndPastedInTheTaskEditorRunLikeTheWindows()
         {
-            string sSource = Path.Combine(Harness.NewHome(), "src.mrk");
-            File.WriteAllText(sSource, Records(3));
-            me_taskbroker.TaskManager oBroker = new me_taskbroker.TaskManager();
-            string sMerge = "", sMessage = "";
-            int iCode = 0;
+            string sFile = Start();
+            string sEdits = "click mnuToolsSwapFields\nset txtSwapFieldsOrigField 245\nset txtSwapFieldsOrigSubfields a\nset txtSwapFieldsModField 246\nset txtSwapFieldsModSubfields a\ncheck ckSwapFieldsCopySource on\nclick {0}\nclose\n" +
+                "click mnuToolsEditIndicators\nset txtEditIndicatorsField 245\nset txtEditIndicatorsIndicator 10\nset txtEditIndicatorsReplaceIndicators 14\nclick {1}\nclose\n" +
+                "click mnuToolsEditSubfields\nset txtEditSubfieldField 245\nset txtEditSubfieldSubfield a\nset txtEditSubfieldFieldData (T\\w+)\nset txtEditSubfieldReplaceWith [$1]\ncheck ckEditSubfieldsUseRegularExpressions on\nclick {2}\nclose\n" +
+                "click mnuToolsCopyField\nset txtCopySource 001\nset txtCopyDestination 035\nclick {3}\nclose\n";
+            string sByHand = EditorText(Harness.Run(string.Format(sEdits, "cmdSwapFieldsProcess", "cmdEditIndicatorsProcess", "cmdEditSubfieldsReplaceText", "cmdCopyProcess") + "show\nquit\n", sFile));
 
-            bool bChanged = oBroker.RunTaskBroker(sSource, Tasks("ADD\t500\t\\\\$aNote\t0\t", "REPLACE\tcolour\tcolor\t8\t\t8", "FROBNICATE\t245", "DELETE\t590\t\t2\tfalse\tfalse\tfalse\tfalse\tfalse"), ref sMerge, ref sMessage, ref iCode);
+            string sOut = Harness.Run(string.Format(sEdits, "cmdCopySwapTask", "cmdCopyIndicatorsTask", "cmdCopyReplaceTextTask", "cmdCopyCopyFieldTask") +
+                "click mnuToolsManageTasks\nset txtTaskName Copied\nclick cmdNew\nclick cmdPaste\nclick cmdSave\nshow\nclose\nclose\npick mnuTaskMenu Copied\nfocus 2\nshow\nquit\n", sFile);
 
-            string sResult = File.ReadAllText(sMerge);
-            Assert.True(bChanged);
-            Assert.Equal(3 + 3 + 1, iCode);
-            Assert.Equal(3, CountOf(sResult, "=500  \\\\$aNote"));
-            Assert.Equal(3, CountOf(sResult, " color"));
-            Assert.DoesNotContain("=590", sResult);
-            Assert.Contains("Unknown task, not run: FROBNICATE", sMessage);
-            Assert.Contains("Results: 3 fields were added.", sMessage);
-            Assert.Equal(Records(3), File.ReadAllText(sSource));
+            Assert.Contains("tblTaskLines (NSTableView): 4 rows", sOut);
+            Assert.Contains("=245  14$a[Title] colour", sByHand);
+            Assert.Contains("=035  a2", sByHand);
+            Assert.Equal(sByHand, EditorText(sOut));
         }
 
         [Fact]
         public void BrokerBuffersRecordsAndCountsLogRecordsFromTheStartOfTheFile()
         {
+            int iRecords = me_taskbroker.TaskManager.RECORDS_TO_BUFFER + 2;
             string sSource = Path.Combine(Harness.NewHome(), "src.mrk");
-            File.WriteAllText(sSource, Records(me_taskbroker.TaskManager.RECORDS_TO_BUFFER + 2));
+            StringBuilder sb = new StringBuilder();
+            for (int i = 1; i <= iRecords; i++)
+                sb.Append("=LDR  00000nam  2200000   4500\n=001  rec" + i + "\n=245  10$aTitle " + i + "\n\n");
+            File.WriteAllText(sSource, sb.ToString());
             string sLog = Path.Combine(Harness.Home, "log.txt");
-            ArrayList arrTasks = Tasks("INDICATOR\t245\t10\t\t00", "REMOVEBLANKLINES");
+            ArrayList arrTasks = new ArrayList();
+            arrTasks.Add("INDICATOR\t245\t10\t\t00".Split('\t'));
+            arrTasks.Add(new string[] { "REMOVEBLANKLINES" });
             string[] sResults = new string[2];
             int iCompleted = 0;
             for (int i = 0; i < 2; i++)
@@ -65,25 +105,18 @@ namespace Tests
                 using (StreamWriter sw = new StreamWriter(sLog, false))
                 {
                     oBroker.LogFileHandle = sw;
-                    oBroker.RunTaskBroker(sSource, arrTasks, ref sMerge, ref sMessage, ref iCode);
+                    Assert.True(oBroker.RunTaskBroker(sSource, arrTasks, ref sMerge, ref sMessage, ref iCode));
                 }
-                Assert.Equal(me_taskbroker.TaskManager.RECORDS_TO_BUFFER + 2, iCode);
+                Assert.Equal(iRecords, iCode);
                 Assert.Equal(i == 1, oBroker.ProcessByFile);
                 sResults[i] = File.ReadAllText(sMerge);
-                Assert.StartsWith((me_taskbroker.TaskManager.RECORDS_TO_BUFFER + 2).ToString() + "\t", File.ReadAllLines(sLog)[me_taskbroker.TaskManager.RECORDS_TO_BUFFER + 1]);
+                Assert.StartsWith(iRecords.ToString() + "\t", File.ReadAllLines(sLog)[iRecords - 1]);
             }
             // two buffers by record, then one step per task line by file
             Assert.Equal(4, iCompleted);
             Assert.Equal(sResults[1], sResults[0]);
-            Assert.Equal(me_taskbroker.TaskManager.RECORDS_TO_BUFFER + 2, CountOf(sResults[0], "=245  00$a"));
-        }
-
-        private static int CountOf(string sText, string sFind)
-        {
-            int n = 0;
-            for (int i = sText.IndexOf(sFind); i > -1; i = sText.IndexOf(sFind, i + 1))
-                n++;
-            return n;
+            Assert.Equal(sb.ToString().Replace("=245  10", "=245  00"), sResults[0]);
+            Assert.Equal(sb.ToString(), File.ReadAllText(sSource));
         }
     }
 }

@@ -513,6 +513,8 @@ namespace AppKit
                 lTitles = Titles(((NSTabView)o).lItems);
             else if (o is NSTableView)
                 lTitles = Rows((NSTableView)o).ConvertAll(delegate (string[] r) { return r.Length > 0 ? r[0] : ""; });
+            else if (o is NSMenu)
+                lTitles = Titles(((NSMenu)o).lItems);
             if (lTitles == null)
             {
                 Console.Out.WriteLine("error: " + sName + " has no items");
@@ -532,6 +534,8 @@ namespace AppKit
             }
             else if (o is NSTabView)
                 ((NSTabView)o).SelectAt(i);
+            else if (o is NSMenu)
+                ((NSMenu)o).lItems[i].FireActivated();
             else
             {
                 ((NSTableView)o).SelectRow(i, false);
