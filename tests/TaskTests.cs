@@ -71,7 +71,8 @@ namespace Tests
                 "click mnuToolsCopyField\nset txtCopySource 001\nset txtCopyDestination 035\nclick {3}\nclose\n";
             string sByHand = EditorText(Harness.Run(string.Format(sEdits, "cmdSwapFieldsProcess", "cmdEditIndicatorsProcess", "cmdEditSubfieldsReplaceText", "cmdCopyProcess") + "show\nquit\n", sFile));
 
-            string sOut = Harness.Run(string.Format(sEdits, "cmdCopySwapTask", "cmdCopyIndicatorsTask", "cmdCopyReplaceTextTask", "cmdCopyCopyFieldTask") +
+            // the task clipboard lives as long as the process: lines copied earlier are pasted away first
+            string sOut = Harness.Run("click mnuToolsManageTasks\nset txtTaskName Earlier\nclick cmdNew\nclick cmdPaste\nclose\nclose\n" + string.Format(sEdits, "cmdCopySwapTask", "cmdCopyIndicatorsTask", "cmdCopyReplaceTextTask", "cmdCopyCopyFieldTask") +
                 "click mnuToolsManageTasks\nset txtTaskName Copied\nclick cmdNew\nclick cmdPaste\nclick cmdSave\nshow\nclose\nclose\npick mnuTaskMenu Copied\nfocus 2\nshow\nquit\n", sFile);
 
             Assert.Contains("tblTaskLines (NSTableView): 4 rows", sOut);
