@@ -30,20 +30,13 @@ namespace mengine60
         public int ReadMARCtoJSON(ref string sSource, ref string sDest, out int lError)
         {
             UsedErrorHander = false;
-            int iCount = 0;
-            int lErr = 0;
-            if (string.IsNullOrEmpty(sSource) || !File.Exists(sSource))
+            return ConvertFile(sSource, sDest, delegate (string sIn, string sOut, ref int lCount, out int lErr)
             {
-                lError = -4;
-                return 0;
-            }
-            try
-            {
-                using (Stream objOut = CreateOut(sDest))
+                using (Stream objOut = CreateOut(sOut))
                 using (Utf8JsonWriter w = new Utf8JsonWriter(objOut, JsonOptions()))
                 {
                     w.WriteStartArray();
-                    iCount = ForEachRecord(sSource, false, delegate (MarcRecord rec)
+                    lCount = ForEachRecord(sIn, false, delegate (MarcRecord rec)
                     {
                         ToUnicode(rec, true);
                         w.WriteStartObject();
@@ -82,13 +75,7 @@ namespace mengine60
                     }, out lErr);
                     w.WriteEndArray();
                 }
-            }
-            catch (Exception)
-            {
-                lErr = -2;
-            }
-            lError = lErr;
-            return iCount;
+            }, out lError);
         }
 
         private static string JsonText(JsonElement e)
@@ -159,18 +146,12 @@ namespace mengine60
         /// </summary>
         public int ReadJSONtoMARC(ref string sSource, ref string sDest, out int lError)
         {
-            lError = 0;
-            int iCount = 0;
-            if (string.IsNullOrEmpty(sSource) || !File.Exists(sSource))
+            return ConvertFile(sSource, sDest, delegate (string sIn, string sOut, ref int lCount, out int lErr)
             {
-                lError = -4;
-                return 0;
-            }
-            try
-            {
-                using (FileStream fs = File.OpenRead(sSource))
+                lErr = 0;
+                using (FileStream fs = File.OpenRead(sIn))
                 using (JsonDocument doc = JsonDocument.Parse(fs))
-                using (Stream objOut = CreateOut(sDest))
+                using (Stream objOut = CreateOut(sOut))
                 {
                     List<JsonElement> records = new List<JsonElement>();
                     if (doc.RootElement.ValueKind == JsonValueKind.Array)
@@ -191,24 +172,15 @@ namespace mengine60
                         int iResult = fnWrite(JsonRecord(e));
                         if (iResult < 0)
                         {
-                            lError = iResult;
+                            lErr = iResult;
                         }
                         else
                         {
-                            iCount++;
+                            lCount++;
                         }
                     }
                 }
-            }
-            catch (JsonException)
-            {
-                lError = -11;
-            }
-            catch (Exception)
-            {
-                lError = -2;
-            }
-            return iCount;
+            }, out lError);
         }
 
         private static void WriteXmlAsJson(Utf8JsonWriter w, XmlElement e)
@@ -273,21 +245,16 @@ namespace mengine60
         /// </summary>
         public void ReadXMLtoJSON(ref string sSource, ref string sDest, out int lError)
         {
-            lError = 0;
-            if (string.IsNullOrEmpty(sSource) || !File.Exists(sSource))
+            ConvertFile(sSource, sDest, delegate (string sIn, string sOut, ref int lCount, out int lErr)
             {
-                lError = -4;
-                return;
-            }
-            try
-            {
+                lErr = 0;
                 XmlDocument doc = new XmlDocument();
                 doc.XmlResolver = null;
-                using (XmlReader r = XmlReader.Create(sSource, ReaderSettings(false)))
+                using (XmlReader r = XmlReader.Create(sIn, ReaderSettings(false)))
                 {
                     doc.Load(r);
                 }
-                using (Stream objOut = CreateOut(sDest))
+                using (Stream objOut = CreateOut(sOut))
                 using (Utf8JsonWriter w = new Utf8JsonWriter(objOut, JsonOptions()))
                 {
                     w.WriteStartObject();
@@ -295,15 +262,7 @@ namespace mengine60
                     WriteXmlAsJson(w, doc.DocumentElement);
                     w.WriteEndObject();
                 }
-            }
-            catch (XmlException)
-            {
-                lError = -11;
-            }
-            catch (Exception)
-            {
-                lError = -2;
-            }
+            }, out lError);
         }
 
         private static string XmlName(string sName)
@@ -361,16 +320,11 @@ namespace mengine60
         /// </summary>
         public bool ReadJSONtoXML(ref string sSource, ref string sDest, out int lError)
         {
-            lError = 0;
-            if (string.IsNullOrEmpty(sSource) || !File.Exists(sSource))
+            ConvertFile(sSource, sDest, delegate (string sIn, string sOut, ref int lCount, out int lErr)
             {
-                lError = -4;
-                return false;
-            }
-            try
-            {
+                lErr = 0;
                 StringBuilder sb = new StringBuilder("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n");
-                using (FileStream fs = File.OpenRead(sSource))
+                using (FileStream fs = File.OpenRead(sIn))
                 using (JsonDocument doc = JsonDocument.Parse(fs))
                 {
                     JsonElement root = doc.RootElement;
@@ -399,18 +353,9 @@ namespace mengine60
                         WriteJsonAsXml(sb, "root", root);
                     }
                 }
-                File.WriteAllText(sDest, sb.ToString(), new UTF8Encoding(false));
-                return true;
-            }
-            catch (JsonException)
-            {
-                lError = -11;
-            }
-            catch (Exception)
-            {
-                lError = -2;
-            }
-            return false;
+                File.WriteAllText(sOut, sb.ToString(), new UTF8Encoding(false));
+            }, out lError);
+            return lError == 0;
         }
     }
 }

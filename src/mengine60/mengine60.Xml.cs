@@ -188,22 +188,15 @@ namespace mengine60
         public int ReadMARCXML(ref string sSource, ref string sDest, bool bUseNamespace, out int lError)
         {
             UsedErrorHander = false;
-            int iCount = 0;
-            int lErr = 0;
-            if (string.IsNullOrEmpty(sSource) || !File.Exists(sSource))
-            {
-                lError = -4;
-                return 0;
-            }
             string sPrefix = bUseNamespace ? "marc" : "";
-            try
+            return ConvertFile(sSource, sDest, delegate (string sIn, string sOut, ref int lCount, out int lErr)
             {
-                using (XmlWriter w = XmlWriter.Create(sDest, XmlSettings(true)))
+                using (XmlWriter w = XmlWriter.Create(sOut, XmlSettings(true)))
                 {
                     w.WriteStartElement(sPrefix, "collection", MARC_NS);
                     w.WriteAttributeString("xmlns", "xsi", null, "http://www.w3.org/2001/XMLSchema-instance");
                     w.WriteAttributeString("xsi", "schemaLocation", "http://www.w3.org/2001/XMLSchema-instance", MARC_NS + " http://www.loc.gov/standards/marcxml/schema/MARC21slim.xsd");
-                    iCount = ForEachRecord(sSource, false, delegate (MarcRecord rec)
+                    lCount = ForEachRecord(sIn, false, delegate (MarcRecord rec)
                     {
                         ToUnicode(rec, true);
                         WriteXmlRecord(w, rec, sPrefix);
@@ -211,13 +204,7 @@ namespace mengine60
                     }, out lErr);
                     w.WriteEndElement();
                 }
-            }
-            catch (Exception)
-            {
-                lErr = -2;
-            }
-            lError = lErr;
-            return iCount;
+            }, out lError);
         }
 
         /// <summary>
@@ -254,31 +241,14 @@ namespace mengine60
         /// </summary>
         public int ReadMARCXMLtoMARC(ref string sSource, ref string sDest, out int lError, int iMode = 1)
         {
-            int iCount = 0;
-            int lErr = 0;
-            if (string.IsNullOrEmpty(sSource) || !File.Exists(sSource))
+            return ConvertFile(sSource, sDest, delegate (string sIn, string sOut, ref int lCount, out int lErr)
             {
-                lError = -4;
-                return 0;
-            }
-            try
-            {
-                using (XmlReader r = XmlReader.Create(sSource, ReaderSettings(false)))
-                using (Stream objOut = CreateOut(sDest))
+                using (XmlReader r = XmlReader.Create(sIn, ReaderSettings(false)))
+                using (Stream objOut = CreateOut(sOut))
                 {
-                    iCount = ForEachXmlRecord(r, XmlRecordWriter(objOut, iMode), out lErr);
+                    lCount = ForEachXmlRecord(r, XmlRecordWriter(objOut, iMode), out lErr);
                 }
-            }
-            catch (XmlException)
-            {
-                lErr = -11;
-            }
-            catch (Exception)
-            {
-                lErr = -2;
-            }
-            lError = lErr;
-            return iCount;
+            }, out lError);
         }
 
         /// <summary>

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Text.Json;
+using System.Xml;
 
 namespace mengine60
 {
@@ -351,6 +353,31 @@ namespace mengine60
         {
             return new FileStream(sDest, FileMode.Create, FileAccess.Write, FileShare.None, 65536);
         }
+
+        private delegate void FileJob(string sSource, string sDest, ref int iCount, out int lError);
+
+        // Runs fnJob when sSource exists (else -4); an exception it lets out gives -11 for XML or
+        // JSON that does not parse, else -2. Returns the count it reached.
+        private static int ConvertFile(string sSource, string sDest, FileJob fnJob, out int lError)
+        {
+            int iCount = 0;
+            int lErr = 0;
+            if (string.IsNullOrEmpty(sSource) || !File.Exists(sSource))
+            {
+                lError = -4;
+                return 0;
+            }
+            try
+            {
+                fnJob(sSource, sDest, ref iCount, out lErr);
+            }
+            catch (Exception ex)
+            {
+                lErr = ex is XmlException || ex is JsonException ? -11 : -2;
+            }
+            lError = lErr;
+            return iCount;
+        }
         #endregion
 
         #region mnemonic
@@ -529,18 +556,11 @@ namespace mengine60
         public int ReadMarc(ref string sSource, ref string sDest, out int lError, int iMode = 1)
         {
             UsedErrorHander = false;
-            int iCount = 0;
-            int lErr = 0;
-            if (string.IsNullOrEmpty(sSource) || !File.Exists(sSource))
+            int iCount = ConvertFile(sSource, sDest, delegate (string sIn, string sOut, ref int lCount, out int lErr)
             {
-                lError = -4;
-                return 0;
-            }
-            try
-            {
-                using (Stream objOut = CreateOut(sDest))
+                using (Stream objOut = CreateOut(sOut))
                 {
-                    iCount = ForEachRecord(sSource, true, delegate (MarcRecord rec)
+                    lCount = ForEachRecord(sIn, true, delegate (MarcRecord rec)
                     {
                         string sText;
                         bool bUtf8 = rec.Leader[9] == 'a' && IsMARC21;
@@ -563,13 +583,8 @@ namespace mengine60
                         return 0;
                     }, out lErr);
                 }
-            }
-            catch (Exception)
-            {
-                lErr = -2;
-            }
-            lError = lErr;
-            return lErr == -5000 ? 0 : iCount;
+            }, out lError);
+            return lError == -5000 ? 0 : iCount;
         }
 
         private int MnemonicToMarc(Stream objIn, Stream objOut, int iMode, out int lError)
@@ -595,27 +610,14 @@ namespace mengine60
         /// </summary>
         public int ReadMnemonic(ref string sSource, ref string sDest, out int lError, int iMode = 1)
         {
-            int lErr = 0;
-            int iCount = 0;
-            if (string.IsNullOrEmpty(sSource) || !File.Exists(sSource))
+            return ConvertFile(sSource, sDest, delegate (string sIn, string sOut, ref int lCount, out int lErr)
             {
-                lError = -4;
-                return 0;
-            }
-            try
-            {
-                using (Stream fs = new FileStream(sSource, FileMode.Open, FileAccess.Read, FileShare.Read, 65536))
-                using (Stream objOut = CreateOut(sDest))
+                using (Stream fs = new FileStream(sIn, FileMode.Open, FileAccess.Read, FileShare.Read, 65536))
+                using (Stream objOut = CreateOut(sOut))
                 {
-                    iCount = MnemonicToMarc(fs, objOut, iMode, out lErr);
+                    lCount = MnemonicToMarc(fs, objOut, iMode, out lErr);
                 }
-            }
-            catch (Exception)
-            {
-                lErr = -2;
-            }
-            lError = lErr;
-            return iCount;
+            }, out lError);
         }
         #endregion
     }
