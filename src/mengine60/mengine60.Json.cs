@@ -169,15 +169,7 @@ namespace mengine60
                         {
                             continue;
                         }
-                        int iResult = fnWrite(JsonRecord(e));
-                        if (iResult < 0)
-                        {
-                            lErr = iResult;
-                        }
-                        else
-                        {
-                            lCount++;
-                        }
+                        Tally(fnWrite(JsonRecord(e)), ref lCount, ref lErr);
                     }
                 }
             }, out lError);

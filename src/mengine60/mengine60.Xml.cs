@@ -144,15 +144,7 @@ namespace mengine60
                         }
                         break;
                     case "record":
-                        int iResult = fnRecord(rec);
-                        if (iResult < 0)
-                        {
-                            lError = iResult;
-                        }
-                        else
-                        {
-                            iCount++;
-                        }
+                        Tally(fnRecord(rec), ref iCount, ref lError);
                         rec = null;
                         break;
                 }

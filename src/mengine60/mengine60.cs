@@ -324,27 +324,13 @@ namespace mengine60
                             }
                             UsedErrorHander = true;
                         }
-                        int iResult = fnRecord(rec);
-                        if (iResult < 0)
-                        {
-                            lError = iResult;
-                            continue;
-                        }
-                        iCount++;
+                        Tally(fnRecord(rec), ref iCount, ref lError);
                     }
                 }
             }
-            catch (UnauthorizedAccessException)
+            catch (Exception ex)
             {
-                lError = -2;
-            }
-            catch (IOException)
-            {
-                lError = -2;
-            }
-            catch (Exception)
-            {
-                lError = -500;
+                lError = ReadError(ex);
             }
             return iCount;
         }
@@ -352,6 +338,25 @@ namespace mengine60
         private static Stream CreateOut(string sDest)
         {
             return new FileStream(sDest, FileMode.Create, FileAccess.Write, FileShare.None, 65536);
+        }
+
+        // -2 for a file that cannot be read, -500 for anything else.
+        private static int ReadError(Exception ex)
+        {
+            return ex is IOException || ex is UnauthorizedAccessException ? -2 : -500;
+        }
+
+        // Counts a record that went through, or keeps the error it gave.
+        private static void Tally(int iResult, ref int iCount, ref int lError)
+        {
+            if (iResult < 0)
+            {
+                lError = iResult;
+            }
+            else
+            {
+                iCount++;
+            }
         }
 
         private delegate void FileJob(string sSource, string sDest, ref int iCount, out int lError);
@@ -489,59 +494,41 @@ namespace mengine60
             int iCount = 0;
             try
             {
+                List<MnemonicLine> lines = new List<MnemonicLine>();
+                bool bFirst = true;
+                bool bRaw;
+                string sLine;
+                do
                 {
-                    List<MnemonicLine> lines = new List<MnemonicLine>();
-                    bool bFirst = true;
-                    bool bRaw;
-                    string sLine;
-                    do
+                    sLine = ReadLine(fs, out bRaw, ref bFirst);
+                    bool bEnd = sLine == null || sLine.Trim().Length == 0 || (sLine.StartsWith("=LDR") && lines.Count > 0);
+                    if (bEnd && lines.Count > 0)
                     {
-                        sLine = ReadLine(fs, out bRaw, ref bFirst);
-                        bool bEnd = sLine == null || sLine.Trim().Length == 0 || (sLine.StartsWith("=LDR") && lines.Count > 0);
-                        if (bEnd && lines.Count > 0)
-                        {
-                            int iResult = fnRecord(FromMnemonic(lines));
-                            if (iResult < 0)
-                            {
-                                lError = iResult;
-                            }
-                            else
-                            {
-                                iCount++;
-                            }
-                            lines.Clear();
-                        }
-                        if (sLine == null || sLine.Trim().Length == 0)
-                        {
-                            continue;
-                        }
-                        if (sLine.StartsWith("="))
-                        {
-                            MnemonicLine l = new MnemonicLine();
-                            l.Text = sLine;
-                            l.bRaw = bRaw;
-                            lines.Add(l);
-                        }
-                        else if (lines.Count > 0)
-                        {
-                            lines[lines.Count - 1].Text += sLine;
-                            lines[lines.Count - 1].bRaw |= bRaw;
-                        }
+                        Tally(fnRecord(FromMnemonic(lines)), ref iCount, ref lError);
+                        lines.Clear();
                     }
-                    while (sLine != null);
+                    if (sLine == null || sLine.Trim().Length == 0)
+                    {
+                        continue;
+                    }
+                    if (sLine.StartsWith("="))
+                    {
+                        MnemonicLine l = new MnemonicLine();
+                        l.Text = sLine;
+                        l.bRaw = bRaw;
+                        lines.Add(l);
+                    }
+                    else if (lines.Count > 0)
+                    {
+                        lines[lines.Count - 1].Text += sLine;
+                        lines[lines.Count - 1].bRaw |= bRaw;
+                    }
                 }
+                while (sLine != null);
             }
-            catch (UnauthorizedAccessException)
+            catch (Exception ex)
             {
-                lError = -2;
-            }
-            catch (IOException)
-            {
-                lError = -2;
-            }
-            catch (Exception)
-            {
-                lError = -500;
+                lError = ReadError(ex);
             }
             return iCount;
         }
