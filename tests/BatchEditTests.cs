@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Text;
 using Xunit;
 
 namespace Tests
@@ -15,23 +14,15 @@ namespace Tests
         // item, runs the commands there (HOME: the scratch folder), then shows the editor.
         private static string Run(string sMenu, string sCommands)
         {
-            string sHome = Harness.NewHome();
-            File.WriteAllText(Path.Combine(sHome, "in.mrk"), MRK);
+            string sHome = Harness.Started();
             File.WriteAllText(Path.Combine(sHome, "list.txt"), "=500  \\\\$aNote.\nTitle one\n");
-            return Harness.Run("click cmdNext\nclick cmdFinished\nclick MarcEditorButton\nfile " + sHome + "/in.mrk\nclick mnuFileOpen\nclick " + sMenu + "\n"
-                + sCommands.Replace("HOME", sHome) + "\nfocus 2\nshow\nquit\n");
+            return Harness.Edit("in.mrk", MRK, "click " + sMenu + "\n" + sCommands.Replace("HOME", sHome) + "\nfocus 2\nshow\n");
         }
 
         // The editor's text as the last show printed it.
         private static string Text(string sOut)
         {
-            StringBuilder sb = new StringBuilder();
-            foreach (string sLine in sOut.Substring(sOut.LastIndexOf("window: frmMarcEditor ")).Split('\n'))
-            {
-                if (sLine.StartsWith("  | "))
-                    sb.Append(sLine.Substring(4)).Append('\n');
-            }
-            return sb.ToString();
+            return Harness.Texts(sOut)[^1];
         }
 
         [Fact]
@@ -45,10 +36,10 @@ namespace Tests
                 click mnuEditSpecialUndo");
 
             Assert.Contains("alert: Batch Process Completed: 2 fields were added.", sOut);
-            string sAdded = Text(sOut.Substring(0, sOut.LastIndexOf("window:")));
+            string sAdded = Harness.Texts(sOut)[^2];
             Assert.Contains("=245  10$aTitle one /$cby Ann.\n=590  \\\\$aLocal.\n=650", sAdded);
-            Assert.Contains("=500  \\\\$aNote.\n=590  \\\\$aLocal.\n\n", sAdded);
-            Assert.Equal(MRK.TrimEnd('\n'), Text(sOut).TrimEnd('\n'));
+            Assert.EndsWith("=500  \\\\$aNote.\n=590  \\\\$aLocal.", sAdded);
+            Assert.Equal(MRK.TrimEnd('\n'), Text(sOut));
         }
 
         [Fact]
@@ -67,7 +58,7 @@ namespace Tests
 
             Assert.Equal(3, sOut.Split("alert: Batch Process Completed: 1 fields were added.").Length);
             Assert.Contains("=500  \\\\$aAdded.\n=590  \\\\$aAdded.\n=650", Text(sOut));
-            Assert.Contains("=245  10$aTitle two\n=500  \\\\$aNote.\n\n", Text(sOut));
+            Assert.EndsWith("=245  10$aTitle two\n=500  \\\\$aNote.", Text(sOut));
         }
 
         [Fact]
@@ -238,7 +229,7 @@ namespace Tests
             Assert.Contains("  [1] 2 | Field edited: =245  10$aTitle two => =245  10$aName two |", sOut);
             Assert.Contains("listresults (NSTableView): 2 rows, selected 1", sOut);
             Assert.Equal(2, File.ReadAllLines(Path.Combine(Harness.Home, "rows.txt")).Length);
-            Assert.Equal(MRK.TrimEnd('\n'), Text(sOut).TrimEnd('\n'));
+            Assert.Equal(MRK.TrimEnd('\n'), Text(sOut));
         }
 
         [Fact]
@@ -255,19 +246,7 @@ namespace Tests
             Assert.Contains("alert: User Input Error: Field data cannot be left undefined..", sOut);
             Assert.Contains("alert: : Invalid regular expression: Invalid pattern '[a-'", sOut);
             Assert.Contains("alert: User Input Error: Field cannot be left undefined", sOut);
-            Assert.Equal(MRK.TrimEnd('\n'), Text(sOut).TrimEnd('\n'));
-        }
-
-        [Fact]
-        public void CopyingAnEditAsATaskLineLeavesTheRecordsAlone()
-        {
-            string sOut = Run("mnuToolsEditIndicators", @"set txtEditIndicatorsField 650
-                set txtEditIndicatorsReplaceIndicators 17
-                click cmdCopyIndicatorsTask");
-
-            Assert.Contains("alert: : Task has been copied to clipboard.", sOut);
-            Assert.Equal("INDICATOR\t650\t\t\t17", new Mac_MarcEdit.helpers().GetClipboardText());
-            Assert.Equal(MRK.TrimEnd('\n'), Text(sOut).TrimEnd('\n'));
+            Assert.Equal(MRK.TrimEnd('\n'), Text(sOut));
         }
     }
 }

@@ -10,31 +10,14 @@ namespace Tests
 {
     public class ConversionTests
     {
-        private const string Wizard = "click cmdNext\nclick cmdFinished\n";
-
-        // One binary MARC record from (tag, indicators + "\u001f"-coded data) pairs.
-        private static void WriteMarc(string sPath, params string[] arrFields)
-        {
-            StringBuilder sbDir = new StringBuilder(), sbData = new StringBuilder();
-            for (int i = 0; i < arrFields.Length; i += 2)
-            {
-                string sField = arrFields[i + 1] + "\u001e";
-                sbDir.Append(arrFields[i]).Append(Encoding.UTF8.GetByteCount(sField).ToString("0000")).Append(Encoding.UTF8.GetByteCount(sbData.ToString()).ToString("00000"));
-                sbData.Append(sField);
-            }
-            int iBase = 24 + sbDir.Length + 1;
-            int iTotal = iBase + Encoding.UTF8.GetByteCount(sbData.ToString()) + 1;
-            File.WriteAllText(sPath, iTotal.ToString("00000") + "nam a22" + iBase.ToString("00000") + " i 4500" + sbDir + "\u001e" + sbData + "\u001d", new UTF8Encoding(false));
-        }
-
         [Fact]
         public void Marc21RecordToUnimarcAndBackKeepsItsTitle()
         {
             string sHome = Harness.NewHome();
-            string sSource = Path.Combine(sHome, "in.mrc"), sUni = Path.Combine(sHome, "uni.mrc"), sBack = Path.Combine(sHome, "back.xml");
-            WriteMarc(sSource, "001", "rec1", "008", "991231s1999    nyu           000 0 eng d", "100", "1 \u001faSmith, John,\u001fd1950-",
-                "245", "10\u001faA history of Rome /\u001fcJohn Smith.", "260", "  \u001faNew York :\u001fbPress,\u001fc1999.");
-            string sOut = Harness.Run(Wizard + "click mnuToolsUnimarcTools\nclick cmdProcess\nfile " + sSource + "\nclick cmdOpen\nfile " + sUni + "\nclick cmdSave\npick cmbSelectFormat MARC21=>UNIMARC\nclick cmdProcess\n"
+            string sUni = Path.Combine(sHome, "uni.mrc"), sBack = Path.Combine(sHome, "back.xml");
+            string sSource = Harness.MarcFile("in.mrc", "001rec1\n008991231s1999    nyu           000 0 eng d\n1001 \u001faSmith, John,\u001fd1950-\n"
+                + "24510\u001faA history of Rome /\u001fcJohn Smith.\n260  \u001faNew York :\u001fbPress,\u001fc1999.");
+            string sOut = Harness.Run(Harness.Wizard + "click mnuToolsUnimarcTools\nclick cmdProcess\nfile " + sSource + "\nclick cmdOpen\nfile " + sUni + "\nclick cmdSave\npick cmbSelectFormat MARC21=>UNIMARC\nclick cmdProcess\n"
                 + "set txtSource " + sUni + "\nset txtDest " + sBack + "\npick cmbSelectFormat UNIMARC=>MARC21\nclick cmdProcess\nquit\n");
 
             Assert.Contains("alert: : Translation must be selected from the dropdown box.", sOut);
@@ -55,7 +38,7 @@ namespace Tests
             string sXml = Path.Combine(sHome, "s.xml"), sProfile = Path.Combine(sHome, "p.xprofile"), sMarc = Path.Combine(sHome, "s.mrc");
             File.WriteAllText(sXml, "<records><record id=\"r1\"><title>A history of Rome</title><author>Smith, John</author></record>"
                 + "<record id=\"r2\"><title>Roman roads</title></record></records>");
-            string sOut = Harness.Run(Wizard + "click MarcToolsButton\nclick mnuToolsEditXMLFunctions\nclick cmdProfileWizard\nset txt_name From XML\nfile " + sXml + "\nclick cmdOpen\n"
+            string sOut = Harness.Run(Harness.Wizard + "click MarcToolsButton\nclick mnuToolsEditXMLFunctions\nclick cmdProfileWizard\nset txt_name From XML\nfile " + sXml + "\nclick cmdOpen\n"
                 + "file " + sProfile + "\nclick cmdSave\nclick cmd_page1_next\npick table_node_parents 0\nclick table_node_parents\nclick cmd_page2_next\n"
                 + "pick cmb_list 1\nset txt_map_to 245$a\nset txt_indicator 10\nclick cmd_add_arg\npick cmb_list 2\nset txt_map_to 100$a\nset txt_indicator 1\nclick cmd_add_arg\n"
                 + "check ck_const on\nset txt_map_to 500$a\nset txt_punc Made from XML.\nclick cmd_add_arg\nclick cmd_next_page3\nclose\nclick cmdClose\n"
@@ -75,7 +58,7 @@ namespace Tests
         {
             string sTurtle = Path.Combine(Harness.NewHome(), "b.ttl");
             File.WriteAllText(sTurtle, "@prefix dc: <http://purl.org/dc/elements/1.1/> .\n<http://ex.org/b1> dc:title \"A history of Rome\" .\n<http://ex.org/b2> dc:title \"Roman roads\" .\n");
-            string sOut = Harness.Run(Wizard + Sparql + "check ckUseLocalFile on\nclick ckUseLocalFile\nfile " + sTurtle + "\nclick cmdOpenLocalFile\nshow\n"
+            string sOut = Harness.Run(Harness.Wizard + Sparql + "check ckUseLocalFile on\nclick ckUseLocalFile\nfile " + sTurtle + "\nclick cmdOpenLocalFile\nshow\n"
                 + "set txtQuery SELECT ?t WHERE { ?s <http://purl.org/dc/elements/1.1/title> ?t } ORDER BY ?t\npick cmbOutput csv\nclick cmdSearch\nshow\nquit\n");
 
             Assert.Contains("lbLocalStatus (NSTextField): \"2 Triples Loaded.\"", sOut);
@@ -109,7 +92,7 @@ namespace Tests
                 });
                 objThread.IsBackground = true;
                 objThread.Start();
-                string sOut = Harness.Run(Wizard + Sparql + "set txtEndpoint http://127.0.0.1:" + iPort + "/sparql\nset txtQuery SELECT ?t WHERE { ?s ?p ?t }\npick cmbOutput json\nclick cmdSearch\nshow\n"
+                string sOut = Harness.Run(Harness.Wizard + Sparql + "set txtEndpoint http://127.0.0.1:" + iPort + "/sparql\nset txtQuery SELECT ?t WHERE { ?s ?p ?t }\npick cmbOutput json\nclick cmdSearch\nshow\n"
                     + "set txtQuery SELEC\nclick cmdSearch\nshow\nquit\n");
                 Assert.True(objThread.Join(10000));
 

@@ -18,32 +18,8 @@ namespace Tests
         // Opens a mnemonic file holding sRecords in the editor on a fresh HOME and runs the commands.
         private static string Edit(string sRecords, string sCommands)
         {
-            return Edit(Encoding.UTF8.GetBytes(sRecords), sCommands);
-        }
-
-        private static string Edit(byte[] bRecords, string sCommands)
-        {
-            string sFile = Path.Combine(Harness.NewHome(), "t.mrk");
-            File.WriteAllBytes(sFile, bRecords);
-            return Harness.Run("click cmdNext\nclick cmdFinished\nclick MarcEditorButton\nfile " + sFile + "\nclick mnuFileOpen\n" + sCommands + "quit\n");
-        }
-
-        // The editor's text at each "show" of the editor window.
-        private static List<string> Texts(string sOut)
-        {
-            List<string> lTexts = new List<string>();
-            string[] aParts = sOut.Split("window: frmMarcEditor ");
-            for (int i = 1; i < aParts.Length; i++)
-            {
-                StringBuilder sb = new StringBuilder();
-                foreach (string sLine in aParts[i].Split('\n'))
-                {
-                    if (sLine.StartsWith("  | "))
-                        sb.Append(sLine.Substring(4)).Append('\n');
-                }
-                lTexts.Add(sb.ToString().TrimEnd('\n'));
-            }
-            return lTexts;
+            Harness.Started();
+            return Harness.Edit("t.mrk", sRecords, sCommands);
         }
 
         private static string Ids(string sText)
@@ -66,11 +42,13 @@ namespace Tests
             bBad.CopyTo(bFile, 0);
             bFile[bBad.Length] = 0xFF;
             bRest.CopyTo(bFile, bBad.Length + 1);
-            string sOut = Edit(bFile, "click mnuEditDeleteRecordByBadUTF8\nset txtInput 245\nclick cmdOK\nclick mnuEditShortcutsFieldInsertGenericLDR\nclick cmdOK\n"
+            Harness.Started();
+            File.WriteAllBytes(Path.Combine(Harness.Home, "t.mrk"), bFile);
+            string sOut = Harness.Edit("t.mrk", null, "click mnuEditDeleteRecordByBadUTF8\nset txtInput 245\nclick cmdOK\nclick mnuEditShortcutsFieldInsertGenericLDR\nclick cmdOK\n"
                 + "click mnuEditFieldEditsLimitFieldNumber\nclick cmdOK\nclick mnuEditFieldEditsLimitFieldNumber\nset txtInput 945=1\nclick cmdOK\n"
                 + "click mnuEditDeleteRecordByRange\nclick cmdOK\nclick mnuEditDeleteRecordByRange\nset txtInput 3\nclick cmdOK\nclick mnuEditShortcutsMarkRecords\nshow\nclick mnuEditSpecialUndo\nshow\n");
 
-            List<string> lTexts = Texts(sOut);
+            List<string> lTexts = Harness.Texts(sOut);
             Assert.Equal("r2 r3", Ids(lTexts[0]));
             Assert.Contains("# Record Number: 1\n\n=LDR  00000nam  2200000   45e0\n=001  r2\n", lTexts[0]);
             Assert.Contains("# Record Number: 2\n\n" + LDR + "=001  r3\n=945  \\\\$a1", lTexts[0]);
@@ -87,15 +65,15 @@ namespace Tests
                 "answer 2\nclick mnuEditShortCutsClearSmartCharacters\nanswer 2\nclick mnuEditShortcutCleanISBD\nclick mnuEditShortCutsReplaceHTMLEntities\n"
                 + "click mnuEditShortCutMnemonicErrors\nclick mnuToolsRemoveEmptyFields_Subfields\nshow\nclick mnuEditSpecialUndo\nshow\n");
 
-            List<string> lTexts = Texts(sOut);
+            List<string> lTexts = Harness.Texts(sOut);
             Assert.Equal(LDR + "=001  c1\n=245  14$aThe \"smart\" title & more$cby Ann Zeta\n=650  \\0$aCats {dollar} dogs.", lTexts[0]);
             Assert.Contains("=500  \\\\$a\n", lTexts[1]);
 
             sOut = Edit("245 10 |a Loose title / |c by someone.\n100 1  |a Smith, John.\n\n\n\n245 00 |a Another.\n", "click mnuToolsNormalizeLC\nclick mnuToolsRemoveBlankLines\nshow\n");
-            Assert.Equal("=245  10$aLoose title /$cby someone.\n=100  1\\$aSmith, John.\n\n=245  00$aAnother.", Texts(sOut)[0]);
+            Assert.Equal("=245  10$aLoose title /$cby someone.\n=100  1\\$aSmith, John.\n\n=245  00$aAnother.", Harness.Texts(sOut)[0]);
 
             sOut = Edit("245 10_aMicro title /_cby me.^\n650  0_aCats.^`\n", "click mnuToolsNormalizeMicrolif\nshow\n");
-            Assert.Equal("=245  10$aMicro title /$cby me.\n=650  \\0$aCats.", Texts(sOut)[0]);
+            Assert.Equal("=245  10$aMicro title /$cby me.\n=650  \\0$aCats.", Harness.Texts(sOut)[0]);
         }
 
         [Fact]
@@ -107,7 +85,7 @@ namespace Tests
                 + "click mnuEditChangeCaseCapitalizeInitial\nset txtInput 500$a\nclick cmdOK\nclick mnuEditChangeCasetoUpper\nclick cmdOK\n"
                 + "click mnuEditChangeCasetoUpper\nset txtInput 245\nclick cmdOK\nshow\n");
 
-            Assert.Equal(LDR + "=100  1\\$azeta, ann.\n=245  10$aTHE TITLE$bSub title$cBy Ann Zeta\n=500  \\\\$aLower start", Texts(sOut)[0]);
+            Assert.Equal(LDR + "=100  1\\$azeta, ann.\n=245  10$aTHE TITLE$bSub title$cBy Ann Zeta\n=500  \\\\$aLower start", Harness.Texts(sOut)[0]);
             Assert.Contains("alert: User Input Error: Field/Subfield cannot be left blank", sOut);
             Assert.Contains("alert: User Input Error: Function requires a field/subfield pair.", sOut);
         }
@@ -119,7 +97,7 @@ namespace Tests
                 "click mnuEditShortCutISBN13\nclick cmdOK\nclick mnuEditEditShortCutsMathToDecimalDegrees\nclick cmdOK\nshow\n"
                 + "click mnuEditEditShortCutsMathToDecimalDegrees\nset txtInput 034:d\nclick cmdOK\n");
 
-            Assert.Equal(LDR + "=020  \\\\$a0306406152$q(pbk.)\n=020  \\\\$a9780306406157$q(pbk.)\n=034  1\\$aa$d-123.7500$e-123.0000$f+045.0000$g+044.5000", Texts(sOut)[0]);
+            Assert.Equal(LDR + "=020  \\\\$a0306406152$q(pbk.)\n=020  \\\\$a9780306406157$q(pbk.)\n=034  1\\$aa$d-123.7500$e-123.0000$f+045.0000$g+044.5000", Harness.Texts(sOut)[0]);
             Assert.Contains("alert: : Function requires the definition of a field and four coordinates.", sOut);
         }
 
@@ -133,7 +111,7 @@ namespace Tests
                 + "click mnuRecordOrderCustom\nset txtInput 500$a\nclick cmdOK\nshow\nclick mnuRecordSortWithin0xxFields\nshow\n"
                 + "click mnuRecordSortWithinCustom\nset txtInput 245\nclick cmdOK\nshow\nclick mnuRecordSortWithinAllFields\nshow\n");
 
-            List<string> lTexts = Texts(sOut);
+            List<string> lTexts = Harness.Texts(sOut);
             Assert.Equal("c3 c2 c1", Ids(lTexts[0]));
             Assert.Equal("c1 c2 c3", Ids(lTexts[1]));
             Assert.Equal("c1 c3 c2", Ids(lTexts[2]));
@@ -153,7 +131,7 @@ namespace Tests
                 + "click mnuEdit006Score\nset txtInput 006\nclick cmdOK\nclick cmdSave\nclick mnuEdit006SR\nset txtInput x\nclick cmdOK\nshow\n"
                 + "set rEdit =008  " + s008 + "\nclick mnuEdit006Edit\npick tblElements 23\nset txtValue o\nclick cmdSave\nshow\n");
 
-            List<string> lTexts = Texts(sOut);
+            List<string> lTexts = Harness.Texts(sOut);
             string sNew = DateTime.Now.ToString("yyMMdd") + new string('\\', 27) + "1" + new string('\\', 6);
             Assert.Equal(LDR + "=001  f1\n=006  c" + new string('\\', 17) + "\n=008  " + sNew + "\n=245  10$aFixed", lTexts[0]);
             Assert.Contains("alert: User input error: The insert field must be an 006 or 008 field.", sOut);
@@ -163,13 +141,14 @@ namespace Tests
         [Fact]
         public void ClipboardTextConvertsToMarc8MnemonicsAndBack()
         {
-            Harness.NewHome();
+            Harness.Started();
             AppKit.NSPasteboard.GeneralPasteboard.SetStringForType("Caf\u00E9 $5", "NSStringPboardType");
-            Harness.Run("click cmdNext\nclick cmdFinished\nclick MarcEditorButton\nclick mnuEditConvertClipboard2Marc8\nquit\n");
+            Harness.Run("click MarcEditorButton\nclick mnuEditConvertClipboard2Marc8\nquit\n");
             Assert.Equal("Caf{acute}e $5", AppKit.NSPasteboard.GeneralPasteboard.GetStringForType("NSStringPboardType"));
 
             Harness.Run("click MarcEditorButton\nclick mnuEditConvertClipboard2UTF8\nquit\n");
-            Assert.Equal("Caf\u00E9 $5", AppKit.NSPasteboard.GeneralPasteboard.GetStringForType("NSStringPboardType").Normalize());
+            // decomposed, as the settings' default (utfnotation kd) asks
+            Assert.Equal("Cafe\u0301 $5", AppKit.NSPasteboard.GeneralPasteboard.GetStringForType("NSStringPboardType"));
         }
 
         [Fact]
@@ -192,7 +171,7 @@ namespace Tests
             string sOut = Edit(LDR + "=001  w1\n\n", "click mnuToolsGenerateMARCfromURL\nset txtInput " + sUrl + "\nclick cmdOK\nshow\n");
             objServer.Stop();
 
-            string sText = Texts(sOut)[0];
+            string sText = Harness.Texts(sOut)[0];
             Assert.Contains("=245  02$aA Local Page.\n", sText);
             Assert.Contains("=653  \\\\$atests\n=653  \\\\$apages\n=720  \\\\$aDoe, Jane\n=856  40$u" + sUrl, sText);
         }

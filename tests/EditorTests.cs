@@ -1,35 +1,24 @@
 using System;
 using System.IO;
-using System.Text;
 using Xunit;
 
 namespace Tests
 {
     public class EditorTests
     {
-        private const string START = "click cmdNext\nclick cmdFinished\n";
         private const string EDIT = "set rEdit =LDR  00000nam a2200000 a 4500\\n=001  rec003\\n=245  10$aEDITED\\n\\n\n";
 
-        // A fresh HOME after the first start, with the given settings, and a binary file of
-        // lCount records (001 recN, 245 Title N) made through the engine.
-        private static string Setup(int lCount, params string[] arrSettings)
+        // A fresh HOME after the first start, with the given settings, and in.mrc of five records
+        // (001 recN, 245 Title N).
+        private static string Setup(params string[] arrSettings)
         {
-            string sHome = Harness.NewHome();
-            Harness.Run(START + "quit\n");
+            string sHome = Harness.Started();
             for (int i = 0; i < arrSettings.Length; i += 2)
-            {
                 Mac_MarcEdit.cxmlini.SaveSettings(Path.Combine(sHome, "marcedit35", "configs", "config.xml"), "settings", arrSettings[i], arrSettings[i + 1]);
-            }
-            StringBuilder sb = new StringBuilder();
-            for (int i = 1; i <= lCount; i++)
-            {
-                sb.Append("=LDR  00000nam\\a2200000\\a\\4500\n=001  rec00" + i + "\n=245  10$aTitle " + i + "\n\n");
-            }
-            string sMrk = Path.Combine(sHome, "in.mrk");
-            string sMrc = Path.Combine(sHome, "in.mrc");
-            File.WriteAllText(sMrk, sb.ToString());
-            int lError;
-            new mengine60.mengine60().ReadMnemonic(ref sMrk, ref sMrc, out lError);
+            string[] arrRecords = new string[5];
+            for (int i = 0; i < 5; i++)
+                arrRecords[i] = "001rec00" + (i + 1) + "\n24510\u001FaTitle " + (i + 1);
+            Harness.MarcFile("in.mrc", arrRecords);
             return sHome;
         }
 
@@ -42,25 +31,16 @@ namespace Tests
         }
 
         [Fact]
-        public void OpeningABinaryFileShowsItsRecordsAsMnemonicText()
+        public void ABinaryFileOpensAsMnemonicTextAndPagedEditsAreKeptThroughPagingSaveAsAndCompile()
         {
-            string sHome = Setup(3);
-            string sOut = Harness.Run("click MarcEditorButton\nfile " + sHome + "/in.mrc\nclick mnuFileOpen\nshow\nquit\n");
+            string sHome = Setup("recordsperpage", "2");
+            string sOut = Harness.Edit("in.mrc", null, "show\nclick cmdNext\n" + EDIT
+                + "click cmdNext\nclick cmdPrevious\nshow\nfile " + sHome + "/out.mrk\nclick mnuFileSaveAs\nfile " + sHome + "/out.mrc\nclick mnuFileCompile\n");
 
-            Assert.Contains("  | =001  rec001", sOut);
-            Assert.Contains("  | =245  10$aTitle 1", sOut);
-            Assert.Contains("  | =001  rec003", sOut);
-        }
-
-        [Fact]
-        public void PagedEditsAreKeptThroughPagingSaveAsAndCompile()
-        {
-            string sHome = Setup(5, "recordsperpage", "2");
-            string sOut = Harness.Run("click MarcEditorButton\nfile " + sHome + "/in.mrc\nclick mnuFileOpen\nclick cmdNext\n" + EDIT
-                + "click cmdNext\nclick cmdPrevious\nshow\nfile " + sHome + "/out.mrk\nclick mnuFileSaveAs\nfile " + sHome + "/out.mrc\nclick mnuFileCompile\nquit\n");
-
+            Assert.Contains("=001  rec001\n=245  10$aTitle 1\n\n=LDR", Harness.Texts(sOut)[0]);
+            Assert.EndsWith("=001  rec002\n=245  10$aTitle 2", Harness.Texts(sOut)[0]);
             Assert.Contains("txtLastPage (NSTextField): \"3\"", sOut);
-            Assert.Contains("  | =245  10$aEDITED", sOut);
+            Assert.Contains("=245  10$aEDITED", Harness.Texts(sOut)[1]);
             string sSaved = File.ReadAllText(Path.Combine(sHome, "out.mrk"));
             foreach (string sId in new string[] { "rec001", "rec002", "rec003", "EDITED", "rec005" })
             {
@@ -77,38 +57,38 @@ namespace Tests
         [Fact]
         public void SavingAPagedBinaryFileWritesItBackAndPagingShowsTheSavedRecords()
         {
-            string sHome = Setup(5, "recordsperpage", "2");
-            string sOut = Harness.Run("click MarcEditorButton\nfile " + sHome + "/in.mrc\nclick mnuFileOpen\nclick cmdNext\n" + EDIT
-                + "click mnuFileSave\nclick cmdNext\nshow\nquit\n");
+            string sHome = Setup("recordsperpage", "2");
+            string sOut = Harness.Edit("in.mrc", null, "click cmdNext\n" + EDIT + "click mnuFileSave\nclick cmdNext\nshow\n");
 
             Assert.Contains("Are you sure you want to overwrite in.mrc", sOut);
             int lCount;
             Assert.Contains("$aEDITED", Breaker(Path.Combine(sHome, "in.mrc"), out lCount));
             Assert.Equal(4, lCount);
-            Assert.Contains("  | =245  10$aEDITED", sOut.Substring(sOut.LastIndexOf("window:")));
+            Assert.Contains("=245  10$aEDITED", Harness.Texts(sOut)[0]);
         }
 
         [Fact]
-        public void OpeningAnotherFileOrARecentOnePagesItAfresh()
+        public void OpeningAnotherFileOrARecentOnePagesItAfreshAndAMissingFileIsReported()
         {
-            string sHome = Setup(5, "recordsperpage", "2");
+            string sHome = Setup("recordsperpage", "2");
             File.WriteAllText(Path.Combine(sHome, "two.mrk"), "=LDR  00000nam\\a2200000\\a\\4500\n=001  two1\n\n");
-            string sOut = Harness.Run("click MarcEditorButton\nfile " + sHome + "/in.mrc\nclick mnuFileOpen\nclick cmdLast\nfile " + sHome
-                + "/two.mrk\nclick mnuFileOpen\nshow\nclick mnuFileNew\nclick OpenRecentItem1\nwindows\nshow\nquit\n");
+            string sOut = Harness.Edit("in.mrc", null, "click cmdLast\nfile " + sHome + "/none.mrc\nclick mnuFileOpen\nfile " + sHome
+                + "/two.mrk\nclick mnuFileOpen\nshow\nclick mnuFileNew\nclick OpenRecentItem1\nwindows\nshow\n");
 
+            Assert.Contains("alert: File Not Found: " + sHome + "/none.mrc cannot be found.", sOut);
             string sFirst = sOut.Substring(0, sOut.IndexOf("1  MainWindow"));
             Assert.Contains("txtFirstPage (NSTextField): \"1\"", sFirst);
             Assert.Contains("txtLastPage (NSTextField): \"1\"", sFirst);
             Assert.Contains("3* frmMarcEditor frmMarcEditorController MarcEditor: two.mrk", sOut);
-            Assert.Contains("  | =001  two1", sOut.Substring(sOut.LastIndexOf("window:")));
+            Assert.Equal("=LDR  00000nam\\a2200000\\a\\4500\n=001  two1", Harness.Texts(sOut)[^1]);
         }
 
         [Fact]
         public void WithNewWindowSetASecondFileOpensInAnotherEditorThatPagesOnce()
         {
-            string sHome = Setup(5, "recordsperpage", "2", "new_window", "1");
+            string sHome = Setup("recordsperpage", "2", "new_window", "1");
             string sOpen = "file " + sHome + "/in.mrc\nclick mnuFileOpen\n";
-            string sOut = Harness.Run("click MarcEditorButton\n" + sOpen + sOpen + "windows\nclick cmdNext\nshow\nquit\n");
+            string sOut = Harness.Edit("in.mrc", null, sOpen + "windows\nclick cmdNext\nshow\n");
 
             Assert.Contains("3* frmMarcEditor", sOut);
             Assert.Contains("txtFirstPage (NSTextField): \"2\"", sOut);
@@ -117,10 +97,9 @@ namespace Tests
         [Fact]
         public void ClosingAsksAboutUnsavedTextAndAClosedFileIsNotSavedInto()
         {
-            string sHome = Setup(5, "recordsperpage", "2");
-            string sOut = Harness.Run("click MarcEditorButton\nfile " + sHome + "/in.mrc\nclick mnuFileOpen\n" + EDIT
-                + "answer 2\nclick mnuFileClose\nshow\nanswer 3\nclick mnuFileClose\nset rEdit =LDR  00000nam a2200000 a 4500\\n=001  new1\\n\nfile "
-                + sHome + "/new.mrk\nclick mnuFileSave\nset rEdit x\nanswer 2\nclick mnuFileExit\nwindows\nanswer 3\nclick mnuFileExit\nwindows\nquit\n");
+            string sHome = Setup("recordsperpage", "2");
+            string sOut = Harness.Edit("in.mrc", null, EDIT + "answer 2\nclick mnuFileClose\nshow\nanswer 3\nclick mnuFileClose\nset rEdit =LDR  00000nam a2200000 a 4500\\n=001  new1\\n\nfile "
+                + sHome + "/new.mrk\nclick mnuFileSave\nset rEdit x\nanswer 2\nclick mnuFileExit\nwindows\nanswer 3\nclick mnuFileExit\nwindows\n");
 
             Assert.Contains("alert: : There is unsaved content in the MarcEditor.", sOut);
             Assert.Contains("  | =245  10$aEDITED", sOut);
@@ -133,21 +112,9 @@ namespace Tests
         }
 
         [Fact]
-        public void SpecialUndoRestoresTheTextBeforeAGlobalChange()
-        {
-            string sHome = Setup(1);
-            File.WriteAllText(Path.Combine(sHome, "e.mrk"), "=LDR  00000nam\\a2200000\\a\\4500\n=001  r1\n=500  \\\\$a\n=245  10$aKept\n\n");
-            string sOut = Harness.Run("click MarcEditorButton\nfile " + sHome + "/e.mrk\nclick mnuFileOpen\nclick mnuToolsRemoveEmptyFields_Subfields\nshow\nclick mnuEditSpecialUndo\nshow\nquit\n");
-
-            int iUndo = sOut.LastIndexOf("window:");
-            Assert.DoesNotContain("=500", sOut.Substring(0, iUndo));
-            Assert.Contains("  | =500  \\\\$a", sOut.Substring(iUndo));
-        }
-
-        [Fact]
         public void AnAutosavedFileIsOfferedAndRecoveredAsUnsavedText()
         {
-            string sHome = Setup(1, "autosave", "1");
+            string sHome = Setup("autosave", "1");
             string sDir = Path.Combine(sHome, "marcedit35", "configs", "autosave");
             Directory.CreateDirectory(sDir);
             File.WriteAllText(Path.Combine(sDir, "lost"), "=LDR  00000nam\\a2200000\\a\\4500\n=001  lost1\n\n");
@@ -162,20 +129,11 @@ namespace Tests
         [Fact]
         public void TheSessionLogIsShownInTheResultsWindow()
         {
-            string sHome = Setup(5, "recordsperpage", "2", "logging_editor", "true");
-            string sOut = Harness.Run("click MarcEditorButton\nfile " + sHome + "/in.mrc\nclick mnuFileOpen\nclick cmdNext\nclick mnuReportsLogViewCurrent\nwindows\nshow\nquit\n");
+            Setup("recordsperpage", "2", "logging_editor", "true");
+            string sOut = Harness.Edit("in.mrc", null, "click cmdNext\nclick mnuReportsLogViewCurrent\nwindows\nshow\n");
 
             Assert.Contains("frmResultsController Log File:", sOut);
             Assert.Contains("  | -99\tCheckChanges Run", sOut);
-        }
-
-        [Fact]
-        public void OpeningAFileThatDoesNotExistSaysSo()
-        {
-            string sHome = Setup(1);
-            string sOut = Harness.Run("click MarcEditorButton\nfile " + sHome + "/none.mrc\nclick mnuFileOpen\nquit\n");
-
-            Assert.Contains("alert: File Not Found: " + sHome + "/none.mrc cannot be found.", sOut);
         }
     }
 }

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Text;
+using System.Threading;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -13,12 +16,16 @@ namespace Tests
     public static class Harness
     {
         public static string Home;
+        private static readonly string sSystemTemp = Path.GetTempPath();
 
+        // HOME and the temp folder (TMPDIR) in fresh folders of this test's own.
         public static string NewHome()
         {
-            Home = Path.Combine(Path.GetTempPath(), "mtest" + Guid.NewGuid().ToString("N"));
+            Home = Path.Combine(sSystemTemp, "mtest" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Home + "tmp");
             Directory.CreateDirectory(Home);
             Environment.SetEnvironmentVariable("HOME", Home);
+            Environment.SetEnvironmentVariable("TMPDIR", Home + "tmp");
             return Home;
         }
 
@@ -64,12 +71,57 @@ namespace Tests
                 }
                 int iBase = 25 + sDir.Length;
                 string s = (iBase + sData.Length + 1).ToString("00000") + "nam  22" + iBase.ToString("00000") + " a 4500" + sDir + "\u001E" + sData + "\u001D";
-                byte[] b = System.Text.Encoding.Latin1.GetBytes(s);
+                byte[] b = Encoding.Latin1.GetBytes(s);
                 ms.Write(b, 0, b.Length);
             }
             string sPath = Path.Combine(Home, sName);
             File.WriteAllBytes(sPath, ms.ToArray());
             return sPath;
+        }
+
+        public const string Wizard = "click cmdNext\nclick cmdFinished\n";
+
+        // A fresh HOME after a first start that went through the wizard.
+        public static string Started()
+        {
+            NewHome();
+            Run(Wizard + "quit\n");
+            return Home;
+        }
+
+        // Writes sText (unless null) to Home/sName, opens that file in the editor from the main
+        // window, then runs the commands.
+        public static string Edit(string sName, string sText, string sCommands)
+        {
+            string sFile = Path.Combine(Home, sName);
+            if (sText != null)
+                File.WriteAllText(sFile, sText);
+            return Run("click MarcEditorButton\nfile " + sFile + "\nclick mnuFileOpen\n" + sCommands + "quit\n");
+        }
+
+        // The editor's text at each show of an editor window.
+        public static List<string> Texts(string sOut)
+        {
+            List<string> lTexts = new List<string>();
+            string[] arrParts = sOut.Split("window: frmMarcEditor ");
+            for (int i = 1; i < arrParts.Length; i++)
+            {
+                StringBuilder sb = new StringBuilder();
+                foreach (string sLine in arrParts[i].Split("\nwindow: ")[0].Split('\n'))
+                {
+                    if (sLine.StartsWith("  | "))
+                        sb.Append(sLine.Substring(4)).Append('\n');
+                }
+                lTexts.Add(sb.ToString().TrimEnd('\n'));
+            }
+            return lTexts;
+        }
+
+        static Harness()
+        {
+            // Editors leave timers that wait for the main thread while a later job waits for
+            // work on the thread pool: the pool gets room for both from the start.
+            ThreadPool.SetMinThreads(64, 64);
         }
     }
 }

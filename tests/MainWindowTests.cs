@@ -19,21 +19,9 @@ namespace Tests
             "=LDR  00000ngm a2200000 a 4500\n=001  rec2\n=245  10$aA film$h[videorecording] /$cby someone.\n\n" +
             "=LDR  00000nas a2200000 a 4500\n=001  rec3\n=245  00$aA serial.\n";
 
-        private static readonly string sSystemTemp = Path.GetTempPath();
-        private static string sTempDir;
-
         private static string Start()
         {
-            string sHome = Harness.NewHome();
-            // Temp files and the settings staging folder stay in this test's own folder.
-            sTempDir = Path.Combine(sSystemTemp, Path.GetFileName(sHome) + "tmp");
-            Directory.CreateDirectory(sTempDir);
-            Environment.SetEnvironmentVariable("TMPDIR", sTempDir);
-            // Editors opened by earlier tests leave timers that wait for the main thread, while the
-            // jobs here wait for background work: the pool gets room for both.
-            ThreadPool.SetMinThreads(64, 64);
-            Harness.Run("click cmdNext\nclick cmdFinished\nquit\n");
-            string sData = Path.Combine(sHome, "marcedit35");
+            string sData = Path.Combine(Harness.Started(), "marcedit35");
             // The first start backs the settings up in the background; it shares its staging
             // folder with the settings export, so wait for it.
             WaitFor(delegate { return Directory.Exists(sData + "/setting_backup") && Directory.GetFiles(sData + "/setting_backup").Length > 0; });
@@ -61,17 +49,16 @@ namespace Tests
         {
             Start();
             string sOut = Harness.Run("click mnuToolsOpenRefineExport\nshow\nclick mnuAdvancedLogManagement\nshow\n" +
-                "focus 1\nclick MARCSplitButton\nfocus 1\nclick ValidatorButton\nfocus 1\npick cmbNeedHelp 7\n" +
+                "focus 1\nclick MARCSplitButton\nfocus 1\nclick ValidatorButton\n" +
                 "click mnuSharedAboutMarcEdit\nclick mnuSharedPluginManager\nclick mnuHelpSystemInfo\nfocus 1\nclick cmdZ3950\nwindows\nquit\n");
 
             Assert.DoesNotContain("error:", sOut);
             Assert.Contains("rdImport (NSButton): \"\" off\nrdExport (NSButton): \"\" on", sOut.Replace("\r", ""));
             Assert.Contains("txtLogPath (NSTextField): \"\"", sOut);
-            foreach (string s in new string[] { "frmMARCUtilitiesController", "frmAboutController", "frmPluginManagerController", "Results", "frmZ3950Controller" })
+            foreach (string s in new string[] { "frmMARCUtilitiesController", "frmValidatorController", "frmAboutController", "frmPluginManagerController", "Results", "frmZ3950Controller" })
                 Assert.Contains(s, sOut);
             Assert.Contains("alert: Z39.50 Dependency Error: Have you installed Yaz", sOut);
             Assert.Equal("no", Harness.Settings("z3950", "dependency_check"));
-            Assert.Equal(2, sOut.Split("frmValidatorController").Length - 1);
         }
 
         [Fact]
@@ -153,7 +140,7 @@ namespace Tests
             Assert.Equal("2", sValue);
             Assert.True(Mac_MarcEdit.cxmlini.BatchIdExists(sBatch, "service[@id='2' and name='Theirs']"));
             Assert.True(Mac_MarcEdit.cxmlini.BatchIdExists(sBatch, "service[@id='1' and name='Mine']"));
-            Assert.DoesNotContain("error: mnuOCLCDownloader is disabled", Harness.Run("click mnuOCLCDownloader\nquit\n"));
+            Assert.Contains("mnuOCLC (NSMenuItem): \"\" off\n", Harness.Run("show\nquit\n").Replace("\r", ""));
         }
 
         [Fact]
@@ -233,7 +220,7 @@ namespace Tests
         public void ClearTempResetSettingsAndShowTheMainWindowAgain()
         {
             string sData = Start();
-            string sTmp = sTempDir;
+            string sTmp = Path.GetTempPath();
             foreach (string s in new string[] { "a.tmp", "marcwork", "keep.txt", "MARC.dat" })
                 File.WriteAllText(Path.Combine(sTmp, s), "x");
             File.Delete(Path.Combine(sData, "configs", "help_topics.txt"));

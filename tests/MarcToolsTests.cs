@@ -8,8 +8,7 @@ namespace Tests
     {
         private static string Start()
         {
-            Harness.NewHome();
-            Harness.Run("click cmdNext\nclick cmdFinished\nquit\n");
+            Harness.Started();
             return Harness.MarcFile("in.mrc", EngineTests.Records);
         }
 
@@ -28,6 +27,7 @@ namespace Tests
             string sOut = Tools("MarcBreaker", sSource, sMrk, "click cmdEditRecords\nwindows\n");
             Assert.Contains("txtResults (NSTextField): \"3 processed in", sOut);
             Assert.Contains("=100  1\\$aM{umlaut}uller, Hans.", File.ReadAllText(sMrk));
+            Assert.Contains("=650  \\0$aPrices {dollar}5.", File.ReadAllText(sMrk));
             Assert.Contains("frmMarcEditorController", sOut);
 
             sOut = Tools("MarcMaker", sMrk, sBack);
@@ -36,28 +36,38 @@ namespace Tests
         }
 
         [Fact]
-        public void BreakerReadsATruncatedFileLooselyAndWarns()
+        public void BreakerReadsATruncatedFileLooselyAndWarnsAndReportsAFileThatIsNotMarc()
         {
             byte[] b = File.ReadAllBytes(Start());
             string sCut = Path.Combine(Harness.Home, "cut.mrc");
             File.WriteAllBytes(sCut, b.AsSpan(0, b.Length - 20).ToArray());
+            string sText = Path.Combine(Harness.Home, "text.mrc");
+            File.WriteAllText(sText, "=LDR  not a MARC record\n");
 
             string sOut = Tools("MarcBreaker", sCut, Path.Combine(Harness.Home, "cut.mrk"));
             Assert.Contains("\"3 processed in", sOut);
             Assert.Contains("loose breaking algorithm", sOut);
+            Assert.Contains("txtResults (NSTextField): \"Error Number: -11  Invalid File format.\"", Tools("MarcBreaker", sText, sCut + ".mrk"));
         }
 
         [Fact]
-        public void FunctionListStylesheetRunsThroughTheWindow()
+        public void MarcToMarcXmlAndBackKeepsEveryFieldAndAStylesheetRunsFromTheFunctionList()
         {
             string sSource = Start();
+            string sXml = Path.Combine(Harness.Home, "out.xml");
+            string sBack = Path.Combine(Harness.Home, "back.mrc");
             string sDest = Path.Combine(Harness.Home, "dc.xml");
 
-            string sOut = Tools("MARC=>Dublin Core", sSource, sDest);
-            Assert.Contains("Records have been processed in", sOut);
-            string sXml = File.ReadAllText(sDest);
-            Assert.Contains("<dc:creator>M", sXml);
-            Assert.Contains("society /</dc:title>", sXml);
+            Assert.Contains("\"3 processed in", Tools("MARC=>MARCXML", sSource, sXml));
+            Assert.Contains("<marc:subfield code=\"a\">M\u00FCller, Hans.</marc:subfield>", File.ReadAllText(sXml));
+            // MARC-8 out, as the source was
+            Tools("MARCXML=>MARC\ncheck ckMARC8 on", sXml, sBack);
+            Assert.Equal(File.ReadAllBytes(sSource), File.ReadAllBytes(sBack));
+
+            Assert.Contains("Records have been processed in", Tools("MARC=>Dublin Core", sSource, sDest));
+            string sDc = File.ReadAllText(sDest);
+            Assert.Contains("<dc:creator>M", sDc);
+            Assert.Contains("society /</dc:title>", sDc);
         }
 
         [Fact]

@@ -12,8 +12,7 @@ namespace Tests
         // two 650s), 2 a video (bad ISBN), 3 a score, 4 a serial (valid ISSN), 5 a book (bad ISSN).
         private static string Setup()
         {
-            string sHome = Harness.NewHome();
-            Harness.Run("click cmdNext\nclick cmdFinished\nquit\n");
+            string sHome = Harness.Started();
             string sText = string.Format(LDR, "am") + "=001  rec1\n=020  \\\\$a0306406152\n=100  1\\$aCarter, John.\n=245  14$aThe blue book.\n=650  \\0$aBooks.\n=650  \\0$aReading.\n\n"
                 + string.Format(LDR, "gm") + "=001  rec2\n=020  \\\\$a0306406153\n=245  00$aBlue films.\n\n"
                 + string.Format(LDR, "cm") + "=001  rec3\n=100  1\\$aCecil, Anne.\n=245  10$aSongs.\n\n"
@@ -23,19 +22,13 @@ namespace Tests
             return sHome;
         }
 
-        private static string Open(string sHome, string sCommands)
-        {
-            return Harness.Run("click MarcEditorButton\nfile " + sHome + "/in.mrk\nclick mnuFileOpen\n" + sCommands + "quit\n");
-        }
-
         [Fact]
         public void FindAllListsEveryHitWithItsRecordNumberAndTheJumpListJumpsAndExtracts()
         {
             string sHome = Setup();
             Mac_MarcEdit.cxmlini.SaveSettings(Path.Combine(sHome, "marcedit35", "configs", "config.xml"), "settings", "recordsperpage", "1");
-            File.WriteAllText(Path.Combine(sHome, "in.mrk"), string.Format(LDR, "am") + "=245  00$aBlue one.\n\n" + string.Format(LDR, "am") + "=245  00$aNone.\n\n"
-                + string.Format(LDR, "am") + "=245  00$aBlue two.");
-            string sOut = Open(sHome, "click mnuEditFind\nset txtFindFindText blue\nclick cmdFindAll\nshow\npick tableViewContainer 1\nclick cmdJumpTo\nfile " + sHome
+            string sOut = Harness.Edit("in.mrk", string.Format(LDR, "am") + "=245  00$aBlue one.\n\n" + string.Format(LDR, "am") + "=245  00$aNone.\n\n"
+                + string.Format(LDR, "am") + "=245  00$aBlue two.", "click mnuEditFind\nset txtFindFindText blue\nclick cmdFindAll\nshow\npick tableViewContainer 1\nclick cmdJumpTo\nfile " + sHome
                 + "/hits.mrk\nclick cmdExtract\nfocus 2\nshow\n");
 
             Assert.Contains("[0] =245  00$aBlue one. | 1 |", sOut);
@@ -51,8 +44,8 @@ namespace Tests
         [Fact]
         public void ReplaceAllWithARegexGroupChangesExactlyTheMatchingRecordsAndABadPatternIsRefused()
         {
-            string sHome = Setup();
-            string sOut = Open(sHome, "click mnuEditReplace\ncheck ckReplaceUseRegularExpressions on\nclick ckReplaceUseRegularExpressions\nset txtReplaceFind (blue\nclick cmdReplaceAll\n"
+            Setup();
+            string sOut = Harness.Edit("in.mrk", null, "click mnuEditReplace\ncheck ckReplaceUseRegularExpressions on\nclick ckReplaceUseRegularExpressions\nset txtReplaceFind (blue\nclick cmdReplaceAll\n"
                 + "set txtReplaceFind (B|b)lue (\\w+)\nset txtReplaceReplace $2 $1\nclick cmdReplaceAll\nfocus 2\nshow\n");
 
             Assert.Contains("alert: : Invalid regular expression:", sOut);
@@ -69,7 +62,7 @@ namespace Tests
             File.WriteAllText(Path.Combine(sHome, "find.txt"), "book\nblue\n");
             File.WriteAllText(Path.Combine(sHome, "repl.txt"), "volume\nred\n");
             File.WriteAllText(Path.Combine(sHome, "cond.txt"), "rec1\nrec4\n");
-            string sOut = Open(sHome, "click mnuEditReplace\ncheck ckExactWordMatch on\nclick ckExactWordMatch\ncheck ckFile on\nclick ckFile\nfile " + sHome + "/find.txt\nclick cmdROpen\nfile "
+            string sOut = Harness.Edit("in.mrk", null, "click mnuEditReplace\ncheck ckExactWordMatch on\nclick ckExactWordMatch\ncheck ckFile on\nclick ckFile\nfile " + sHome + "/find.txt\nclick cmdROpen\nfile "
                 + sHome + "/repl.txt\nclick cmdRReplaceOpen\ncheck ckPerformConditional on\nclick ckPerformConditional\nfile " + sHome + "/cond.txt\nclick cmdRConditionalOpen\n"
                 + "click cmdPreviewResults\nshow\nclose\nclick cmdReplaceAll\nfocus 2\nshow\nfocus 3\nset txtReplaceFind Songs\ncheck ckFile off\nclick ckFile\nclick cmdAddToTask\n");
 
@@ -86,7 +79,7 @@ namespace Tests
         public void FieldCountCountsARepeatedFieldOncePerRecordAndInTotal()
         {
             string sHome = Setup();
-            string sOut = Open(sHome, "click mnuReportsFieldCount\nshow\npick tableView 6\nfile " + sHome + "/count.txt\nclick cmdGenerateReport\n");
+            string sOut = Harness.Edit("in.mrk", null, "click mnuReportsFieldCount\nshow\npick tableView 6\nfile " + sHome + "/count.txt\nclick cmdGenerateReport\n");
 
             Assert.Contains("Field 650: 2 occurrences.  Found in 1 records.", sOut);
             Assert.Contains("Field 245: 5 occurrences.  Found in 5 records.", sOut);
@@ -99,8 +92,8 @@ namespace Tests
         [Fact]
         public void MaterialTypeReportTotalsAMixedFileAndListsOneType()
         {
-            string sHome = Setup();
-            string sOut = Open(sHome, "click mnuReportsMaterialTypesGenerateReport\nshow\nclose\nclick mnuReportsMaterialTypeBooks\nshow\n");
+            Setup();
+            string sOut = Harness.Edit("in.mrk", null, "click mnuReportsMaterialTypesGenerateReport\nshow\nclose\nclick mnuReportsMaterialTypeBooks\nshow\n");
 
             Assert.Contains("| Books: 2", sOut);
             Assert.Contains("| Continuing Resources: 1", sOut);
@@ -114,8 +107,8 @@ namespace Tests
         [Fact]
         public void InvalidIsbnsAndIssnsAreListedAndValidOnesAreNot()
         {
-            string sHome = Setup();
-            string sOut = Open(sHome, "click mnuReportsValidateISBNs\nset txtInput 020$a\nclick cmdOK\nshow\nclose\nclick mnuReportsValidateISSN\nset txtInput 022\nclick cmdOK\nshow\n");
+            Setup();
+            string sOut = Harness.Edit("in.mrk", null, "click mnuReportsValidateISBNs\nset txtInput 020$a\nclick cmdOK\nshow\nclose\nclick mnuReportsValidateISSN\nset txtInput 022\nclick cmdOK\nshow\n");
 
             Assert.Contains("| Record # 2\n  | \t0306406153", sOut.Replace("\r", ""));
             Assert.DoesNotContain("0306406152", sOut);
@@ -126,8 +119,8 @@ namespace Tests
         [Fact]
         public void RecordsMissingAFieldAndRecordsRepeatingOneAreListed()
         {
-            string sHome = Setup();
-            string sOut = Open(sHome, "click mnuEditFieldEditsFindRecords\nset txtInput 100\nclick cmdOK\nshow\nclose\nclick mnuEditEditShortcutsFindDuplicateTags\nset txtInput 650$a\nclick cmdOK\nshow\n");
+            Setup();
+            string sOut = Harness.Edit("in.mrk", null, "click mnuEditFieldEditsFindRecords\nset txtInput 100\nclick cmdOK\nshow\nclose\nclick mnuEditEditShortcutsFindDuplicateTags\nset txtInput 650$a\nclick cmdOK\nshow\n");
 
             string sMissing = sOut.Substring(0, sOut.LastIndexOf("window: frmJumpList"));
             Assert.Contains("3 rows", sMissing);
@@ -140,8 +133,8 @@ namespace Tests
         [Fact]
         public void LcCuttersForKnownNamesAreAddedToTheCallNumber()
         {
-            string sHome = Setup();
-            string sOut = Open(sHome, "click mnuToolsGenerateCutters\nset txtCutterField 090$b\ncheck rdMainEntry on\nclick cmdProcess\nshow\n");
+            Setup();
+            string sOut = Harness.Edit("in.mrk", null, "click mnuToolsGenerateCutters\nset txtCutterField 090$b\ncheck rdMainEntry on\nclick cmdProcess\nshow\n");
 
             Assert.Contains("| =090  \\\\$b.C37", sOut);
             Assert.Contains("| =090  \\\\$b.C43", sOut);
@@ -151,7 +144,7 @@ namespace Tests
         public void TwoOfFiveRecordsAreExtractedToANewFileOrDroppedFromTheEditor()
         {
             string sHome = Setup();
-            string sOut = Open(sHome, "click mnuFileExtractSelected\npick tableRecords 1\npick tableRecords 2\npick tableRecords 4\npick tableRecords 2\nshow\nfile " + sHome
+            string sOut = Harness.Edit("in.mrk", null, "click mnuFileExtractSelected\npick tableRecords 1\npick tableRecords 2\npick tableRecords 4\npick tableRecords 2\nshow\nfile " + sHome
                 + "/two.mrk\nclick cmdProcess\ncheck ckDelete on\nclick ckDelete\nclick cmdProcess\nfocus 2\nshow\n");
 
             Assert.Contains("\"2 of 5 records selected\"", sOut);

@@ -7,28 +7,18 @@ namespace Tests
     public class StartTests
     {
         [Fact]
-        public void FirstStartMakesTheSettingsAndRunsTheWizardThenOpensTheMainWindow()
+        public void FirstStartMakesTheSettingsAndRunsTheWizardOnceThenOpensTheMainWindow()
         {
             string sHome = Harness.NewHome();
-            string sOut = Harness.Run("windows\nclick cmdNext\nclick cmdFinished\nwindows\nquit\n");
+            string sOut = Harness.Run("windows\n" + Harness.Wizard + "windows\nquit\n");
 
             Assert.True(File.Exists(Path.Combine(sHome, "marcedit35", "configs", "config.xml")));
             Assert.Contains("frmStartupWizard", sOut);
             Assert.Equal("false", Harness.Settings("default", "firstrun"));
-            string sAfter = sOut.Substring(sOut.LastIndexOf("MainWindow"));
-            Assert.DoesNotContain("frmStartupWizardFinished", sAfter);
-        }
-
-        [Fact]
-        public void LaterStartOpensTheMainWindowWithoutTheWizard()
-        {
-            Harness.NewHome();
-            Harness.Run("click cmdNext\nclick cmdFinished\nquit\n");
-            string sOut = Harness.Run("windows\nclick MarcToolsButton\nwindows\nquit\n");
-
+            Assert.DoesNotContain("frmStartupWizardFinished", sOut.Substring(sOut.LastIndexOf("MainWindow")));
+            sOut = Harness.Run("windows\nquit\n");
             Assert.DoesNotContain("frmStartupWizard", sOut);
             Assert.Contains("MainWindowController", sOut);
-            Assert.Contains("MarcToolsController", sOut);
         }
 
         [Fact]

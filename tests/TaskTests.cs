@@ -10,31 +10,18 @@ namespace Tests
     {
         private const string Source = "=LDR  00000nam  2200000   4500\n=001  a1\n=245  10$aTitle colour\n\n=LDR  00000nam  2200000   4500\n=001  a2\n=245  10$aOther\n=590  \\\\$alocal\n\n";
 
-        /// <summary>
-        /// Starts on a fresh HOME with a small file; returns its path.
-        /// </summary>
+        // Starts on a fresh HOME with a small file; returns its path.
         private static string Start()
         {
-            Harness.NewHome();
-            Harness.Run("click cmdNext\nclick cmdFinished\nquit\n");
-            string sFile = Path.Combine(Harness.Home, "small.mrk");
+            string sFile = Path.Combine(Harness.Started(), "small.mrk");
             File.WriteAllText(sFile, Source);
             return sFile;
         }
 
-        /// <summary>
-        /// The editor's text as the last "show" of the session printed it.
-        /// </summary>
+        // The editor's text as the last show of the session printed it.
         private static string EditorText(string sOut)
         {
-            int i = sOut.LastIndexOf("rEdit (NSTextView):");
-            StringBuilder sb = new StringBuilder();
-            foreach (string sLine in sOut.Substring(i).Split('\n'))
-            {
-                if (sLine.StartsWith("  | "))
-                    sb.Append(sLine.Substring(4) + "\n");
-            }
-            return sb.ToString();
+            return Harness.Texts(sOut)[^1];
         }
 
         [Fact]
@@ -57,8 +44,8 @@ namespace Tests
             string sResults = sOut.Substring(sOut.IndexOf("window: NSWindow \"Results\""));
             Assert.Contains("Unknown task, not run: FROBNICATE\t245", sResults);
             Assert.Contains("Results: 2 fields were added.", sResults);
-            Assert.Equal(sByHand, EditorText(sOut.Substring(0, sOut.LastIndexOf("window: frmMarcEditor"))));
-            Assert.Equal(Source, EditorText(sOut).TrimEnd('\n') + "\n\n");
+            Assert.Equal(sByHand, Harness.Texts(sOut)[^2]);
+            Assert.Equal(Source, EditorText(sOut) + "\n\n");
         }
 
         [Fact]

@@ -5,13 +5,11 @@ namespace Tests
 {
     public class TransliterationTests
     {
-        private const string Wizard = "click cmdNext\nclick cmdFinished\n";
-
         [Fact]
         public void RussianWithSoftSignAndYoGoesToRomanizationAndBack()
         {
             Harness.NewHome();
-            string sOut = Harness.Run(Wizard + "click MarcEditorButton\nclick fromRussianMenu\nset txtSourceData Пьёт Щукин\nclick cmdProcess\nshow\nclose\n"
+            string sOut = Harness.Run(Harness.Wizard + "click MarcEditorButton\nclick fromRussianMenu\nset txtSourceData Пьёт Щукин\nclick cmdProcess\nshow\nclose\n"
                 + "click toRussianMenu\nset txtSourceData P\u02B9\u00EBt Shchukin\nclick cmdProcess\nshow\nquit\n");
 
             Assert.Contains("| P\u02B9\u00EBt Shchukin", sOut.Substring(sOut.IndexOf("txtDestinationData")));
@@ -23,7 +21,7 @@ namespace Tests
         public void GreekRecordGetsALinked880AndArabicLettersAreRomanized()
         {
             Harness.NewHome();
-            string sOut = Harness.Run(Wizard + "click MarcEditorButton\nclick fromGreekTransliterate\nset txtSourceData =245  10$aὍμηρος ἄγγελος\\n=500  \\\\$aΣημείωση\nclick cmdProcess\nshow\nclose\n"
+            string sOut = Harness.Run(Harness.Wizard + "click MarcEditorButton\nclick fromGreekTransliterate\nset txtSourceData =245  10$aὍμηρος ἄγγελος\\n=500  \\\\$aΣημείωση\nclick cmdProcess\nshow\nclose\n"
                 + "click mnuToolsTransliterateFromArabic\nset txtSourceData كِتاب محمّد سهل\nclick cmdProcess\nshow\nquit\n");
 
             string sGreek = sOut.Substring(sOut.IndexOf("txtDestinationData"));
@@ -39,7 +37,7 @@ namespace Tests
         public void WholeEditorFileGetsLinked880FieldsAndIsLoadedBack()
         {
             Harness.NewHome();
-            string sOut = Harness.Run(Wizard + "click MarcEditorButton\nset rEdit =LDR  00000nam  2200000   4500\\n=245  10$6880-09$aВойна и мир\\n=880  10$6245-09$aстарое\\n\n"
+            string sOut = Harness.Run(Harness.Wizard + "click MarcEditorButton\nset rEdit =LDR  00000nam  2200000   4500\\n=245  10$6880-09$aВойна и мир\\n=880  10$6245-09$aстарое\\n\n"
                 + "click fromRussianMenu\ncheck ckProcessFullFile on\nclick cmdProcess\nwindows\nshow\nquit\n");
 
             Assert.Contains("alert: : Updated file has been loaded.", sOut);
