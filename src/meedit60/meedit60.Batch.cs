@@ -225,7 +225,7 @@ namespace meedit60
             bLogOn = bLog;
             string[] parts = (sField ?? "").Split('|');
             string sTag = CleanTag(parts[0]);
-            string sPos = parts.Length > 1 ? parts[1] : "";
+            string sPos = Col(parts, 1);
             string sFindText = Norm(sFind ?? "");
             string sRepl = Norm(sReplace ?? "");
             int iMode = lOption == 2 ? (int)TextCompare.Regex : (lOption == 0 ? (int)TextCompare.CaseSensitive_Literal : (int)TextCompare.CaseInsesitive);
@@ -305,9 +305,9 @@ namespace meedit60
         {
             bLogOn = bLog;
             string sTag = CleanTag(sIndicator[0]);
-            string sOld = sIndicator.Length > 1 ? sIndicator[1] : "";
-            string sCond = sIndicator.Length > 2 ? Norm(sIndicator[2]) : "";
-            string sNewInd = sIndicator.Length > 3 ? sIndicator[3] : "";
+            string sOld = Col(sIndicator, 1);
+            string sCond = Norm(Col(sIndicator, 2));
+            string sNewInd = Col(sIndicator, 3);
             int iCount = 0;
             string sResult = ProcessRecords(sSource, (lRec, iRec) =>
             {
@@ -342,9 +342,9 @@ namespace meedit60
         {
             bLogOn = bLog;
             string sTag = CleanTag(sOption[0]);
-            string sPos = sOption.Length > 1 ? sOption[1] : "";
-            string sFindText = Blanks(Norm(sOption.Length > 2 ? sOption[2] : ""));
-            string sRepl = Blanks(Norm(sOption.Length > 3 ? sOption[3] : ""));
+            string sPos = Col(sOption, 1);
+            string sFindText = Blanks(Norm(Col(sOption, 2)));
+            string sRepl = Blanks(Norm(Col(sOption, 3)));
             int iCount = 0;
             string sResult = ProcessRecords(sSource, (lRec, iRec) =>
             {
@@ -392,6 +392,19 @@ namespace meedit60
         }
 
         /// <summary>
+        /// Reads the subfield options the subfield edits share: sOption "=tag", subfield code(s),
+        /// find text; lOption[1] a TextCompare value. Returns the find text's regex (null: none).
+        /// </summary>
+        private Regex SubfieldOptions(string[] sOption, int[] lOption, out string sTag, out string sCodes, out int iCompare)
+        {
+            sTag = CleanTag(sOption[0]);
+            sCodes = Col(sOption, 1).Replace("$", "").Trim();
+            string sFindText = Norm(Col(sOption, 2));
+            iCompare = lOption.Length > 1 ? lOption[1] : (int)TextCompare.CaseInsesitive;
+            return sFindText.Length > 0 ? BuildRegex(sFindText, iCompare) : null;
+        }
+
+        /// <summary>
         /// sOption: "=tag", subfield code(s), find, replace. lOption[0]: 0 replace within the
         /// subfield (empty find sets its data), 101 add the subfield where missing, 102 add it to
         /// every matching field; lOption[1] is a TextCompare value.
@@ -399,15 +412,11 @@ namespace meedit60
         public string Edit_Subfield(ref string sSource, ref string[] sOption, ref int[] lOption, ref int lCount, bool bLog)
         {
             bLogOn = bLog;
-            string sTag = CleanTag(sOption[0]);
-            string sCodes = (sOption.Length > 1 ? sOption[1] : "").Replace("$", "").Trim();
-            string sFindText = Norm(sOption.Length > 2 ? sOption[2] ?? "" : "");
-            string sRepl = Norm(sOption.Length > 3 ? sOption[3] ?? "" : "");
+            Regex rx = SubfieldOptions(sOption, lOption, out string sTag, out string sCodes, out int iCompare);
+            string sRepl = Norm(Col(sOption, 3));
             int iSpecial = lOption.Length > 0 ? lOption[0] : 0;
-            int iCompare = lOption.Length > 1 ? lOption[1] : (int)TextCompare.CaseInsesitive;
             bool bRegex = IsRegexMode(iCompare);
             bool bScope = CodeInScope(iCompare);
-            Regex rx = sFindText.Length > 0 ? BuildRegex(sFindText, iCompare) : null;
             int iCount = 0;
             string sResult = ProcessRecords(sSource, (lRec, iRec) =>
             {
@@ -479,12 +488,8 @@ namespace meedit60
         public string Advanced_Edit(ref string sSource, ref string[] sOption, ref int[] lOption, ref int lCount, bool bLog)
         {
             bLogOn = bLog;
-            string sTag = CleanTag(sOption[0]);
-            string sCodes = (sOption.Length > 1 ? sOption[1] : "").Replace("$", "").Trim();
-            string sFindText = Norm(sOption.Length > 2 ? sOption[2] ?? "" : "");
-            string sTarget = (sOption.Length > 3 ? sOption[3] ?? "" : "").Trim();
-            int iCompare = lOption.Length > 1 ? lOption[1] : (int)TextCompare.CaseInsesitive;
-            Regex rx = sFindText.Length > 0 ? BuildRegex(sFindText, iCompare) : null;
+            Regex rx = SubfieldOptions(sOption, lOption, out string sTag, out string sCodes, out int iCompare);
+            string sTarget = Col(sOption, 3).Trim();
             int iCount = 0;
             string sResult = ProcessRecords(sSource, (lRec, iRec) =>
             {
@@ -546,13 +551,9 @@ namespace meedit60
         public string Remove_Subfield(ref string sSource, ref string[] sOption, ref int[] lOption, ref int lCount, bool bLog)
         {
             bLogOn = bLog;
-            string sTag = CleanTag(sOption[0]);
-            string sCodes = (sOption.Length > 1 ? sOption[1] : "").Replace("$", "").Trim();
-            string sFindText = Norm(sOption.Length > 2 ? sOption[2] ?? "" : "");
-            int iCompare = lOption.Length > 1 ? lOption[1] : (int)TextCompare.CaseInsesitive;
+            Regex rx = SubfieldOptions(sOption, lOption, out string sTag, out string sCodes, out int iCompare);
             bool bDedup = lOption.Length > 2 && lOption[2] == 1;
             bool bScope = CodeInScope(iCompare);
-            Regex rx = sFindText.Length > 0 ? BuildRegex(sFindText, iCompare) : null;
             int iCount = 0;
             string sResult = ProcessRecords(sSource, (lRec, iRec) =>
             {
@@ -635,14 +636,10 @@ namespace meedit60
         public string Remove_Subfield_Text(ref string sSource, ref string[] sOption, ref int[] lOption, ref int lCount, bool bLog)
         {
             bLogOn = bLog;
-            string sTag = CleanTag(sOption[0]);
-            string sCodes = (sOption.Length > 1 ? sOption[1] : "").Replace("$", "").Trim();
-            string sFindText = Norm(sOption.Length > 2 ? sOption[2] ?? "" : "");
+            Regex rx = SubfieldOptions(sOption, lOption, out string sTag, out string sCodes, out int iCompare);
             bool bInvalid = lOption.Length > 0 && lOption[0] == 109;
-            int iCompare = lOption.Length > 1 ? lOption[1] : (int)TextCompare.CaseInsesitive;
             bool bRegex = IsRegexMode(iCompare);
             bool bScope = CodeInScope(iCompare);
-            Regex rx = sFindText.Length > 0 ? BuildRegex(sFindText, iCompare) : null;
             int iCount = 0;
             string sResult = ProcessRecords(sSource, (lRec, iRec) =>
             {
@@ -717,15 +714,15 @@ namespace meedit60
         {
             bLogOn = bLog;
             string sTag = CleanTag(sOrigField[0]);
-            string sInd = sOrigField.Length > 1 ? sOrigField[1] : "";
-            string sCodes = (sOrigField.Length > 2 ? sOrigField[2] ?? "" : "").Replace("$", "").Trim();
-            string sFindText = Norm(sOrigField.Length > 3 ? sOrigField[3] ?? "" : "");
+            string sInd = Col(sOrigField, 1);
+            string sCodes = Col(sOrigField, 2).Replace("$", "").Trim();
+            string sFindText = Norm(Col(sOrigField, 3));
             bool bFirstOnly = sOrigField.Length > 4 && sOrigField[4] == "1";
             string sNewTag = CleanTag(sModField[0]);
-            string sNewInd = sModField.Length > 1 ? sModField[1] ?? "" : "";
-            string sNewCodes = (sModField.Length > 2 ? sModField[2] ?? "" : "").Replace("$", "").Trim();
-            string sModFind = Norm(sModField.Length > 3 ? sModField[3] ?? "" : "");
-            bool bRegex = sModField.Length > 4 && (sModField[4] ?? "").ToLower() == "true";
+            string sNewInd = Col(sModField, 1);
+            string sNewCodes = Col(sModField, 2).Replace("$", "").Trim();
+            string sModFind = Norm(Col(sModField, 3));
+            bool bRegex = Col(sModField, 4).ToLower() == "true";
             bool bCopy = lOption.Length > 0 && lOption[0] == 1;
             bool bExisting = lOption.Length > 1 && lOption[1] == 1;
             bool bSort = lOption.Length > 2 && lOption[2] == 1;
@@ -827,10 +824,10 @@ namespace meedit60
             bLogOn = bLog;
             string sSrc = CleanTag(sOption[0]);
             string sDest = CleanTag(sOption[1]);
-            bool bDelete = sOption.Length > 2 && (sOption[2] ?? "").ToLower() == "true";
-            bool bRegex = sOption.Length > 3 && (sOption[3] ?? "").ToLower() == "true";
-            string sTemplate = sOption.Length > 4 ? Norm(sOption[4] ?? "") : "";
-            string sMove = sOption.Length > 5 ? sOption[5] ?? "" : "";
+            bool bDelete = Col(sOption, 2).ToLower() == "true";
+            bool bRegex = Col(sOption, 3).ToLower() == "true";
+            string sTemplate = Norm(Col(sOption, 4));
+            string sMove = Col(sOption, 5);
             bool bPlace = sMove.ToLower().StartsWith("true");
             string sPlace = bPlace && sMove.IndexOf(':') > -1 ? sMove.Substring(sMove.IndexOf(':') + 1).Trim() : "";
             string sFindText = Norm(sFind ?? "");

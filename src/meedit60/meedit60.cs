@@ -199,6 +199,14 @@ namespace meedit60
             return sTag.ToUpper() == "LDR" || sTag.StartsWith("00");
         }
 
+        /// <summary>
+        /// Item i of an option (or task) row; "" when it is missing or null.
+        /// </summary>
+        internal static string Col(string[] t, int i)
+        {
+            return i < t.Length && t[i] != null ? t[i] : "";
+        }
+
         private static string CleanTag(string sTag)
         {
             sTag = (sTag ?? "").Trim();
