@@ -231,38 +231,26 @@ namespace meedit60
             int iMode = lOption == 2 ? (int)TextCompare.Regex : (lOption == 0 ? (int)TextCompare.CaseSensitive_Literal : (int)TextCompare.CaseInsesitive);
             Regex rx = sFindText.Length > 0 ? BuildRegex(sFindText, iMode) : null;
             bool bRegex = lOption == 2;
-            int iCount = 0;
-            string sResult = ProcessRecords(sSource, (lRec, iRec) =>
+            return EditFields(sSource, sTag, ref lCount, (lRec, i, iRec) =>
             {
-                for (int i = 0; i < lRec.Count; i++)
+                Field f = ParseField(lRec[i]);
+                int iHits = 0;
+                string sNew;
+                if (f.Control && ParsePosition(sPos, sRepl.Length, out int iStart, out int iLength))
                 {
-                    if (!TagMatch(Tag(lRec[i]), sTag))
-                        continue;
-                    Field f = ParseField(lRec[i]);
-                    int iHits = 0;
-                    string sNew;
-                    if (f.Control && ParsePosition(sPos, sRepl.Length, out int iStart, out int iLength))
-                    {
-                        string sSeg = f.Data.PadRight(iStart + iLength, '\\').Substring(iStart, iLength);
-                        string sNewSeg = rx == null ? Blanks(sRepl) : ReplaceText(sSeg, rx, sRepl, bRegex, ref iHits);
-                        sNew = SetSegment(f.Data, iStart, iLength, sNewSeg);
-                    }
-                    else
-                    {
-                        sNew = rx == null ? f.Data : ReplaceText(f.Data, rx, sRepl, bRegex, ref iHits);
-                    }
-                    if (sNew != f.Data)
-                    {
-                        string sOld = lRec[i];
-                        lRec[i] = "=" + f.Tag + "  " + sNew;
-                        iCount++;
-                        Log(iRec, sOld, lRec[i], "Field edited");
-                    }
+                    string sSeg = f.Data.PadRight(iStart + iLength, '\\').Substring(iStart, iLength);
+                    string sNewSeg = rx == null ? Blanks(sRepl) : ReplaceText(sSeg, rx, sRepl, bRegex, ref iHits);
+                    sNew = SetSegment(f.Data, iStart, iLength, sNewSeg);
                 }
-                return lRec;
+                else
+                {
+                    sNew = rx == null ? f.Data : ReplaceText(f.Data, rx, sRepl, bRegex, ref iHits);
+                }
+                if (sNew == f.Data)
+                    return 0;
+                SetLine(lRec, i, "=" + f.Tag + "  " + sNew, iRec, "Field edited");
+                return 1;
             });
-            lCount = iCount;
-            return sResult;
         }
 
         private static bool IndMatch(string sInd, string sPattern)
@@ -308,30 +296,18 @@ namespace meedit60
             string sOld = Col(sIndicator, 1);
             string sCond = Norm(Col(sIndicator, 2));
             string sNewInd = Col(sIndicator, 3);
-            int iCount = 0;
-            string sResult = ProcessRecords(sSource, (lRec, iRec) =>
+            return EditFields(sSource, sTag, ref lCount, (lRec, i, iRec) =>
             {
-                for (int i = 0; i < lRec.Count; i++)
-                {
-                    if (!TagMatch(Tag(lRec[i]), sTag))
-                        continue;
-                    Field f = ParseField(lRec[i]);
-                    if (f.Control || !IndMatch(f.Ind, sOld) || !ConditionMatch(f.Data, sCond))
-                        continue;
-                    string sInd = NewInd(f.Ind, sNewInd);
-                    if (sInd != f.Ind)
-                    {
-                        f.Ind = sInd;
-                        string sPrev = lRec[i];
-                        lRec[i] = BuildField(f);
-                        iCount++;
-                        Log(iRec, sPrev, lRec[i], "Indicators changed");
-                    }
-                }
-                return lRec;
+                Field f = ParseField(lRec[i]);
+                if (f.Control || !IndMatch(f.Ind, sOld) || !ConditionMatch(f.Data, sCond))
+                    return 0;
+                string sInd = NewInd(f.Ind, sNewInd);
+                if (sInd == f.Ind)
+                    return 0;
+                f.Ind = sInd;
+                SetLine(lRec, i, BuildField(f), iRec, "Indicators changed");
+                return 1;
             });
-            lCount = iCount;
-            return sResult;
         }
 
         /// <summary>
@@ -345,37 +321,25 @@ namespace meedit60
             string sPos = Col(sOption, 1);
             string sFindText = Blanks(Norm(Col(sOption, 2)));
             string sRepl = Blanks(Norm(Col(sOption, 3)));
-            int iCount = 0;
-            string sResult = ProcessRecords(sSource, (lRec, iRec) =>
+            return EditFields(sSource, sTag, ref lCount, (lRec, i, iRec) =>
             {
-                for (int i = 0; i < lRec.Count; i++)
+                Field f = ParseField(lRec[i]);
+                string sNew = f.Data;
+                if (ParsePosition(sPos, Math.Max(sFindText.Length, sRepl.Length), out int iStart, out int iLength))
                 {
-                    if (!TagMatch(Tag(lRec[i]), sTag))
-                        continue;
-                    Field f = ParseField(lRec[i]);
-                    string sNew = f.Data;
-                    if (ParsePosition(sPos, Math.Max(sFindText.Length, sRepl.Length), out int iStart, out int iLength))
-                    {
-                        string sSeg = f.Data.PadRight(iStart + iLength, '\\').Substring(iStart, iLength);
-                        if (sFindText.Length == 0 || sSeg.StartsWith(sFindText))
-                            sNew = SetSegment(f.Data, iStart, iLength, sRepl);
-                    }
-                    else if (sFindText.Length > 0)
-                    {
-                        sNew = f.Data.Replace(sFindText, sRepl);
-                    }
-                    if (sNew != f.Data)
-                    {
-                        string sPrev = lRec[i];
-                        lRec[i] = "=" + f.Tag + "  " + sNew;
-                        iCount++;
-                        Log(iRec, sPrev, lRec[i], "Control field edited");
-                    }
+                    string sSeg = f.Data.PadRight(iStart + iLength, '\\').Substring(iStart, iLength);
+                    if (sFindText.Length == 0 || sSeg.StartsWith(sFindText))
+                        sNew = SetSegment(f.Data, iStart, iLength, sRepl);
                 }
-                return lRec;
+                else if (sFindText.Length > 0)
+                {
+                    sNew = f.Data.Replace(sFindText, sRepl);
+                }
+                if (sNew == f.Data)
+                    return 0;
+                SetLine(lRec, i, "=" + f.Tag + "  " + sNew, iRec, "Control field edited");
+                return 1;
             });
-            lCount = iCount;
-            return sResult;
         }
 
         #endregion
@@ -417,66 +381,54 @@ namespace meedit60
             int iSpecial = lOption.Length > 0 ? lOption[0] : 0;
             bool bRegex = IsRegexMode(iCompare);
             bool bScope = CodeInScope(iCompare);
-            int iCount = 0;
-            string sResult = ProcessRecords(sSource, (lRec, iRec) =>
+            return EditFields(sSource, sTag, ref lCount, (lRec, i, iRec) =>
             {
-                for (int i = 0; i < lRec.Count; i++)
+                Field f = ParseField(lRec[i]);
+                if (f.Control)
+                    return 0;
+                int iHits = 0;
+                if (iSpecial == 101 || iSpecial == 102)
                 {
-                    if (!TagMatch(Tag(lRec[i]), sTag))
-                        continue;
-                    Field f = ParseField(lRec[i]);
-                    if (f.Control)
-                        continue;
-                    string sPrev = lRec[i];
-                    int iHits = 0;
-                    if (iSpecial == 101 || iSpecial == 102)
+                    char cCode = sCodes.Length > 0 ? sCodes[0] : 'a';
+                    if (rx != null && !rx.IsMatch(f.Data))
+                        return 0;
+                    if (iSpecial == 101 && f.Subs.Exists(s => Code(s) == cCode))
+                        return 0;
+                    f.Subs.Add(cCode + sRepl);
+                    iHits = 1;
+                }
+                else
+                {
+                    for (int j = f.Subs.Count - 1; j >= 0; j--)
                     {
-                        char cCode = sCodes.Length > 0 ? sCodes[0] : 'a';
-                        if (rx != null && !rx.IsMatch(f.Data))
+                        string sSub = f.Subs[j];
+                        if (!CodeMatch(Code(sSub), sCodes))
                             continue;
-                        if (iSpecial == 101 && f.Subs.Exists(s => Code(s) == cCode))
-                            continue;
-                        f.Subs.Add(cCode + sRepl);
-                        iHits = 1;
-                    }
-                    else
-                    {
-                        for (int j = f.Subs.Count - 1; j >= 0; j--)
+                        if (rx == null)
                         {
-                            string sSub = f.Subs[j];
-                            if (!CodeMatch(Code(sSub), sCodes))
-                                continue;
-                            if (rx == null)
+                            if (Value(sSub) != sRepl)
                             {
-                                if (Value(sSub) != sRepl)
-                                {
-                                    f.Subs[j] = Code(sSub) + sRepl;
-                                    iHits++;
-                                }
-                                continue;
+                                f.Subs[j] = Code(sSub) + sRepl;
+                                iHits++;
                             }
-                            int iBefore = iHits;
-                            string sNew = bScope ? ReplaceText(sSub, rx, sRepl, bRegex, ref iHits) : Code(sSub) + ReplaceText(Value(sSub), rx, sRepl, bRegex, ref iHits);
-                            if (iHits == iBefore || sNew == sSub)
-                                continue;
-                            if (sNew.Length == 0)
-                                f.Subs.RemoveAt(j);
-                            else
-                                f.Subs[j] = sNew;
+                            continue;
                         }
-                    }
-                    string sLine = BuildField(f);
-                    if (iHits > 0 && sLine != sPrev)
-                    {
-                        lRec[i] = sLine;
-                        iCount++;
-                        Log(iRec, sPrev, sLine, "Subfield edited");
+                        int iBefore = iHits;
+                        string sNew = bScope ? ReplaceText(sSub, rx, sRepl, bRegex, ref iHits) : Code(sSub) + ReplaceText(Value(sSub), rx, sRepl, bRegex, ref iHits);
+                        if (iHits == iBefore || sNew == sSub)
+                            continue;
+                        if (sNew.Length == 0)
+                            f.Subs.RemoveAt(j);
+                        else
+                            f.Subs[j] = sNew;
                     }
                 }
-                return lRec;
+                string sLine = BuildField(f);
+                if (iHits == 0 || sLine == lRec[i])
+                    return 0;
+                SetLine(lRec, i, sLine, iRec, "Subfield edited");
+                return 1;
             });
-            lCount = iCount;
-            return sResult;
         }
 
         /// <summary>
@@ -490,56 +442,44 @@ namespace meedit60
             bLogOn = bLog;
             Regex rx = SubfieldOptions(sOption, lOption, out string sTag, out string sCodes, out int iCompare);
             string sTarget = Col(sOption, 3).Trim();
-            int iCount = 0;
-            string sResult = ProcessRecords(sSource, (lRec, iRec) =>
+            return EditFields(sSource, sTag, ref lCount, (lRec, i, iRec) =>
             {
-                for (int i = 0; i < lRec.Count; i++)
+                Field f = ParseField(lRec[i]);
+                if (f.Control)
                 {
-                    if (!TagMatch(Tag(lRec[i]), sTag))
-                        continue;
-                    Field f = ParseField(lRec[i]);
-                    string sPrev = lRec[i];
-                    if (f.Control)
-                    {
-                        if (!ParsePosition(sCodes, 1, out int iStart, out int iLength) || !int.TryParse(sTarget, out int iDest))
-                            continue;
-                        string sData = f.Data.PadRight(iStart + iLength, '\\');
-                        string sSeg = sData.Substring(iStart, iLength);
-                        if (rx != null && !rx.IsMatch(sSeg))
-                            continue;
-                        sData = sData.Remove(iStart, iLength);
-                        sData = sData.PadRight(iDest, '\\').Insert(Math.Min(iDest, sData.PadRight(iDest, '\\').Length), sSeg);
-                        f.Data = sData;
-                    }
-                    else
-                    {
-                        List<string> lMove = f.Subs.FindAll(s => CodeMatch(Code(s), sCodes) && (rx == null || rx.IsMatch(CodeInScope(iCompare) ? s : Value(s))));
-                        if (lMove.Count == 0)
-                            continue;
-                        f.Subs.RemoveAll(s => lMove.Contains(s));
-                        int iPos = f.Subs.Count;
-                        if (int.TryParse(sTarget, out int iNum))
-                            iPos = Math.Max(0, Math.Min(f.Subs.Count, iNum - 1));
-                        else if (sTarget.Length > 0)
-                        {
-                            int iAfter = f.Subs.FindIndex(s => Code(s) == sTarget.Replace("$", "")[0]);
-                            if (iAfter > -1)
-                                iPos = iAfter + 1;
-                        }
-                        f.Subs.InsertRange(iPos, lMove);
-                    }
-                    string sLine = BuildField(f);
-                    if (sLine != sPrev)
-                    {
-                        lRec[i] = sLine;
-                        iCount++;
-                        Log(iRec, sPrev, sLine, "Data moved");
-                    }
+                    if (!ParsePosition(sCodes, 1, out int iStart, out int iLength) || !int.TryParse(sTarget, out int iDest))
+                        return 0;
+                    string sData = f.Data.PadRight(iStart + iLength, '\\');
+                    string sSeg = sData.Substring(iStart, iLength);
+                    if (rx != null && !rx.IsMatch(sSeg))
+                        return 0;
+                    sData = sData.Remove(iStart, iLength);
+                    sData = sData.PadRight(iDest, '\\').Insert(Math.Min(iDest, sData.PadRight(iDest, '\\').Length), sSeg);
+                    f.Data = sData;
                 }
-                return lRec;
+                else
+                {
+                    List<string> lMove = f.Subs.FindAll(s => CodeMatch(Code(s), sCodes) && (rx == null || rx.IsMatch(CodeInScope(iCompare) ? s : Value(s))));
+                    if (lMove.Count == 0)
+                        return 0;
+                    f.Subs.RemoveAll(s => lMove.Contains(s));
+                    int iPos = f.Subs.Count;
+                    if (int.TryParse(sTarget, out int iNum))
+                        iPos = Math.Max(0, Math.Min(f.Subs.Count, iNum - 1));
+                    else if (sTarget.Length > 0)
+                    {
+                        int iAfter = f.Subs.FindIndex(s => Code(s) == sTarget.Replace("$", "")[0]);
+                        if (iAfter > -1)
+                            iPos = iAfter + 1;
+                    }
+                    f.Subs.InsertRange(iPos, lMove);
+                }
+                string sLine = BuildField(f);
+                if (sLine == lRec[i])
+                    return 0;
+                SetLine(lRec, i, sLine, iRec, "Data moved");
+                return 1;
             });
-            lCount = iCount;
-            return sResult;
         }
 
         /// <summary>
@@ -562,7 +502,6 @@ namespace meedit60
                     if (!TagMatch(Tag(lRec[i]), sTag))
                         continue;
                     Field f = ParseField(lRec[i]);
-                    string sPrev = lRec[i];
                     if (f.Control)
                     {
                         if (!ParsePosition(sCodes, 1, out int iStart, out int iLength))
@@ -571,11 +510,10 @@ namespace meedit60
                         if (rx != null && !rx.IsMatch(sSeg))
                             continue;
                         f.Data = SetSegment(f.Data, iStart, iLength, "");
-                        if (BuildField(f) != sPrev)
+                        if (BuildField(f) != lRec[i])
                         {
-                            lRec[i] = BuildField(f);
+                            SetLine(lRec, i, BuildField(f), iRec, "Position cleared");
                             iCount++;
-                            Log(iRec, sPrev, lRec[i], "Position cleared");
                         }
                         continue;
                     }
@@ -592,14 +530,11 @@ namespace meedit60
                         continue;
                     iCount += iRemoved;
                     if (f.Subs.Exists(s => Value(s).Trim().Length > 0))
-                    {
-                        lRec[i] = BuildField(f);
-                        Log(iRec, sPrev, lRec[i], "Subfield removed");
-                    }
+                        SetLine(lRec, i, BuildField(f), iRec, "Subfield removed");
                     else
                     {
+                        Log(iRec, lRec[i], "", "Subfield removed; empty field deleted");
                         lRec.RemoveAt(i);
-                        Log(iRec, sPrev, "", "Subfield removed; empty field deleted");
                     }
                 }
                 return lRec;
@@ -640,54 +575,41 @@ namespace meedit60
             bool bInvalid = lOption.Length > 0 && lOption[0] == 109;
             bool bRegex = IsRegexMode(iCompare);
             bool bScope = CodeInScope(iCompare);
-            int iCount = 0;
-            string sResult = ProcessRecords(sSource, (lRec, iRec) =>
+            return EditFields(sSource, sTag, ref lCount, (lRec, i, iRec) =>
             {
-                for (int i = 0; i < lRec.Count; i++)
+                Field f = ParseField(lRec[i]);
+                if (f.Control)
+                    return 0;
+                int iChanged = 0;
+                for (int j = 0; j < f.Subs.Count; j++)
                 {
-                    if (!TagMatch(Tag(lRec[i]), sTag))
+                    string sSub = f.Subs[j];
+                    if (!CodeMatch(Code(sSub), sCodes))
                         continue;
-                    Field f = ParseField(lRec[i]);
-                    if (f.Control)
+                    int iHits = 0;
+                    string sNew;
+                    if (bInvalid)
+                        sNew = sSub.Length > 0 ? sSub[0] + StripInvalid(Value(sSub)) : sSub;
+                    else if (rx == null)
                         continue;
-                    string sPrev = lRec[i];
-                    int iChanged = 0;
-                    for (int j = 0; j < f.Subs.Count; j++)
+                    else if (bScope)
                     {
-                        string sSub = f.Subs[j];
-                        if (!CodeMatch(Code(sSub), sCodes))
-                            continue;
-                        int iHits = 0;
-                        string sNew;
-                        if (bInvalid)
-                            sNew = sSub.Length > 0 ? sSub[0] + StripInvalid(Value(sSub)) : sSub;
-                        else if (rx == null)
-                            continue;
-                        else if (bScope)
-                        {
-                            sNew = ReplaceText(sSub, rx, "", bRegex, ref iHits);
-                            if (sNew.Length == 0 || sNew[0] != Code(sSub))
-                                sNew = Code(sSub) + sNew;
-                        }
-                        else
-                            sNew = Code(sSub) + ReplaceText(Value(sSub), rx, "", bRegex, ref iHits);
-                        if (sNew != sSub)
-                        {
-                            f.Subs[j] = sNew;
-                            iChanged++;
-                        }
+                        sNew = ReplaceText(sSub, rx, "", bRegex, ref iHits);
+                        if (sNew.Length == 0 || sNew[0] != Code(sSub))
+                            sNew = Code(sSub) + sNew;
                     }
-                    if (iChanged > 0)
+                    else
+                        sNew = Code(sSub) + ReplaceText(Value(sSub), rx, "", bRegex, ref iHits);
+                    if (sNew != sSub)
                     {
-                        lRec[i] = BuildField(f);
-                        iCount += iChanged;
-                        Log(iRec, sPrev, lRec[i], "Subfield text removed");
+                        f.Subs[j] = sNew;
+                        iChanged++;
                     }
                 }
-                return lRec;
+                if (iChanged > 0)
+                    SetLine(lRec, i, BuildField(f), iRec, "Subfield text removed");
+                return iChanged;
             });
-            lCount = iCount;
-            return sResult;
         }
 
         #endregion
@@ -796,10 +718,7 @@ namespace meedit60
                         t.Subs.Sort((a, b) => Code(a).CompareTo(Code(b)));
                     string sLine = BuildField(t);
                     if (iTarget > -1)
-                    {
-                        Log(iRec, lRec[iTarget], sLine, "Swapped into existing field");
-                        lRec[iTarget] = sLine;
-                    }
+                        SetLine(lRec, iTarget, sLine, iRec, "Swapped into existing field");
                     else
                     {
                         InsertInOrder(lRec, sLine, false);

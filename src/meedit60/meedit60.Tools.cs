@@ -85,10 +85,7 @@ namespace meedit60
                 {
                     string sNew = ReplaceText(lRec[i], rx, sRepl, bRegex, ref iCount);
                     if (sNew != lRec[i])
-                    {
-                        Log(iRec, lRec[i], sNew, "Replaced");
-                        lRec[i] = sNew;
-                    }
+                        SetLine(lRec, i, sNew, iRec, "Replaced");
                 }
                 return lRec;
             });
@@ -164,9 +161,8 @@ namespace meedit60
                     string sNew = fnData(Tag(sLine), sLine.Substring(6));
                     if (sNew != sLine.Substring(6))
                     {
-                        lRec[i] = sLine.Substring(0, 6) + sNew;
+                        SetLine(lRec, i, sLine.Substring(0, 6) + sNew, iRec, "Characters replaced");
                         iCount++;
-                        Log(iRec, sLine, lRec[i], "Characters replaced");
                     }
                 }
                 return lRec;
@@ -333,29 +329,17 @@ namespace meedit60
                     if (Tag(lRec[i]).Length == 0)
                         continue;
                     Field f = ParseField(lRec[i]);
-                    string sPrev = lRec[i];
-                    if (f.Control)
+                    int iRemoved = f.Control ? 0 : f.Subs.RemoveAll(s => Value(s).Trim().Length == 0);
+                    if (f.Control ? f.Data.Trim().Length == 0 : (f.Subs.Count == 0 && f.Pre.Trim().Length == 0))
                     {
-                        if (f.Data.Trim().Length == 0)
-                        {
-                            lRec.RemoveAt(i);
-                            iCount++;
-                            Log(iRec, sPrev, "", "Empty field removed");
-                        }
-                        continue;
-                    }
-                    int iRemoved = f.Subs.RemoveAll(s => Value(s).Trim().Length == 0);
-                    if (f.Subs.Count == 0 && f.Pre.Trim().Length == 0)
-                    {
+                        Log(iRec, lRec[i], "", "Empty field removed");
                         lRec.RemoveAt(i);
                         iCount++;
-                        Log(iRec, sPrev, "", "Empty field removed");
                     }
                     else if (iRemoved > 0)
                     {
-                        lRec[i] = BuildField(f);
+                        SetLine(lRec, i, BuildField(f), iRec, "Empty subfield removed");
                         iCount += iRemoved;
-                        Log(iRec, sPrev, lRec[i], "Empty subfield removed");
                     }
                 }
                 return lRec;

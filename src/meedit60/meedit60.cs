@@ -175,6 +175,35 @@ namespace meedit60
         }
 
         /// <summary>
+        /// Runs fnEdit on each field line (lRec, index, record number) whose tag matches sTag,
+        /// first to last; fnEdit returns the number of changes it made. Returns the new file.
+        /// </summary>
+        private string EditFields(string sSource, string sTag, ref int lCount, Func<List<string>, int, int, int> fnEdit)
+        {
+            int iCount = 0;
+            string sResult = ProcessRecords(sSource, (lRec, iRec) =>
+            {
+                for (int i = 0; i < lRec.Count; i++)
+                {
+                    if (TagMatch(Tag(lRec[i]), sTag))
+                        iCount += fnEdit(lRec, i, iRec);
+                }
+                return lRec;
+            });
+            lCount = iCount;
+            return sResult;
+        }
+
+        /// <summary>
+        /// Puts sLine in place of line i and logs the change.
+        /// </summary>
+        private void SetLine(List<string> lRec, int i, string sLine, int iRec, string sMessage)
+        {
+            Log(iRec, lRec[i], sLine, sMessage);
+            lRec[i] = sLine;
+        }
+
+        /// <summary>
         /// Writes the result over sSource and returns a copy of the original (the undo file).
         /// </summary>
         private string ProcessInPlace(string sSource, Func<List<string>, int, List<string>> fnEdit)
