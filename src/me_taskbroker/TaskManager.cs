@@ -6,6 +6,7 @@ using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 using ME = meedit60.meedit60;
+using static meedit60.meedit60;
 
 namespace me_taskbroker
 {
@@ -43,7 +44,6 @@ namespace me_taskbroker
         private int[] iCounts;
         private bool[] bRan;
         private string[] sNotes;
-        private string sWorkDir;
         private int iRecordOffset;
         private MemoryStream msLog;
 
@@ -68,15 +68,14 @@ namespace me_taskbroker
             iCounts = new int[lTasks.Count];
             bRan = new bool[lTasks.Count];
             sNotes = new string[lTasks.Count];
-            sWorkDir = Path.GetDirectoryName(Path.GetFullPath(sSource));
-            Encoding enc = WriteEncoding();
+            Encoding enc = WriteEncoding(FileEncoding);
             ProcessByFile = OverrideBroker;
             iRecordOffset = 0;
-            sMergeFile = WorkFile();
+            sMergeFile = NewFile(sSource);
 
             if (ProcessByFile)
             {
-                string sWork = WorkFile();
+                string sWork = NewFile(sSource);
                 File.Copy(sSource, sWork, true);
                 sWork = RunRange(sWork, 0, lTasks.Count, true);
                 File.Copy(sWork, sMergeFile, true);
@@ -91,7 +90,7 @@ namespace me_taskbroker
                     List<string> lBuffer;
                     while ((lBuffer = ReadBuffer(sr, out iRecs)).Count > 0)
                     {
-                        string sWork = WorkFile();
+                        string sWork = NewFile(sSource);
                         File.WriteAllLines(sWork, lBuffer, enc);
                         StartedRecord?.Invoke(this, EventArgs.Empty);
                         sWork = RunRange(sWork, 0, lTasks.Count, false);
@@ -524,7 +523,7 @@ namespace me_taskbroker
             string[] sParts = sValue.Split(':');
             if (sParts.Length < 5)
                 throw new ArgumentException("Function requires the definition of a field and four coordinates.");
-            Encoding enc = WriteEncoding();
+            Encoding enc = WriteEncoding(FileEncoding);
             int n = 0;
             string[] sLines = File.ReadAllLines(sFile, enc);
             for (int i = 0; i < sLines.Length; i++)
@@ -546,7 +545,7 @@ namespace me_taskbroker
                 {
                 }
             }
-            string sOut = WorkFile();
+            string sOut = NewFile(sFile);
             File.WriteAllLines(sOut, sLines, enc);
             iCount = n;
             return sOut;
@@ -569,25 +568,10 @@ namespace me_taskbroker
             return s.Length > 2 ? s.Substring(0, 2) : s.PadRight(2, '0');
         }
 
-        private Encoding WriteEncoding()
-        {
-            return (FileEncoding == null || FileEncoding is UTF8Encoding) ? new UTF8Encoding(false) : FileEncoding;
-        }
-
-        private string WorkFile()
-        {
-            return Path.Combine(sWorkDir, Path.GetRandomFileName() + ".mrk");
-        }
-
         private static bool IsControl(string sTag)
         {
             int iTag;
             return sTag.Trim().ToLower() == "ldr" || (int.TryParse(sTag.Trim(), out iTag) && iTag < 10);
-        }
-
-        private static string Col(string[] t, int i)
-        {
-            return i < t.Length && t[i] != null ? t[i] : "";
         }
 
         private static int Int(string s)

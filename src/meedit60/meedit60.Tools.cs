@@ -360,7 +360,7 @@ namespace meedit60
             string sDest = NewFile(sSource);
             int iRemoved = 0;
             using (StreamReader sr = new StreamReader(sSource, pEncoding, true))
-            using (StreamWriter sw = new StreamWriter(sDest, false, WriteEncoding()))
+            using (StreamWriter sw = new StreamWriter(sDest, false, WriteEncoding(pEncoding)))
             {
                 bool bPrevBlank = true;
                 string sLine;
@@ -452,7 +452,7 @@ namespace meedit60
                     if (!string.IsNullOrEmpty(sBad))
                     {
                         if (swBad == null)
-                            swBad = new StreamWriter(sBad, true, WriteEncoding());
+                            swBad = new StreamWriter(sBad, true, WriteEncoding(pEncoding));
                         WriteRecord(swBad, lRec);
                     }
                     return null;
@@ -560,7 +560,7 @@ namespace meedit60
             }
             string sBackup = NewFile(sSource);
             File.Copy(sSource, sBackup, true);
-            File.WriteAllText(sSource, string.Join(Environment.NewLine, lOut) + Environment.NewLine, WriteEncoding());
+            File.WriteAllText(sSource, string.Join(Environment.NewLine, lOut) + Environment.NewLine, WriteEncoding(pEncoding));
             return sBackup;
         }
 
@@ -679,7 +679,7 @@ namespace meedit60
                 return iSign * NaturalCompare(x.Key, y.Key);
             });
             string sDest = NewFile(sSource);
-            using (StreamWriter sw = new StreamWriter(sDest, false, WriteEncoding()))
+            using (StreamWriter sw = new StreamWriter(sDest, false, WriteEncoding(pEncoding)))
             {
                 foreach (KeyValuePair<string, List<string>> kv in lSorted)
                     WriteRecord(sw, kv.Value);

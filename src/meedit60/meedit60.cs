@@ -93,9 +93,9 @@ namespace meedit60
             public bool Control;
         }
 
-        private Encoding WriteEncoding()
+        internal static Encoding WriteEncoding(Encoding enc)
         {
-            return pEncoding is UTF8Encoding ? new UTF8Encoding(false) : pEncoding;
+            return (enc == null || enc is UTF8Encoding) ? new UTF8Encoding(false) : enc;
         }
 
         private string Norm(string s)
@@ -136,7 +136,7 @@ namespace meedit60
                 yield return lRec;
         }
 
-        private string NewFile(string sSource)
+        internal static string NewFile(string sSource)
         {
             string sDir = Path.GetDirectoryName(Path.GetFullPath(sSource));
             if (string.IsNullOrEmpty(sDir) || !Directory.Exists(sDir))
@@ -160,7 +160,7 @@ namespace meedit60
             if (string.IsNullOrEmpty(sSource) || !File.Exists(sSource))
                 return "";
             string sDest = NewFile(sSource);
-            using (StreamWriter sw = new StreamWriter(sDest, false, WriteEncoding()))
+            using (StreamWriter sw = new StreamWriter(sDest, false, WriteEncoding(pEncoding)))
             {
                 int iRec = 0;
                 foreach (List<string> lRec in ReadRecords(sSource))
