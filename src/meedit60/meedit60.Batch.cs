@@ -225,44 +225,32 @@ namespace meedit60
             bLogOn = bLog;
             string[] parts = (sField ?? "").Split('|');
             string sTag = CleanTag(parts[0]);
-            string sPos = parts.Length > 1 ? parts[1] : "";
+            string sPos = Col(parts, 1);
             string sFindText = Norm(sFind ?? "");
             string sRepl = Norm(sReplace ?? "");
             int iMode = lOption == 2 ? (int)TextCompare.Regex : (lOption == 0 ? (int)TextCompare.CaseSensitive_Literal : (int)TextCompare.CaseInsesitive);
             Regex rx = sFindText.Length > 0 ? BuildRegex(sFindText, iMode) : null;
             bool bRegex = lOption == 2;
-            int iCount = 0;
-            string sResult = ProcessRecords(sSource, (lRec, iRec) =>
+            return EditFields(sSource, sTag, ref lCount, (lRec, i, iRec) =>
             {
-                for (int i = 0; i < lRec.Count; i++)
+                Field f = ParseField(lRec[i]);
+                int iHits = 0;
+                string sNew;
+                if (f.Control && ParsePosition(sPos, sRepl.Length, out int iStart, out int iLength))
                 {
-                    if (!TagMatch(Tag(lRec[i]), sTag))
-                        continue;
-                    Field f = ParseField(lRec[i]);
-                    int iHits = 0;
-                    string sNew;
-                    if (f.Control && ParsePosition(sPos, sRepl.Length, out int iStart, out int iLength))
-                    {
-                        string sSeg = f.Data.PadRight(iStart + iLength, '\\').Substring(iStart, iLength);
-                        string sNewSeg = rx == null ? Blanks(sRepl) : ReplaceText(sSeg, rx, sRepl, bRegex, ref iHits);
-                        sNew = SetSegment(f.Data, iStart, iLength, sNewSeg);
-                    }
-                    else
-                    {
-                        sNew = rx == null ? f.Data : ReplaceText(f.Data, rx, sRepl, bRegex, ref iHits);
-                    }
-                    if (sNew != f.Data)
-                    {
-                        string sOld = lRec[i];
-                        lRec[i] = "=" + f.Tag + "  " + sNew;
-                        iCount++;
-                        Log(iRec, sOld, lRec[i], "Field edited");
-                    }
+                    string sSeg = f.Data.PadRight(iStart + iLength, '\\').Substring(iStart, iLength);
+                    string sNewSeg = rx == null ? Blanks(sRepl) : ReplaceText(sSeg, rx, sRepl, bRegex, ref iHits);
+                    sNew = SetSegment(f.Data, iStart, iLength, sNewSeg);
                 }
-                return lRec;
+                else
+                {
+                    sNew = rx == null ? f.Data : ReplaceText(f.Data, rx, sRepl, bRegex, ref iHits);
+                }
+                if (sNew == f.Data)
+                    return 0;
+                SetLine(lRec, i, "=" + f.Tag + "  " + sNew, iRec, "Field edited");
+                return 1;
             });
-            lCount = iCount;
-            return sResult;
         }
 
         private static bool IndMatch(string sInd, string sPattern)
@@ -305,33 +293,21 @@ namespace meedit60
         {
             bLogOn = bLog;
             string sTag = CleanTag(sIndicator[0]);
-            string sOld = sIndicator.Length > 1 ? sIndicator[1] : "";
-            string sCond = sIndicator.Length > 2 ? Norm(sIndicator[2]) : "";
-            string sNewInd = sIndicator.Length > 3 ? sIndicator[3] : "";
-            int iCount = 0;
-            string sResult = ProcessRecords(sSource, (lRec, iRec) =>
+            string sOld = Col(sIndicator, 1);
+            string sCond = Norm(Col(sIndicator, 2));
+            string sNewInd = Col(sIndicator, 3);
+            return EditFields(sSource, sTag, ref lCount, (lRec, i, iRec) =>
             {
-                for (int i = 0; i < lRec.Count; i++)
-                {
-                    if (!TagMatch(Tag(lRec[i]), sTag))
-                        continue;
-                    Field f = ParseField(lRec[i]);
-                    if (f.Control || !IndMatch(f.Ind, sOld) || !ConditionMatch(f.Data, sCond))
-                        continue;
-                    string sInd = NewInd(f.Ind, sNewInd);
-                    if (sInd != f.Ind)
-                    {
-                        f.Ind = sInd;
-                        string sPrev = lRec[i];
-                        lRec[i] = BuildField(f);
-                        iCount++;
-                        Log(iRec, sPrev, lRec[i], "Indicators changed");
-                    }
-                }
-                return lRec;
+                Field f = ParseField(lRec[i]);
+                if (f.Control || !IndMatch(f.Ind, sOld) || !ConditionMatch(f.Data, sCond))
+                    return 0;
+                string sInd = NewInd(f.Ind, sNewInd);
+                if (sInd == f.Ind)
+                    return 0;
+                f.Ind = sInd;
+                SetLine(lRec, i, BuildField(f), iRec, "Indicators changed");
+                return 1;
             });
-            lCount = iCount;
-            return sResult;
         }
 
         /// <summary>
@@ -342,40 +318,28 @@ namespace meedit60
         {
             bLogOn = bLog;
             string sTag = CleanTag(sOption[0]);
-            string sPos = sOption.Length > 1 ? sOption[1] : "";
-            string sFindText = Blanks(Norm(sOption.Length > 2 ? sOption[2] : ""));
-            string sRepl = Blanks(Norm(sOption.Length > 3 ? sOption[3] : ""));
-            int iCount = 0;
-            string sResult = ProcessRecords(sSource, (lRec, iRec) =>
+            string sPos = Col(sOption, 1);
+            string sFindText = Blanks(Norm(Col(sOption, 2)));
+            string sRepl = Blanks(Norm(Col(sOption, 3)));
+            return EditFields(sSource, sTag, ref lCount, (lRec, i, iRec) =>
             {
-                for (int i = 0; i < lRec.Count; i++)
+                Field f = ParseField(lRec[i]);
+                string sNew = f.Data;
+                if (ParsePosition(sPos, Math.Max(sFindText.Length, sRepl.Length), out int iStart, out int iLength))
                 {
-                    if (!TagMatch(Tag(lRec[i]), sTag))
-                        continue;
-                    Field f = ParseField(lRec[i]);
-                    string sNew = f.Data;
-                    if (ParsePosition(sPos, Math.Max(sFindText.Length, sRepl.Length), out int iStart, out int iLength))
-                    {
-                        string sSeg = f.Data.PadRight(iStart + iLength, '\\').Substring(iStart, iLength);
-                        if (sFindText.Length == 0 || sSeg.StartsWith(sFindText))
-                            sNew = SetSegment(f.Data, iStart, iLength, sRepl);
-                    }
-                    else if (sFindText.Length > 0)
-                    {
-                        sNew = f.Data.Replace(sFindText, sRepl);
-                    }
-                    if (sNew != f.Data)
-                    {
-                        string sPrev = lRec[i];
-                        lRec[i] = "=" + f.Tag + "  " + sNew;
-                        iCount++;
-                        Log(iRec, sPrev, lRec[i], "Control field edited");
-                    }
+                    string sSeg = f.Data.PadRight(iStart + iLength, '\\').Substring(iStart, iLength);
+                    if (sFindText.Length == 0 || sSeg.StartsWith(sFindText))
+                        sNew = SetSegment(f.Data, iStart, iLength, sRepl);
                 }
-                return lRec;
+                else if (sFindText.Length > 0)
+                {
+                    sNew = f.Data.Replace(sFindText, sRepl);
+                }
+                if (sNew == f.Data)
+                    return 0;
+                SetLine(lRec, i, "=" + f.Tag + "  " + sNew, iRec, "Control field edited");
+                return 1;
             });
-            lCount = iCount;
-            return sResult;
         }
 
         #endregion
@@ -392,6 +356,19 @@ namespace meedit60
         }
 
         /// <summary>
+        /// Reads the subfield options the subfield edits share: sOption "=tag", subfield code(s),
+        /// find text; lOption[1] a TextCompare value. Returns the find text's regex (null: none).
+        /// </summary>
+        private Regex SubfieldOptions(string[] sOption, int[] lOption, out string sTag, out string sCodes, out int iCompare)
+        {
+            sTag = CleanTag(sOption[0]);
+            sCodes = Col(sOption, 1).Replace("$", "").Trim();
+            string sFindText = Norm(Col(sOption, 2));
+            iCompare = lOption.Length > 1 ? lOption[1] : (int)TextCompare.CaseInsesitive;
+            return sFindText.Length > 0 ? BuildRegex(sFindText, iCompare) : null;
+        }
+
+        /// <summary>
         /// sOption: "=tag", subfield code(s), find, replace. lOption[0]: 0 replace within the
         /// subfield (empty find sets its data), 101 add the subfield where missing, 102 add it to
         /// every matching field; lOption[1] is a TextCompare value.
@@ -399,75 +376,59 @@ namespace meedit60
         public string Edit_Subfield(ref string sSource, ref string[] sOption, ref int[] lOption, ref int lCount, bool bLog)
         {
             bLogOn = bLog;
-            string sTag = CleanTag(sOption[0]);
-            string sCodes = (sOption.Length > 1 ? sOption[1] : "").Replace("$", "").Trim();
-            string sFindText = Norm(sOption.Length > 2 ? sOption[2] ?? "" : "");
-            string sRepl = Norm(sOption.Length > 3 ? sOption[3] ?? "" : "");
+            Regex rx = SubfieldOptions(sOption, lOption, out string sTag, out string sCodes, out int iCompare);
+            string sRepl = Norm(Col(sOption, 3));
             int iSpecial = lOption.Length > 0 ? lOption[0] : 0;
-            int iCompare = lOption.Length > 1 ? lOption[1] : (int)TextCompare.CaseInsesitive;
             bool bRegex = IsRegexMode(iCompare);
             bool bScope = CodeInScope(iCompare);
-            Regex rx = sFindText.Length > 0 ? BuildRegex(sFindText, iCompare) : null;
-            int iCount = 0;
-            string sResult = ProcessRecords(sSource, (lRec, iRec) =>
+            return EditFields(sSource, sTag, ref lCount, (lRec, i, iRec) =>
             {
-                for (int i = 0; i < lRec.Count; i++)
+                Field f = ParseField(lRec[i]);
+                if (f.Control)
+                    return 0;
+                int iHits = 0;
+                if (iSpecial == 101 || iSpecial == 102)
                 {
-                    if (!TagMatch(Tag(lRec[i]), sTag))
-                        continue;
-                    Field f = ParseField(lRec[i]);
-                    if (f.Control)
-                        continue;
-                    string sPrev = lRec[i];
-                    int iHits = 0;
-                    if (iSpecial == 101 || iSpecial == 102)
+                    char cCode = sCodes.Length > 0 ? sCodes[0] : 'a';
+                    if (rx != null && !rx.IsMatch(f.Data))
+                        return 0;
+                    if (iSpecial == 101 && f.Subs.Exists(s => Code(s) == cCode))
+                        return 0;
+                    f.Subs.Add(cCode + sRepl);
+                    iHits = 1;
+                }
+                else
+                {
+                    for (int j = f.Subs.Count - 1; j >= 0; j--)
                     {
-                        char cCode = sCodes.Length > 0 ? sCodes[0] : 'a';
-                        if (rx != null && !rx.IsMatch(f.Data))
+                        string sSub = f.Subs[j];
+                        if (!CodeMatch(Code(sSub), sCodes))
                             continue;
-                        if (iSpecial == 101 && f.Subs.Exists(s => Code(s) == cCode))
-                            continue;
-                        f.Subs.Add(cCode + sRepl);
-                        iHits = 1;
-                    }
-                    else
-                    {
-                        for (int j = f.Subs.Count - 1; j >= 0; j--)
+                        if (rx == null)
                         {
-                            string sSub = f.Subs[j];
-                            if (!CodeMatch(Code(sSub), sCodes))
-                                continue;
-                            if (rx == null)
+                            if (Value(sSub) != sRepl)
                             {
-                                if (Value(sSub) != sRepl)
-                                {
-                                    f.Subs[j] = Code(sSub) + sRepl;
-                                    iHits++;
-                                }
-                                continue;
+                                f.Subs[j] = Code(sSub) + sRepl;
+                                iHits++;
                             }
-                            int iBefore = iHits;
-                            string sNew = bScope ? ReplaceText(sSub, rx, sRepl, bRegex, ref iHits) : Code(sSub) + ReplaceText(Value(sSub), rx, sRepl, bRegex, ref iHits);
-                            if (iHits == iBefore || sNew == sSub)
-                                continue;
-                            if (sNew.Length == 0)
-                                f.Subs.RemoveAt(j);
-                            else
-                                f.Subs[j] = sNew;
+                            continue;
                         }
-                    }
-                    string sLine = BuildField(f);
-                    if (iHits > 0 && sLine != sPrev)
-                    {
-                        lRec[i] = sLine;
-                        iCount++;
-                        Log(iRec, sPrev, sLine, "Subfield edited");
+                        int iBefore = iHits;
+                        string sNew = bScope ? ReplaceText(sSub, rx, sRepl, bRegex, ref iHits) : Code(sSub) + ReplaceText(Value(sSub), rx, sRepl, bRegex, ref iHits);
+                        if (iHits == iBefore || sNew == sSub)
+                            continue;
+                        if (sNew.Length == 0)
+                            f.Subs.RemoveAt(j);
+                        else
+                            f.Subs[j] = sNew;
                     }
                 }
-                return lRec;
+                string sLine = BuildField(f);
+                if (iHits == 0 || sLine == lRec[i])
+                    return 0;
+                SetLine(lRec, i, sLine, iRec, "Subfield edited");
+                return 1;
             });
-            lCount = iCount;
-            return sResult;
         }
 
         /// <summary>
@@ -479,62 +440,46 @@ namespace meedit60
         public string Advanced_Edit(ref string sSource, ref string[] sOption, ref int[] lOption, ref int lCount, bool bLog)
         {
             bLogOn = bLog;
-            string sTag = CleanTag(sOption[0]);
-            string sCodes = (sOption.Length > 1 ? sOption[1] : "").Replace("$", "").Trim();
-            string sFindText = Norm(sOption.Length > 2 ? sOption[2] ?? "" : "");
-            string sTarget = (sOption.Length > 3 ? sOption[3] ?? "" : "").Trim();
-            int iCompare = lOption.Length > 1 ? lOption[1] : (int)TextCompare.CaseInsesitive;
-            Regex rx = sFindText.Length > 0 ? BuildRegex(sFindText, iCompare) : null;
-            int iCount = 0;
-            string sResult = ProcessRecords(sSource, (lRec, iRec) =>
+            Regex rx = SubfieldOptions(sOption, lOption, out string sTag, out string sCodes, out int iCompare);
+            string sTarget = Col(sOption, 3).Trim();
+            return EditFields(sSource, sTag, ref lCount, (lRec, i, iRec) =>
             {
-                for (int i = 0; i < lRec.Count; i++)
+                Field f = ParseField(lRec[i]);
+                if (f.Control)
                 {
-                    if (!TagMatch(Tag(lRec[i]), sTag))
-                        continue;
-                    Field f = ParseField(lRec[i]);
-                    string sPrev = lRec[i];
-                    if (f.Control)
-                    {
-                        if (!ParsePosition(sCodes, 1, out int iStart, out int iLength) || !int.TryParse(sTarget, out int iDest))
-                            continue;
-                        string sData = f.Data.PadRight(iStart + iLength, '\\');
-                        string sSeg = sData.Substring(iStart, iLength);
-                        if (rx != null && !rx.IsMatch(sSeg))
-                            continue;
-                        sData = sData.Remove(iStart, iLength);
-                        sData = sData.PadRight(iDest, '\\').Insert(Math.Min(iDest, sData.PadRight(iDest, '\\').Length), sSeg);
-                        f.Data = sData;
-                    }
-                    else
-                    {
-                        List<string> lMove = f.Subs.FindAll(s => CodeMatch(Code(s), sCodes) && (rx == null || rx.IsMatch(CodeInScope(iCompare) ? s : Value(s))));
-                        if (lMove.Count == 0)
-                            continue;
-                        f.Subs.RemoveAll(s => lMove.Contains(s));
-                        int iPos = f.Subs.Count;
-                        if (int.TryParse(sTarget, out int iNum))
-                            iPos = Math.Max(0, Math.Min(f.Subs.Count, iNum - 1));
-                        else if (sTarget.Length > 0)
-                        {
-                            int iAfter = f.Subs.FindIndex(s => Code(s) == sTarget.Replace("$", "")[0]);
-                            if (iAfter > -1)
-                                iPos = iAfter + 1;
-                        }
-                        f.Subs.InsertRange(iPos, lMove);
-                    }
-                    string sLine = BuildField(f);
-                    if (sLine != sPrev)
-                    {
-                        lRec[i] = sLine;
-                        iCount++;
-                        Log(iRec, sPrev, sLine, "Data moved");
-                    }
+                    if (!ParsePosition(sCodes, 1, out int iStart, out int iLength) || !int.TryParse(sTarget, out int iDest))
+                        return 0;
+                    string sData = f.Data.PadRight(iStart + iLength, '\\');
+                    string sSeg = sData.Substring(iStart, iLength);
+                    if (rx != null && !rx.IsMatch(sSeg))
+                        return 0;
+                    sData = sData.Remove(iStart, iLength);
+                    sData = sData.PadRight(iDest, '\\').Insert(Math.Min(iDest, sData.PadRight(iDest, '\\').Length), sSeg);
+                    f.Data = sData;
                 }
-                return lRec;
+                else
+                {
+                    List<string> lMove = f.Subs.FindAll(s => CodeMatch(Code(s), sCodes) && (rx == null || rx.IsMatch(CodeInScope(iCompare) ? s : Value(s))));
+                    if (lMove.Count == 0)
+                        return 0;
+                    f.Subs.RemoveAll(s => lMove.Contains(s));
+                    int iPos = f.Subs.Count;
+                    if (int.TryParse(sTarget, out int iNum))
+                        iPos = Math.Max(0, Math.Min(f.Subs.Count, iNum - 1));
+                    else if (sTarget.Length > 0)
+                    {
+                        int iAfter = f.Subs.FindIndex(s => Code(s) == sTarget.Replace("$", "")[0]);
+                        if (iAfter > -1)
+                            iPos = iAfter + 1;
+                    }
+                    f.Subs.InsertRange(iPos, lMove);
+                }
+                string sLine = BuildField(f);
+                if (sLine == lRec[i])
+                    return 0;
+                SetLine(lRec, i, sLine, iRec, "Data moved");
+                return 1;
             });
-            lCount = iCount;
-            return sResult;
         }
 
         /// <summary>
@@ -546,13 +491,9 @@ namespace meedit60
         public string Remove_Subfield(ref string sSource, ref string[] sOption, ref int[] lOption, ref int lCount, bool bLog)
         {
             bLogOn = bLog;
-            string sTag = CleanTag(sOption[0]);
-            string sCodes = (sOption.Length > 1 ? sOption[1] : "").Replace("$", "").Trim();
-            string sFindText = Norm(sOption.Length > 2 ? sOption[2] ?? "" : "");
-            int iCompare = lOption.Length > 1 ? lOption[1] : (int)TextCompare.CaseInsesitive;
+            Regex rx = SubfieldOptions(sOption, lOption, out string sTag, out string sCodes, out int iCompare);
             bool bDedup = lOption.Length > 2 && lOption[2] == 1;
             bool bScope = CodeInScope(iCompare);
-            Regex rx = sFindText.Length > 0 ? BuildRegex(sFindText, iCompare) : null;
             int iCount = 0;
             string sResult = ProcessRecords(sSource, (lRec, iRec) =>
             {
@@ -561,7 +502,6 @@ namespace meedit60
                     if (!TagMatch(Tag(lRec[i]), sTag))
                         continue;
                     Field f = ParseField(lRec[i]);
-                    string sPrev = lRec[i];
                     if (f.Control)
                     {
                         if (!ParsePosition(sCodes, 1, out int iStart, out int iLength))
@@ -570,11 +510,10 @@ namespace meedit60
                         if (rx != null && !rx.IsMatch(sSeg))
                             continue;
                         f.Data = SetSegment(f.Data, iStart, iLength, "");
-                        if (BuildField(f) != sPrev)
+                        if (BuildField(f) != lRec[i])
                         {
-                            lRec[i] = BuildField(f);
+                            SetLine(lRec, i, BuildField(f), iRec, "Position cleared");
                             iCount++;
-                            Log(iRec, sPrev, lRec[i], "Position cleared");
                         }
                         continue;
                     }
@@ -591,14 +530,11 @@ namespace meedit60
                         continue;
                     iCount += iRemoved;
                     if (f.Subs.Exists(s => Value(s).Trim().Length > 0))
-                    {
-                        lRec[i] = BuildField(f);
-                        Log(iRec, sPrev, lRec[i], "Subfield removed");
-                    }
+                        SetLine(lRec, i, BuildField(f), iRec, "Subfield removed");
                     else
                     {
+                        Log(iRec, lRec[i], "", "Subfield removed; empty field deleted");
                         lRec.RemoveAt(i);
-                        Log(iRec, sPrev, "", "Subfield removed; empty field deleted");
                     }
                 }
                 return lRec;
@@ -635,62 +571,45 @@ namespace meedit60
         public string Remove_Subfield_Text(ref string sSource, ref string[] sOption, ref int[] lOption, ref int lCount, bool bLog)
         {
             bLogOn = bLog;
-            string sTag = CleanTag(sOption[0]);
-            string sCodes = (sOption.Length > 1 ? sOption[1] : "").Replace("$", "").Trim();
-            string sFindText = Norm(sOption.Length > 2 ? sOption[2] ?? "" : "");
+            Regex rx = SubfieldOptions(sOption, lOption, out string sTag, out string sCodes, out int iCompare);
             bool bInvalid = lOption.Length > 0 && lOption[0] == 109;
-            int iCompare = lOption.Length > 1 ? lOption[1] : (int)TextCompare.CaseInsesitive;
             bool bRegex = IsRegexMode(iCompare);
             bool bScope = CodeInScope(iCompare);
-            Regex rx = sFindText.Length > 0 ? BuildRegex(sFindText, iCompare) : null;
-            int iCount = 0;
-            string sResult = ProcessRecords(sSource, (lRec, iRec) =>
+            return EditFields(sSource, sTag, ref lCount, (lRec, i, iRec) =>
             {
-                for (int i = 0; i < lRec.Count; i++)
+                Field f = ParseField(lRec[i]);
+                if (f.Control)
+                    return 0;
+                int iChanged = 0;
+                for (int j = 0; j < f.Subs.Count; j++)
                 {
-                    if (!TagMatch(Tag(lRec[i]), sTag))
+                    string sSub = f.Subs[j];
+                    if (!CodeMatch(Code(sSub), sCodes))
                         continue;
-                    Field f = ParseField(lRec[i]);
-                    if (f.Control)
+                    int iHits = 0;
+                    string sNew;
+                    if (bInvalid)
+                        sNew = sSub.Length > 0 ? sSub[0] + StripInvalid(Value(sSub)) : sSub;
+                    else if (rx == null)
                         continue;
-                    string sPrev = lRec[i];
-                    int iChanged = 0;
-                    for (int j = 0; j < f.Subs.Count; j++)
+                    else if (bScope)
                     {
-                        string sSub = f.Subs[j];
-                        if (!CodeMatch(Code(sSub), sCodes))
-                            continue;
-                        int iHits = 0;
-                        string sNew;
-                        if (bInvalid)
-                            sNew = sSub.Length > 0 ? sSub[0] + StripInvalid(Value(sSub)) : sSub;
-                        else if (rx == null)
-                            continue;
-                        else if (bScope)
-                        {
-                            sNew = ReplaceText(sSub, rx, "", bRegex, ref iHits);
-                            if (sNew.Length == 0 || sNew[0] != Code(sSub))
-                                sNew = Code(sSub) + sNew;
-                        }
-                        else
-                            sNew = Code(sSub) + ReplaceText(Value(sSub), rx, "", bRegex, ref iHits);
-                        if (sNew != sSub)
-                        {
-                            f.Subs[j] = sNew;
-                            iChanged++;
-                        }
+                        sNew = ReplaceText(sSub, rx, "", bRegex, ref iHits);
+                        if (sNew.Length == 0 || sNew[0] != Code(sSub))
+                            sNew = Code(sSub) + sNew;
                     }
-                    if (iChanged > 0)
+                    else
+                        sNew = Code(sSub) + ReplaceText(Value(sSub), rx, "", bRegex, ref iHits);
+                    if (sNew != sSub)
                     {
-                        lRec[i] = BuildField(f);
-                        iCount += iChanged;
-                        Log(iRec, sPrev, lRec[i], "Subfield text removed");
+                        f.Subs[j] = sNew;
+                        iChanged++;
                     }
                 }
-                return lRec;
+                if (iChanged > 0)
+                    SetLine(lRec, i, BuildField(f), iRec, "Subfield text removed");
+                return iChanged;
             });
-            lCount = iCount;
-            return sResult;
         }
 
         #endregion
@@ -717,15 +636,15 @@ namespace meedit60
         {
             bLogOn = bLog;
             string sTag = CleanTag(sOrigField[0]);
-            string sInd = sOrigField.Length > 1 ? sOrigField[1] : "";
-            string sCodes = (sOrigField.Length > 2 ? sOrigField[2] ?? "" : "").Replace("$", "").Trim();
-            string sFindText = Norm(sOrigField.Length > 3 ? sOrigField[3] ?? "" : "");
+            string sInd = Col(sOrigField, 1);
+            string sCodes = Col(sOrigField, 2).Replace("$", "").Trim();
+            string sFindText = Norm(Col(sOrigField, 3));
             bool bFirstOnly = sOrigField.Length > 4 && sOrigField[4] == "1";
             string sNewTag = CleanTag(sModField[0]);
-            string sNewInd = sModField.Length > 1 ? sModField[1] ?? "" : "";
-            string sNewCodes = (sModField.Length > 2 ? sModField[2] ?? "" : "").Replace("$", "").Trim();
-            string sModFind = Norm(sModField.Length > 3 ? sModField[3] ?? "" : "");
-            bool bRegex = sModField.Length > 4 && (sModField[4] ?? "").ToLower() == "true";
+            string sNewInd = Col(sModField, 1);
+            string sNewCodes = Col(sModField, 2).Replace("$", "").Trim();
+            string sModFind = Norm(Col(sModField, 3));
+            bool bRegex = Col(sModField, 4).ToLower() == "true";
             bool bCopy = lOption.Length > 0 && lOption[0] == 1;
             bool bExisting = lOption.Length > 1 && lOption[1] == 1;
             bool bSort = lOption.Length > 2 && lOption[2] == 1;
@@ -799,10 +718,7 @@ namespace meedit60
                         t.Subs.Sort((a, b) => Code(a).CompareTo(Code(b)));
                     string sLine = BuildField(t);
                     if (iTarget > -1)
-                    {
-                        Log(iRec, lRec[iTarget], sLine, "Swapped into existing field");
-                        lRec[iTarget] = sLine;
-                    }
+                        SetLine(lRec, iTarget, sLine, iRec, "Swapped into existing field");
                     else
                     {
                         InsertInOrder(lRec, sLine, false);
@@ -827,10 +743,10 @@ namespace meedit60
             bLogOn = bLog;
             string sSrc = CleanTag(sOption[0]);
             string sDest = CleanTag(sOption[1]);
-            bool bDelete = sOption.Length > 2 && (sOption[2] ?? "").ToLower() == "true";
-            bool bRegex = sOption.Length > 3 && (sOption[3] ?? "").ToLower() == "true";
-            string sTemplate = sOption.Length > 4 ? Norm(sOption[4] ?? "") : "";
-            string sMove = sOption.Length > 5 ? sOption[5] ?? "" : "";
+            bool bDelete = Col(sOption, 2).ToLower() == "true";
+            bool bRegex = Col(sOption, 3).ToLower() == "true";
+            string sTemplate = Norm(Col(sOption, 4));
+            string sMove = Col(sOption, 5);
             bool bPlace = sMove.ToLower().StartsWith("true");
             string sPlace = bPlace && sMove.IndexOf(':') > -1 ? sMove.Substring(sMove.IndexOf(':') + 1).Trim() : "";
             string sFindText = Norm(sFind ?? "");

@@ -93,9 +93,9 @@ namespace meedit60
             public bool Control;
         }
 
-        private Encoding WriteEncoding()
+        internal static Encoding WriteEncoding(Encoding enc)
         {
-            return pEncoding is UTF8Encoding ? new UTF8Encoding(false) : pEncoding;
+            return (enc == null || enc is UTF8Encoding) ? new UTF8Encoding(false) : enc;
         }
 
         private string Norm(string s)
@@ -136,7 +136,7 @@ namespace meedit60
                 yield return lRec;
         }
 
-        private string NewFile(string sSource)
+        internal static string NewFile(string sSource)
         {
             string sDir = Path.GetDirectoryName(Path.GetFullPath(sSource));
             if (string.IsNullOrEmpty(sDir) || !Directory.Exists(sDir))
@@ -160,7 +160,7 @@ namespace meedit60
             if (string.IsNullOrEmpty(sSource) || !File.Exists(sSource))
                 return "";
             string sDest = NewFile(sSource);
-            using (StreamWriter sw = new StreamWriter(sDest, false, WriteEncoding()))
+            using (StreamWriter sw = new StreamWriter(sDest, false, WriteEncoding(pEncoding)))
             {
                 int iRec = 0;
                 foreach (List<string> lRec in ReadRecords(sSource))
@@ -172,6 +172,35 @@ namespace meedit60
                 }
             }
             return sDest;
+        }
+
+        /// <summary>
+        /// Runs fnEdit on each field line (lRec, index, record number) whose tag matches sTag,
+        /// first to last; fnEdit returns the number of changes it made. Returns the new file.
+        /// </summary>
+        private string EditFields(string sSource, string sTag, ref int lCount, Func<List<string>, int, int, int> fnEdit)
+        {
+            int iCount = 0;
+            string sResult = ProcessRecords(sSource, (lRec, iRec) =>
+            {
+                for (int i = 0; i < lRec.Count; i++)
+                {
+                    if (TagMatch(Tag(lRec[i]), sTag))
+                        iCount += fnEdit(lRec, i, iRec);
+                }
+                return lRec;
+            });
+            lCount = iCount;
+            return sResult;
+        }
+
+        /// <summary>
+        /// Puts sLine in place of line i and logs the change.
+        /// </summary>
+        private void SetLine(List<string> lRec, int i, string sLine, int iRec, string sMessage)
+        {
+            Log(iRec, lRec[i], sLine, sMessage);
+            lRec[i] = sLine;
         }
 
         /// <summary>
@@ -197,6 +226,14 @@ namespace meedit60
         private static bool IsControlTag(string sTag)
         {
             return sTag.ToUpper() == "LDR" || sTag.StartsWith("00");
+        }
+
+        /// <summary>
+        /// Item i of an option (or task) row; "" when it is missing or null.
+        /// </summary>
+        internal static string Col(string[] t, int i)
+        {
+            return i < t.Length && t[i] != null ? t[i] : "";
         }
 
         private static string CleanTag(string sTag)
