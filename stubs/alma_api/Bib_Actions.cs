@@ -1,18 +1,14 @@
 // Stands in for the Alma ILS client, whose server can't be had here. It keeps the bibliographic
-// records (MARCXML, one <id>.xml file each) in the folder that Host names (a folder path or a
-// file:// path on this machine), holdings under holdings/<bib id>/, and answers from what that
-// folder holds.
+// records in the folder that Host names (ils_records.HeldRecords), holdings under
+// holdings/<bib id>/, and answers from what that folder holds.
 using System;
 using System.IO;
 using System.Xml;
 
 namespace alma_api
 {
-    public class Bib_Actions
+    public class Bib_Actions : ils_records.HeldRecords
     {
-        public string Host { get; set; } = "";
-        public bool Ignore_SSL_Errors { get; set; }
-        public string Error_Message { get; set; } = "";
         public string Alma_Response { get; set; } = "";
 
         public bool Authorize(string sHost, string sPassword)
@@ -22,59 +18,13 @@ namespace alma_api
             return Folder() != null;
         }
 
-        /// <summary>
-        /// Returns the id of the held record whose sField$sSubfield (a control field when sSubfield
-        /// is empty) has the same value as the record passed, else "".
-        /// </summary>
-        public string GetRecordId(string sRecord, string sField, string sSubfield)
-        {
-            string sFolder = Folder();
-            if (sFolder == null)
-                return "";
-            try
-            {
-                string sKey = MatchKey(Load(sRecord), sField, sSubfield);
-                if (sKey.Length == 0)
-                    return "";
-                foreach (string sFile in Directory.GetFiles(sFolder, "*.xml"))
-                {
-                    XmlDocument objDoc = new XmlDocument();
-                    objDoc.Load(sFile);
-                    if (MatchKey(objDoc, sField, sSubfield) == sKey)
-                        return Path.GetFileNameWithoutExtension(sFile);
-                }
-            }
-            catch (Exception ex)
-            {
-                Error_Message = ex.Message;
-            }
-            return "";
-        }
-
         public bool CreateRecord(string sRecord)
         {
-            string sFolder = Folder();
-            if (sFolder == null)
+            string sId = Create(sRecord);
+            if (sId == null)
                 return false;
-            try
-            {
-                int iId = 0;
-                foreach (string sFile in Directory.GetFiles(sFolder, "*.xml"))
-                {
-                    int iValue;
-                    if (int.TryParse(Path.GetFileNameWithoutExtension(sFile), out iValue) && iValue > iId)
-                        iId = iValue;
-                }
-                Load(sRecord).Save(Path.Combine(sFolder, (iId + 1).ToString() + ".xml"));
-                Error_Message = "";
-                Alma_Response = "Bib " + (iId + 1).ToString() + " created";
-                return true;
-            }
-            catch (Exception ex)
-            {
-                Error_Message = ex.Message;
-                return false;
-            }
+            Alma_Response = "Bib " + sId + " created";
+            return true;
         }
 
         /// <summary>
@@ -83,27 +33,10 @@ namespace alma_api
         /// </summary>
         public bool UpdateRecord(string sRecord, string sId, bool bOverride)
         {
-            string sFolder = Folder();
-            if (sFolder == null)
+            if (!Replace(sRecord, sId, "Bib", (objDoc, sFile) => objDoc))
                 return false;
-            string sFile = Path.Combine(sFolder, Path.GetFileName(sId.Trim()) + ".xml");
-            if (!File.Exists(sFile))
-            {
-                Error_Message = "Bib " + sId + " is not held.";
-                return false;
-            }
-            try
-            {
-                Load(sRecord).Save(sFile);
-                Error_Message = "";
-                Alma_Response = "Bib " + sId.Trim() + " updated";
-                return true;
-            }
-            catch (Exception ex)
-            {
-                Error_Message = ex.Message;
-                return false;
-            }
+            Alma_Response = "Bib " + sId.Trim() + " updated";
+            return true;
         }
 
         /// <summary>
@@ -142,52 +75,6 @@ namespace alma_api
             {
                 Error_Message = ex.Message;
                 return false;
-            }
-        }
-
-        private static XmlDocument Load(string sRecord)
-        {
-            XmlDocument objDoc = new XmlDocument() { XmlResolver = null };
-            objDoc.LoadXml(sRecord);
-            return objDoc;
-        }
-
-        private static string MatchKey(XmlDocument objDoc, string sField, string sSubfield)
-        {
-            string sName = string.IsNullOrEmpty(sSubfield) ? "controlfield" : "datafield";
-            foreach (XmlElement objField in objDoc.GetElementsByTagName(sName, "*"))
-            {
-                if (objField.GetAttribute("tag") != sField)
-                    continue;
-                if (string.IsNullOrEmpty(sSubfield))
-                    return objField.InnerText.Trim();
-                foreach (XmlElement objSub in objField.GetElementsByTagName("subfield", "*"))
-                {
-                    if (objSub.GetAttribute("code") == sSubfield)
-                        return objSub.InnerText.Trim();
-                }
-            }
-            return "";
-        }
-
-        private string Folder()
-        {
-            try
-            {
-                Uri objUri;
-                string sPath = (Host ?? "").Trim();
-                if (Uri.TryCreate(sPath, UriKind.Absolute, out objUri) && objUri.IsFile)
-                    sPath = objUri.LocalPath;
-                else if (!Path.IsPathRooted(sPath))
-                    throw new Exception("'" + Host + "' is not a local folder; this stand-in keeps its records in a local folder.");
-                Directory.CreateDirectory(sPath);
-                Error_Message = "";
-                return sPath;
-            }
-            catch (Exception ex)
-            {
-                Error_Message = ex.Message;
-                return null;
             }
         }
     }
