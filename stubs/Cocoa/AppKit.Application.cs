@@ -441,15 +441,7 @@ namespace AppKit
                         return p.GetValue(lOwners[i]);
                 }
             }
-            lOwners.Clear();
-            if (objDelegate != null)
-                lOwners.Add(objDelegate);
-            foreach (NSWindow w in arrOpen)
-            {
-                if (w.objController != null)
-                    lOwners.Add(w.objController);
-            }
-            foreach (object objOwner in lOwners)
+            foreach (object objOwner in MenuOwners(arrOpen))
             {
                 foreach (PropertyInfo p in Outlets(objOwner))
                 {
@@ -460,13 +452,10 @@ namespace AppKit
             return null;
         }
 
-        // A menu item the program added at run time has no outlet: it is found by its title in the
-        // menus that hold the outlets' items, the key window's first.
-        private static NSMenuItem FindMenuItem(string sTitle, NSWindow objKeyWindow, NSWindow[] arrOpen)
+        // The holders of menu items: the application delegate and the open windows' controllers.
+        private static List<object> MenuOwners(NSWindow[] arrOpen)
         {
             List<object> lOwners = new List<object>();
-            if (objKeyWindow != null && objKeyWindow.objController != null)
-                lOwners.Add(objKeyWindow.objController);
             if (objDelegate != null)
                 lOwners.Add(objDelegate);
             foreach (NSWindow w in arrOpen)
@@ -474,6 +463,16 @@ namespace AppKit
                 if (w.objController != null)
                     lOwners.Add(w.objController);
             }
+            return lOwners;
+        }
+
+        // A menu item the program added at run time has no outlet: it is found by its title in the
+        // menus that hold the outlets' items, the key window's first.
+        private static NSMenuItem FindMenuItem(string sTitle, NSWindow objKeyWindow, NSWindow[] arrOpen)
+        {
+            List<object> lOwners = MenuOwners(arrOpen);
+            if (objKeyWindow != null && objKeyWindow.objController != null)
+                lOwners.Insert(0, objKeyWindow.objController);
             foreach (object objOwner in lOwners)
             {
                 foreach (PropertyInfo p in Outlets(objOwner))
