@@ -1135,7 +1135,7 @@ namespace Mac_MarcEdit
                 return;
             }
 
-            pCaller.RunPlugin(plugin, this, this);
+            pCaller.RunPlugin(plugin, this);
         }
        
         #endregion

@@ -122,6 +122,8 @@ namespace Tests
             // Editors leave timers that wait for the main thread while a later job waits for
             // work on the thread pool: the pool gets room for both from the start.
             ThreadPool.SetMinThreads(64, 64);
+            // The program reads its bundle version from the entry assembly, as when it runs alone.
+            System.Reflection.Assembly.SetEntryAssembly(typeof(Mac_MarcEdit.AppDelegate).Assembly);
         }
     }
 }

@@ -62,6 +62,15 @@ namespace Tests
         }
 
         [Fact]
+        public void SystemInfoShowsTheProgramsVersion()
+        {
+            Start();
+            string sOut = Harness.Run("click mnuHelpSystemInfo\nshow\nquit\n").Replace("\r", "");
+
+            Assert.Contains("\n  | AutoUpdate Version : 3.5.81\n", sOut);
+        }
+
+        [Fact]
         public void FieldCountReportWritesTheTalliesOfTheChosenFile()
         {
             Start();
@@ -303,22 +312,19 @@ namespace Tests
         }
 
         [Fact]
-        public void EditorRunsAPluginHandingItselfIn()
+        public void BundledPluginsAreListedOnAFreshStartAndRunFromTheMainWindowAndTheEditor()
         {
-            string sData = Start();
-            BuildPlugin(Path.Combine(sData, "plugins35", "sampleplugin.dll"), true);
-            string sMrk = Path.Combine(Harness.Home, "in.mrk");
-            File.WriteAllText(sMrk, Mnemonic);
+            Start();
+            string sOut = Harness.Run("click KBART Tools\nclick Internet Archive to HathiTrust\nclick MarcEditorButton\nclick KBART Tools\nclick Internet Archive to HathiTrust\nquit\n");
 
-            string sOut = Harness.Run("click Sample Plug-in\nquit\n", sMrk);
-
-            Assert.Contains("sample plug-in started by frmMarcEditorController", sOut);
+            Assert.DoesNotContain("alert:", sOut);
+            Assert.Equal(2, sOut.Split("plug-in: KBART Tools ran").Length - 1);
+            Assert.Equal(2, sOut.Split("plug-in: Internet Archive to HathiTrust ran").Length - 1);
         }
 
         // A plug-in is outside code: this one is the smallest the loader takes, a Connection with
-        // parent_window and a Startup that says who started it (the editor it is handed, or the
-        // parent window).
-        private static void BuildPlugin(string sPath, bool bEditor = false)
+        // parent_window and a Startup that says who started it.
+        private static void BuildPlugin(string sPath)
         {
             CustomAttributeBuilder objTitle = new CustomAttributeBuilder(typeof(AssemblyTitleAttribute).GetConstructor(new Type[] { typeof(string) }), new object[] { "Sample Plug-in" });
             PersistedAssemblyBuilder ab = new PersistedAssemblyBuilder(new AssemblyName("sampleplugin"), typeof(object).Assembly, new CustomAttributeBuilder[] { objTitle });
@@ -332,15 +338,10 @@ namespace Tests
             il.Emit(OpCodes.Stfld, fb);
             il.Emit(OpCodes.Ret);
             tb.DefineProperty("parent_window", PropertyAttributes.None, typeof(object), null).SetSetMethod(mSet);
-            il = tb.DefineMethod("Startup", MethodAttributes.Public, null, bEditor ? new Type[] { typeof(Interfaces.IHost) } : Type.EmptyTypes).GetILGenerator();
+            il = tb.DefineMethod("Startup", MethodAttributes.Public, null, Type.EmptyTypes).GetILGenerator();
             il.Emit(OpCodes.Ldstr, "sample plug-in started by ");
-            if (bEditor)
-                il.Emit(OpCodes.Ldarg_1);
-            else
-            {
-                il.Emit(OpCodes.Ldarg_0);
-                il.Emit(OpCodes.Ldfld, fb);
-            }
+            il.Emit(OpCodes.Ldarg_0);
+            il.Emit(OpCodes.Ldfld, fb);
             il.Emit(OpCodes.Callvirt, typeof(object).GetMethod("GetType"));
             il.Emit(OpCodes.Callvirt, typeof(Type).GetProperty("Name").GetGetMethod());
             il.Emit(OpCodes.Call, typeof(string).GetMethod("Concat", new Type[] { typeof(string), typeof(string) }));

@@ -16,7 +16,9 @@ namespace Tests
             Assert.Contains("frmStartupWizard", sOut);
             Assert.Equal("false", Harness.Settings("default", "firstrun"));
             Assert.DoesNotContain("frmStartupWizardFinished", sOut.Substring(sOut.LastIndexOf("MainWindow")));
+            File.Delete(Path.Combine(sHome, "marcedit35", "configs", "linked_data_profile.xml"));
             sOut = Harness.Run("windows\nquit\n");
+            Assert.True(File.Exists(Path.Combine(sHome, "marcedit35", "configs", "linked_data_profile.xml")));
             Assert.DoesNotContain("frmStartupWizard", sOut);
             Assert.Contains("MainWindowController", sOut);
         }
