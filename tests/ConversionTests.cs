@@ -51,6 +51,23 @@ namespace Tests
             Assert.Contains("10\u001faRoman roads\u001e  \u001faMade from XML.\u001e\u001d", sRecords);
         }
 
+        [Fact]
+        public void EditorSavesRdfThatMarcToolsTurnsBackIntoTitlesAndAuthors()
+        {
+            string sHome = Harness.Started();
+            string sRdf = Path.Combine(sHome, "x.rdf"), sBack = Path.Combine(sHome, "back.mrc");
+            Harness.Edit("in.mrk", "=LDR  00000nam a2200000 a 4500\n=001  rec1\n=100  1\\$aSmith, John.\n=245  10$aA history of Rome.\n\n"
+                + "=LDR  00000nam a2200000 a 4500\n=001  rec2\n=100  1\\$aJones, Ann.\n=245  10$aRoman roads.\n", "file " + sRdf + "\nclick mnuFileSaveAs\n");
+            Harness.Run("click MarcToolsButton\nset txtSource " + sRdf + "\nset txtSave " + sBack + "\npick cmbFunctionList BIBFrame RDF=>MARC\nclick cmdExecute\nquit\n");
+
+            string sXml = File.ReadAllText(sRdf);
+            Assert.Contains("<rdfs:label>Jones, Ann.</rdfs:label>", sXml);
+            Assert.Contains("<bf:mainTitle>A history of Rome.</bf:mainTitle>", sXml);
+            string sMarc = File.ReadAllText(sBack);
+            Assert.Contains("1 \u001faSmith, John.\u001e10\u001faA history of Rome.\u001e\u001d", sMarc);
+            Assert.Contains("1 \u001faJones, Ann.\u001e10\u001faRoman roads.\u001e\u001d", sMarc);
+        }
+
         private const string Sparql = "click MARCNextButton\nclick cmdSPARQL\n";
 
         [Fact]
