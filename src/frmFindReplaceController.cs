@@ -259,6 +259,7 @@ namespace Mac_MarcEdit
                 // The search runs on a saved temporary copy. If the editor has unsaved edits, that
                 // copy is also loaded back, so match positions refer to the text being shown.
                 MarcEditor_Window.SaveFile(sMarcList, false, false);
+                MarcEditor_Window.txt_change = b;
                 if (MarcEditor_Window.txt_change)
                 {
                     h.UpdateModFile(MarcEditor_Window, sMarcList);
@@ -313,7 +314,8 @@ namespace Mac_MarcEdit
                 {
                     // Removing the temporary copy is best effort. A failure must not hide the
                     // search result.
-                    File.Delete(sMarcList);
+                    if (sMarcList != MarcEditor_Window.gModFile)
+                        File.Delete(sMarcList);
                 }
                 catch
                 { }

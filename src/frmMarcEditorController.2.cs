@@ -608,7 +608,7 @@ namespace Mac_MarcEdit
             string strTempFile = pCaller.GenerateTempFile();
             string strTempFile2 = pCaller.GenerateTempFile();
 
-            this.SaveFile(strTempFile);
+            this.SaveFile(strTempFile, false, false);
             StreamReader sr = new StreamReader(strTempFile, pEncoding, false);
             StreamWriter sw = new StreamWriter(strTempFile2, false, pEncoding);
             string sline = "", writeOut = "";

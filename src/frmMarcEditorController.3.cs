@@ -471,7 +471,7 @@ namespace Mac_MarcEdit
 
 			string TempFile = "";
 			TempFile = oHelper.GenerateTempFile();
-            SaveFile(TempFile);
+            SaveFile(TempFile, false, false);
 
 			// Load the Object...
 			meedit60.meedit60 objMe = oHelper.CreateMEditObject(null);
@@ -551,7 +551,7 @@ namespace Mac_MarcEdit
 				string tmpOutFile = "";
 				int iChanged = 0;
 				tmpOutFile = oHelper.GenerateTempFile();
-                SaveFile(tmpOutFile);
+                SaveFile(tmpOutFile, false, false);
 
 				// Load the Object...
 				meedit60.meedit60 objME = oHelper.CreateMEditObject(null);
@@ -683,7 +683,7 @@ namespace Mac_MarcEdit
 			int iCount = 0;
 
 			TempFile = oHelper.GenerateTempFile();
-			SaveFile(TempFile);
+			SaveFile(TempFile, false, false);
 			StreamReader tmpRead = new StreamReader(TempFile, pEncoding, false);
 			sTemp = oHelper.GenerateTempFile();
 			StreamWriter tmpWrite = new StreamWriter(sTemp, false, pEncoding);
@@ -882,7 +882,7 @@ namespace Mac_MarcEdit
 			bool TargetsFound = false;
 			
 			string TempFile = oHelper.GenerateTempFile();
-			SaveFile(TempFile);
+			SaveFile(TempFile, false, false);
 
 			StreamReader sRead = new StreamReader(TempFile, pEncoding, false);
 			string outFile = oHelper.GenerateTempFile();
@@ -1064,6 +1064,8 @@ namespace Mac_MarcEdit
 			helpers oHelper = new helpers();
 
 			string tmpOutFile = oHelper.GenerateTempFile();
+			string tmpUndoFile = oHelper.GenerateTempFile();
+			SaveFile(tmpUndoFile, false, false);
 
 			//We're going to start the process..first thing we're going to do...
 			//Generate the handler...
@@ -1082,9 +1084,9 @@ namespace Mac_MarcEdit
 				objF.ImportData(strInput, tmpOutFile, out err);
 				oHelper.MessageBox(this, "Records have been Imported.", "OpenRefine Import Has Completed", false, false);
 				// The imported file is loaded before the undo entry is set, and the entry refers
-				// back to the source file chosen.
+				// back to the editor's content saved before the import.
 				LoadFile(tmpOutFile, false, false, true);
-				oHelper.SetSpecialUndo(this, 1, strInput, tmpOutFile);
+				oHelper.SetSpecialUndo(this, 1, tmpUndoFile, tmpOutFile);
 			}
 			catch
 			{

@@ -1142,7 +1142,7 @@ namespace Mac_MarcEdit
             string Argument1 = oHelper.GenerateTempFile();
             string tFile = oHelper.GenerateTempFile();
 
-            SaveFile(Argument1);
+            SaveFile(Argument1, false, false);
             StreamReader sr = new StreamReader(Argument1, EditorEncoding, false);
             StreamWriter sw = new StreamWriter(tFile, false, EditorEncoding);
 

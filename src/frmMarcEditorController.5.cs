@@ -415,7 +415,7 @@ namespace Mac_MarcEdit
 			string mod_file = my_Help.GenerateTempFile();
 
 
-			SaveFile(temp_file);
+			SaveFile(temp_file, false, false);
 			StreamReader sr = new StreamReader(temp_file, pEncoding, false);
 
 			StreamWriter sw = new StreamWriter(mod_file, false, pEncoding);
@@ -1098,10 +1098,6 @@ namespace Mac_MarcEdit
                 if (page_num - 1 != CurrentPage)
 				{
 					JumpToPage(page_num);
-					// After a page change the number becomes a position within the page. A number
-					// on an exact page boundary gives -1 here, which matches the first leader
-					// line.
-					recordnumLocal = recordnumLocal % Convert.ToInt32(sDelimText) - 1;
 				}
 				
 				helpers my_Help = new helpers();
@@ -1118,7 +1114,7 @@ namespace Mac_MarcEdit
 						// location counts leader lines already passed on this page, starting at 0.
 						// Only lines beginning exactly with "=LDR" or "=000" count, so a
 						// lower-case leader tag is skipped.
-						if (recordnumLocal + 1 == location)
+						if ((recordnum - 1) % Convert.ToInt32(sDelimText) == location)
 						{
 							rEdit.ScrollRangeToVisible(new Foundation.NSRange(start_pos + 1, 1));
 							break;

@@ -74,7 +74,7 @@ namespace Mac_MarcEdit {
 				string tempfile = tomein.GenerateTempFile();
 				string mergefile = "";
 				// The broker works on this saved copy rather than the live text view.
-				SaveFile(tempfile);
+				SaveFile(tempfile, false, false);
 				int errorcode = 0;
 				string errormessage = "";
 				ArrayList TaskList = new ArrayList();

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Text;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Tests
@@ -134,6 +136,64 @@ namespace Tests
 
             Assert.Contains("frmResultsController Log File:", sOut);
             Assert.Contains("  | -99\tCheckChanges Run", sOut);
+        }
+
+        [Fact]
+        public void SavingAfterAnEditToolWritesTheLoadedFileWithoutAPanel()
+        {
+            string sHome = Harness.Started();
+            string sOut = Harness.Edit("t.mrk", "=LDR  00000nam\\a2200000\\a\\4500\n=001  i1\n=020  \\\\$a0306406152\n\n",
+                "click mnuEditShortCutISBN13\nclick cmdOK\nclick mnuFileSave\n");
+
+            Assert.DoesNotContain("panel: Save File", sOut);
+            Assert.Contains("=020  \\\\$a9780306406157", File.ReadAllText(Path.Combine(sHome, "t.mrk")));
+        }
+
+        [Fact]
+        public void FindAllInAPagedFileKeepsTheEditsMadeBeforeIt()
+        {
+            string sHome = Setup("recordsperpage", "2");
+            Harness.Edit("in.mrc", null, EDIT + "click mnuEditFind\nset txtFindFindText Title\nclick cmdFindAll\nfocus 2\nclick cmdLast\nclick cmdFirst\nclick mnuFileSave\n");
+
+            int lCount;
+            Assert.Contains("$aEDITED", Breaker(Path.Combine(sHome, "in.mrc"), out lCount));
+        }
+
+        [Fact]
+        public void OpenRefineImportIsUndoneToTheRecordsBeforeItAndAFailedExportIsReported()
+        {
+            string sHome = Harness.Started();
+            string sTsv = Path.Combine(sHome, "t.tsv");
+            File.WriteAllText(sTsv, "Record\tField\tTag\tIndicators\tSubfield\tValue\n1\t1\tLDR\t\t\t00000nam\\a2200000\\a\\4500\n\t2\t001\t\t\tnew1\n");
+            string sOut = Harness.Edit("t.mrk", "=LDR  00000nam\\a2200000\\a\\4500\n=001  old1\n\n", "file " + sHome + "/none/x.tsv\nclick mnuFileExportOpenRefine\nfile " + sTsv
+                + "\nclick mnuFileImportOpenRefine\nshow\nclick mnuEditSpecialUndo\nshow\nclick mnuFileSave\n");
+
+            Assert.Contains("alert: OpenRefine Export Incomplete: Error has occurred on export", sOut);
+            Assert.Contains("=001  new1", Harness.Texts(sOut)[0]);
+            Assert.Equal("=LDR  00000nam\\a2200000\\a\\4500\n=001  old1", Harness.Texts(sOut)[1]);
+            Assert.True(File.Exists(sTsv));
+            Assert.Contains("=001  old1", File.ReadAllText(Path.Combine(sHome, "t.mrk")));
+        }
+
+        [Fact]
+        public void JumpToRecordScrollsToThatRecordsLeaderOnItsPage()
+        {
+            Setup("recordsperpage", "100");
+            StringBuilder sb = new StringBuilder();
+            for (int i = 1; i <= 200; i++)
+                sb.Append("=LDR  00000nam\\a2200000\\a\\4500\n=001  r" + i + "\n\n");
+            int[] arrJumps = { 1, 50, 100, 150, 200 };
+            string sCommands = "";
+            foreach (int i in arrJumps)
+                sCommands += "click mnuEditJump2Record\nset txtInput " + i + "\nclick cmdOK\nshow\n";
+            string sOut = Harness.Edit("big.mrk", sb.ToString(), sCommands);
+
+            string[] arrShows = sOut.Split("window: frmMarcEditor ");
+            for (int i = 0; i < arrJumps.Length; i++)
+            {
+                int iAt = int.Parse(Regex.Match(arrShows[i + 1], "rEdit \\(NSTextView\\): scrolled to (\\d+)").Groups[1].Value);
+                Assert.StartsWith("=LDR  00000nam\\a2200000\\a\\4500\n=001  r" + arrJumps[i] + "\n", (Harness.Texts(sOut)[i] + "\n").Substring(iAt - 1));
+            }
         }
     }
 }

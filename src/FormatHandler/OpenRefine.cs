@@ -102,6 +102,7 @@ namespace FormatHandler
             catch (Exception ex)
             {
                 objErr = ex;
+                throw;
             }
         }
 
@@ -161,6 +162,7 @@ namespace FormatHandler
             catch (Exception ex)
             {
                 objErr = ex;
+                throw;
             }
         }
 

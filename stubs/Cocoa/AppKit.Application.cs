@@ -678,6 +678,8 @@ namespace AppKit
             if (o is NSText)
             {
                 string s = sFlags.Trim();
+                if (((NSText)o).rVisible.Length > 0)
+                    s = (s + " scrolled to " + ((NSText)o).rVisible.Location).Trim();
                 if (((NSText)o).Value.Length == 0)
                     return (s + " \"\"").Trim();
                 foreach (string sText in ((NSText)o).Value.Replace("\r\n", "\n").Replace('\r', '\n').Split('\n'))

@@ -352,6 +352,7 @@ namespace AppKit
     {
         private string sValue = "";
         internal NSRange rSelection;
+        internal NSRange rVisible;
 
         public NSText()
         {
@@ -373,7 +374,7 @@ namespace AppKit
         public NSColor BackgroundColor { get; set; }
         public bool Editable { get; set; }
         public NSFont Font { get; set; }
-        public void ScrollRangeToVisible(NSRange range) { }
+        public void ScrollRangeToVisible(NSRange range) { rVisible = range; }
     }
 
     public class NSTextView : NSText
