@@ -789,46 +789,8 @@ namespace Mac_MarcEdit
 			Mintues = System.Convert.ToDecimal(minSec.Substring(0, 2)) / 60;
 			Seconds = System.Convert.ToDecimal(minSec.Substring(2)) / 3600;
 
-			// Going through decimal drops leading zeros, and PadLeft at the return restores three
-			// digits.
-			Minute = System.Convert.ToDecimal(Minute).ToString();
-			string sMin = Mintues.ToString();
-			string sSec = Seconds.ToString();
-			//We need strip leading 0s and any values that may exceed the 6 decimal point :)
-			//Grab everything after the Decimal point and make sure that there are only two values
-			//per
-
-			if (sMin.Length > 2)
-			{
-				// Removes the leading "0." from the fraction. Each fraction is then cut or padded
-				// to exactly two digits.
-				sMin = sMin.Substring(2);
-			}
-
-			if (sSec.Length > 2)
-			{
-				sSec = sSec.Substring(2);
-			}
-
-			if (sMin.Length > 2)
-			{
-				sMin = sMin.Substring(0, 2);
-			}
-			else
-			{
-				sMin = sMin.PadRight(2, '0');
-			}
-
-			if (sSec.Length > 2)
-			{
-				sSec = sSec.Substring(0, 2);
-			}
-			else
-			{
-				sSec = sSec.PadRight(2, '0');
-			}
-
-			return strDir + Minute.PadLeft(3, '0') + "." + sMin + sSec;
+			// Degrees plus the minutes and seconds as fractions of a degree, to four places.
+			return strDir + (System.Convert.ToDecimal(Minute) + Mintues + Seconds).ToString("000.0000", System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		private void MnuEditEditShortcutsFindDuplicateTags_Activated (object sender, EventArgs e)

@@ -77,6 +77,14 @@ namespace Tests
         }
 
         [Fact]
+        public void FixMnemonicErrorsRepairsEveryNameTheCharacterTableKnows()
+        {
+            string sOut = Edit(LDR + "=500  \\\\$aR{acute)esum(grave} {dollar) (copy} (Cats}\n\n", "click mnuEditShortCutMnemonicErrors\nshow\n");
+
+            Assert.Equal(LDR + "=500  \\\\$aR{acute}esum{grave} {dollar} {copy} (Cats}", Harness.Texts(sOut)[0]);
+        }
+
+        [Fact]
         public void CaseChangesWorkOnTheFieldAndSubfieldAskedFor()
         {
             string sOut = Edit(LDR + "=100  1\\$aZETA, Ann.\n=245  10$athe Title$bsub TITLE$cby ann zeta\n=500  \\\\$alower start\n\n",
@@ -91,6 +99,14 @@ namespace Tests
         }
 
         [Fact]
+        public void CaseChangesKeepTheCharacterNamesInBraces()
+        {
+            string sOut = Edit(LDR + "=245  10$aR{acute}esum{acute}e\n\n", "click mnuEditChangeCasetoUpper\nset txtInput 245$a\nclick cmdOK\nshow\n");
+
+            Assert.Equal(LDR + "=245  10$aR{acute}ESUM{acute}E", Harness.Texts(sOut)[0]);
+        }
+
+        [Fact]
         public void NumbersAddTheIsbn13OfAnIsbn10AndConvert034ToDecimalDegrees()
         {
             string sOut = Edit(LDR + "=020  \\\\$a0306406152$q(pbk.)\n=034  1\\$aa$dW1234500$eW1230000$fN0450000$gN0443000\n\n",
@@ -99,6 +115,14 @@ namespace Tests
 
             Assert.Equal(LDR + "=020  \\\\$a0306406152$q(pbk.)\n=020  \\\\$a9780306406157$q(pbk.)\n=034  1\\$aa$d-123.7500$e-123.0000$f+045.0000$g+044.5000", Harness.Texts(sOut)[0]);
             Assert.Contains("alert: : Function requires the definition of a field and four coordinates.", sOut);
+        }
+
+        [Fact]
+        public void DecimalDegreesAddTheMinutesAndSecondsToTheDegrees()
+        {
+            string sOut = Edit(LDR + "=034  1\\$aa$dW0733015$eW0740000$fN0403045\n\n", "click mnuEditEditShortCutsMathToDecimalDegrees\nclick cmdOK\nshow\n");
+
+            Assert.Equal(LDR + "=034  1\\$aa$d-073.5042$e-074.0000$f+040.5125", Harness.Texts(sOut)[0]);
         }
 
         [Fact]

@@ -290,9 +290,6 @@ namespace meedit60
             return sResult;
         }
 
-        private static readonly string[] aMnemonics = { "dollar", "lcub", "rcub", "bsol", "esc", "joiner", "nonjoin", "copy", "reg", "deg", "phono",
-            "ndash", "mdash", "amp", "lt", "gt", "quot", "flat", "sharp", "middot", "iexcl", "iquest", "pound", "cent", "yen", "sect", "para", "curren", "laquo", "raquo", "nbsp" };
-
         /// <summary>
         /// Repairs mnemonics written with a parenthesis or bracket in place of a brace, e.g.
         /// "(dollar}" or "{dollar)", in place; returns the undo copy.
@@ -305,7 +302,7 @@ namespace meedit60
             string sBackup = EditDataInPlace(sSource, (sTag, sData) => rx.Replace(sData, m =>
             {
                 string sName = m.Groups[1].Value;
-                bool bKnown = Array.IndexOf(aMnemonics, sName.ToLower()) > -1 || sName.StartsWith("U+");
+                bool bKnown = mengine60.mengine60.ResolveMnemonic(sName, out _, out _);
                 if (!bKnown || (m.Value[0] == '{' && m.Value[m.Value.Length - 1] == '}'))
                     return m.Value;
                 return "{" + sName + "}";

@@ -401,6 +401,7 @@ namespace meedit60
             {
                 sb.Append(m.Result(sReplace.Substring(iPos, f.Index - iPos)));
                 string sInner = m.Result(f.Groups[2].Value);
+                int iStart = sb.Length;
                 switch (f.Groups[1].Value.ToLower())
                 {
                     case "ucase":
@@ -413,6 +414,9 @@ namespace meedit60
                         sb.Append(CultureInfo.CurrentCulture.TextInfo.ToTitleCase(sInner.ToLower()));
                         break;
                 }
+                // {...} character names keep their case.
+                foreach (Match c in Regex.Matches(sInner, @"\{[^{}]*\}"))
+                    sb.Remove(iStart + c.Index, c.Length).Insert(iStart + c.Index, c.Value);
                 iPos = f.Index + f.Length;
             }
             sb.Append(m.Result(sReplace.Substring(iPos)));

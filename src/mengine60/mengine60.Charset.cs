@@ -289,7 +289,7 @@ FE 0313 commaa";
         }
 
         // A mnemonic name resolves to a MARC-8 byte (b >= 0) or to a Unicode char (b = -1).
-        private static bool ResolveMnemonic(string sName, out int b, out char c)
+        internal static bool ResolveMnemonic(string sName, out int b, out char c)
         {
             b = -1;
             c = '\0';
