@@ -26,5 +26,16 @@ namespace Mac_MarcEdit
         public frmLogManagerController() : base("frmLogManager")
         {
         }
+
+        public override void AwakeFromNib()
+        {
+            base.AwakeFromNib();
+            // The editor closed its session log before opening this window.
+            Window.WillClose += (sender, e) =>
+            {
+                if (!string.IsNullOrEmpty(current_log_file))
+                    MarcEditor_Window.ReSetHandle(current_log_file);
+            };
+        }
     }
 }

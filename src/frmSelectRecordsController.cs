@@ -10,8 +10,9 @@ namespace Mac_MarcEdit
 {
     /// <summary>
     /// Lists the records of a file (or of the editor's text); a picked row is marked or unmarked.
-    /// Process writes the marked records to a new file or, with delete on, drops them (from the
-    /// editor, else into a new file without them).
+    /// Process writes the marked records to a new file (from the editor, loads them there to be
+    /// saved back in place) or, with delete on, drops them (from the editor, else into a new file
+    /// without them).
     /// </summary>
     [Register("frmSelectRecordsController")]
     public class frmSelectRecordsController : NSWindowController
@@ -185,6 +186,18 @@ namespace Mac_MarcEdit
                 objEditor.SaveFile(sOriginal, false, false);
                 h.SetSpecialUndo(objEditor, lMarked.Count, sOriginal, sResult);
                 h.MessageBox(this, lMarked.Count.ToString() + " records have been removed.", "Select Records");
+                Close();
+                return;
+            }
+            if (bool_Editor && objEditor != null)
+            {
+                objEditor.LoadFile(sResult);
+                objEditor.array_Extract = new ArrayList();
+                foreach (int iRec in lMarked)
+                    objEditor.array_Extract.Add((iRec - 1).ToString());
+                objEditor.array_DestFile = txtSource.StringValue;
+                if (IsPreviewFile)
+                    objEditor.previewed_mrc_file_name = PreviewFile;
                 Close();
                 return;
             }

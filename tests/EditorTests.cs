@@ -135,5 +135,28 @@ namespace Tests
             Assert.Contains("frmResultsController Log File:", sOut);
             Assert.Contains("  | -99\tCheckChanges Run", sOut);
         }
+
+        [Fact]
+        public void AfterTheLogManagerClosesTheSessionLogTakesNewEntries()
+        {
+            Setup("logging_editor", "true");
+            string sOut = Harness.Edit("in.mrc", null, "click mnuReportsAdvancedLogManagement\nclose\nclick mnuEditReplace\nset txtReplaceFind Title 3\nset txtReplaceReplace Third\nclick cmdReplaceAll\nclose\nclick mnuReportsLogViewCurrent\nshow\n");
+
+            Assert.Contains("  | 3\tReplaced\t=245  10$aTitle 3\t=245  10$aThird", sOut);
+        }
+
+        [Fact]
+        public void TwoSelectedRecordsAreModifiedInTheEditorAndSavedBackInPlace()
+        {
+            string sHome = Setup();
+            string sOut = Harness.Edit("in.mrc", null, "click mnuFileExtractSelected\npick tableRecords 1\npick tableRecords 3\nclick cmdProcess\nshow\n"
+                + "set rEdit =LDR  00000nam a2200000 a 4500\\n=001  rec002\\n=245  10$aTWO\\n\\n=LDR  00000nam a2200000 a 4500\\n=001  rec004\\n=245  10$aFOUR\\n\\n\nclick mnuFileSave\n");
+
+            Assert.Matches(@"^=LDR.*\n=001  rec002\n.*Title 2\n\n=LDR.*\n=001  rec004\n.*Title 4$", Harness.Texts(sOut)[^1]);
+            int lCount;
+            string sBack = Breaker(Path.Combine(sHome, "in.mrc"), out lCount);
+            Assert.Equal(5, lCount);
+            Assert.Matches(@"rec001\n.*Title 1\n\n.*\n.*rec002\n.*TWO\n\n.*\n.*rec003\n.*Title 3\n\n.*\n.*rec004\n.*FOUR\n\n.*\n.*rec005\n.*Title 5", sBack);
+        }
     }
 }

@@ -144,8 +144,9 @@ namespace Tests
         public void TwoOfFiveRecordsAreExtractedToANewFileOrDroppedFromTheEditor()
         {
             string sHome = Setup();
-            string sOut = Harness.Edit("in.mrk", null, "click mnuFileExtractSelected\npick tableRecords 1\npick tableRecords 2\npick tableRecords 4\npick tableRecords 2\nshow\nfile " + sHome
-                + "/two.mrk\nclick cmdProcess\ncheck ckDelete on\nclick ckDelete\nclick cmdProcess\nfocus 2\nshow\n");
+            Harness.Run("click mnuToolsExtractDeleteSelected\nfile " + sHome + "/in.mrk\nclick cmdOpen\npick tableRecords 1\npick tableRecords 4\nfile " + sHome + "/two.mrk\nclick cmdProcess\nquit\n");
+            string sOut = Harness.Edit("in.mrk", null, "click mnuFileExtractSelected\npick tableRecords 1\npick tableRecords 2\npick tableRecords 4\npick tableRecords 2\nshow\n"
+                + "check ckDelete on\nclick ckDelete\nclick cmdProcess\nfocus 2\nshow\n");
 
             Assert.Contains("\"2 of 5 records selected\"", sOut);
             string sTwo = File.ReadAllText(Path.Combine(sHome, "two.mrk"));

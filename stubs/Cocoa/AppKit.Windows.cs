@@ -28,6 +28,7 @@ namespace AppKit
         public string Title { get; set; }
         public NSColor BackgroundColor { get; set; }
         public NSWindowDelegate Delegate { get; set; }
+        public event EventHandler WillClose;
 
         public bool IsVisible
         {
@@ -54,6 +55,8 @@ namespace AppKit
             Host.RemoveWindow(this);
             if (bWasOpen && Delegate != null)
                 Delegate.WillClose(new NSNotification());
+            if (bWasOpen && WillClose != null)
+                WillClose(this, EventArgs.Empty);
         }
 
         public void PerformClose(NSObject sender)
