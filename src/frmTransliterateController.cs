@@ -156,6 +156,7 @@ namespace Mac_MarcEdit
 			clsBelorussian oBelorussion = new clsBelorussian();
 			clsUkrainian oUkranian = new clsUkrainian();
 			clsGreek oGreek = new clsGreek();
+			clsSerbian oSerbian = new clsSerbian();
 			
 			string Copy = "";
 			
@@ -772,6 +773,86 @@ namespace Mac_MarcEdit
 											
 										}
 										break;
+									case Transliterate_Type.serbian2latin:
+										if (line.Trim().Length > 0 )
+										{
+											string[] subFields = line.Split("$".ToCharArray());
+											if (subFields.Length > 1)
+											{
+												Copy += "=880  " + subFields[0].Substring(6,2) + "$6" + subFields[0].Substring(1,3) + "-" + nCount.ToString().PadLeft(2, '0');
+												Source += line.Substring(0, 8) + "$6880-" + nCount.ToString().PadLeft(2, '0');
+												nCount += 1;
+												
+												
+												
+												for (int nLoop = 1; nLoop < subFields.Length; nLoop++)
+												{
+													if (gExclude_Subfields_List.IndexOf(subFields[nLoop].Substring(0, 1)) == -1 && gExclude_By_Tag_List.IndexOf(line.Substring(1, 3) + "$" + subFields[nLoop].Substring(0, 1)) == -1) 
+													{
+														Copy += "$" + subFields[nLoop].Substring(0,1) + oSerbian.Serbian2Transliterated(subFields[nLoop].Substring(1)).TrimEnd(System.Environment.NewLine.ToCharArray());
+														Source += "$" + subFields[nLoop];
+													}
+													else
+													{
+														Copy += "$" + subFields[nLoop].Substring(0,1) + subFields[nLoop].Substring(1).TrimEnd(oNewLine.ToCharArray());
+														Source += "$" + subFields[nLoop];
+													}
+													
+													
+												}
+												Copy += oNewLine;
+												Source += oNewLine;
+											}
+											else
+											{
+												Copy += line.Substring(0, 6) + oSerbian.Serbian2Transliterated(line.Substring(6)).TrimEnd(System.Environment.NewLine.ToCharArray());
+												Copy += oNewLine;
+												Source += oNewLine;
+											}
+											
+											
+										}
+										break;
+									case Transliterate_Type.latin2serbian:
+										if (line.Trim().Length > 0 )
+										{
+											string[] subFields = line.Split("$".ToCharArray());
+											if (subFields.Length > 1)
+											{
+												Copy += "=880  " + subFields[0].Substring(6,2) + "$6" + subFields[0].Substring(1,3) + "-" + nCount.ToString().PadLeft(2, '0');
+												Source += line.Substring(0, 8) + "$6880-" + nCount.ToString().PadLeft(2, '0');
+												nCount += 1;
+												
+												
+												
+												for (int nLoop = 1; nLoop < subFields.Length; nLoop++)
+												{
+													if (gExclude_Subfields_List.IndexOf(subFields[nLoop].Substring(0, 1)) == -1 && gExclude_By_Tag_List.IndexOf(line.Substring(1, 3) + "$" + subFields[nLoop].Substring(0, 1)) == -1) 
+													{
+														Copy += "$" + subFields[nLoop].Substring(0,1) + oSerbian.Transliterated2Serbian(subFields[nLoop].Substring(1)).TrimEnd(System.Environment.NewLine.ToCharArray());
+														Source += "$" + subFields[nLoop];
+													}
+													else
+													{
+														Copy += "$" + subFields[nLoop].Substring(0,1) + subFields[nLoop].Substring(1).TrimEnd(oNewLine.ToCharArray());
+														Source += "$" + subFields[nLoop];
+													}
+													
+													
+												}
+												Copy += oNewLine;
+												Source += oNewLine;
+											}
+											else
+											{
+												Copy += line.Substring(0, 6) + oSerbian.Transliterated2Serbian(line.Substring(6)).TrimEnd(System.Environment.NewLine.ToCharArray());
+												Copy += oNewLine;
+											}											
+											
+										}
+										
+										
+										break;
 									default:
 										break;
 								}							
@@ -847,6 +928,14 @@ namespace Mac_MarcEdit
 						break;
 					case Transliterate_Type.latin2classicalgreek:
 						txtDestinationData.Value = oGreek.Transliterated2Greek(Source);
+						break;
+					case Transliterate_Type.serbian2latin:
+						Results = oSerbian.Serbian2Transliterated(Source);
+						txtDestinationData.Value = Results;
+						break;
+					case Transliterate_Type.latin2serbian:
+						Results = oSerbian.Transliterated2Serbian(Source);
+						txtDestinationData.Value = Results;
 						break;
 					default:
 						break;

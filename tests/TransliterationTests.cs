@@ -47,6 +47,19 @@ namespace Tests
         }
 
         [Fact]
+        public void SerbianRecordGetsLatin880sAndLatinTextGetsCyrillicFromBothMenuItems()
+        {
+            Harness.NewHome();
+            string sOut = Harness.Run(Harness.Wizard + "click MarcEditorButton\nset rEdit =LDR  00000nam  2200000   4500\\n=100  1\\$aЂорђевић, Љубиша\\n=245  10$aЊегош\\n\n"
+                + "click frmSerbianMenuItem\ncheck ckProcessFullFile on\nclick cmdProcess\nshow\nclick toSerbianMenuItem\nset txtSourceData =245  10$aD\u017Eak\nclick cmdProcess\nshow\nclose\n"
+                + "click frmSerbianMenuItem\nset txtSourceData Ћуприја\nclick cmdProcess\nshow\nquit\n");
+
+            Assert.Contains("  | =880  1\\$6100-01$a\u0110or\u0111evi\u0107, Ljubi\u0161a\n  | =880  10$6245-02$aNjego\u0161\n", sOut.Replace("\r", ""));
+            Assert.Contains("| =880  10$6245-01$aЏак", sOut);
+            Assert.Contains("| \u0106uprija", sOut.Substring(sOut.LastIndexOf("txtDestinationData")));
+        }
+
+        [Fact]
         public void TablesKeepCapitalsAndPartLettersThatWouldReadAsADigraph()
         {
             Assert.Equal("SHCHUKIN T\u0361sar\u02B9", new Mac_MarcEdit.clsRussian().Russian2Transliterated("ЩУКИН Царь"));
