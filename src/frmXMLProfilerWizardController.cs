@@ -349,12 +349,15 @@ namespace Mac_MarcEdit
 
 		void Cmd_delete_Activated(object sender, EventArgs e)
 		{
-			// Each pass removes the table row and the arr_args entry at the same index, so the two
-			// lists stay in step.
+			// Each selected row is removed from the table and from arr_args at the same index, so
+			// the two lists stay in step.
 			for (int x = (int)(this.arguments_table.GetRowCount()) - 1; x > -1; x--)
 			{
+				if ((bool)table_view.IsRowSelected(x))
+				{
 					arguments_table.DeleteItem(x);
 					arr_args.RemoveAt(x);
+				}
 			}
 		}
 		#endregion
@@ -612,7 +615,8 @@ namespace Mac_MarcEdit
 			}
 			else
 			{
-				fieldpointer = (int)cmb_list.SelectedIndex;
+				// An entry reads "Field: N:name : value"; N is the column's own number.
+				fieldpointer = Convert.ToInt32(cmb_list.SelectedValue.ToString().Split(':')[1]);
 			}
 
 			if (txt_map_to.StringValue.Trim().Length == 0)

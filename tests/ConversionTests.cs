@@ -51,6 +51,43 @@ namespace Tests
             Assert.Contains("10\u001faRoman roads\u001e  \u001faMade from XML.\u001e\u001d", sRecords);
         }
 
+        // Opens the profile wizard from MARC Tools on a two-record sample and goes to the mapping
+        // page, whose field list holds "Field: 0:@id : r1" .. "Field: 2:author : Smith, John", then
+        // the same three columns of the second record.
+        private static string ToMappingPage(string sHome)
+        {
+            File.WriteAllText(Path.Combine(sHome, "s.xml"), "<records><record id=\"r1\"><title>A history of Rome</title><author>Smith, John</author></record>"
+                + "<record id=\"r2\"><title>Roman roads</title></record></records>");
+            return Harness.Wizard + "click MarcToolsButton\nclick mnuToolsEditXMLFunctions\nclick cmdProfileWizard\nset txt_name From XML\nfile " + sHome + "/s.xml\nclick cmdOpen\n"
+                + "file " + sHome + "/p.xprofile\nclick cmdSave\nclick cmd_page1_next\npick table_node_parents 0\nclick table_node_parents\nclick cmd_page2_next\n";
+        }
+
+        [Fact]
+        public void WizardDeletesOnlyTheSelectedMapping()
+        {
+            string sHome = Harness.NewHome();
+            string sOut = Harness.Run(ToMappingPage(sHome) + "pick cmb_list 1\nset txt_map_to 245$a\nclick cmd_add_arg\npick cmb_list 2\nset txt_map_to 100$a\nclick cmd_add_arg\n"
+                + "check ck_const on\nset txt_map_to 500$a\nset txt_punc Note.\nclick cmd_add_arg\npick table_view 1\nclick cmd_delete\nshow\nclick cmd_next_page3\nquit\n");
+
+            Assert.Contains("table_view (NSTableView): 2 rows", sOut);
+            string sProfile = File.ReadAllText(Path.Combine(sHome, "p.xprofile"));
+            Assert.Contains("\u001E245$a\u001E", sProfile);
+            Assert.Contains("\u001E500$a\u001E", sProfile);
+            Assert.DoesNotContain("100$a", sProfile);
+        }
+
+        [Fact]
+        public void WizardColumnPickedFromTheSecondSampleRowMakesRecordsWithIt()
+        {
+            string sHome = Harness.NewHome();
+            Harness.Run(ToMappingPage(sHome) + "pick cmb_list 4\nset txt_map_to 245$a\nset txt_indicator 10\nclick cmd_add_arg\nclick cmd_next_page3\nclose\nclick cmdClose\n"
+                + "set cmb_file_encoding utf8\nset txtSource " + sHome + "/s.xml\nset txtSave " + sHome + "/s.mrc\npick cmbFunctionList From XML\nclick cmdExecute\nquit\n");
+
+            string sRecords = File.ReadAllText(Path.Combine(sHome, "s.mrc"));
+            Assert.Contains("10\u001faA history of Rome\u001e\u001d", sRecords);
+            Assert.Contains("10\u001faRoman roads\u001e\u001d", sRecords);
+        }
+
         private const string Sparql = "click MARCNextButton\nclick cmdSPARQL\n";
 
         [Fact]
