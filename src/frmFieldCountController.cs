@@ -110,6 +110,10 @@ namespace Mac_MarcEdit
 				  while (sr.Peek() > -1){
 					  temp = sr.ReadLine();
 					  if (temp.Trim().Length >0){
+						  // The leader line reads "=LDR", which the report lists as 000.
+						  if (temp.Substring(0,4).ToLower() == "=ldr"){
+							  temp = "=000" + temp.Substring(4);
+						  }
 						  // Lines are read in mnemonic form, "=" followed by a three-digit tag, so
 						  // characters 1 to 3 hold the tag.
 						  if (temp.Substring(1,3) == TempFieldCount){

@@ -90,6 +90,15 @@ namespace Tests
         }
 
         [Fact]
+        public void FieldCountDrillDownOnTheLeaderRowCountsEveryLeader()
+        {
+            Setup();
+            string sOut = Harness.Edit("in.mrk", null, "click mnuReportsFieldCount\npick tableView 0\n");
+
+            Assert.Contains("alert: Count Results: Field 000: 5", sOut);
+        }
+
+        [Fact]
         public void MaterialTypeReportTotalsAMixedFileAndListsOneType()
         {
             Setup();
