@@ -248,8 +248,7 @@ namespace meedit60
                 }
                 if (sNew == f.Data)
                     return 0;
-                SetLine(lRec, i, "=" + f.Tag + "  " + sNew, iRec, "Field edited");
-                return 1;
+                return SetLine(lRec, i, "=" + f.Tag + "  " + sNew, iRec, "Field edited");
             });
         }
 
@@ -305,8 +304,7 @@ namespace meedit60
                 if (sInd == f.Ind)
                     return 0;
                 f.Ind = sInd;
-                SetLine(lRec, i, BuildField(f), iRec, "Indicators changed");
-                return 1;
+                return SetLine(lRec, i, BuildField(f), iRec, "Indicators changed");
             });
         }
 
@@ -337,8 +335,7 @@ namespace meedit60
                 }
                 if (sNew == f.Data)
                     return 0;
-                SetLine(lRec, i, "=" + f.Tag + "  " + sNew, iRec, "Control field edited");
-                return 1;
+                return SetLine(lRec, i, "=" + f.Tag + "  " + sNew, iRec, "Control field edited");
             });
         }
 
@@ -423,11 +420,9 @@ namespace meedit60
                             f.Subs[j] = sNew;
                     }
                 }
-                string sLine = BuildField(f);
-                if (iHits == 0 || sLine == lRec[i])
+                if (iHits == 0)
                     return 0;
-                SetLine(lRec, i, sLine, iRec, "Subfield edited");
-                return 1;
+                return SetLine(lRec, i, BuildField(f), iRec, "Subfield edited");
             });
         }
 
@@ -453,9 +448,7 @@ namespace meedit60
                     string sSeg = sData.Substring(iStart, iLength);
                     if (rx != null && !rx.IsMatch(sSeg))
                         return 0;
-                    sData = sData.Remove(iStart, iLength);
-                    sData = sData.PadRight(iDest, '\\').Insert(Math.Min(iDest, sData.PadRight(iDest, '\\').Length), sSeg);
-                    f.Data = sData;
+                    f.Data = sData.Remove(iStart, iLength).PadRight(iDest, '\\').Insert(iDest, sSeg);
                 }
                 else
                 {
@@ -474,11 +467,7 @@ namespace meedit60
                     }
                     f.Subs.InsertRange(iPos, lMove);
                 }
-                string sLine = BuildField(f);
-                if (sLine == lRec[i])
-                    return 0;
-                SetLine(lRec, i, sLine, iRec, "Data moved");
-                return 1;
+                return SetLine(lRec, i, BuildField(f), iRec, "Data moved");
             });
         }
 
@@ -510,11 +499,7 @@ namespace meedit60
                         if (rx != null && !rx.IsMatch(sSeg))
                             continue;
                         f.Data = SetSegment(f.Data, iStart, iLength, "");
-                        if (BuildField(f) != lRec[i])
-                        {
-                            SetLine(lRec, i, BuildField(f), iRec, "Position cleared");
-                            iCount++;
-                        }
+                        iCount += SetLine(lRec, i, BuildField(f), iRec, "Position cleared");
                         continue;
                     }
                     HashSet<string> hSeen = new HashSet<string>();
@@ -522,9 +507,7 @@ namespace meedit60
                     {
                         if (!CodeMatch(Code(s), sCodes))
                             return false;
-                        if (bDedup)
-                            return (rx == null || rx.IsMatch(bScope ? s : Value(s))) && !hSeen.Add(Code(s) + DedupKey(Value(s)));
-                        return rx == null || rx.IsMatch(bScope ? s : Value(s));
+                        return (rx == null || rx.IsMatch(bScope ? s : Value(s))) && (!bDedup || !hSeen.Add(Code(s) + DedupKey(Value(s))));
                     });
                     if (iRemoved == 0)
                         continue;
@@ -767,7 +750,7 @@ namespace meedit60
                         if (sTemplate.Length > 0)
                             sNewData = ExpandReplacement(m, sTemplate);
                     }
-                    else if (sFindText.Length > 0 && sData.IndexOf(sFindText, StringComparison.OrdinalIgnoreCase) < 0)
+                    else if (!TextMatch(sData, sFindText, false))
                     {
                         continue;
                     }

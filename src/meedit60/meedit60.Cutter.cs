@@ -116,7 +116,7 @@ namespace meedit60
             if (lSanborn != null)
                 return lSanborn;
             List<KeyValuePair<string, string>> lTable = new List<KeyValuePair<string, string>>();
-            string sFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "marcedit35", "configs", "cutter_sanborn.txt");
+            string sFile = new Mac_MarcEdit.helpers().ConfigPath() + "cutter_sanborn.txt";
             if (File.Exists(sFile))
             {
                 foreach (string sLine in File.ReadAllLines(sFile, Encoding.UTF8))
@@ -222,10 +222,8 @@ namespace meedit60
                     Field f = ParseField(lRec[iField]);
                     if (f.Control || f.Subs.Exists(s => Code(s) == cCode))
                         return lRec;
-                    string sPrev = lRec[iField];
                     f.Subs.Add(cCode + sCutter);
-                    lRec[iField] = BuildField(f);
-                    Log(iRec, sPrev, lRec[iField], "Cutter added");
+                    SetLine(lRec, iField, BuildField(f), iRec, "Cutter added");
                 }
                 else
                 {

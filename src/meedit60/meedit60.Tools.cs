@@ -82,11 +82,7 @@ namespace meedit60
                     return lNew;
                 }
                 for (int i = 0; i < lRec.Count; i++)
-                {
-                    string sNew = ReplaceText(lRec[i], rx, sRepl, bRegex, ref iCount);
-                    if (sNew != lRec[i])
-                        SetLine(lRec, i, sNew, iRec, "Replaced");
-                }
+                    SetLine(lRec, i, ReplaceText(lRec[i], rx, sRepl, bRegex, ref iCount), iRec, "Replaced");
                 return lRec;
             });
             lCount = iCount;
@@ -158,12 +154,7 @@ namespace meedit60
                     string sLine = lRec[i];
                     if (Tag(sLine).Length == 0 || sLine.Length <= 6)
                         continue;
-                    string sNew = fnData(Tag(sLine), sLine.Substring(6));
-                    if (sNew != sLine.Substring(6))
-                    {
-                        SetLine(lRec, i, sLine.Substring(0, 6) + sNew, iRec, "Characters replaced");
-                        iCount++;
-                    }
+                    iCount += SetLine(lRec, i, sLine.Substring(0, 6) + fnData(Tag(sLine), sLine.Substring(6)), iRec, "Characters replaced");
                 }
                 return lRec;
             });
@@ -600,8 +591,6 @@ namespace meedit60
         /// </summary>
         private static int NaturalCompare(string a, string b)
         {
-            if (a == null || b == null)
-                return a == null ? (b == null ? 0 : 1) : -1;
             int i = 0, j = 0;
             while (i < a.Length && j < b.Length)
             {
@@ -667,9 +656,8 @@ namespace meedit60
             List<KeyValuePair<string, List<string>>> lRecs = new List<KeyValuePair<string, List<string>>>();
             foreach (List<string> lRec in ReadRecords(sSource))
                 lRecs.Add(new KeyValuePair<string, List<string>>(fnKey(lRec), lRec));
-            List<KeyValuePair<string, List<string>>> lSorted = new List<KeyValuePair<string, List<string>>>(lRecs);
             int iSign = bDescending ? -1 : 1;
-            MergeSort(lSorted, (x, y) =>
+            MergeSort(lRecs, (x, y) =>
             {
                 if (x.Key == null || y.Key == null)
                     return x.Key == null ? (y.Key == null ? 0 : 1) : -1;
@@ -678,7 +666,7 @@ namespace meedit60
             string sDest = NewFile(sSource);
             using (StreamWriter sw = new StreamWriter(sDest, false, WriteEncoding(pEncoding)))
             {
-                foreach (KeyValuePair<string, List<string>> kv in lSorted)
+                foreach (KeyValuePair<string, List<string>> kv in lRecs)
                     WriteRecord(sw, kv.Value);
             }
             return sDest;

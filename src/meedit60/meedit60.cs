@@ -195,12 +195,16 @@ namespace meedit60
         }
 
         /// <summary>
-        /// Puts sLine in place of line i and logs the change.
+        /// Puts sLine in place of line i and logs the change; returns 1, or 0 when line i already
+        /// reads sLine.
         /// </summary>
-        private void SetLine(List<string> lRec, int i, string sLine, int iRec, string sMessage)
+        private int SetLine(List<string> lRec, int i, string sLine, int iRec, string sMessage)
         {
+            if (sLine == lRec[i])
+                return 0;
             Log(iRec, lRec[i], sLine, sMessage);
             lRec[i] = sLine;
+            return 1;
         }
 
         /// <summary>
@@ -482,15 +486,8 @@ namespace meedit60
 
         private void Log(int iRec, string sOriginal, string sChange, string sMessage)
         {
-            if (LogFileHandle == null || !bLogOn)
-                return;
-            try
-            {
-                LogFileHandle.WriteLine(iRec.ToString() + "\t" + sMessage + "\t" + (sOriginal ?? "").Trim() + "\t" + sChange);
-            }
-            catch
-            {
-            }
+            if (bLogOn)
+                new Mac_MarcEdit.helpers().LogString(LogFileHandle, iRec.ToString(), (sOriginal ?? "").Trim(), sChange, sMessage);
         }
 
         /// <summary>
@@ -501,7 +498,6 @@ namespace meedit60
         {
             Preview_Results oResults = new Preview_Results();
             oResults.iPotentialChanges = lCount;
-            HashSet<int> hRecords = new HashSet<int>();
             if (File.Exists(sLogFile))
             {
                 foreach (string sLine in File.ReadAllLines(sLogFile, Encoding.UTF8))
@@ -511,7 +507,6 @@ namespace meedit60
                     string[] parts = sLine.Split('\t');
                     Preview_Results_Type item = new Preview_Results_Type();
                     int.TryParse(parts[0], out item.id);
-                    hRecords.Add(item.id);
                     string sMessage = parts.Length > 1 ? parts[1] : "";
                     string sOriginal = parts.Length > 2 ? parts[2] : "";
                     string sChange = parts.Length > 3 ? string.Join("\t", parts, 3, parts.Length - 3) : "";
