@@ -345,7 +345,7 @@ namespace mengine60
                         WriteJsonAsXml(sb, "root", root);
                     }
                 }
-                File.WriteAllText(sOut, sb.ToString(), new UTF8Encoding(false));
+                File.WriteAllText(sOut, sb.ToString(), s_UTF8);
             }, out lError);
             return lError == 0;
         }

@@ -22,7 +22,7 @@ namespace mengine60
         private static XmlWriterSettings XmlSettings(bool bDeclaration)
         {
             XmlWriterSettings objSettings = new XmlWriterSettings();
-            objSettings.Encoding = new UTF8Encoding(false);
+            objSettings.Encoding = s_UTF8;
             objSettings.Indent = true;
             objSettings.CheckCharacters = false;
             objSettings.OmitXmlDeclaration = !bDeclaration;
@@ -288,7 +288,7 @@ namespace mengine60
                     MemoryStream ms = new MemoryStream();
                     using (XmlReader r = XmlReader.Create(new StringReader(sXml), ReaderSettings(bRemote)))
                     {
-                        if (Transform(r, ms, sXslt, bRemote, null, null) < 0)
+                        if (Transform(r, ms, sXslt, null, null) < 0)
                         {
                             return "";
                         }
@@ -340,7 +340,7 @@ namespace mengine60
                     MemoryStream ms = new MemoryStream();
                     using (XmlReader r = XmlReader.Create(new StringReader(sXml), ReaderSettings(bRemote)))
                     {
-                        lError = Transform(r, ms, sXslt, bRemote, null, null);
+                        lError = Transform(r, ms, sXslt, null, null);
                     }
                     if (lError < 0)
                     {
@@ -408,7 +408,7 @@ namespace mengine60
 
         // Runs the stylesheet over r into objOut; returns 0, or -10 (no stylesheet) or -6
         // (XSLT error, message in XSLTError).
-        private int Transform(XmlReader r, Stream objOut, string sXslt, bool bRemote, Hashtable oParams, Hashtable oExtensions)
+        private int Transform(XmlReader r, Stream objOut, string sXslt, Hashtable oParams, Hashtable oExtensions)
         {
             XSLTError = string.Empty;
             if (string.IsNullOrEmpty(sXslt) || (!File.Exists(sXslt) && !sXslt.Contains("://")))
@@ -438,7 +438,7 @@ namespace mengine60
                 objSettings.CheckCharacters = false;
                 if (objSettings.Encoding.CodePage == 65001)
                 {
-                    objSettings.Encoding = new UTF8Encoding(false);
+                    objSettings.Encoding = s_UTF8;
                 }
                 using (XmlWriter w = XmlWriter.Create(objOut, objSettings))
                 {
@@ -465,7 +465,7 @@ namespace mengine60
                 using (XmlReader r = XmlReader.Create(sSource, ReaderSettings(bRemote)))
                 using (Stream objOut = CreateOut(sDest))
                 {
-                    lError = Transform(r, objOut, sXslt, bRemote, oParams, oExtensions);
+                    lError = Transform(r, objOut, sXslt, oParams, oExtensions);
                 }
             }
             catch (Exception ex)

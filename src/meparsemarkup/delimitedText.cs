@@ -41,7 +41,7 @@ namespace meparsemarkup
         public string LastError { get; set; } = "";
 
         private List<string> lColumns = new List<string>();
-        private Dictionary<string, int> dColumns = new Dictionary<string, int>();
+        private HashSet<string> hColumns = new HashSet<string>();
 
         public string[] parseXMLAsDelimitedPreview(string sFile, string sRecordElement, int iLimit)
         {
@@ -256,7 +256,7 @@ namespace meparsemarkup
         {
             List<Dictionary<string, List<string>>> lRecords = new List<Dictionary<string, List<string>>>();
             lColumns = new List<string>();
-            dColumns = new Dictionary<string, int>();
+            hColumns = new HashSet<string>();
             sRecordNode = (sRecordNode ?? "").Trim();
             if (bJson)
             {
@@ -320,11 +320,8 @@ namespace meparsemarkup
         {
             if (sValue == null || sValue.Trim().Length == 0)
                 return;
-            if (!dColumns.ContainsKey(sPath))
-            {
-                dColumns.Add(sPath, lColumns.Count);
+            if (hColumns.Add(sPath))
                 lColumns.Add(sPath);
-            }
             if (!dRecord.ContainsKey(sPath))
                 dRecord.Add(sPath, new List<string>());
             dRecord[sPath].Add(sValue.Trim());
