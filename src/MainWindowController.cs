@@ -627,6 +627,14 @@ namespace Mac_MarcEdit
             // Help topics are loaded before the combo box events are attached, so filling the list
             // does not fire the text-changed handler.
             LoadOmniHelp();
+            // The items the window's layout gives the "Need help?" box, in the order
+            // CmbNeedHelp_Activated reads them.
+            foreach (string sItem in new string[] { "Editing my first record", "Harvesting OAI data", "Merging MARC data sets",
+                "Translating Excel data to MARC", "Working with linked data", "Exporting tab-delimited text",
+                "Using regular expressions", "Validating MARC records", "Batch processing records", "What's new" })
+            {
+                cmbNeedHelp.Add(NSObject.FromObject(sItem));
+            }
 
             //WireUp menu actions
 

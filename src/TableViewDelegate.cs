@@ -6,13 +6,8 @@ namespace Mac_MarcEdit
 {
     public class TableViewDelegate : NSTableViewDelegate
     {
-        private frmPreviewReportController pOwner;
-        private TableControllerDataSource pSource;
-
         public TableViewDelegate(frmPreviewReportController objOwner, TableControllerDataSource objSource)
         {
-            pOwner = objOwner;
-            pSource = objSource;
         }
     }
 }

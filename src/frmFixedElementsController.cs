@@ -89,16 +89,16 @@ namespace Mac_MarcEdit
         /// </summary>
         public void LoadData(string sRecord, ActionItems lAction, string sLDR)
         {
-            string sTag = gfield ?? "008";
+            string sTag = gfield;
             string sData = "";
             bEdit = lAction == ActionItems.Edit;
             if (bEdit)
             {
-                sData = (sRecord ?? "").Length > 6 ? sRecord.Substring(6).TrimEnd('\r', '\n') : "";
+                sData = sRecord.Length > 6 ? sRecord.Substring(6).TrimEnd('\r', '\n') : "";
                 if (sTag == "006")
                     lAction = FormOf(sData.Length > 0 ? sData[0] : 'a', ' ');
                 else
-                    lAction = (sLDR ?? "").Length > 7 ? FormOf(sLDR[6], sLDR[7]) : ActionItems.Book;
+                    lAction = sLDR.Length > 7 ? FormOf(sLDR[6], sLDR[7]) : ActionItems.Book;
             }
             string[] aSpec = dictElements[lAction].Split('|');
             string sSpec = sTag == "006" ? "00 Form of material;" + aSpec[1] : s008Head + aSpec[1] + s008Tail;

@@ -14,11 +14,20 @@ namespace Mac_MarcEdit
     [Register("frmTaskEditorController")]
     public class frmTaskEditorController : NSWindowController
     {
-        [Outlet] NSTableView tblTaskLines { get; set; }
-        [Outlet] NSButton cmdPaste { get; set; }
-        [Outlet] NSButton cmdDelete { get; set; }
-        [Outlet] NSButton cmdSave { get; set; }
-        [Outlet] NSButton cmdClose { get; set; }
+        [Outlet]
+        NSTableView tblTaskLines { get; set; }
+
+        [Outlet]
+        NSButton cmdPaste { get; set; }
+
+        [Outlet]
+        NSButton cmdDelete { get; set; }
+
+        [Outlet]
+        NSButton cmdSave { get; set; }
+
+        [Outlet]
+        NSButton cmdClose { get; set; }
 
         private List<string> lLines = new List<string>();
         private TableController oTable;

@@ -15,11 +15,20 @@ namespace Mac_MarcEdit
     [Register("frmTaskManagerController")]
     public class frmTaskManagerController : NSWindowController
     {
-        [Outlet] NSTableView tblTasks { get; set; }
-        [Outlet] NSTextField txtTaskName { get; set; }
-        [Outlet] NSButton cmdNew { get; set; }
-        [Outlet] NSButton cmdEdit { get; set; }
-        [Outlet] NSButton cmdClose { get; set; }
+        [Outlet]
+        NSTableView tblTasks { get; set; }
+
+        [Outlet]
+        NSTextField txtTaskName { get; set; }
+
+        [Outlet]
+        NSButton cmdNew { get; set; }
+
+        [Outlet]
+        NSButton cmdEdit { get; set; }
+
+        [Outlet]
+        NSButton cmdClose { get; set; }
 
         private TableController oTable;
         private List<string[]> lTasks = new List<string[]>();

@@ -1103,7 +1103,7 @@ namespace Mac_MarcEdit
 
         public static bool BlankString(string s)
         {
-            return string.IsNullOrEmpty(s) || s.Trim().Length == 0;
+            return string.IsNullOrWhiteSpace(s);
         }
 
         public bool IsNumeric(string s, string allowed = "")
