@@ -53,6 +53,7 @@ namespace Mac_MarcEdit
             }
         }
 
+        // The out form some callers use; C# can't overload on ref and out alone, hence the unused flag.
         public static void GetSettings(string sFile, string sSection, string sKey, string sDefault, out string sValue, bool bUnused = false)
         {
             sValue = null;
