@@ -10,7 +10,6 @@ namespace AppKit
 {
     public enum NSApplicationActivationOptions : ulong
     {
-        ActivateAllWindows = 1,
         ActivateIgnoringOtherWindows = 2
     }
 
@@ -101,22 +100,12 @@ namespace AppKit
 
         public void StopModal()
         {
-            StopModalWithCode(-1000);
-        }
-
-        public void StopModalWithCode(nint returnCode)
-        {
             if (Host.lModal.Count > 0)
             {
                 Host.ModalFrame f = Host.lModal[Host.lModal.Count - 1];
                 f.bDone = true;
-                f.iCode = returnCode;
+                f.iCode = -1000;
             }
-        }
-
-        public void AbortModal()
-        {
-            StopModalWithCode(-1001);
         }
 
         public void Terminate(NSObject sender)
@@ -424,21 +413,25 @@ namespace AppKit
             }
         }
 
-        private static object FindOutlet(string sName, NSWindow objKeyWindow, NSWindow[] arrOpen)
+        // The holders of a window's outlets: its controller, then the window.
+        private static List<object> WindowOwners(NSWindow w)
         {
             List<object> lOwners = new List<object>();
-            if (objKeyWindow != null)
+            if (w != null && w.objController != null)
+                lOwners.Add(w.objController);
+            if (w != null)
+                lOwners.Add(w);
+            return lOwners;
+        }
+
+        private static object FindOutlet(string sName, NSWindow objKeyWindow, NSWindow[] arrOpen)
+        {
+            foreach (object objOwner in WindowOwners(objKeyWindow))
             {
-                if (objKeyWindow.objController != null)
-                    lOwners.Add(objKeyWindow.objController);
-                lOwners.Add(objKeyWindow);
-            }
-            for (int i = 0; i < lOwners.Count; i++)
-            {
-                foreach (PropertyInfo p in Outlets(lOwners[i]))
+                foreach (PropertyInfo p in Outlets(objOwner))
                 {
                     if (p.Name == sName)
-                        return p.GetValue(lOwners[i]);
+                        return p.GetValue(objOwner);
                 }
             }
             foreach (object objOwner in MenuOwners(arrOpen))
@@ -715,11 +708,7 @@ namespace AppKit
                 return;
             }
             Console.Out.WriteLine("window: " + w.GetType().Name + " " + Quote(w.Title));
-            List<object> lOwners = new List<object>();
-            if (w.objController != null)
-                lOwners.Add(w.objController);
-            lOwners.Add(w);
-            foreach (object objOwner in lOwners)
+            foreach (object objOwner in WindowOwners(w))
             {
                 foreach (PropertyInfo p in Outlets(objOwner))
                 {

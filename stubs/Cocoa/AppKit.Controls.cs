@@ -132,8 +132,6 @@ namespace AppKit
 
     public class NSView : NSObject
     {
-        public NSView() { }
-        public NSView(IntPtr handle) : base(handle) { }
         public bool Hidden { get; set; }
         public CGRect Frame { get; set; }
         public NSView[] Subviews { get { return new NSView[0]; } }

@@ -182,35 +182,25 @@ namespace AppKit
 
     public enum NSAlertStyle : ulong
     {
-        Warning = 0,
-        Informational = 1,
-        Critical = 2
+        Informational = 1
     }
 
     public class NSAlert : NSObject
     {
         private readonly NSPanel objWindow = new NSPanel();
-        private readonly List<NSButton> lButtons = new List<NSButton>();
         public NSAlertStyle AlertStyle { get; set; }
         public string MessageText { get; set; }
         public NSPanel Window { get { return objWindow; } }
 
         public NSButton AddButton(string title)
         {
-            NSButton b = new NSButton() { Title = title };
-            lButtons.Add(b);
-            return b;
-        }
-
-        public nint RunModal()
-        {
-            Console.Out.WriteLine("alert: " + objWindow.Title + ": " + MessageText);
-            return 1000 + Math.Max(0, Host.TakeAnswer() - 1);
+            return new NSButton() { Title = title };
         }
 
         public nint RunSheetModal(NSWindow window)
         {
-            return RunModal();
+            Console.Out.WriteLine("alert: " + objWindow.Title + ": " + MessageText);
+            return 1000 + Math.Max(0, Host.TakeAnswer() - 1);
         }
     }
 

@@ -4,11 +4,7 @@ using ObjCRuntime;
 
 namespace CoreGraphics
 {
-    public struct CGPoint
-    {
-        public nfloat X { get; set; }
-        public nfloat Y { get; set; }
-    }
+    public struct CGPoint { }
 
     public struct CGSize
     {

@@ -9,8 +9,6 @@ namespace Foundation
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RegisterAttribute : Attribute
     {
-        public RegisterAttribute() { }
-
         public RegisterAttribute(string name)
         {
             Name = name;
@@ -22,12 +20,7 @@ namespace Foundation
     [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
     public sealed class ExportAttribute : Attribute
     {
-        public ExportAttribute(string selector)
-        {
-            Selector = selector;
-        }
-
-        public string Selector { get; set; }
+        public ExportAttribute(string selector) { }
     }
 
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
@@ -58,13 +51,7 @@ namespace Foundation
         public IntPtr Handle { get { return pHandle; } }
         public virtual void AwakeFromNib() { }
 
-        public void Dispose()
-        {
-            Dispose(true);
-            GC.SuppressFinalize(this);
-        }
-
-        protected virtual void Dispose(bool disposing) { }
+        public void Dispose() { }
 
         public void InvokeOnMainThread(Action action)
         {
@@ -187,7 +174,7 @@ namespace Foundation
 
     public class NSDictionary : NSObject
     {
-        private readonly Dictionary<string, NSObject> dictValues = new Dictionary<string, NSObject>();
+        private readonly Dictionary<string, NSObject> dictValues;
 
         internal NSDictionary(Dictionary<string, NSObject> values)
         {
@@ -411,14 +398,7 @@ namespace Foundation
                         return;
                     a = qWork.Dequeue();
                 }
-                try
-                {
-                    a();
-                }
-                catch (Exception e)
-                {
-                    Console.Out.WriteLine("error: " + e.GetType().Name + ": " + e.Message);
-                }
+                AppKit.Host.Guard(a);
             }
         }
     }
