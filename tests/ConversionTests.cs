@@ -35,14 +35,10 @@ namespace Tests
         public void ProfileMadeInTheWizardTurnsXmlIntoRecordsInMarcTools()
         {
             string sHome = Harness.NewHome();
-            string sXml = Path.Combine(sHome, "s.xml"), sProfile = Path.Combine(sHome, "p.xprofile"), sMarc = Path.Combine(sHome, "s.mrc");
-            File.WriteAllText(sXml, "<records><record id=\"r1\"><title>A history of Rome</title><author>Smith, John</author></record>"
-                + "<record id=\"r2\"><title>Roman roads</title></record></records>");
-            string sOut = Harness.Run(Harness.Wizard + "click MarcToolsButton\nclick mnuToolsEditXMLFunctions\nclick cmdProfileWizard\nset txt_name From XML\nfile " + sXml + "\nclick cmdOpen\n"
-                + "file " + sProfile + "\nclick cmdSave\nclick cmd_page1_next\npick table_node_parents 0\nclick table_node_parents\nclick cmd_page2_next\n"
-                + "pick cmb_list 1\nset txt_map_to 245$a\nset txt_indicator 10\nclick cmd_add_arg\npick cmb_list 2\nset txt_map_to 100$a\nset txt_indicator 1\nclick cmd_add_arg\n"
+            string sProfile = Path.Combine(sHome, "p.xprofile"), sMarc = Path.Combine(sHome, "s.mrc");
+            string sOut = Harness.Run(ToMappingPage(sHome) + "pick cmb_list 1\nset txt_map_to 245$a\nset txt_indicator 10\nclick cmd_add_arg\npick cmb_list 2\nset txt_map_to 100$a\nset txt_indicator 1\nclick cmd_add_arg\n"
                 + "check ck_const on\nset txt_map_to 500$a\nset txt_punc Made from XML.\nclick cmd_add_arg\nclick cmd_next_page3\nclose\nclick cmdClose\n"
-                + "set cmb_file_encoding utf8\nset txtSource " + sXml + "\nset txtSave " + sMarc + "\npick cmbFunctionList From XML\nclick cmdExecute\nshow\nquit\n");
+                + "set cmb_file_encoding utf8\nset txtSource " + sHome + "/s.xml\nset txtSave " + sMarc + "\npick cmbFunctionList From XML\nclick cmdExecute\nshow\nquit\n");
 
             Assert.Contains("From XML\t" + sProfile + "\t2\t0", File.ReadAllText(new Mac_MarcEdit.helpers().ConfigPath() + "function_list.dat"));
             Assert.Contains("txtResults (NSTextField): \"2 processed", sOut);

@@ -25,7 +25,7 @@ namespace Tests
         [Fact]
         public void FindAllListsEveryHitWithItsRecordNumberAndTheJumpListJumpsAndExtracts()
         {
-            string sHome = Setup();
+            string sHome = Harness.Started();
             Mac_MarcEdit.cxmlini.SaveSettings(Path.Combine(sHome, "marcedit35", "configs", "config.xml"), "settings", "recordsperpage", "1");
             string sOut = Harness.Edit("in.mrk", string.Format(LDR, "am") + "=245  00$aBlue one.\n\n" + string.Format(LDR, "am") + "=245  00$aNone.\n\n"
                 + string.Format(LDR, "am") + "=245  00$aBlue two.", "click mnuEditFind\nset txtFindFindText blue\nclick cmdFindAll\nshow\npick tableViewContainer 1\nclick cmdJumpTo\nfile " + sHome
