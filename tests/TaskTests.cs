@@ -49,6 +49,21 @@ namespace Tests
         }
 
         [Fact]
+        public void DecimalDegreesTaskAddsTheMinutesAndSecondsToTheDegrees()
+        {
+            string sFile = Start();
+            File.WriteAllText(sFile, "=LDR  00000nam  2200000   4500\n=034  1\\$aa$dW0733015$eW0740000$fN0403045$gN0400000\n\n");
+            string sTasks = Path.Combine(Harness.Home, "marcedit35", "macros");
+            Directory.CreateDirectory(sTasks);
+            File.WriteAllText(Path.Combine(sTasks, "_tasks.txt"), "Degrees\tdegrees.txt\n");
+            File.WriteAllText(Path.Combine(sTasks, "degrees.txt"), "CONVERTTODECIMAL\t034:d:e:f:g\n");
+
+            string sOut = Harness.Run("pick mnuTaskMenu Degrees\nfocus 2\nshow\nquit\n", sFile);
+
+            Assert.Contains("=034  1\\$aa$d-073.5042$e-074.0000$f+040.5125$g+040.0000", EditorText(sOut));
+        }
+
+        [Fact]
         public void EditsCopiedAsTaskLinesAndPastedInTheTaskEditorRunLikeTheWindows()
         {
             string sFile = Start();

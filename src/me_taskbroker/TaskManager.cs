@@ -556,16 +556,8 @@ namespace me_taskbroker
             string sDir = p.ToLower().StartsWith("w") || p.ToLower().StartsWith("s") ? "-" : "+";
             p = p.Substring(1);
             string sMinSec = p.Substring(p.Length - 4);
-            string sDegrees = Convert.ToDecimal(p.Substring(0, p.Length - 4), CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
-            return sDir + sDegrees.PadLeft(3, '0') + "." + Fraction(Convert.ToDecimal(sMinSec.Substring(0, 2)) / 60) + Fraction(Convert.ToDecimal(sMinSec.Substring(2)) / 3600);
-        }
-
-        private static string Fraction(decimal d)
-        {
-            string s = d.ToString(CultureInfo.InvariantCulture);
-            if (s.Length > 2)
-                s = s.Substring(2);
-            return s.Length > 2 ? s.Substring(0, 2) : s.PadRight(2, '0');
+            decimal dDegrees = Convert.ToDecimal(p.Substring(0, p.Length - 4), CultureInfo.InvariantCulture);
+            return sDir + (dDegrees + Convert.ToDecimal(sMinSec.Substring(0, 2)) / 60 + Convert.ToDecimal(sMinSec.Substring(2)) / 3600).ToString("000.0000", CultureInfo.InvariantCulture);
         }
 
         private static bool IsControl(string sTag)
