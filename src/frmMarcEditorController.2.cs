@@ -289,10 +289,9 @@ namespace Mac_MarcEdit
                         // includes "ldr" used as the end.
                         if (pCaller.IsNumeric(sStart) && pCaller.IsNumeric(sEnd))
                         {
-                            // The end of a range is exclusive, so "010-013" adds 010, 011 and 012
-                            // but not 013. Tag 000 is written as "LDR", so "ldr-003" yields LDR,
-                            // 001 and 002.
-                            for (int i = Convert.ToInt32(sStart); i < Convert.ToInt32(sEnd); i++)
+                            // Tag 000 is written as "LDR", so "ldr-003" yields LDR, 001, 002
+                            // and 003.
+                            for (int i = Convert.ToInt32(sStart); i <= Convert.ToInt32(sEnd); i++)
                             {
                                 if (i == 0)
                                 {
@@ -1053,11 +1052,8 @@ namespace Mac_MarcEdit
 
                 frmTransliterateController frmTransliterateController1 = new frmTransliterateController() { gTranType = frmTransliterateController.Transliterate_Type.arabic2latin, gEditor = this };
 
-                // This path calls AwakeFromNib and loads the text before showing the window,
-                // unlike the other transliteration handlers.
-                frmTransliterateController1.AwakeFromNib();
-                frmTransliterateController1.LoadData(input);
                 frmTransliterateController1.ShowWindow(this);
+                frmTransliterateController1.LoadData(input);
             }
         }
 
@@ -1180,11 +1176,8 @@ namespace Mac_MarcEdit
                             if (rec != sfilename)
                             {
                                 update.Add(rec);
+                                i++;
                             }
-                            i++;
-                            // i counts entries read, including a skipped duplicate, so at most
-                            // four old entries are examined. With A,B,C,D,E and C opened, the file
-                            // becomes C,A,B,D. Opening F instead gives F,A,B,C,D.
                             if (i == 4) { break; }
                         }
 

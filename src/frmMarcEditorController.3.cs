@@ -681,6 +681,7 @@ namespace Mac_MarcEdit
 			string sTemp = "";
 			string TempFile = "";
 			int iCount = 0;
+			bool bCounted = false;
 
 			TempFile = oHelper.GenerateTempFile();
 			SaveFile(TempFile, false, false);
@@ -707,6 +708,7 @@ namespace Mac_MarcEdit
 				}
 				else
 				{
+					if (sMData.Length == 0) { bCounted = false; }
 					// Tag match is by prefix, so "03" would also match 030–039.
 					if (strData.StartsWith(sFld + fld))
 					{
@@ -727,8 +729,9 @@ namespace Mac_MarcEdit
 									tmpD[i] = tmpD[i].Substring(0, 1) + Convert2Decimals(tmpD[i].Substring(1));
 								}
 							}
-							// Counts rewritten field lines, which the message reports as records.
-							iCount += 1;
+							// Counts each record once, at its first rewritten field.
+							if (!bCounted) { iCount += 1; }
+							bCounted = true;
 							strData = string.Join("$", tmpD);
 						}
 						catch

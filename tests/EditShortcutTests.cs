@@ -199,5 +199,22 @@ namespace Tests
             Assert.Contains("=245  02$aA Local Page.\n", sText);
             Assert.Contains("=653  \\\\$atests\n=653  \\\\$apages\n=720  \\\\$aDoe, Jane\n=856  40$u" + sUrl, sText);
         }
+
+        [Fact]
+        public void SortWithinRecordLeavesTheEndOfAnExcludedRangeInPlace()
+        {
+            string sOut = Edit(LDR + "=001  s1\n=245  10$aT\n=100  1\\$aA\n=020  \\\\$a1\n\n", "click mnuRecordSortWithinCustom\nset txtInput 020-100\nclick cmdOK\nshow\n");
+
+            Assert.Equal("LDR 001 245 100 020", Tags(Harness.Texts(sOut)[0], "s1"));
+        }
+
+        [Fact]
+        public void DecimalDegreesCountsARecordWithTwo034sOnce()
+        {
+            string s034 = "=034  1\\$aa$dW0733015$eW0740000$fN0403045\n";
+            string sOut = Edit(LDR + s034 + s034 + "=245  10$aT\n\n", "click mnuEditEditShortCutsMathToDecimalDegrees\nclick cmdOK\n");
+
+            Assert.Contains("alert: Conversion Complete: 1 records have been processed.", sOut);
+        }
     }
 }

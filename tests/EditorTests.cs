@@ -218,5 +218,22 @@ namespace Tests
             Assert.Equal(5, lCount);
             Assert.Matches(@"rec001\n.*Title 1\n\n.*\n.*rec002\n.*TWO\n\n.*\n.*rec003\n.*Title 3\n\n.*\n.*rec004\n.*FOUR\n\n.*\n.*rec005\n.*Title 5", sBack);
         }
+
+        [Fact]
+        public void OpeningAFileFromTheRecentListMovesItFirstAndKeepsTheOtherFour()
+        {
+            string sHome = Harness.Started();
+            string[] arrFiles = new string[5];
+            for (int i = 0; i < 5; i++)
+            {
+                arrFiles[i] = Path.Combine(sHome, (char)('a' + i) + ".mrk");
+                File.WriteAllText(arrFiles[i], "=LDR  00000nam\\a2200000\\a\\4500\n\n");
+            }
+            string sRecent = Path.Combine(sHome, "marcedit35", "configs", "openrecent.txt");
+            File.WriteAllLines(sRecent, arrFiles);
+            Harness.Edit("c.mrk", null, "");
+
+            Assert.Equal(new string[] { arrFiles[2], arrFiles[0], arrFiles[1], arrFiles[3], arrFiles[4] }, File.ReadAllLines(sRecent));
+        }
     }
 }

@@ -68,5 +68,16 @@ namespace Tests
             Assert.Equal("Згурський Жук", new Mac_MarcEdit.clsUkrainian().Transliterated2Ukrainian("Z\u00B7hurs\u02B9ky\u012D Zhuk"));
             Assert.Equal("Ὁμηρος", new Mac_MarcEdit.clsGreek().Transliterated2Greek("Hom\u0113ros"));
         }
+
+        [Fact]
+        public void SelectedArabicTextRunsOnceOnTheFullFileAndSpecialUndoBringsItBack()
+        {
+            Harness.NewHome();
+            string sOut = Harness.Run(Harness.Wizard + "click MarcEditorButton\nset rEdit =LDR  00000nam  2200000   4500\\n=245  10$aكتاب\\n\npick rEdit كتاب\n"
+                + "click mnuToolsTransliterateFromArabic\ncheck ckProcessFullFile on\nclick cmdProcess\nclick mnuEditSpecialUndo\nshow\nquit\n");
+
+            Assert.Equal(2, sOut.Split("Updated file has been loaded.").Length);
+            Assert.Equal("=LDR  00000nam  2200000   4500\n=245  10$aكتاب", Harness.Texts(sOut)[0]);
+        }
     }
 }

@@ -543,6 +543,16 @@ namespace AppKit
 
         private static void Pick(string sName, object o, string sItem)
         {
+            // In a text view the item is a piece of its text, which gets selected.
+            if (o is NSTextView)
+            {
+                int iAt = ((NSTextView)o).Value.IndexOf(sItem);
+                if (iAt < 0)
+                    Console.Out.WriteLine("error: " + sName + " has no text " + sItem);
+                else
+                    ((NSTextView)o).SetSelectedRange(new NSRange(iAt, sItem.Length));
+                return;
+            }
             List<string> lTitles = null;
             if (o is NSComboBox)
                 lTitles = Titles(((NSComboBox)o).lItems);
