@@ -39,14 +39,14 @@ namespace Mac_MarcEdit {
       if (!Directory.Exists(_helper.UserDataPath())) {
 
         // On first launch the old folder, when present, is copied before default settings are
-        // extracted, so the extraction runs over the copied files.
+        // extracted, so the extraction overwrites the copied files but for its stop list's.
         string old_path = _helper.OldUserDataPath();
         string new_path = _helper.UserDataPath();
         if (Directory.Exists(old_path)) {
           _helper.CopyAllFolders(new DirectoryInfo(old_path), new DirectoryInfo(new_path), null);
           cxmlini.SaveSettings(_helper.XMLPath(), "default", "firstrun", "true");
         }
-        _helper.ExtractProgramSettings();
+        _helper.ExtractProgramSettings(Directory.Exists(old_path));
         cxmlini.SaveSettings(_helper.XMLPath(), "settings", "mac_version", clsGlobal.VERSION_NUMBER);
         cxmlini.SaveSettings(_helper.XMLPath(), "default", "firstrun", "true");
       } else {

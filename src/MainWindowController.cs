@@ -1115,9 +1115,9 @@ namespace Mac_MarcEdit
                 lsource = sFilename;
             }
 
-            // This reads UTF-8 without expecting a byte-order mark. Blank lines are skipped before
+            // This reads UTF-8, skipping a byte-order mark. Blank lines are skipped before
             // any Substring, so every processed line must be at least 4 characters long.
-            StreamReader addTo = new StreamReader(lsource, new System.Text.UTF8Encoding(false),false);
+            StreamReader addTo = new StreamReader(lsource, System.Text.Encoding.UTF8,false);
             while (addTo.Peek() > -1)
             {
                 scur = addTo.ReadLine();

@@ -141,10 +141,8 @@ namespace Mac_MarcEdit
                                     bibActions.Database_Host = sHostname;
 
                                     bibActions.UpdateRecord(sRecord, sUpdateValue);
-                                    // The status counter is incremented after display, so it
-                                    // starts at 0.
-                                    lbStatus.StringValue = "Updating record #: " + iRecordCounter;
                                     iRecordCounter++;
+                                    lbStatus.StringValue = "Updating record #: " + iRecordCounter;
                                     oHelper.DoEvents();
 
                                     //Reset

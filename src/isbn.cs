@@ -95,10 +95,8 @@ namespace Mac_MarcEdit
                 int result = total % 11;
 
                 //Check if check digit is valid
-                if (checkDigit == 'X')
+                if (checkDigit == 'X' || checkDigit == 'x')
                 {
-                    // A remainder of 10 can only be written as an uppercase 'X'; a lowercase 'x'
-                    // fails both branches.
                     IsValid = result == 10;
                 }
                 else if (int.TryParse(checkDigit.ToString(), out total))

@@ -351,5 +351,30 @@ namespace Tests
             tb.CreateType();
             ab.Save(sPath);
         }
+
+        [Fact]
+        public void LocalIlsUpdateCountsItsRecordsFromOne()
+        {
+            string sData = Path.Combine(Harness.Started(), "marcedit35");
+            string sIntegrations = Path.Combine(sData, "configs", "integrations.xml");
+            Mac_MarcEdit.cxmlini.SaveSettings(sIntegrations, "integrations", "ils_name", "local");
+            Mac_MarcEdit.cxmlini.SaveSettings(sIntegrations, "integrations", "ils_hostname", Path.Combine(Harness.Home, "local"));
+            string sMrk = Path.Combine(Harness.Home, "in.mrk");
+            File.WriteAllText(sMrk, "=LDR  00000nam a2200000 a 4500\n=245  00$aLocal.\n=901  \\\\$akey1\n\n");
+            string sOut = Harness.Run("click mnuILSUpdate\nshow\nquit\n", sMrk);
+
+            Assert.Contains("lbStatus (NSTextField): \"Updating record #: 1\"", sOut);
+        }
+
+        [Fact]
+        public void MaterialTypeReportCountsTheFirstRecordOfAFileWithAByteOrderMark()
+        {
+            Harness.Started();
+            string sMrk = Path.Combine(Harness.Home, "bom.mrk");
+            File.WriteAllText(sMrk, Mnemonic, new System.Text.UTF8Encoding(true));
+            string sOut = Harness.Run("file " + sMrk + "\nclick mnuToolsGenerateReportsMaterialTypes\nshow\nquit\n");
+
+            Assert.Contains("| Books: 1\n", sOut.Replace("\r", ""));
+        }
     }
 }

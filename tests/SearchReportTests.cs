@@ -167,5 +167,14 @@ namespace Tests
             Assert.Contains("=001  rec4", sEditor);
             Assert.DoesNotContain("rec5", sEditor);
         }
+
+        [Fact]
+        public void AnIsbnWithALowercaseXCheckDigitPasses()
+        {
+            Harness.Started();
+            string sOut = Harness.Edit("x.mrk", string.Format(LDR, "am") + "=020  \\\\$a080442957x\n\n", "click mnuReportsValidateISBNs\nset txtInput 020$a\nclick cmdOK\nshow\n");
+
+            Assert.DoesNotContain("| \t080442957x", sOut);
+        }
     }
 }

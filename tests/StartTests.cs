@@ -38,5 +38,18 @@ namespace Tests
             Mac_MarcEdit.cxmlini.GetSettings(sFile, "nosection", "recordsperpage", "dflt", ref sValue);
             Assert.Equal("dflt", sValue);
         }
+
+        [Fact]
+        public void FirstStartOverAnOlderFolderExtractsEveryMissingFileAndKeepsTheOldSettings()
+        {
+            string sHome = Harness.Started();
+            Mac_MarcEdit.cxmlini.SaveSettings(Path.Combine(sHome, "marcedit35", "configs", "config.xml"), "settings", "recordsperpage", "7");
+            File.Delete(Path.Combine(sHome, "marcedit35", "configs", "help_topics.txt"));
+            Directory.Move(Path.Combine(sHome, "marcedit35"), Path.Combine(sHome, "marcedit3"));
+            string sOut = Harness.Run(Harness.Wizard + "set cmbOmniHelp tool\nshow\nquit\n");
+
+            Assert.Contains("[MARC Tools]", sOut);
+            Assert.Equal("7", Harness.Settings("settings", "recordsperpage"));
+        }
     }
 }
