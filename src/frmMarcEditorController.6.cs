@@ -765,40 +765,41 @@ namespace Mac_MarcEdit {
 					}
 					gboolIsXML = true;
 				}
-				else if ((g_enumXML == helpers.XMLTYPES.mods3))
-				{
-					// MODS goes through the configured XSLT to MARCXML, then to binary MARC, then
-					// to mnemonic, with each step's output file feeding the next.
-					string xslt = "";
-					cxmlini.GetSettings(tomein.XMLPath(), "xslt", "translations/mods/tomarc", "", ref xslt);
-					tempfilename = tomein.GenerateTempFile();
-					MARCfile = tomein.GenerateTempFile();
-					meInst.ReadXMLtoXML(ref sfilename, ref tempfilename, ref xslt, out errorcode);
-					if (errorcode != 0)
-					{
-						status = "Error Number: " + errorcode.ToString();
-						tomein.MessageBox(this, status,"Processing Error");
-						return;
-					}
-					meInst.ReadMARCXMLtoMARC(ref tempfilename, ref MARCfile, ref MARCXMLfile, out errorcode);
-					if (errorcode != 0)
-					{
-						status = "Error Number: " + errorcode.ToString();
-						tomein.MessageBox(this,status,"Processing Error");
-						return;
-					}
-					MARCfile_utf8 = tomein.GenerateTempFile();
-					errorcode = 0;
-					meInst.ReadMarc(ref MARCfile, ref MARCfile_utf8, out errorcode);
-					if (errorcode != 0)
-					{
-						status = "Error Number: " + errorcode.ToString();
-						tomein.MessageBox(this,status,"Processing Error");
-						return;
-					}
-				}
 				else
 				{
+					if ((g_enumXML == helpers.XMLTYPES.mods3))
+					{
+						// MODS goes through the configured XSLT to MARCXML, then to binary MARC, then
+						// to mnemonic, with each step's output file feeding the next.
+						string xslt = "";
+						cxmlini.GetSettings(tomein.XMLPath(), "xslt", "translations/mods/tomarc", "", ref xslt);
+						xslt = xslt.Replace("{XSLT}", tomein.XSLTPath().TrimEnd(Path.DirectorySeparatorChar));
+						tempfilename = tomein.GenerateTempFile();
+						MARCfile = tomein.GenerateTempFile();
+						meInst.ReadXMLtoXML(ref sfilename, ref tempfilename, ref xslt, out errorcode);
+						if (errorcode != 0)
+						{
+							status = "Error Number: " + errorcode.ToString();
+							tomein.MessageBox(this, status,"Processing Error");
+							return;
+						}
+						meInst.ReadMARCXMLtoMARC(ref tempfilename, ref MARCfile, ref MARCXMLfile, out errorcode);
+						if (errorcode != 0)
+						{
+							status = "Error Number: " + errorcode.ToString();
+							tomein.MessageBox(this,status,"Processing Error");
+							return;
+						}
+						MARCfile_utf8 = tomein.GenerateTempFile();
+						errorcode = 0;
+						meInst.ReadMarc(ref MARCfile, ref MARCfile_utf8, out errorcode);
+						if (errorcode != 0)
+						{
+							status = "Error Number: " + errorcode.ToString();
+							tomein.MessageBox(this,status,"Processing Error");
+							return;
+						}
+					}
 					g_enumXML = helpers.XMLTYPES.none;
 					if (MARCfile_utf8.Length != 0)
 					{
@@ -863,7 +864,9 @@ namespace Mac_MarcEdit {
 						tomein.MessageBox(this, e.ToString(), "");
 						return;
 					}
-					while (tr.Read())
+					// After ReadOuterXml the reader already stands on the next Work or Instance,
+					// which is taken without reading on.
+					while ((tr.NodeType == XmlNodeType.Element && (tr.LocalName == "Work" || tr.LocalName == "Instance")) || tr.Read())
 					{
 						if ((tr.NodeType == XmlNodeType.Element)) {	
 							if (tr.LocalName == "Work") {

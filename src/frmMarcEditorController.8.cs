@@ -634,6 +634,7 @@ namespace Mac_MarcEdit {
 					//now translate
 					string custom_transform = "";
 					cxmlini.GetSettings(help.XMLPath(), "xslt", "translations/mods/toxml", "", ref custom_transform);
+					custom_transform = custom_transform.Replace("{XSLT}", help.XSLTPath().TrimEnd(Path.DirectorySeparatorChar));
 					marcEngine.ReadXMLtoXML(ref temp1, ref sfilename, ref custom_transform, out retVal);
 
 					if (retVal != 0) {

@@ -151,5 +151,35 @@ namespace Tests
                 Assert.Contains("  | The endpoint answered 400", sOut);
             }
         }
+
+        [Fact]
+        public void CompactRdfOpensInTheEditorWithEveryWork()
+        {
+            string sHome = Harness.Started();
+            string sRdf = "<rdf:RDF xmlns:rdf=\"http://www.w3.org/1999/02/22-rdf-syntax-ns#\" xmlns:bf=\"http://id.loc.gov/ontologies/bibframe/\">";
+            for (int i = 1; i <= 3; i++)
+                sRdf += "<bf:Work rdf:about=\"http://x/" + i + "#Work\"/><bf:Instance rdf:about=\"http://x/" + i + "#Instance\"><bf:title><bf:Title><bf:mainTitle>Title " + i
+                    + "</bf:mainTitle></bf:Title></bf:title></bf:Instance>";
+            string sOut = Harness.Edit("c.rdf", sRdf + "</rdf:RDF>", "show\n");
+
+            Assert.Equal(3, Harness.Texts(sOut)[0].Split("=LDR").Length - 1);
+        }
+
+        [Fact]
+        public void ModsOpensInTheEditorAsRecordsAndIsSavedBackAsModsWithTheEdit()
+        {
+            string sHome = Harness.Started();
+            string sMods = "<modsCollection xmlns=\"http://www.loc.gov/mods/v3\"><mods><titleInfo><title>A history of Rome</title></titleInfo><name><namePart>Smith, John</namePart></name></mods>"
+                + "<mods><titleInfo><title>Roman roads</title></titleInfo><name><namePart>Jones, Ann</namePart></name></mods></modsCollection>";
+            string sOut = Harness.Edit("m.xml", sMods, "show\nclick mnuEditReplace\nset txtReplaceFind Roman roads\nset txtReplaceReplace Roman walls\nclick cmdReplaceAll\nclose\nanswer 1\nclick mnuFileSave\n");
+
+            string sText = Harness.Texts(sOut)[0];
+            Assert.Contains("=100  1\\$aSmith, John\n=245  10$aA history of Rome", sText);
+            Assert.Contains("=100  1\\$aJones, Ann\n=245  10$aRoman roads", sText);
+            string sSaved = File.ReadAllText(Path.Combine(sHome, "m.xml"));
+            Assert.Contains("http://www.loc.gov/mods/v3", sSaved);
+            Assert.Contains("<title>Roman walls</title>", sSaved);
+            Assert.Contains("<namePart>Jones, Ann</namePart>", sSaved);
+        }
     }
 }
