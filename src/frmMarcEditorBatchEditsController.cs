@@ -287,53 +287,60 @@ namespace Mac_MarcEdit
         //sSwapFields
         private void CmdCopySwapTask_Activated(object sender, EventArgs e)
         {
-            // Each Copy Task button sets bCopyTask and reuses the process handler. The handler
-            // clears the flag once the task line is on the clipboard, but an input error returns
-            // earlier and leaves the flag set.
+            // Each Copy Task button sets bCopyTask and reuses the process handler, then clears
+            // the flag, which an input error leaves set.
             this.bCopyTask = true;
             this.CmdSwapFieldsProcess_Activated(this, new EventArgs());
+            this.bCopyTask = false;
         }
         //cSubfield_Remove
         private void CmdCopyRemoveTextTask_Activated(object sender, EventArgs e)
         {
             this.bCopyTask = true;
             this.CmdEditSubfieldsRemoveText_Activated(this, new EventArgs());
+            this.bCopyTask = false;
         }
 
         private void CmdCopyReplaceTextTask_Activated(object sender, EventArgs e)
         {
             this.bCopyTask = true;
             this.CmdEditSubfieldsReplaceText_Activated(this, new EventArgs());
+            this.bCopyTask = false;
         }
         //cIndicators
         private void CmdCopyIndicatorsTask_Activated(object sender, EventArgs e)
         {
             this.bCopyTask = true;
             this.CmdEditIndicatorsProcess_Activated(this, new EventArgs());
+            this.bCopyTask = false;
         }
         //cEditField
         private void CmdCopyEditFieldTask_Activated(object sender, EventArgs e)
         {
             this.bCopyTask = true;
             this.CmdEditFieldProcess_Activated(this, new EventArgs());
+            this.bCopyTask = false;
         }
 
         private void CmdCopyCopyFieldTask_Activated(object sender, EventArgs e)
         {
             this.bCopyTask = true;
             this.CmdCopyProcess_Activated(this, new EventArgs());
+            this.bCopyTask = false;
         }
 
         private void CmdCopyDeleteTask_Activated(object sender, EventArgs e)
         {
             this.bCopyTask = true;
             this.CmdAddDelete_DeleteField_Activated(this, new EventArgs());
+            this.bCopyTask = false;
         }
 
         private void CmdCopyAddTask_Activated(object sender, EventArgs e)
         {
             this.bCopyTask = true;
             this.CmdAddDelete_AddField_Activated(this, new EventArgs());
+            this.bCopyTask = false;
         }
 
         /// <summary>
@@ -1156,8 +1163,7 @@ namespace Mac_MarcEdit
             else
             {
                 // Non-numeric tags other than "ldr" reach this route. It repeats the data-field
-                // setup above, but it never passes the replacement through fixRegEx, even when
-                // regex is on.
+                // setup above.
                 if (this.txtEditSubfieldFieldData.StringValue.Length > 0)
                 {
                     if (this.ckEditSubfieldsNewSubfieldOnly.State == NSCellStateValue.On && !this.txtEditSubfieldFieldData.StringValue.ToLower().StartsWith("^c", StringComparison.Ordinal))
@@ -1201,6 +1207,10 @@ namespace Mac_MarcEdit
                 sOption[2] = this.txtEditSubfieldFieldData.StringValue;
                 sOption[3] = this.txtEditSubfieldReplaceWith.StringValue;
 
+                if (ckEditSubfieldsUseRegularExpressions.State == NSCellStateValue.On)
+                {
+                    sOption[3] = myFunction.fixRegEx(sOption[3]);
+                }
 
                 destinationFile = "";
                 source = "";
@@ -1970,9 +1980,9 @@ namespace Mac_MarcEdit
                 lTemp = Convert.ToInt32(106);
                 // With regex on, the if-present text is wrapped in slashes inside the form itself.
                 // For example, "abc" becomes "/abc/". PopulateAddDelete uses that wrapping to tick
-                // the regex box again when a task reloads. Pressing Add twice wraps the text
-                // twice.
-                if (this.ckAddDeleteUseRegularExpressions.State == NSCellStateValue.On)
+                // the regex box again when a task reloads. Text already wrapped is not wrapped
+                // again.
+                if (this.ckAddDeleteUseRegularExpressions.State == NSCellStateValue.On && !(this.txtAddDeleteIfPresent.StringValue.StartsWith("/") && this.txtAddDeleteIfPresent.StringValue.EndsWith("/")))
                 {
                     this.txtAddDeleteIfPresent.StringValue = '/' + this.txtAddDeleteIfPresent.StringValue + '/';
                 }

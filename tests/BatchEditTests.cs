@@ -94,6 +94,37 @@ namespace Tests
         }
 
         [Fact]
+        public void AddingIfARegexMatchesAfterAPreviewAddsWhereItMatches()
+        {
+            string sOut = Run("mnuToolsAddDeleteField", @"set cmdAddDeleteField 590
+                set txtAddDeleteFieldData \\$aLocal.
+                check ckAddFieldIfPresent on
+                click ckAddFieldIfPresent
+                check ckAddDeleteUseRegularExpressions on
+                click ckAddDeleteUseRegularExpressions
+                set txtAddDeleteIfPresent Ca+ts
+                click cmdAddPreviewResults
+                close
+                focus 3
+                click cmdAddDelete_AddField");
+
+            Assert.Contains("alert: Batch Process Completed: 1 fields were added.", sOut);
+            Assert.Contains("=590  \\\\$aLocal.\n=650", Text(sOut));
+        }
+
+        [Fact]
+        public void ACopyTaskRefusedForBadInputLeavesTheNextAddToAdd()
+        {
+            string sOut = Run("mnuToolsAddDeleteField", @"set cmdAddDeleteField 590
+                click cmdCopyAddTask
+                set txtAddDeleteFieldData \\$aLocal.
+                click cmdAddDelete_AddField");
+
+            Assert.Contains("alert: User Input Error: Field data cannot be left undefined..", sOut);
+            Assert.Contains("alert: Batch Process Completed: 2 fields were added.", sOut);
+        }
+
+        [Fact]
         public void CopyingAFieldToANewTag()
         {
             string sOut = Run("mnuToolsCopyField", "set txtCopySource 245\nset txtCopyDestination 246\nclick cmdCopyProcess");
@@ -175,6 +206,19 @@ namespace Tests
             Assert.Contains("2 modifications were made.", sOut);
             Assert.Contains("=245  10$aThe ONE title /$cby Ann.", Text(sOut));
             Assert.Contains("=245  10$aThe TWO title\n", Text(sOut));
+        }
+
+        [Fact]
+        public void ARegexReplacementOnATagPatternWritesASubfieldAsOnAPlainTag()
+        {
+            string sOut = Run("mnuToolsEditSubfields", @"set txtEditSubfieldField 24x
+                set txtEditSubfieldSubfield a
+                check ckEditSubfieldsUseRegularExpressions on
+                set txtEditSubfieldFieldData (Title) (\w+)
+                set txtEditSubfieldReplaceWith $1\$b$2
+                click cmdEditSubfieldsReplaceText");
+
+            Assert.Contains("=245  10$aTitle$btwo\n", Text(sOut));
         }
 
         [Fact]
