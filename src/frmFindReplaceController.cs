@@ -428,8 +428,9 @@ namespace Mac_MarcEdit
                     {
                         // "/m" marks a multiline pattern inside the find string itself. It is
                         // added once only, so a saved task that already carries it is not suffixed
-                        // twice. PopulateReplaceTask strips it again when loading.
-                        if (!sFind.EndsWith("/m"))
+                        // twice. PopulateReplaceTask strips it again when loading. In file
+                        // mode the find field holds a list path and is left alone.
+                        if (ckFile.State == NSCellStateValue.Off && !sFind.EndsWith("/m"))
                         {
                             sFind = sFind + "/m";
                         }
@@ -684,7 +685,7 @@ namespace Mac_MarcEdit
 
                             File.WriteAllText(newTaskPath, sBatTaskFile, new UTF8Encoding(false));
 
-                            h.MessageBox(this, "List at: " + txtReplaceFind.StringValue + " and associated files have been moved to: \n" + sFind + "\nin order to be used with the task.  If you want to edit the list, please make sure you edit the file found in this location.");
+                            h.MessageBox(this, "List at: " + txtReplaceFind.StringValue + " and associated files have been moved to: \n" + newTaskPath + "\nin order to be used with the task.  If you want to edit the list, please make sure you edit the file found in this location.");
                         }
 
 

@@ -76,6 +76,30 @@ namespace Tests
         }
 
         [Fact]
+        public void ReplaceFromListFilesWithARegexAndMultilineReadsTheListItself()
+        {
+            string sHome = Setup();
+            File.WriteAllText(Path.Combine(sHome, "find.txt"), "(B|b)lue\n");
+            File.WriteAllText(Path.Combine(sHome, "repl.txt"), "red\n");
+            string sOut = Harness.Edit("in.mrk", null, "click mnuEditReplace\ncheck ckReplaceUseRegularExpressions on\nclick ckReplaceUseRegularExpressions\ncheck ckReplaceMultiline on\n"
+                + "check ckFile on\nclick ckFile\nfile " + sHome + "/find.txt\nclick cmdROpen\nfile " + sHome + "/repl.txt\nclick cmdRReplaceOpen\nclick cmdReplaceAll\nfocus 2\nshow\n");
+
+            Assert.Contains("| =245  00$aJournal of red.", sOut);
+        }
+
+        [Fact]
+        public void AddToTaskFromAListOfListsNamesTheCopyTheTaskUses()
+        {
+            string sHome = Setup();
+            File.WriteAllText(Path.Combine(sHome, "find.txt"), "book\n");
+            File.WriteAllText(Path.Combine(sHome, "repl.txt"), "volume\n");
+            File.WriteAllText(Path.Combine(sHome, "lists.txt"), sHome + "/find.txt\t" + sHome + "/repl.txt");
+            string sOut = Harness.Edit("in.mrk", null, "click mnuEditReplace\ncheck ckFile on\nclick ckFile\nfile " + sHome + "/lists.txt\nclick cmdROpen\nclick cmdAddToTask\n");
+
+            Assert.Contains("have been moved to: \n" + new Mac_MarcEdit.helpers().TaskListPath() + "lists.txt\nin order", sOut);
+        }
+
+        [Fact]
         public void FieldCountCountsARepeatedFieldOncePerRecordAndInTotal()
         {
             string sHome = Setup();
