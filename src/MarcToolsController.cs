@@ -578,7 +578,9 @@ namespace Mac_MarcEdit
 							{
 								ucs = true;
 							}
-							while (reader.Read())
+							// ReadOuterXml leaves the reader on the next node, so a Work or
+							// Instance it lands on is taken without another Read.
+							while ((reader.NodeType == XmlNodeType.Element && (reader.LocalName == "Work" || reader.LocalName == "Instance")) || reader.Read())
 							{
 								if (reader.NodeType == XmlNodeType.Element)
 								{
@@ -1166,9 +1168,9 @@ namespace Mac_MarcEdit
 					if (node.Trim().Length > 0)
 					{
 						// Each line is tab-separated: name, path, start type, end type, toMarc8,
-						// getRemote, engine. The nodes array is allocated once and reused for
-						// every line, so slots a short line does not reach keep earlier content.
-						// The null checks only cover slots never filled.
+						// getRemote, engine. Each line starts from empty slots, so the null checks
+						// cover the columns a short line does not reach.
+						nodes = new string[8];
 						node.Split('\t').CopyTo(nodes, 0);
 						xmlfunct.sname = nodes[0];
 						// The {XSLT} token becomes the XSLT folder without its trailing separator.

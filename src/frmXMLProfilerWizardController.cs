@@ -97,7 +97,7 @@ namespace Mac_MarcEdit
         {
 			// Toggling the attributes box reruns the page 1 checks and reloads the sample, so the
 			// preview reflects the new setting.
-			Click_Page1(true);
+			Click_Page1(ckLoadAttributes.State == NSCellStateValue.On);
         }
 
         #endregion
@@ -219,9 +219,6 @@ namespace Mac_MarcEdit
 			string str_open;
 			string initial = ""; 
 			cxmlini.GetSettings(h.XMLPath(), "settings", "open", h.XSLTPath(), ref initial);
-			// The argument list is cleared before the dialog opens, so cancelling it still leaves
-			// arr_args empty.
-			arr_args.Clear();
 			str_open = h.OpenDialog(this, "Open Profile File", initial, new string[] { ".xprofile" }, true);
 			
 			// A returned "untitled" path is treated the same as no file being chosen.
@@ -230,6 +227,9 @@ namespace Mac_MarcEdit
 			
 			if (str_open.Trim().Length == 0) {	return;	}
 
+			// The mappings table and arr_args are cleared together, once a profile is picked.
+			arr_args.Clear();
+			arguments_table.ClearItems();
 			LoadTemplate(str_open);
 		}
 
@@ -244,7 +244,7 @@ namespace Mac_MarcEdit
 			meparsemarkup.delimitedText.T_Fields field;
 
 			fs = new FileStream(str_OpenFile, FileMode.Open, FileAccess.Read);
-			sr = new StreamReader(fs, System.Text.Encoding.GetEncoding(1252));
+			sr = new StreamReader(fs, System.Text.Encoding.UTF8);
 		
 			field = new meparsemarkup.delimitedText.T_Fields();
 		
@@ -731,7 +731,7 @@ namespace Mac_MarcEdit
 
 		void Cmd_page1_next_Activated(object sender, EventArgs e)
 		{
-			Click_Page1();
+			Click_Page1(ckLoadAttributes.State == NSCellStateValue.On);
 		}
 
         void Click_Page1(bool LoadAttributes = false)
@@ -854,9 +854,9 @@ namespace Mac_MarcEdit
 						kount++;
 					}
 
-					// The limit is checked after the node is added, so up to pRecordLimit + 1
-					// children are listed. With the default of 5, that is 6.
-					if (xx >= pRecordLimit)
+					// The limit is checked after the node is added, so pRecordLimit children
+					// are listed.
+					if (xx >= pRecordLimit - 1)
 					{
 						break;
 					}

@@ -64,15 +64,82 @@ namespace Tests
             Assert.Contains("1 \u001faJones, Ann.\u001e10\u001faRoman roads.\u001e\u001d", sMarc);
         }
 
+        [Fact]
+        public void RdfWithItsPairsOnOneLineGivesARecordForEachPair()
+        {
+            string sHome = Harness.Started();
+            string sRdf = Path.Combine(sHome, "c.rdf"), sBack = Path.Combine(sHome, "c.mrc");
+            string sPairs = "";
+            foreach (string s in new string[] { "b1", "b2", "b3" })
+                sPairs += "<bf:Work rdf:about=\"" + s + "#Work\"><bf:title><bf:Title><bf:mainTitle>Title " + s + "</bf:mainTitle></bf:Title></bf:title></bf:Work><bf:Instance rdf:about=\"" + s + "#Instance\"/>";
+            File.WriteAllText(sRdf, "<rdf:RDF xmlns:rdf=\"http://www.w3.org/1999/02/22-rdf-syntax-ns#\" xmlns:bf=\"http://id.loc.gov/ontologies/bibframe/\">" + sPairs + "</rdf:RDF>");
+            Harness.Run("click MarcToolsButton\nset txtSource " + sRdf + "\nset txtSave " + sBack + "\npick cmbFunctionList BIBFrame RDF=>MARC\nclick cmdExecute\nquit\n");
+
+            string sMarc = File.ReadAllText(sBack);
+            Assert.Contains("\u001faTitle b1\u001e", sMarc);
+            Assert.Contains("\u001faTitle b2\u001e", sMarc);
+            Assert.Contains("\u001faTitle b3\u001e", sMarc);
+        }
+
         // Opens the profile wizard from MARC Tools on a two-record sample and goes to the mapping
         // page, whose field list holds "Field: 0:@id : r1" .. "Field: 2:author : Smith, John", then
         // the same three columns of the second record.
         private static string ToMappingPage(string sHome)
         {
+            return ToFirstPage(sHome) + "click cmd_page1_next\npick table_node_parents 0\nclick table_node_parents\nclick cmd_page2_next\n";
+        }
+
+        // The same sample, the wizard's first page filled in.
+        private static string ToFirstPage(string sHome)
+        {
             File.WriteAllText(Path.Combine(sHome, "s.xml"), "<records><record id=\"r1\"><title>A history of Rome</title><author>Smith, John</author></record>"
                 + "<record id=\"r2\"><title>Roman roads</title></record></records>");
             return Harness.Wizard + "click MarcToolsButton\nclick mnuToolsEditXMLFunctions\nclick cmdProfileWizard\nset txt_name From XML\nfile " + sHome + "/s.xml\nclick cmdOpen\n"
-                + "file " + sHome + "/p.xprofile\nclick cmdSave\nclick cmd_page1_next\npick table_node_parents 0\nclick table_node_parents\nclick cmd_page2_next\n";
+                + "file " + sHome + "/p.xprofile\nclick cmdSave\n";
+        }
+
+        [Fact]
+        public void WizardLoadKeepsTheMappingsWhenCancelledAndReplacesThemWhenAProfileIsPicked()
+        {
+            string sHome = Harness.NewHome();
+            string sOut = Harness.Run(ToMappingPage(sHome) + "pick cmb_list 1\nset txt_map_to 245$a\nclick cmd_add_arg\nfile\nclick cmd_load_profile\nclick cmd_next_page3\n"
+                + "file " + sHome + "/p.xprofile\nclick cmd_load_profile\nshow\nquit\n");
+
+            Assert.Contains("\u001E245$a\u001E", File.ReadAllText(Path.Combine(sHome, "p.xprofile")));
+            Assert.Contains("table_view (NSTableView): 1 rows", sOut);
+        }
+
+        [Fact]
+        public void WizardSampleShowsAttributesAsTheLoadAttributesBoxIsSet()
+        {
+            string sHome = Harness.NewHome();
+            string sOut = Harness.Run(ToFirstPage(sHome) + "check ckLoadAttributes on\nclick cmd_page1_next\npick table_node_parents 0\nclick table_node_parents\nshow\n"
+                + "check ckLoadAttributes off\nclick ckLoadAttributes\npick table_node_parents 0\nclick table_node_parents\nshow\nquit\n");
+
+            string[] arrShows = sOut.Split("txt_tree_preview");
+            Assert.Contains(":@ r1", arrShows[1]);
+            Assert.DoesNotContain(":@ r1", arrShows[2]);
+        }
+
+        [Fact]
+        public void WizardListsAsManySampleRecordsAsItsLimit()
+        {
+            string sHome = Harness.NewHome();
+            string sCommands = ToFirstPage(sHome);
+            File.WriteAllText(Path.Combine(sHome, "s.xml"), "<records><r>1</r><r>2</r><r>3</r><r>4</r><r>5</r><r>6</r><r>7</r></records>");
+            string sOut = Harness.Run(sCommands + "click cmd_page1_next\nshow\nquit\n");
+
+            Assert.Contains("table_node_parents (NSTableView): 5 rows", sOut);
+        }
+
+        [Fact]
+        public void WizardProfileLoadedAgainKeepsAnAccentedConstant()
+        {
+            string sHome = Harness.NewHome();
+            Harness.Run(ToMappingPage(sHome) + "check ck_const on\nset txt_map_to 500$a\nset txt_punc Catalogu\u00E9\nclick cmd_add_arg\nclick cmd_next_page3\n"
+                + "file " + sHome + "/p.xprofile\nclick cmd_load_profile\nclick cmd_next_page3\nquit\n");
+
+            Assert.Contains("\u001E500$a\u001ECatalogu\u00E9\u001E", File.ReadAllText(Path.Combine(sHome, "p.xprofile")));
         }
 
         [Fact]

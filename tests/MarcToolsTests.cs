@@ -71,6 +71,19 @@ namespace Tests
         }
 
         [Fact]
+        public void AFourColumnFunctionAfterAMarc8OneWritesUtf8()
+        {
+            string sHome = Harness.Started();
+            string sRdf = Path.Combine(sHome, "w.rdf"), sOut = Path.Combine(sHome, "w.mrc");
+            File.WriteAllText(sRdf, "<rdf:RDF xmlns:rdf=\"http://www.w3.org/1999/02/22-rdf-syntax-ns#\" xmlns:bf=\"http://id.loc.gov/ontologies/bibframe/\">"
+                + "<bf:Work><bf:title><bf:Title><bf:mainTitle>Caf\u00E9</bf:mainTitle></bf:Title></bf:title></bf:Work></rdf:RDF>");
+            File.AppendAllText(new Mac_MarcEdit.helpers().ConfigPath() + "function_list.dat", "A MARC-8\t{XSLT}/bibframe2marc.xsl\t2\t0\tyes\tno\t0\nB UTF-8\t{XSLT}/bibframe2marc.xsl\t2\t0\n");
+            Tools("B UTF-8", sRdf, sOut);
+
+            Assert.Contains("\u001faCaf\u00E9\u001e", File.ReadAllText(sOut));
+        }
+
+        [Fact]
         public void BlankOrMissingSourceBlankSaveAndSameFileAreRefused()
         {
             string sSource = Start();
