@@ -84,6 +84,21 @@ namespace Tests
         }
 
         [Fact]
+        public void TaskEditorAddsLinesThroughTheWindowsAndEditsThemInPlace()
+        {
+            string sFile = Path.Combine(Harness.Started(), "three.mrk");
+            File.WriteAllText(sFile, string.Concat(Array.ConvertAll(new[] { 1, 2, 3 }, i => "=LDR  00000nam  2200000   4500\n=001  r" + i + "\n=245  10$aTitle one.\n\n")));
+
+            string sOut = Harness.Run("click mnuToolsManageTasks\nset txtTaskName Caps\nclick cmdNew\n" +
+                "pick cmbFunctions Edit Field Data\nclick cmdAdd\nset txtEditFieldField 245\nset txtEditFieldFind Title\nset txtEditFieldReplace Name\nclick cmdEditFieldProcess\n" +
+                "pick cmbFunctions Upper Case\nclick cmdAdd\nset txtInput 245$a\nclick cmdOK\n" +
+                "pick tblTaskLines 0\nclick cmdEdit\nset txtEditFieldReplace Label\nclick cmdEditFieldProcess\nclick cmdSave\nshow\nclose\nclose\npick mnuTaskMenu Caps\nfocus 2\nshow\nquit\n", sFile);
+
+            Assert.Contains("tblTaskLines (NSTableView): 2 rows, selected -1\n  [0] EDITFIELD | 245 | Title | 1 | Label | \n  [1] UPPERCASE | 245$a\n", sOut);
+            Assert.Equal(3, EditorText(sOut).Split("=245  10$aLABEL ONE.").Length - 1);
+        }
+
+        [Fact]
         public void BrokerBuffersRecordsAndCountsLogRecordsFromTheStartOfTheFile()
         {
             int iRecords = me_taskbroker.TaskManager.RECORDS_TO_BUFFER + 2;

@@ -546,6 +546,8 @@ namespace AppKit
             List<string> lTitles = null;
             if (o is NSComboBox)
                 lTitles = Titles(((NSComboBox)o).lItems);
+            else if (o is NSPopUpButton)
+                lTitles = ((NSPopUpButton)o).lItems;
             else if (o is NSTabView)
                 lTitles = Titles(((NSTabView)o).lItems);
             else if (o is NSTableView)
@@ -568,6 +570,11 @@ namespace AppKit
                 ((NSComboBox)o).SelectItem(i);
                 ((NSComboBox)o).FireSelectionChanged();
                 ((NSComboBox)o).FireActivated();
+            }
+            else if (o is NSPopUpButton)
+            {
+                ((NSPopUpButton)o).iSelected = i;
+                ((NSPopUpButton)o).FireActivated();
             }
             else if (o is NSTabView)
                 ((NSTabView)o).SelectAt(i);
@@ -654,6 +661,11 @@ namespace AppKit
                 NSComboBox c = (NSComboBox)o;
                 return Quote(c.StringValue) + " items [" + string.Join(" | ", Titles(c.lItems))
                     + "] selected " + c.SelectedIndex + sFlags;
+            }
+            if (o is NSPopUpButton)
+            {
+                NSPopUpButton pop = (NSPopUpButton)o;
+                return "items [" + string.Join(" | ", pop.lItems) + "] selected " + pop.iSelected + sFlags;
             }
             if (o is NSButton)
                 return Quote(((NSButton)o).Title) + " " + OnOff(((NSButton)o).State) + sFlags;

@@ -179,7 +179,21 @@ namespace AppKit
         public string Title { get; set; }
     }
 
-    public class NSPopUpButton : NSButton { }
+    public class NSPopUpButton : NSButton
+    {
+        internal readonly List<string> lItems = new List<string>();
+        internal nint iSelected = -1;
+
+        // A pop-up shows its first item until another is chosen.
+        public void AddItems(string[] itemTitles)
+        {
+            lItems.AddRange(itemTitles);
+            if (iSelected < 0 && lItems.Count > 0)
+                iSelected = 0;
+        }
+
+        public nint IndexOfSelectedItem { get { return iSelected; } }
+    }
 
     public class NSTextField : NSControl
     {
