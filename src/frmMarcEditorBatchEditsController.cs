@@ -2282,8 +2282,6 @@ namespace Mac_MarcEdit
             {
                 SuppressMessages = true;
 
-                // "add" is compared without regard to case, but "delete" must be exactly lowercase
-                // to match.
                 if (type.ToLower() == "add")
                 {
 
@@ -2291,7 +2289,7 @@ namespace Mac_MarcEdit
                     this.txtAddDeleteFieldData.StringValue = sField_Data;
 
                     // The values mirror the ones CmdAddDelete_AddField_Activated writes. Any value
-                    // that is not listed, including 0, falls back to insert-before being ticked.
+                    // that is not listed, as 0 for none of them, leaves the insert boxes clear.
                     if (Convert.ToInt32(100) == lOption)
                     {
                         this.ckAddDeleteInsertBefore.State = NSCellStateValue.On;
@@ -2340,7 +2338,7 @@ namespace Mac_MarcEdit
                     }
                     else
                     {
-                        this.ckAddDeleteInsertBefore.State = NSCellStateValue.On;
+                        this.ckAddDeleteInsertBefore.State = NSCellStateValue.Off;
                         this.ckAddDeleteAddIfNotPresent.State = NSCellStateValue.Off;
                         this.ckAddDeleteInsertLast.State = NSCellStateValue.Off;
                         this.ck_A_addifnotduplicate.State = NSCellStateValue.Off;
@@ -2369,7 +2367,7 @@ namespace Mac_MarcEdit
                         this.Window.IsVisible = true;
                     }
                 }
-                else if (type == "delete")
+                else if (type.ToLower() == "delete")
                 {
 
                     string sField_Data_dup = "";
@@ -2457,7 +2455,7 @@ namespace Mac_MarcEdit
         }
 
         /// <summary>
-        /// Loads an EDITFIELD task. It maps the stored comparison value to the checkboxes as 1 for
+        /// Loads an EDITFIELD task. It maps the stored comparison value to the checkboxes as 0 for
         /// Match Case and 2 for regex.
         /// </summary>
         internal void PopulateEditField(string sField, string sFind, string sReplace, string sPosition, int lOption, bool brun)
@@ -2469,17 +2467,15 @@ namespace Mac_MarcEdit
             this.txtEditFieldPosition.StringValue = sPosition;
             this.txtEditFieldReplace.StringValue = sReplace;
   
-            // The handler writes 0 for Match Case and 1 for case-insensitive. Here, 0 clears both
-            // boxes and 1 ticks Match Case, so a saved task reloads with the opposite case
-            // setting.
+            // The handler writes 0 for Match Case and 1 for case-insensitive.
             if (lOption == 0)
             {
-                this.ckEditFieldMatchCase.State = NSCellStateValue.Off;
+                this.ckEditFieldMatchCase.State = NSCellStateValue.On;
                 this.ckEditFieldUseRegularExpression.State = NSCellStateValue.Off;
             }
             else if (lOption == 1)
             {
-                this.ckEditFieldMatchCase.State = NSCellStateValue.On;
+                this.ckEditFieldMatchCase.State = NSCellStateValue.Off;
                 this.ckEditFieldUseRegularExpression.State = NSCellStateValue.Off;
             }
             else if (lOption == 2)
@@ -2520,8 +2516,6 @@ namespace Mac_MarcEdit
             this.txtEditSubfieldSubfield.StringValue = sSubfield;
             this.txtEditSubfieldFieldData.StringValue = sFind;
             this.SuppressMessages = true;
-            // The task column arrives as "special|compare". The caller must split it before
-            // passing iSpecial and lOption as separate values.
             if (Convert.ToInt32(107) == iSpecial)
             {
                 this.ckEditSubfieldsNewSubfieldOnly.State = NSCellStateValue.Off;
@@ -2599,12 +2593,12 @@ namespace Mac_MarcEdit
             this.txtEditSubfieldReplaceWith.StringValue = sReplace;
             this.SuppressMessages = true;
 
-            // Only RegexComparison and CaseSensitive_Literal are recognised. A task saved with the
-            // use-groups regex mode reloads as case-insensitive, with both boxes cleared.
-            if (Convert.ToInt32(meedit60.meedit60.TextCompare.RegexComparison) == Convert.ToInt32(lOption))
+            // The use-groups regex mode is regex with the subfield code taken out of scope.
+            if (Convert.ToInt32(meedit60.meedit60.TextCompare.RegexComparison) == Convert.ToInt32(lOption) || Convert.ToInt32(meedit60.meedit60.TextCompare.Regexes_UseGroups) == lOption)
             {
                 this.ckEditSubfieldsMatchCase.State = NSCellStateValue.Off;
                 this.ckEditSubfieldsUseRegularExpressions.State = NSCellStateValue.On;
+                this.ckEditSubfieldRegExRemoveSubfieldCodeFromScope.State = Convert.ToInt32(meedit60.meedit60.TextCompare.Regexes_UseGroups) == lOption ? NSCellStateValue.On : NSCellStateValue.Off;
             }
             else if (Convert.ToInt32(meedit60.meedit60.TextCompare.CaseSensitive_Literal) == Convert.ToInt32(lOption))
             {
@@ -2721,8 +2715,8 @@ namespace Mac_MarcEdit
             {
                 this.ckSwapFieldsCopySource.State = NSCellStateValue.On;
             }
-            // Opt2 values outside 0 to 2 leave both add-to boxes in their current state.
-            if (Opt2 == 0)
+            // Opt2 values other than 1 and 2 clear both add-to boxes.
+            if (Opt2 != 1 && Opt2 != 2)
             {
                 this.ckSwapFieldsAdd2ExistingField.State = NSCellStateValue.Off;
                 this.ckSwapFieldsAdd2ECNew.State = NSCellStateValue.Off;
@@ -2835,9 +2829,9 @@ namespace Mac_MarcEdit
                 this.ckCopyMoveField.State = NSCellStateValue.Off;
             }
 
-            // reg_match is assigned unconditionally. It overwrites any data taken from a "$"
-            // destination above, even when reg_match is empty.
-            this.txtCopyFieldData.StringValue = reg_match;
+            // An empty reg_match keeps any data taken from a "$" destination above.
+            if (reg_match.Length > 0)
+                this.txtCopyFieldData.StringValue = reg_match;
             this.txtCopyFindInField.StringValue = sFind;
             if (brun == true)
             {
