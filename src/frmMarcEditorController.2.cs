@@ -612,13 +612,12 @@ namespace Mac_MarcEdit
             StreamReader sr = new StreamReader(strTempFile, pEncoding, false);
             StreamWriter sw = new StreamWriter(strTempFile2, false, pEncoding);
             string sline = "", writeOut = "";
-            while (sr.Peek() > -1)
+            while (sline != null)
             {
                 sline = sr.ReadLine();
                 // A blank line ends a record in the mnemonic text and flushes the buffered record
-                // to the output. The Peek check also flushes when the reader is at the end of the
-                // file.
-                if (sline.Length == 0 || sr.Peek() == -1)
+                // to the output. The end of the file (null) flushes it too, after its last line.
+                if (sline == null || sline.Length == 0)
                 {
                     if (writeOut.Length > 0)
                     {

@@ -694,10 +694,10 @@ namespace Mac_MarcEdit
 			// Lines build up in sMData until a blank line, then the record is written with
 			// WriteLine. Since sMData already ends in a newline, this leaves one blank separator
 			// line.
-			while (tmpRead.Peek() > -1)
+			while (strData != null)
 			{
 				strData = tmpRead.ReadLine();
-				if (strData.Length == 0 || tmpRead.Peek() == -1)
+				if (strData == null || strData.Length == 0)
 				{
 					if (sMData.Length > 0)
 					{
@@ -859,13 +859,13 @@ namespace Mac_MarcEdit
 			
 			List<Find_Enum> bytePointers = new List<Find_Enum>();
 
-			while (sRead.Peek() > -1)
+			while (strData != null)
 			{
 				strData = sRead.ReadLine();
-				// A blank line or the last line ends a record. A record is listed when the target
-				// matched twice or more, shown by its title line or, failing that, its leader
-				// line.
-				if (strData.Length == 0 || sRead.Peek() == -1)
+				// A blank line or the end of the file (null) ends a record. A record is listed when
+				// the target matched twice or more, shown by its title line or, failing that, its
+				// leader line.
+				if (strData == null || strData.Length == 0)
 				{
 					// We've got the end of the record...
 					if (PrevData.Length > 0)

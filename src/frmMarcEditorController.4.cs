@@ -121,12 +121,12 @@ namespace Mac_MarcEdit
 
                         int iRecordCounter = 0;
                         // In the mnemonic file records are separated by blank lines. A record is
-                        // sent only when a blank line after it is read.
-                        while (sr.Peek() > -1)
+                        // sent when a blank line after it, or the end of the file (null), is read.
+                        while (sLine != null)
                         {
                             sLine = sr.ReadLine();
 
-                            if (sLine.Trim().Length == 0)
+                            if (sLine == null || sLine.Trim().Length == 0)
                             {
                                 //This is the end of a record
 
@@ -1169,7 +1169,7 @@ namespace Mac_MarcEdit
                     Record_Buffer = Record_Buffer + sData + Environment.NewLine;
 
                 }
-                else if(sData.Trim().Length == 0 || sr.Peek() == -1)
+                if(sData.Trim().Length == 0 || sr.Peek() == -1)
                 {
                     //Write out the data
                     sw.WriteLine(Record_Buffer);

@@ -254,13 +254,13 @@ namespace Mac_MarcEdit
 			ArrayList found_items = new ArrayList();
 
 
-			while (sr.Peek() > - 1)
+			while (temp_line != null)
 			{
 				temp_line = sr.ReadLine();
 
-				// A blank line or the last line ends a record, and the per-record state is reset
-				// below.
-				if (temp_line.Length == 0 || sr.Peek() ==- 1)
+				// A blank line or the end of the file (null) ends a record, and the per-record
+				// state is reset below.
+				if (temp_line == null || temp_line.Length == 0)
 				{
 					//this is a record delimiter
 					if (lf.Length > 0)
@@ -426,11 +426,11 @@ namespace Mac_MarcEdit
 			int record_changes = 0;
 
 
-			while (sr.Peek() > - 1)
+			while (temp_line != null)
 			{
 				temp_line = sr.ReadLine();
 
-				if (temp_line.Length == 0 || sr.Peek() ==- 1)
+				if (temp_line == null || temp_line.Length == 0)
 				{
 					//this is a record delimiter
 					if (lf.Length > 0)

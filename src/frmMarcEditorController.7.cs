@@ -515,11 +515,12 @@ namespace Mac_MarcEdit
                             }
                             s_prev = line;
                         }
-                        // Closes the last, partial page at the final line index, so trailing
-                        // records after the last full page still get a page entry.
+                        // Closes the last, partial page, so trailing records after the last full
+                        // page still get a page entry. It ends at the final line index, which Take
+                        // leaves out, or one past it when that line is not blank.
                         if (pp.start_position > -1)
                         {
-                            pp.end_position = charCount;
+                            pp.end_position = charCount + (line.Trim().Length > 0 ? 1 : 0);
                             File_Positions.Add(pp);
                             pp = new frmMarcEditorController.Page_Positions(-1, -1);
                         }

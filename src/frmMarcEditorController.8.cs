@@ -222,11 +222,10 @@ namespace Mac_MarcEdit {
 			int iRec = -1;
 			string sbuffer = "";
 			string stemp = "";
-			while (srsed.Peek() > -1) {
+			while (stemp != null) {
 				stemp = srsed.ReadLine();
-				// A blank line or the last line ends a record; at end of file the last line is not
-				// yet in sbuffer when it is written.
-				if (stemp.Trim().ToString().Length == 0 || srsed.Peek() == -1) {
+				// A blank line or the end of the file (null) ends a record.
+				if (stemp == null || stemp.Trim().ToString().Length == 0) {
 					if (sbuffer != "") {
 						//Check to see if the record is flagged for editing:
 						if (array_Extract.IndexOf(iRec.ToString()) > -1) {
@@ -235,6 +234,9 @@ namespace Mac_MarcEdit {
 							while (srload.Peek() > -1) {
 								append_temp = srload.ReadLine();
 								if (append_temp.Trim().ToString().Length == 0 || srload.Peek() == -1) {
+									if (append_temp.Trim().ToString().Length > 0) {
+										append_buffer = append_buffer + append_temp + Environment.NewLine;
+									}
 									if (append_buffer != "") {
 										sbuffer = append_buffer + Environment.NewLine;
 										break;

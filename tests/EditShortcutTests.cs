@@ -147,6 +147,57 @@ namespace Tests
         }
 
         [Fact]
+        public void JobsKeepTheLastLineOfAFileEndingWithOneLineBreak()
+        {
+            string sHome = Harness.Started();
+            string sIntegrations = Path.Combine(sHome, "marcedit35", "configs", "integrations.xml");
+            Mac_MarcEdit.cxmlini.SaveSettings(sIntegrations, "integrations", "ils_name", "local");
+            Mac_MarcEdit.cxmlini.SaveSettings(sIntegrations, "integrations", "ils_hostname", sHome + "/ils");
+            // Each job runs on editor text that ends with one line break, no blank line after it.
+            string[] arrJobs = {
+                LDR + "=001  i1\n=020  \\\\$a0306406152\n\n" + LDR + "=001  i2\n=020  \\\\$a0306406152\n", "click mnuEditShortCutISBN13\nclick cmdOK\nshow\n",
+                LDR + "=001  d1\n=034  1\\$aa$dW1234500$eW1230000$fN0450000$gN0443000\n", "click mnuEditEditShortCutsMathToDecimalDegrees\nclick cmdOK\nshow\n",
+                LDR + "=001  t1\n=500  \\\\$aOne.\n=500  \\\\$aTwo.\n", "click mnuEditEditShortcutsFindDuplicateTags\nset txtInput 500\nclick cmdOK\nshow\nclose\n",
+                LDR + "=001  m1\n\n" + LDR + "=001  m2\n=500  \\\\$aOne.\n", "click mnuEditFieldEditsFindRecords\nset txtInput 500\nclick cmdOK\nshow\nclose\n",
+                LDR + "=001  l1\n=500  \\\\$aOne.\n=500  \\\\$aTwo.\n=650  \\0$aSubject.\n", "click mnuEditFieldEditsLimitFieldNumber\nset txtInput 500=1\nclick cmdOK\nshow\n",
+                LDR + "=001  s1\n=901  \\\\$akey1\n\n" + LDR + "=001  s2\n=901  \\\\$akey2\n", "click mnuILSUpdate\n",
+                LDR + "=001  k1\n\n" + LDR + "=001  k2\n", "click mnuEditShortcutsMarkRecords\nshow\n" };
+            string sCommands = "";
+            for (int i = 0; i < arrJobs.Length; i += 2)
+                sCommands += "set rEdit " + arrJobs[i].Replace("\n", "\\n") + "\n" + arrJobs[i + 1];
+            string sOut = Harness.Edit("t.mrk", LDR + "=001  x\n\n", sCommands);
+
+            List<string> lTexts = Harness.Texts(sOut);
+            Assert.Contains("ISBN-13 Fields Created: 2", sOut);
+            Assert.EndsWith("=001  i2\n=020  \\\\$a0306406152\n=020  \\\\$a9780306406157", lTexts[0]);
+            Assert.EndsWith("=034  1\\$aa$d-123.7500$e-123.0000$f+045.0000$g+044.5000", lTexts[1]);
+            Assert.DoesNotContain("No items found.", sOut);
+            Assert.Equal(2, sOut.Split("(NSTableView): 1 rows").Length - 1);
+            Assert.EndsWith("=500  \\\\$aOne.\n=650  \\0$aSubject.", lTexts[2]);
+            Assert.True(File.Exists(sHome + "/ils/key2.mrk"));
+            Assert.EndsWith("# Record Number: 2\n\n" + LDR + "=001  k2", lTexts[3]);
+
+            // Modify selected records, Save: the edited record and the last one keep their last lines.
+            string sFile = "";
+            for (int i = 1; i <= 5; i++)
+                sFile += LDR + "=001  r" + i + "\n=500  \\\\$aSee " + i + ".\n\n";
+            sOut = Harness.Edit("t.mrk", sFile.TrimEnd('\n') + "\n", "click mnuFileExtractSelected\npick tableRecords 1\nclick cmdProcess\nset rEdit "
+                + LDR.Replace("\n", "\\n") + "=001  r2\\n=245  10$aEdited\\n=500  \\\\$aKept.\\n\nclick mnuFileSave\n");
+            string sSaved = File.ReadAllText(sHome + "/t.mrk");
+            Assert.Contains("=001  r2\n=245  10$aEdited\n=500  \\\\$aKept.\n", sSaved);
+            Assert.Contains("=001  r5\n=500  \\\\$aSee 5.\n", sSaved);
+
+            // Paging: page 2 of 150 records at 100 a page shows the last field, and a save keeps it.
+            Mac_MarcEdit.cxmlini.SaveSettings(Path.Combine(sHome, "marcedit35", "configs", "config.xml"), "settings", "recordsperpage", "100");
+            StringBuilder sb = new StringBuilder();
+            for (int i = 1; i <= 150; i++)
+                sb.Append(LDR + "=001  p" + i + "\n=500  \\\\$aLast " + i + ".\n\n");
+            sOut = Harness.Edit("big.mrk", sb.ToString().TrimEnd('\n') + "\n", "click cmdNext\nshow\nclick mnuEditReplace\nset txtReplaceFind p150\nset txtReplaceReplace q150\nclick cmdReplaceAll\nclose\nclick mnuFileSave\n");
+            Assert.EndsWith("=001  p150\n=500  \\\\$aLast 150.", Harness.Texts(sOut)[0]);
+            Assert.Contains("=001  q150\n=500  \\\\$aLast 150.\n", File.ReadAllText(sHome + "/big.mrk"));
+        }
+
+        [Fact]
         public void FixedFieldEditorWritesItsFieldIntoTheRecordAtTheCaret()
         {
             string s008 = "200101s2020\\\\\\\\xxu" + new string('\\', 11) + "000\\0\\eng\\d";
