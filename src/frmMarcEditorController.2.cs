@@ -511,7 +511,7 @@ namespace Mac_MarcEdit
             helpers pCaller = new helpers();
             // The prompt's default is a full mnemonic LDR line. Whatever the user returns is
             // passed as the record to insert.
-            string use_this_record = pCaller.InputBox(this.Window, "Insert Missing LDRs", "Generic LDR to be inserted: =LDR  00000nam  2200000   45e0", "=LDR  00000nam  2200000   45e0");
+            string use_this_record = pCaller.InputBox(this.Window, "Insert Missing LDRs", "Generic LDR to be inserted: =LDR  00000nam  2200000   4500", "=LDR  00000nam  2200000   4500");
 
 
             pCaller.DoEvents();
@@ -644,9 +644,9 @@ namespace Mac_MarcEdit
                             if (s[y].StartsWith(sLimit))
                             {
                                 // Matches ten characters, nine digits followed by a digit or X,
-                                // which is the ISBN-10 shape. Only the first match in the subfield
-                                // is used.
-                                System.Text.RegularExpressions.Regex r = new Regex("[0-9]{9}[0-9xX]");
+                                // which is the ISBN-10 shape, with no digit on either side, so an
+                                // ISBN-13 is not taken. Only the first match in the subfield is used.
+                                System.Text.RegularExpressions.Regex r = new Regex("(?<![0-9])[0-9]{9}[0-9xX](?![0-9])");
                                 // Substring(1) skips the subfield code that follows the split "$",
                                 // so that letter is not read as part of the number.
                                 System.Text.RegularExpressions.MatchCollection m = r.Matches(s[y].Substring(1));

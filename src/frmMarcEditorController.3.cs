@@ -250,14 +250,15 @@ namespace Mac_MarcEdit
 		private void MnuReportsDeleteLogs_Activated(object sender, EventArgs e)
 		{
 			helpers oHelper = new helpers();
+			string sInUse = (logfilehandler != null && logfilehandler.BaseStream != null) ? ((FileStream)logfilehandler.BaseStream).Name : "";
 			foreach (string strFile in Directory.GetFiles(oHelper.LogDataPath()))
 			{
-				if (System.IO.File.Exists(strFile))
+				// The session log in use is kept, as the closing message says.
+				if (System.IO.File.Exists(strFile) && strFile != sInUse)
 				{
 					try
 					{
-						// Delete failures are ignored, so any file that cannot be removed stays,
-						// as the closing message says.
+						// Delete failures are ignored, so any file that cannot be removed stays.
 						System.IO.File.Delete(strFile);
 					}
 					catch
@@ -844,7 +845,7 @@ namespace Mac_MarcEdit
 			bool TargetsFound = false;
 			
 			string TempFile = oHelper.GenerateTempFile();
-			SaveFile(TempFile, false, false);
+			SaveFile(TempFile, false, false, false, true);
 
 			StreamReader sRead = new StreamReader(TempFile, pEncoding, false);
 			string outFile = oHelper.GenerateTempFile();

@@ -28,7 +28,7 @@ namespace Mac_MarcEdit
             string line = "";
 
             temp_marc = my_Help.GenerateTempFile();
-            SaveFile(temp_marc, false, false);
+            SaveFile(temp_marc, false, false, false, true);
 
             if (my_Help.UpdateModFile(this, temp_marc, null))
             {
@@ -109,8 +109,10 @@ namespace Mac_MarcEdit
 				}
 			}
 			sr.Close();
-			// The temp copy is deleted once read; the report keeps only the strings.
-			System.IO.File.Delete(temp_marc);
+			// The temp copy is deleted once read, unless it became the working file; the report
+			// keeps only the strings.
+			if (temp_marc != gModFile)
+				System.IO.File.Delete(temp_marc);
 			// Every line shares the "Field " prefix, so sorting the text orders the report by tag.
 			revise_obj.Sort();
 			
@@ -239,7 +241,7 @@ namespace Mac_MarcEdit
 			string temp_file = my_Help.GenerateTempFile();
 			string mod_file = my_Help.GenerateTempFile();
 
-			SaveFile(temp_file, false, false);
+			SaveFile(temp_file, false, false, false, true);
 
 			StreamReader sr = new StreamReader(temp_file, pEncoding, false);
 
@@ -1247,9 +1249,8 @@ namespace Mac_MarcEdit
                 {
                     my_Help.MessageBox(this, ex2.ToString(), "Error Message");
                 }
+                SaveOpenRecent(sFile);
             }
-
-            SaveOpenRecent(sFile);
 		}
 		
 		#endregion

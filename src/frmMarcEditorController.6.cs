@@ -624,7 +624,7 @@ namespace Mac_MarcEdit {
 			}
 
 			rEdit.Value = "";
-			if (sfilename.EndsWith(".mrk") | sfilename.EndsWith(".mrk8"))
+			if (sfilename.ToLower().EndsWith(".mrk") | sfilename.ToLower().EndsWith(".mrk8"))
 			{
 				var startDT = new DateTime();
 				var endDT = new DateTime();
@@ -640,7 +640,7 @@ namespace Mac_MarcEdit {
 				}
 				this.edit_stream = file_types.mrk;
 			}
-			else if (sfilename.EndsWith(".mrc") )
+			else if (sfilename.ToLower().EndsWith(".mrc") )
 			{
 				int errorcode = 0;
 				int numberrecords = 0;
@@ -692,7 +692,7 @@ namespace Mac_MarcEdit {
 					setFileName = true;
 				}
 			}
-			else if (sfilename.EndsWith(".xml") || sfilename.EndsWith(".mrcx"))
+			else if (sfilename.ToLower().EndsWith(".xml") || sfilename.ToLower().EndsWith(".mrcx"))
 			{
 				mengine60.mengine60 meInst = tomein.CreateMARCEngine();
 				string tempfilename = "";
@@ -838,7 +838,7 @@ namespace Mac_MarcEdit {
 				gboolIsXML = true;
 				}
 			}
-			else if (sfilename.EndsWith(".rdf")) {
+			else if (sfilename.ToLower().EndsWith(".rdf")) {
 				mengine60.mengine60 meInst = tomein.CreateMARCEngine();
 				string tempFileName = tomein.GenerateTempFile();
 				string inputfile = tomein.GenerateTempFile();

@@ -322,7 +322,7 @@ namespace Mac_MarcEdit {
 				//the system will save the file as xml, copy that file to savefile for
 				//processing, then convert.
 
-				if (sfilename.ToLower().EndsWith("xml") || sfilename.ToLower().EndsWith("mrc")) {
+				if (sfilename.ToLower().EndsWith("xml") || sfilename.ToLower().EndsWith("mrc") || sfilename.ToLower().EndsWith("rdf")) {
 					sfilename = help.GenerateTempFile();
 				}
 
@@ -389,6 +389,8 @@ namespace Mac_MarcEdit {
 
 				}
 
+				// The next Save compiles to the new name only when it is a MARC file.
+				previewed_mrc_file_name = orgfilename.ToLower().EndsWith("mrc") ? orgfilename : "";
 				//Convert file as needed.
 				if (orgfilename.ToLower().EndsWith("mrc"))
 				{
@@ -642,7 +644,7 @@ namespace Mac_MarcEdit {
 						return;
 					}
 				}
-				else if (g_enumXML == helpers.XMLTYPES.unknown) {
+				else {
 					//Send to the editor save files
 					start = DateTime.Now;
 					WriteRichTextStream(rEdit, sfilename);

@@ -50,7 +50,7 @@ namespace Tests
 
             List<string> lTexts = Harness.Texts(sOut);
             Assert.Equal("r2 r3", Ids(lTexts[0]));
-            Assert.Contains("# Record Number: 1\n\n=LDR  00000nam  2200000   45e0\n=001  r2\n", lTexts[0]);
+            Assert.Contains("# Record Number: 1\n\n=LDR  00000nam  2200000   4500\n=001  r2\n", lTexts[0]);
             Assert.Contains("# Record Number: 2\n\n" + LDR + "=001  r3\n=945  \\\\$a1", lTexts[0]);
             Assert.Contains("alert: User Input Error: Field/limit data cannot be left blank", sOut);
             Assert.Contains("=001  r1", File.ReadAllText(Directory.GetFiles(Harness.Home, "t.mrk_bad*")[0]));
@@ -107,6 +107,14 @@ namespace Tests
         }
 
         [Fact]
+        public void TitleCaseKeepsACharacterNameInItsWord()
+        {
+            string sOut = Edit(LDR + "=245  10$ar{acute}esum{acute}e du jour\n\n", "click mnuEditChangeCaseTitle\nset txtInput 245$a\nclick cmdOK\nshow\n");
+
+            Assert.Equal(LDR + "=245  10$aR{acute}esum{acute}e Du Jour", Harness.Texts(sOut)[0]);
+        }
+
+        [Fact]
         public void NumbersAddTheIsbn13OfAnIsbn10AndConvert034ToDecimalDegrees()
         {
             string sOut = Edit(LDR + "=020  \\\\$a0306406152$q(pbk.)\n=034  1\\$aa$dW1234500$eW1230000$fN0450000$gN0443000\n\n",
@@ -115,6 +123,14 @@ namespace Tests
 
             Assert.Equal(LDR + "=020  \\\\$a0306406152$q(pbk.)\n=020  \\\\$a9780306406157$q(pbk.)\n=034  1\\$aa$d-123.7500$e-123.0000$f+045.0000$g+044.5000", Harness.Texts(sOut)[0]);
             Assert.Contains("alert: : Function requires the definition of a field and four coordinates.", sOut);
+        }
+
+        [Fact]
+        public void AnIsbn13GetsNoPairedIsbn13()
+        {
+            string sOut = Edit(LDR + "=020  \\\\$a9780306406157\n\n", "click mnuEditShortCutISBN13\nclick cmdOK\nshow\n");
+
+            Assert.Equal(LDR + "=020  \\\\$a9780306406157", Harness.Texts(sOut)[0]);
         }
 
         [Fact]

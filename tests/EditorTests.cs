@@ -139,6 +139,18 @@ namespace Tests
         }
 
         [Fact]
+        public void DeleteLogsKeepsTheSessionLogInUse()
+        {
+            Setup("logging_editor", "true");
+            string sOld = new Mac_MarcEdit.helpers().LogDataPath() + "old.log";
+            File.WriteAllText(sOld, "x");
+            string sOut = Harness.Edit("in.mrc", null, "click mnuReportsDeleteLogs\nclick mnuReportsLogViewCurrent\nwindows\n");
+
+            Assert.False(File.Exists(sOld));
+            Assert.Contains("frmResultsController Log File:", sOut);
+        }
+
+        [Fact]
         public void SavingAfterAnEditToolWritesTheLoadedFileWithoutAPanel()
         {
             string sHome = Harness.Started();
@@ -157,6 +169,82 @@ namespace Tests
 
             int lCount;
             Assert.Contains("$aEDITED", Breaker(Path.Combine(sHome, "in.mrc"), out lCount));
+        }
+
+        [Fact]
+        public void FieldCountInAPagedFileKeepsTheEditsMadeBeforeIt()
+        {
+            string sHome = Setup("recordsperpage", "2");
+            Harness.Edit("in.mrc", null, EDIT + "click mnuReportsFieldCount\nfocus 2\nclick mnuFileSave\n");
+
+            int lCount;
+            Assert.Contains("$aEDITED", Breaker(Path.Combine(sHome, "in.mrc"), out lCount));
+            Assert.Equal(4, lCount);
+        }
+
+        [Fact]
+        public void FindingMissingFieldsAndDuplicateTagsInAPagedFileKeepsTheEditsMadeBeforeThem()
+        {
+            string sHome = Setup("recordsperpage", "2");
+            Harness.Edit("in.mrc", null, EDIT + "click mnuEditFieldEditsFindRecords\nset txtInput 100\nclick cmdOK\nfocus 2\n"
+                + "click mnuEditEditShortcutsFindDuplicateTags\nset txtInput 245\nclick cmdOK\nfocus 2\nclick mnuFileSave\n");
+
+            int lCount;
+            Assert.Contains("$aEDITED", Breaker(Path.Combine(sHome, "in.mrc"), out lCount));
+        }
+
+        [Fact]
+        public void OtherXmlOpensAsTextAndSaveWritesTheText()
+        {
+            string sHome = Harness.Started();
+            Harness.Edit("dc.xml", "<dc xmlns=\"http://purl.org/dc/elements/1.1/\"><title>Old</title></dc>",
+                "set rEdit <dc xmlns=\"http://purl.org/dc/elements/1.1/\"><title>New</title></dc>\nclick mnuFileSave\n");
+
+            Assert.Contains("<title>New</title>", File.ReadAllText(Path.Combine(sHome, "dc.xml")));
+        }
+
+        [Fact]
+        public void SaveAfterSaveAsRdfDoesNotWriteMnemonicTextOverIt()
+        {
+            string sHome = Harness.Started();
+            string sRdf = Path.Combine(sHome, "x.rdf");
+            Harness.Edit("t.mrk", "=LDR  00000nam a2200000 a 4500\n=001  rec1\n=245  10$aRome.\n\n", "file " + sRdf + "\nclick mnuFileSaveAs\n" + EDIT + "click mnuFileSave\n");
+
+            Assert.Contains("<bf:mainTitle>Rome.</bf:mainTitle>", File.ReadAllText(sRdf));
+        }
+
+        [Fact]
+        public void SaveAfterSaveAsMrcWritesTheNewFile()
+        {
+            string sHome = Setup();
+            string sOut = Harness.Edit("in.mrc", null, "file " + sHome + "/y.mrc\nclick mnuFileSaveAs\n" + EDIT + "click mnuFileSave\n");
+
+            int lCount;
+            Assert.Contains("Are you sure you want to overwrite y.mrc", sOut);
+            Assert.Contains("$aEDITED", Breaker(Path.Combine(sHome, "y.mrc"), out lCount));
+            Assert.DoesNotContain("$aEDITED", Breaker(Path.Combine(sHome, "in.mrc"), out lCount));
+        }
+
+        [Fact]
+        public void AnUpperCaseExtensionOpensByItsFormat()
+        {
+            string sHome = Setup();
+            File.Move(Path.Combine(sHome, "in.mrc"), Path.Combine(sHome, "UP.MRC"));
+            string sOut = Harness.Edit("UP.MRC", null, "show\n");
+
+            Assert.Contains("=001  rec001\n=245  10$aTitle 1", Harness.Texts(sOut)[0]);
+        }
+
+        [Fact]
+        public void ACancelledOpenLeavesTheRecentFiles()
+        {
+            Harness.Started();
+            string sRecent = new Mac_MarcEdit.helpers().ConfigPath() + "openrecent.txt";
+            string[] arrRecent = { "/a.mrk", "/b.mrk", "/c.mrk", "/d.mrk" };
+            File.WriteAllLines(sRecent, arrRecent);
+            Harness.Run("click MarcEditorButton\nfile\nclick mnuFileOpen\nquit\n");
+
+            Assert.Equal(arrRecent, File.ReadAllLines(sRecent));
         }
 
         [Fact]

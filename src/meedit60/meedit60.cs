@@ -415,7 +415,8 @@ namespace meedit60
                         sb.Append(sInner.ToLower());
                         break;
                     default:
-                        sb.Append(CultureInfo.CurrentCulture.TextInfo.ToTitleCase(sInner.ToLower()));
+                        // A {...} name belongs to its word: it is cased as combining marks.
+                        sb.Append(CultureInfo.CurrentCulture.TextInfo.ToTitleCase(Regex.Replace(sInner.ToLower(), @"\{[^{}]*\}", c => new string('\u0301', c.Length))));
                         break;
                 }
                 // {...} character names keep their case.
