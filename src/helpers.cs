@@ -1458,7 +1458,7 @@ namespace Mac_MarcEdit
 				new FastZip() { RestoreAttributesOnExtract = true }.ExtractZip(sHome + "marcedit.zip", TempInstallPath(), "");
 				string sSource = TempInstallPath() + "marcedit" + Path.DirectorySeparatorChar + "marcedit3";
 				Directory.GetDirectories(sSource);
-				string[] stoplist = new string[] { "mebatch_db.xml", "harvester.txt", "function_list.dat", "rda_abbrev.txt", "rda_fields.txt", "smartlist.txt", "config.xml" };
+				string[] stoplist = new string[] { "mebatch_db.xml", "harvester.txt", "function_list.dat", "rda_abbrev.txt", "rda_fields.txt", "smartlist.txt", "config.xml", "_tasks.txt", "_macros.txt" };
 				Array.Sort(stoplist);
 				CopyAllFolders(new DirectoryInfo(sSource), new DirectoryInfo(UserDataPath()), stoplist, boverwrite);
 			}

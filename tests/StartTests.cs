@@ -24,6 +24,21 @@ namespace Tests
         }
 
         [Fact]
+        public void UpgradeKeepsTheUsersTaskAndMacroLists()
+        {
+            string sMacros = Path.Combine(Harness.Started(), "marcedit35", "macros");
+            File.WriteAllText(Path.Combine(sMacros, "_tasks.txt"), "Three edits\tthree.txt\n");
+            File.WriteAllText(Path.Combine(sMacros, "_macros.txt"), "My macro\tmine.txt\n");
+            Mac_MarcEdit.cxmlini.SaveSettings(Path.Combine(Harness.Home, "marcedit35", "configs", "config.xml"), "settings", "mac_version", "0.0.1");
+
+            Harness.Run("quit\n");
+
+            Assert.Equal(Mac_MarcEdit.clsGlobal.VERSION_NUMBER, Harness.Settings("settings", "mac_version"));
+            Assert.Equal("Three edits\tthree.txt\n", File.ReadAllText(Path.Combine(sMacros, "_tasks.txt")));
+            Assert.Equal("My macro\tmine.txt\n", File.ReadAllText(Path.Combine(sMacros, "_macros.txt")));
+        }
+
+        [Fact]
         public void SettingsStoreKeepsWhatWasSavedAndGivesTheDefaultForAMissingKey()
         {
             string sFile = Path.Combine(Harness.NewHome(), "store.xml");
