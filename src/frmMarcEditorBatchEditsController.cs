@@ -1985,7 +1985,7 @@ namespace Mac_MarcEdit
 
             if (IsTask || bCopyTask == true)
             {
-                string Astr = "ADD" + "\t" + this.cmdAddDeleteField.StringValue + "\t" + this.txtAddDeleteFieldData.StringValue + "\t" + lTemp.ToString() + "\t" + this.txtAddDeleteIfPresent.StringValue;
+                string Astr = "ADD" + "\t" + this.cmdAddDeleteField.StringValue + "\t" + this.txtAddDeleteFieldData.StringValue + "\t" + lTemp.ToString() + "\t" + (lTemp == 106 ? this.txtAddDeleteIfPresent.StringValue : "");
 
                 if (bCopyTask == true)
                 {
@@ -2014,9 +2014,9 @@ namespace Mac_MarcEdit
             source = help.GenerateTempFile();
 
             MarcEditor_Window.SaveFile(source, false,false);
-            // The control-string overload is used only when the if-present box holds non-blank
-            // text. Otherwise the add runs without a condition.
-            if (this.txtAddDeleteIfPresent.StringValue.Trim().Length > 0)
+            // The control-string overload is used only when add-if-present is the option and its box
+            // holds non-blank text. Otherwise the add runs without a condition.
+            if (lTemp == 106 && this.txtAddDeleteIfPresent.StringValue.Trim().Length > 0)
             {
                 string cntl = this.txtAddDeleteIfPresent.StringValue;
                 results = myFunction.AddField(ref source, ref origField, lTemp, cntl, ref modifications, true);

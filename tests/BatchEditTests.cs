@@ -62,6 +62,23 @@ namespace Tests
         }
 
         [Fact]
+        public void AddingAfterADuplicateDeleteIgnoresItsKeepWhatText()
+        {
+            string sOut = Run("mnuToolsAddDeleteField", @"set cmdAddDeleteField 650
+                check ckAddDeleteRemoveDuplicateData on
+                click ckAddDeleteRemoveDuplicateData
+                set txtAddDeleteIfPresent cats
+                click cmdAddDelete_DeleteField
+                check ckAddDeleteRemoveDuplicateData off
+                set cmdAddDeleteField 590
+                set txtAddDeleteFieldData \\$aLocal.
+                click cmdAddDelete_AddField");
+
+            Assert.Contains("alert: Batch Process Completed: 2 fields were added.", sOut);
+            Assert.EndsWith("=500  \\\\$aNote.\n=590  \\\\$aLocal.", Text(sOut));
+        }
+
+        [Fact]
         public void DeletingFieldsOfATagPatternWhoseDataMatches()
         {
             string sOut = Run("mnuToolsAddDeleteField", "set cmdAddDeleteField 5xx\nset txtAddDeleteFieldData NOTE\nclick cmdAddDelete_DeleteField");
