@@ -452,13 +452,6 @@ namespace Mac_MarcEdit
                 if (cmbConditionalType.StringValue.ToLower() == "regex")
                 {
                     lopt2 = Convert.ToInt32(TextCompare.Regex);
-
-                    if (ckFile.State == NSCellStateValue.Off)
-                    {
-                        // As with the replacement, a conditional list path is left unchanged. Its
-                        // lines are adjusted one by one in the batch loop.
-                        sCon = m.fixRegEx(sCon);
-                    }
                 }
                 else
                 {
@@ -792,7 +785,6 @@ namespace Mac_MarcEdit
                                 lopt2 = Convert.ToInt32(TextCompare.Regex);
                                 // The condition option is switched to Regex only inside the loop.
                                 // Otherwise it keeps the value chosen before the loop.
-                                sCon = m.fixRegEx(sCon);
                             }
                         }
                         else

@@ -56,6 +56,18 @@ namespace Tests
         }
 
         [Fact]
+        public void ReplaceWithARegexConditionChangesOnlyTheRecordsItMatches()
+        {
+            Setup();
+            string sOut = Harness.Edit("in.mrk", null, "click mnuEditReplace\nset txtReplaceFind book\nset txtReplaceReplace volume\ncheck ckPerformConditional on\nclick ckPerformConditional\n"
+                + "pick cmbConditionalType REGEX\nset txtConditionalText =245.*\\$aLast\nclick cmdReplaceAll\nfocus 2\nshow\n");
+
+            Assert.Contains("alert: Operation Completed: 1 modifications were made.", sOut);
+            Assert.Contains("| =245  10$aLast volume.", sOut);
+            Assert.Contains("| =245  14$aThe blue book.", sOut);
+        }
+
+        [Fact]
         public void ReplaceFromListFilesOnlyWhereTheConditionHoldsPreviewsAndCopiesATaskLine()
         {
             string sHome = Setup();
