@@ -101,12 +101,14 @@ namespace Mac_MarcEdit
 				while (sr.Peek() > -1) {
 					string line = sr.ReadLine();
 					
-					// A blank line ends a record. The last line of the file also closes the
-					// record, after it is added to it.
+					// A blank line ends a record; further blank lines end none. The last line of
+					// the file also closes the record, after it is added to it.
 					if (line.Trim().Length == 0 || sr.Peek() == -1) {
 						if (line.Trim().Length > 0) {
 							record = record + line + Environment.NewLine;
 						}
+						if (record.Length == 0)
+							continue;
 						if (selected.Contains(record_count)) {
 							sw.WriteLine(record);
 						}

@@ -56,6 +56,19 @@ namespace Tests
         }
 
         [Fact]
+        public void JumpListExtractCountsRecordsNotBlankLines()
+        {
+            string sHome = Harness.Started();
+            Harness.Edit("in.mrk", string.Format(LDR, "am") + "=245  00$aBlue one.\n\n\n" + string.Format(LDR, "am") + "=245  00$aNone.\n\n\n" + string.Format(LDR, "am") + "=245  00$aBlue two.\n",
+                "click mnuEditFind\nset txtFindFindText blue\nclick cmdFindAll\nfile " + sHome + "/hits.mrk\nclick cmdExtract\n");
+
+            string sHits = File.ReadAllText(Path.Combine(sHome, "hits.mrk"));
+            Assert.Contains("Blue one.", sHits);
+            Assert.Contains("Blue two.", sHits);
+            Assert.DoesNotContain("None", sHits);
+        }
+
+        [Fact]
         public void ReplaceWithARegexConditionChangesOnlyTheRecordsItMatches()
         {
             Setup();
