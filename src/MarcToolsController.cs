@@ -1159,7 +1159,7 @@ namespace Mac_MarcEdit
 
 			if (File.Exists(sFunctionList))
 			{
-				StreamReader oRead = new StreamReader(sFunctionList, System.Text.Encoding.GetEncoding(1252));
+				StreamReader oRead = new StreamReader(sFunctionList, System.Text.Encoding.UTF8);
 				while (oRead.Peek() > -1)
 				{
 					node = oRead.ReadLine();

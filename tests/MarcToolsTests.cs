@@ -71,6 +71,14 @@ namespace Tests
         }
 
         [Fact]
+        public void FunctionListIsReadAsUtf8()
+        {
+            File.AppendAllText(Path.Combine(Harness.Started(), "marcedit35", "configs", "function_list.dat"), "Livres catalogu\u00E9s\t{XSLT}/MARC21slim2OAIDC.xsl\t0\t2\tno\tno\t0\n");
+
+            Assert.Contains("Livres catalogu\u00E9s", Harness.Run("click MarcToolsButton\nshow\nquit\n"));
+        }
+
+        [Fact]
         public void BlankOrMissingSourceBlankSaveAndSameFileAreRefused()
         {
             string sSource = Start();
