@@ -532,6 +532,7 @@ namespace Mac_MarcEdit
 				y++;
 			}
 
+			cmb_list.RemoveAll();
 			for (int x = cnt; x < columns.Length; x++)
 			{
 				if (!string.IsNullOrEmpty(columns[x]))

@@ -76,6 +76,15 @@ namespace Tests
         }
 
         [Fact]
+        public void WizardListsOnlyTheColumnsOfTheRecordNodeLastPicked()
+        {
+            string sHome = Harness.NewHome();
+            string sOut = Harness.Run(ToMappingPage(sHome) + "pick tabContainer 1\nset txt_selected_element title\nclick cmd_page2_next\nshow\nquit\n");
+
+            Assert.Contains("cmb_list (NSComboBox): \"\" items [Field: 0:title : A history of Rome | Field: 0:title : Roman roads]", sOut);
+        }
+
+        [Fact]
         public void WizardDeletesOnlyTheSelectedMapping()
         {
             string sHome = Harness.NewHome();
