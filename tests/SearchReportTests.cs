@@ -56,6 +56,31 @@ namespace Tests
         }
 
         [Fact]
+        public void JumpListExtractCountsRecordsNotBlankLines()
+        {
+            string sHome = Harness.Started();
+            Harness.Edit("in.mrk", string.Format(LDR, "am") + "=245  00$aBlue one.\n\n\n" + string.Format(LDR, "am") + "=245  00$aNone.\n\n\n" + string.Format(LDR, "am") + "=245  00$aBlue two.\n",
+                "click mnuEditFind\nset txtFindFindText blue\nclick cmdFindAll\nfile " + sHome + "/hits.mrk\nclick cmdExtract\n");
+
+            string sHits = File.ReadAllText(Path.Combine(sHome, "hits.mrk"));
+            Assert.Contains("Blue one.", sHits);
+            Assert.Contains("Blue two.", sHits);
+            Assert.DoesNotContain("None", sHits);
+        }
+
+        [Fact]
+        public void ReplaceWithARegexConditionChangesOnlyTheRecordsItMatches()
+        {
+            Setup();
+            string sOut = Harness.Edit("in.mrk", null, "click mnuEditReplace\nset txtReplaceFind book\nset txtReplaceReplace volume\ncheck ckPerformConditional on\nclick ckPerformConditional\n"
+                + "pick cmbConditionalType REGEX\nset txtConditionalText =245.*\\$aLast\nclick cmdReplaceAll\nfocus 2\nshow\n");
+
+            Assert.Contains("alert: Operation Completed: 1 modifications were made.", sOut);
+            Assert.Contains("| =245  10$aLast volume.", sOut);
+            Assert.Contains("| =245  14$aThe blue book.", sOut);
+        }
+
+        [Fact]
         public void ReplaceFromListFilesOnlyWhereTheConditionHoldsPreviewsAndCopiesATaskLine()
         {
             string sHome = Setup();
