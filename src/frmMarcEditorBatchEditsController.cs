@@ -2554,10 +2554,11 @@ namespace Mac_MarcEdit
                 this.ck_SubfieldEdit_Delete_invalid_chars.State = NSCellStateValue.On;
             }
 
-            if (Convert.ToInt32(meedit60.meedit60.TextCompare.RegexComparison) == Convert.ToInt32(lOption))
+            if (Convert.ToInt32(meedit60.meedit60.TextCompare.RegexComparison) == Convert.ToInt32(lOption) || Convert.ToInt32(meedit60.meedit60.TextCompare.Regexes_UseGroups) == lOption)
             {
                 this.ckEditSubfieldsMatchCase.State = NSCellStateValue.Off;
                 this.ckEditSubfieldsUseRegularExpressions.State = NSCellStateValue.On;
+                this.ckEditSubfieldRegExRemoveSubfieldCodeFromScope.State = Convert.ToInt32(meedit60.meedit60.TextCompare.Regexes_UseGroups) == lOption ? NSCellStateValue.On : NSCellStateValue.Off;
             }
             else if (Convert.ToInt32(meedit60.meedit60.TextCompare.CaseSensitive_Literal) == Convert.ToInt32(lOption))
             {
@@ -2830,9 +2831,11 @@ namespace Mac_MarcEdit
                 this.ckCopyUseRegularExpressions.State = NSCellStateValue.Off;
             }
 
-            if (ck_movestring.ToLower() == "true")
+            // The copy handler writes the move option as "true:" and the position.
+            if (ck_movestring.Split(':')[0].ToLower() == "true")
             {
                 this.ckCopyMoveField.State = NSCellStateValue.On;
+                this.txtCopyPreservePositionLocation.StringValue = ck_movestring.Substring(ck_movestring.IndexOf(':') + 1);
             }
             else
             {

@@ -103,8 +103,8 @@ namespace Tests
         {
             Start();
             string[] arrLines = { "ADD\t500\t\\\\$aNew note\t0\t", "DELETE\t500\tnote{me_dedup_option}keep\t2\ttrue\tfalse\tfalse\tfalse\tfalse", "EDITFIELD\t245\tTitle\t1\tName\t",
-                "SUBFIELD_EDIT\t245\ta\t(T)(itle)\t$2\t0|256", "SUBFIELD_REMOVE\t590\ta\tlocal\t9|4", "INDICATOR\t245\t10\t\t14", "SWAP\t245\t10\ta\t\t246\t\ta\t1\t2\t0\t\t0\t0\t0",
-                "COPY\t245\t246\ttrue\t(T\\w+)\t$1\ttrue\t", "REPLACE\tcolour\tcolor\t16\t=245\t8" };
+                "SUBFIELD_EDIT\t245\ta\t(T)(itle)\t$2\t0|256", "SUBFIELD_REMOVE\t590\ta\tlocal\t9|256", "INDICATOR\t245\t10\t\t14", "SWAP\t245\t10\ta\t\t246\t\ta\t1\t2\t0\t\t0\t0\t0",
+                "COPY\t245\t246\ttrue\t(T\\w+)\t$1\ttrue\ttrue:3", "REPLACE\tcolour\tcolor\t16\t=245\t8" };
             string[] arrButtons = { "cmdAddDelete_AddField", "cmdAddDelete_DeleteField", "cmdEditFieldProcess", "cmdEditSubfieldsReplaceText", "cmdEditSubfieldsRemoveText",
                 "cmdEditIndicatorsProcess", "cmdSwapFieldsProcess", "cmdCopyProcess", "cmdReplaceAll" };
             string sTasks = Path.Combine(Harness.Home, "marcedit35", "macros");
