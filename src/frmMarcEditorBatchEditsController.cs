@@ -2832,10 +2832,11 @@ namespace Mac_MarcEdit
             }
 
             // The copy handler writes the move option as "true:" and the position.
-            if (ck_movestring.Split(':')[0].ToLower() == "true")
+            string[] arrMove = ck_movestring.Split(':');
+            if (arrMove[0].ToLower() == "true")
             {
                 this.ckCopyMoveField.State = NSCellStateValue.On;
-                this.txtCopyPreservePositionLocation.StringValue = ck_movestring.Substring(ck_movestring.IndexOf(':') + 1);
+                this.txtCopyPreservePositionLocation.StringValue = arrMove.Length > 1 ? arrMove[1] : "";
             }
             else
             {

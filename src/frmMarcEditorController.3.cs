@@ -706,10 +706,10 @@ namespace Mac_MarcEdit
 						tmpWrite.WriteLine(sMData);
 						sMData = "";
 					}
+					bCounted = false;
 				}
 				else
 				{
-					if (sMData.Length == 0) { bCounted = false; }
 					// Tag match is by prefix, so "03" would also match 030–039.
 					if (strData.StartsWith(sFld + fld))
 					{

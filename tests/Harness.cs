@@ -119,9 +119,10 @@ namespace Tests
 
         static Harness()
         {
-            // Editors leave timers that wait for the main thread while a later job waits for
-            // work on the thread pool: the pool gets room for both from the start.
-            ThreadPool.SetMinThreads(64, 64);
+            // Each start's update and plug-in checks block pool threads while their address
+            // lookups wait for pool work, and editors leave timers that wait for the main thread:
+            // the pool gets room for these and a later job's work from the start.
+            ThreadPool.SetMinThreads(256, 256);
             // The program reads its bundle version from the entry assembly, as when it runs alone.
             System.Reflection.Assembly.SetEntryAssembly(typeof(Mac_MarcEdit.AppDelegate).Assembly);
         }

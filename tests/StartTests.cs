@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using Xunit;
 
 namespace Tests
@@ -58,6 +59,9 @@ namespace Tests
         public void FirstStartOverAnOlderFolderExtractsEveryMissingFileAndKeepsTheOldSettings()
         {
             string sHome = Harness.Started();
+            // The start's settings backup runs in the background; the folder is moved once it is made.
+            string sBackup = Path.Combine(sHome, "marcedit35", "setting_backup");
+            SpinWait.SpinUntil(() => Directory.Exists(sBackup) && Directory.GetFiles(sBackup).Length > 0, 10000);
             Mac_MarcEdit.cxmlini.SaveSettings(Path.Combine(sHome, "marcedit35", "configs", "config.xml"), "settings", "recordsperpage", "7");
             File.Delete(Path.Combine(sHome, "marcedit35", "configs", "help_topics.txt"));
             Directory.Move(Path.Combine(sHome, "marcedit35"), Path.Combine(sHome, "marcedit3"));
