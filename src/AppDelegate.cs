@@ -16,7 +16,7 @@ namespace Mac_MarcEdit
 		void MnuSharedUpdateLinkedDataRulesFile_Activated(object sender, EventArgs e)
 		{
 			helpers clsHelper = new helpers();
-			string sFileContent = clsHelper.GetURL("http://marcedit.example/software/linked_data_profile.xml");
+			string sFileContent = clsHelper.GetURL("https://marcedit.example/software/linked_data_profile.xml");
 			FileInfo fiConfigFile = new FileInfo(clsHelper.ConfigPath() + "linked_data_profile.xml");
 			if (!sFileContent.ToLower().StartsWith("error") && fiConfigFile.Length != sFileContent.Length)
 			{
@@ -219,13 +219,15 @@ namespace Mac_MarcEdit
 			//Create the backup info here
 			string text = "";
 			string sContent = "";
+			string sIntegrationBackup = clsHelper.NextAvailableFilename(clsHelper.IntegrationConfigPath() + ".bak");
+			string sBatchBackup = clsHelper.NextAvailableFilename(clsHelper.MEBatchPath() + ".bak");
 
 			try
 			{
 				//Copy the backup folders to backup and save the log... just in case.
 
-				File.Copy(clsHelper.IntegrationConfigPath(), clsHelper.NextAvailableFilename(clsHelper.IntegrationConfigPath() + ".bak"), true);
-				File.Copy(clsHelper.MEBatchPath(), clsHelper.NextAvailableFilename(clsHelper.MEBatchPath() + ".bak"), true);
+				File.Copy(clsHelper.IntegrationConfigPath(), sIntegrationBackup, true);
+				File.Copy(clsHelper.MEBatchPath(), sBatchBackup, true);
 			}
 			catch {  }
 			 //check, so if this fails, nothing really negative going to happen
@@ -247,7 +249,9 @@ namespace Mac_MarcEdit
 
 				try
 				{
-					while (reader.Read())
+					// ReadOuterXml leaves the reader on the next node, so a section it lands on is
+					// taken without another Read.
+					while ((reader.NodeType == XmlNodeType.Element && (reader.LocalName == "integrations" || reader.LocalName == "oclcapi" || reader.LocalName == "service")) || reader.Read())
 					{
 						if (reader.NodeType == XmlNodeType.Element)
 						{
@@ -258,7 +262,7 @@ namespace Mac_MarcEdit
 								cxmlini.DeleteConfigNode(clsHelper.IntegrationConfigPath(), "integrations");
 								cxmlini.AppendNode(clsHelper.IntegrationConfigPath(), "/appsettings", text);
 								XmlReader nodeReader = new XmlTextReader(text, XmlNodeType.Element, null);
-								while (nodeReader.Read())
+								while ((nodeReader.NodeType == XmlNodeType.Element && nodeReader.LocalName.StartsWith("ils") && nodeReader.LocalName != "ils_service") || nodeReader.Read())
 								{
 									string sName = nodeReader.LocalName;
 									//Check... we check the ils names as ils is somewhat unique... but we have get the inner text
@@ -297,8 +301,16 @@ namespace Mac_MarcEdit
 
 					reader.Close();
 				}
-				catch 
+				catch (Exception er)
 				{
+					// Put back the files the import had begun to rewrite, and say why it stopped.
+					if (File.Exists(sIntegrationBackup))
+						File.Copy(sIntegrationBackup, clsHelper.IntegrationConfigPath(), true);
+					if (File.Exists(sBatchBackup))
+						File.Copy(sBatchBackup, clsHelper.MEBatchPath(), true);
+					clsHelper.MessageBox(clsGlobal.global_main_window_object, "Error Processing Config file.  If this continues, please review the xml file for errors." + Environment.NewLine + er.Message,
+						"", false, false);
+					return;
 				}
 
 

@@ -167,7 +167,7 @@ namespace Mac_MarcEdit {
     static void AppDomain_CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e) {
       helpers _help = new helpers();
       if (clsGlobal.global_main_window_object != null) {
-        _help.MessageBox(clsGlobal.global_main_window_object, e.ToString(), "Unhandled Error -- Closing", false, false);
+        _help.MessageBox(clsGlobal.global_main_window_object, e.ExceptionObject.ToString(), "Unhandled Error -- Closing", false, false);
       }
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using NPOI.SS.UserModel;
 
 public static class NpoiExtensions
@@ -28,9 +29,9 @@ public static class NpoiExtensions
                     if (DateUtil.IsCellDateFormatted(cell))
                     {
                         DateTime date = cell.DateCellValue;
-                        // Lowercase m is turned into M so the .NET formatter reads it as month,
-                        // which also turns any minute code into month.
-                        string DataFormat = cell.CellStyle.GetDataFormatString().Replace('m','M');
+                        // Lowercase m is turned into M so the .NET formatter reads it as month; an
+                        // m right after an hour code or before a seconds code is minutes and stays m.
+                        string DataFormat = Regex.Replace(cell.CellStyle.GetDataFormatString(), "(?<!h[^a-zA-Z]*|m)m+(?!m|[^a-zA-Z]*s)", m => m.Value.ToUpper());
                         return date.ToString(DataFormat);
                     }
                     return cell.NumericCellValue.ToString();

@@ -1288,12 +1288,12 @@ namespace Mac_MarcEdit
 						{
 							fi.CopyTo(Path.Combine(target.ToString(), fi.Name), bOverwrite);
 						}
-						else if (Array.IndexOf(stoplist, Path.GetFileName(fi.Name)) <= -1)
+						else if (bOverwrite && Array.IndexOf(stoplist, Path.GetFileName(fi.Name)) <= -1)
 						{
 							fi.CopyTo(Path.Combine(target.ToString(), fi.Name), bOverwrite);
 						}
 					}
-					else
+					else if (bOverwrite || !File.Exists(Path.Combine(target.ToString(), fi.Name)))
 					{
 						fi.CopyTo(Path.Combine(target.ToString(), fi.Name), bOverwrite);
 					}
@@ -1414,7 +1414,7 @@ namespace Mac_MarcEdit
 				sAppPath += Path.DirectorySeparatorChar.ToString();
 			sAppPath += "MarcEdit3.app";
 
-			NSTask.LaunchFromPath(sAppPath, new string[] { "-n", "-b", NSBundle.MainBundle.BundleIdentifier }).WaitUntilExit();
+			NSTask.LaunchFromPath("/usr/bin/open", new string[] { "-n", "-b", NSBundle.MainBundle.BundleIdentifier }).WaitUntilExit();
 
 			NSRunningApplication newest = null;
 			foreach (NSRunningApplication app in NSRunningApplication.GetRunningApplications(NSBundle.MainBundle.BundleIdentifier))
@@ -2761,7 +2761,7 @@ namespace Mac_MarcEdit
 			if (sprofile != "default")
 				sPrefix = sprofile + "_";
 
-			cxmlini.GetSettings(oHelper.IntegrationConfigPath(), "oclcapi", sPrefix + "metadatakey", "", ref sValue);
+			cxmlini.GetSettings(oHelper.IntegrationConfigPath(), "oclcapi", sPrefix + "searchkey", "", ref sValue);
 			objProfile.search_key = oHelper.Decrypt(sValue, PASSWORD_CIPHER);
 
 			cxmlini.GetSettings(oHelper.IntegrationConfigPath(), "oclcapi", sPrefix + "metadatakey", "", ref sValue);

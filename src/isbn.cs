@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Mac_MarcEdit
 {
@@ -77,7 +78,7 @@ namespace Mac_MarcEdit
 
                 long l;
                 // Only the first nine characters must be numeric, because the last one may be 'X'.
-                if (isbn10.Length != 10 || !long.TryParse(isbn10.Substring(0, isbn10.Length - 1), out l))
+                if (isbn10.Length != 10 || !long.TryParse(isbn10.Substring(0, isbn10.Length - 1), NumberStyles.None, CultureInfo.InvariantCulture, out l))
                     return false;
 
                 //Get check digit
@@ -121,7 +122,7 @@ namespace Mac_MarcEdit
 
                 long l;
                 // All 13 characters must be digits, so there is no 'X' form here.
-                if (isbn13.Length != 13 || !long.TryParse(isbn13, out l))
+                if (isbn13.Length != 13 || !long.TryParse(isbn13, NumberStyles.None, CultureInfo.InvariantCulture, out l))
                     return false;
 
                 //Algorithm

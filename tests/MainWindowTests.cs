@@ -153,6 +153,41 @@ namespace Tests
         }
 
         [Fact]
+        public void IntegrationImportTakesEachSectionWhenNoSpaceSeparatesThem()
+        {
+            string sData = Start();
+            string sBatch = Path.Combine(sData, "configs", "mebatch_db.xml");
+            string sProfile = Path.Combine(Harness.Home, "profile.xml");
+            File.WriteAllText(sProfile, "<profile><integrations><ils_name>koha</ils_name><ils_z3950_id>5</ils_z3950_id></integrations>" +
+                "<oclcapi><IsValidate>1</IsValidate></oclcapi><service id=\"5\"><name>A</name></service><service id=\"6\"><name>B</name></service></profile>");
+
+            Assert.Contains("Import has completed.", Harness.Run("file " + sProfile + "\nclick mnuSharedImportIntegrated\nquit\n"));
+            string sIntegrations = Path.Combine(sData, "configs", "integrations.xml");
+            string sValue = "";
+            Mac_MarcEdit.cxmlini.GetSettings(sIntegrations, "integrations", "ils_z3950_id", "", ref sValue);
+            Assert.Equal("5", sValue);
+            Mac_MarcEdit.cxmlini.GetSettings(sIntegrations, "oclcapi", "IsValidate", "", ref sValue);
+            Assert.Equal("1", sValue);
+            Assert.True(Mac_MarcEdit.cxmlini.BatchIdExists(sBatch, "service[@id='6' and name='B']"));
+        }
+
+        [Fact]
+        public void IntegrationImportOfABrokenPackageSaysSoAndPutsTheProfileBack()
+        {
+            string sData = Start();
+            string sProfile = Path.Combine(Harness.Home, "profile.xml");
+            File.WriteAllText(sProfile, "<profile>\n  <integrations>\n    <ils_name>koha</ils_name>\n  </integrations>\n  <service id=\"1\"><name>Theirs</name>\n</profile>\n");
+
+            string sOut = Harness.Run("file " + sProfile + "\nclick mnuSharedImportIntegrated\nquit\n");
+
+            Assert.Contains("Error Processing Config file.", sOut);
+            Assert.DoesNotContain("Import has completed.", sOut);
+            string sValue = "";
+            Mac_MarcEdit.cxmlini.GetSettings(Path.Combine(sData, "configs", "integrations.xml"), "integrations", "ils_name", "", ref sValue);
+            Assert.Equal("", sValue);
+        }
+
+        [Fact]
         public void LinkedDataServiceCheckListsEachEndpointsOutcome()
         {
             string sData = Start();

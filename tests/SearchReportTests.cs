@@ -225,5 +225,16 @@ namespace Tests
 
             Assert.DoesNotContain("| \t080442957x", sOut);
         }
+
+        [Fact]
+        public void AnIsbnWithASignIsListed()
+        {
+            Harness.Started();
+            string sOut = Harness.Edit("x.mrk", string.Format(LDR, "am") + "=020  \\\\$a+306406152\n\n" + string.Format(LDR, "am") + "=020  \\\\$a+978030640615\n\n",
+                "click mnuReportsValidateISBNs\nset txtInput 020$a\nclick cmdOK\nshow\n");
+
+            Assert.Contains("| Record # 1\n  | \t+306406152", sOut.Replace("\r", ""));
+            Assert.Contains("| Record # 2\n  | \t+978030640615", sOut.Replace("\r", ""));
+        }
     }
 }
