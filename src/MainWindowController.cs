@@ -1117,7 +1117,7 @@ namespace Mac_MarcEdit
 
             // This reads UTF-8, skipping a byte-order mark. Blank lines are skipped before
             // any Substring, so every processed line must be at least 4 characters long.
-            StreamReader addTo = new StreamReader(lsource, System.Text.Encoding.UTF8,false);
+            using StreamReader addTo = new StreamReader(lsource, System.Text.Encoding.UTF8,false);
             while (addTo.Peek() > -1)
             {
                 scur = addTo.ReadLine();
@@ -1382,10 +1382,9 @@ namespace Mac_MarcEdit
             }
 
             UTF8Encoding encod = new UTF8Encoding(false);
-            FileStream fs;
             // The output file is created or truncated here, before processing starts. A cancelled
             // or failed run can therefore leave an empty report file behind.
-            fs = new FileStream(ssave, FileMode.Create, FileAccess.Write);
+            using FileStream fs = new FileStream(ssave, FileMode.Create, FileAccess.Write);
             IDictionaryEnumerator Enumerator;
             Hashtable htData = new Hashtable();
             int iSubF = 0;
@@ -1417,7 +1416,7 @@ namespace Mac_MarcEdit
                 source = lsource;
             }
 
-            var addTo = new StreamReader(source, System.Text.Encoding.UTF8);
+            using var addTo = new StreamReader(source, System.Text.Encoding.UTF8);
             while (addTo.Peek() > -1)
             {
                 scur = addTo.ReadLine();

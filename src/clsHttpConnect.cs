@@ -36,7 +36,7 @@ namespace Mac_MarcEdit {
 		internal async Task<string> PostData(string sURL, string str_useragent = "MarcEdit 3.5 Client", List<KeyValuePair<string, string>> post_vals = null, Dictionary<string, string> customHeaders = null)
 		{
 			this.SetUp();
-			HttpClient httpClient = new HttpClient((HttpMessageHandler)(object)new HttpClientHandler
+			using HttpClient httpClient = new HttpClient((HttpMessageHandler)(object)new HttpClientHandler
 			{
 				AllowAutoRedirect = true,
 				CheckCertificateRevocationList = false
@@ -64,7 +64,7 @@ namespace Mac_MarcEdit {
 		internal async Task<string> GetUrlString(string sURL, string str_useragent = "MarcEdit 3.5 Client", Dictionary<string, string> customHeaders = null)
 		{
 			this.SetUp();
-			HttpClient httpClient = new HttpClient((HttpMessageHandler)(object)new HttpClientHandler
+			using HttpClient httpClient = new HttpClient((HttpMessageHandler)(object)new HttpClientHandler
 			{
 				AllowAutoRedirect = true,
 				CheckCertificateRevocationList = false
@@ -89,7 +89,7 @@ namespace Mac_MarcEdit {
 		{
 			helpers hp = new helpers();
 			this.SetUp();
-			HttpClient httpClient = new HttpClient((HttpMessageHandler)(object)new HttpClientHandler
+			using HttpClient httpClient = new HttpClient((HttpMessageHandler)(object)new HttpClientHandler
 			{
 				AllowAutoRedirect = true,
 				CheckCertificateRevocationList = false
@@ -105,9 +105,9 @@ namespace Mac_MarcEdit {
 					((System.Net.Http.Headers.HttpHeaders)httpClient.DefaultRequestHeaders).Add( customHeader.Key, customHeader.Value);
 				}
 			}
-			Stream stream = await httpClient.GetStreamAsync(sURL).ConfigureAwait(continueOnCapturedContext: false);
+			using Stream stream = await httpClient.GetStreamAsync(sURL).ConfigureAwait(continueOnCapturedContext: false);
 			// FileMode.Create overwrites any existing file at sDest.
-			System.IO.FileStream writer = new FileStream(sDest, FileMode.Create, FileAccess.ReadWrite, FileShare.None);
+			using System.IO.FileStream writer = new FileStream(sDest, FileMode.Create, FileAccess.ReadWrite, FileShare.None);
 			await stream.CopyToAsync(writer);
 			writer.Close();
 			return sDest;
