@@ -597,8 +597,13 @@ namespace Mac_MarcEdit
                 return;
             }
             // Expects "tag$code". For example, "020$a" gives sField "020" and sLimit "a". A value
-            // with no "$" leaves no sSetting[1], and this line throws.
+            // with no "$" is refused.
             string[] sSetting = sDetails.Split("$".ToCharArray());
+            if (sSetting.Length < 2)
+            {
+                pCaller.MessageBox(this, "Function requires a field/subfield pair.", "User Input Error");
+                return;
+            }
             string sField = "";
             string sLimit = "";
             sField = sSetting[0];
@@ -815,10 +820,10 @@ namespace Mac_MarcEdit
                 System.Diagnostics.Process rulesEdit = new System.Diagnostics.Process();
                 rulesEdit.StartInfo.FileName = pCaller.ConfigPath() + "remove_isbd_punc.txt";
                 rulesEdit.StartInfo.UseShellExecute = true;
-                // WaitForExit blocks until the started process ends, so the rules are read only
-                // after that.
+                // The default handler returns at once, so an alert waits until the user has saved
+                // the rules, and they are read only after that.
                 rulesEdit.Start();
-                rulesEdit.WaitForExit();
+                pCaller.MessageBox(this, "Save your changes to the ISBD Punctuation Rules, then click OK to continue Processing.", "ISBD Punctuation Cleanup");
             }
 
             if (File.Exists(pCaller.ConfigPath() + "remove_isbd_punc.txt") == false)
@@ -854,11 +859,11 @@ namespace Mac_MarcEdit
             {
                 currentLine = sr.ReadLine();
                 // Rule lines are tab-separated as field, regex pattern and replacement. Blank
-                // lines, lines starting with "#" and lines without a tab are skipped. A line with
-                // fewer than three parts throws at s[2].
+                // lines, lines starting with "#" and lines with fewer than three parts are
+                // skipped, as a task skips them.
                 if ((currentLine.Trim().Length > 0) && (currentLine.StartsWith("#") == false))
                 {
-                    if (currentLine.IndexOf("\t") > -1)
+                    if (currentLine.Split("\t".ToCharArray()).Length > 2)
                     {
                         string[] s = currentLine.Split("\t".ToCharArray());
 

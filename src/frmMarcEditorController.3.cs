@@ -393,8 +393,8 @@ namespace Mac_MarcEdit
 			{
 			}
 
-			// Opens the list with its default handler and blocks until that process exits, so
-			// edits are on disk before the existence check and the parse.
+			// Opens the list with its default handler, which returns at once, and waits on an alert
+			// until the user has saved the edits, before the existence check and the parse.
 			if (oHelper.MessageBox(this, "Would you like to Update the Character List before Processing?", "Character Clean-up", true, true))
 			{
 				string current_path = oHelper.ConfigPath() + "smartlist.txt";
@@ -404,7 +404,7 @@ namespace Mac_MarcEdit
 				};
 
 				p.Start();
-				p.WaitForExit();
+				oHelper.MessageBox(this, "Save your changes to the Character List, then click OK to continue Processing.", "Character Clean-up");
 			}
 
 			if (System.IO.File.Exists(oHelper.ConfigPath() + "smartlist.txt") == false)

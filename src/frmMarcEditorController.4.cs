@@ -983,7 +983,7 @@ namespace Mac_MarcEdit
 				while (tmp_lineRange.Location - 1 > 0)
 				{
 					tmp_lineRange = str.LineRangeForRange(new NSRange(tmp_lineRange.Location - 1, 0));
-					tmp_sLine = sStart.Substring((int)tmp_lineRange.Location, (int)lineRange.Length);
+					tmp_sLine = sStart.Substring((int)tmp_lineRange.Location, (int)tmp_lineRange.Length);
 
 					if (tmp_sLine.StartsWith("=LDR") || tmp_sLine.StartsWith("=000"))
 					{

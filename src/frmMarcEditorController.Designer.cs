@@ -252,7 +252,8 @@ namespace Mac_MarcEdit {
                     while (sr.Peek() > -1)
                     {
                         strLine = sr.ReadLine();
-                        if (strLine.Trim().Length > 0)
+                        // A line without a tab names no task file and is skipped.
+                        if (strLine.Trim().Length > 0 && strLine.IndexOf("\t") > -1)
                         {
                             string Group = "";
                             string[] strSplit = strLine.Split("\t".ToCharArray());

@@ -60,7 +60,7 @@ namespace Mac_MarcEdit
         internal System.String array_DestFile = "";
         private int export_count;
 
-        internal static System.Timers.Timer timer;
+        internal System.Timers.Timer timer;
 
         internal bool bTask = false;
         internal frmTaskEditorController pTEditor;
@@ -90,7 +90,7 @@ namespace Mac_MarcEdit
         }
 
         /// <summary>
-        /// This returns the shared static timer. It is null until some editor window has started
+        /// This returns this window's autosave timer. It is null unless the window started
         /// autosave.
         /// </summary>
         internal System.Timers.Timer MyTimer
@@ -510,12 +510,10 @@ namespace Mac_MarcEdit
             string AutoSaveBool = "-1";
             cxmlini.GetSettings(cHelp.XMLPath(), "settings", "autosave", "-1", ref AutoSaveBool);
             // Autosave only runs when the setting is exactly "1". The default "-1" and any other
-            // value leave the timer unset, and MyTimer then stays null unless another window
-            // created it.
+            // value leave the timer unset, and MyTimer then stays null.
             if (AutoSaveBool == "1")
             {
-                // timer is static, so this assignment replaces the timer seen through MyTimer for
-                // every editor window, not just this one.
+                // Each editor window has its own timer, which autosaves that window.
                 timer = new System.Timers.Timer();
                 // 5 * 60000 ms = 300000 ms, so an autosave pass runs every five minutes. AutoReset
                 // keeps it repeating rather than firing once.

@@ -69,6 +69,11 @@ namespace Tests
             Assert.Equal(LDR + "=001  c1\n=245  14$aThe \"smart\" title & more$cby Ann Zeta\n=650  \\0$aCats {dollar} dogs.", lTexts[0]);
             Assert.Contains("=500  \\\\$a\n", lTexts[1]);
 
+            // A rules line of two columns is skipped, as a task skips it; the others still run.
+            File.WriteAllText(Path.Combine(Harness.Home, "marcedit35", "configs", "remove_isbd_punc.txt"), "245$c\t\\.\\s*$\n245$a\t\\s*[/:;=]\\s*$\t\n");
+            sOut = Harness.Edit("t.mrk", LDR + "=245  10$aTitle /$cby me.\n\n", "answer 2\nclick mnuEditShortcutCleanISBD\nshow\n");
+            Assert.Equal(LDR + "=245  10$aTitle$cby me.", Harness.Texts(sOut)[0]);
+
             sOut = Edit("245 10 |a Loose title / |c by someone.\n100 1  |a Smith, John.\n\n\n\n245 00 |a Another.\n", "click mnuToolsNormalizeLC\nclick mnuToolsRemoveBlankLines\nshow\n");
             Assert.Equal("=245  10$aLoose title /$cby someone.\n=100  1\\$aSmith, John.\n\n=245  00$aAnother.", Harness.Texts(sOut)[0]);
 
@@ -119,10 +124,11 @@ namespace Tests
         {
             string sOut = Edit(LDR + "=020  \\\\$a0306406152$q(pbk.)\n=034  1\\$aa$dW1234500$eW1230000$fN0450000$gN0443000\n\n",
                 "click mnuEditShortCutISBN13\nclick cmdOK\nclick mnuEditEditShortCutsMathToDecimalDegrees\nclick cmdOK\nshow\n"
-                + "click mnuEditEditShortCutsMathToDecimalDegrees\nset txtInput 034:d\nclick cmdOK\n");
+                + "click mnuEditEditShortCutsMathToDecimalDegrees\nset txtInput 034:d\nclick cmdOK\nclick mnuEditShortCutISBN13\nset txtInput 020\nclick cmdOK\n");
 
             Assert.Equal(LDR + "=020  \\\\$a0306406152$q(pbk.)\n=020  \\\\$a9780306406157$q(pbk.)\n=034  1\\$aa$d-123.7500$e-123.0000$f+045.0000$g+044.5000", Harness.Texts(sOut)[0]);
             Assert.Contains("alert: : Function requires the definition of a field and four coordinates.", sOut);
+            Assert.Contains("alert: User Input Error: Function requires a field/subfield pair.", sOut);
         }
 
         [Fact]
@@ -220,13 +226,16 @@ namespace Tests
             string sOut = Edit(LDR + "=001  f1\n=245  10$aFixed\n\n",
                 "click mnuEdit006Book\nset txtInput 008\nclick cmdOK\npick tblElements 33\nset txtValue 1\nclick cmdSave\n"
                 + "click mnuEdit006Score\nset txtInput 006\nclick cmdOK\nclick cmdSave\nclick mnuEdit006SR\nset txtInput x\nclick cmdOK\nshow\n"
-                + "set rEdit =008  " + s008 + "\nclick mnuEdit006Edit\npick tblElements 23\nset txtValue o\nclick cmdSave\nshow\n");
+                + "set rEdit =008  " + s008 + "\nclick mnuEdit006Edit\npick tblElements 23\nset txtValue o\nclick cmdSave\nshow\n"
+                + "set rEdit =LDR  00000cem\\a2200000\\a\\4500\\n=008  200101\npick rEdit 200101\nclick mnuEdit006Edit\nshow\n");
 
             List<string> lTexts = Harness.Texts(sOut);
             string sNew = DateTime.Now.ToString("yyMMdd") + new string('\\', 27) + "1" + new string('\\', 6);
             Assert.Equal(LDR + "=001  f1\n=006  c" + new string('\\', 17) + "\n=008  " + sNew + "\n=245  10$aFixed", lTexts[0]);
             Assert.Contains("alert: User input error: The insert field must be an 006 or 008 field.", sOut);
             Assert.Equal("=008  " + s008.Substring(0, 23) + "o" + s008.Substring(24), lTexts[1]);
+            // A short 008 under a map's leader: the leader line is read whole, not cut to the 008's length.
+            Assert.Contains("lblField (NSTextField): \"008 Map\"", sOut);
         }
 
         [Fact]
