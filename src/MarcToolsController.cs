@@ -417,11 +417,10 @@ namespace Mac_MarcEdit
 				DateTime dtEnd = new DateTime();
 				TimeSpan tsProcess = new TimeSpan();
 				sEncoding = cmb_file_encoding.StringValue.ToLower();
-				// Combo entries other than "marc8", "utf8" or a bare number are taken to carry a
-				// label before a parenthesis. Only the text before the character that precedes "("
-				// is kept, then trimmed. For "abc (x)", IndexOf("(") is 4 and Substring(0, 3)
-				// gives "abc".
-				if (sEncoding != "marc8" && sEncoding != "utf8" && !h.IsNumeric(sEncoding, ""))
+				// Combo entries other than "marc8", "utf8" or a bare number that carry a label
+				// before a parenthesis keep only the text before the character that precedes "(",
+				// trimmed. For "abc (x)", IndexOf("(") is 4 and Substring(0, 3) gives "abc".
+				if (sEncoding != "marc8" && sEncoding != "utf8" && !h.IsNumeric(sEncoding, "") && sEncoding.IndexOf("(") > 0)
 				{
 					sEncoding = sEncoding.Substring(0, sEncoding.IndexOf("(") - 1).Trim();
 				}
@@ -549,9 +548,10 @@ namespace Mac_MarcEdit
 					// written. Halves that never find a partner are not written.
 					case "bibframe rdf=>marc":
 						dtStart = DateTime.Now;
+						System.IO.StreamWriter sw = null;
 						try
 						{
-							var sw = new System.IO.StreamWriter(sDest, false, System.Text.Encoding.GetEncoding(1252));
+							sw = new System.IO.StreamWriter(sDest, false, System.Text.Encoding.GetEncoding(1252));
 							Dictionary<string, string> works = new Dictionary<string, string>();
 							Dictionary<string, string> instances = new Dictionary<string, string>();
 							// Each paired record is wrapped in this rdf:RDF root so that
@@ -568,6 +568,7 @@ namespace Mac_MarcEdit
 							}
 							catch (Exception ex)
 							{
+								sw.Close();
 								h.MessageBox(this, ex.ToString(), "", false, false);
 								return;
 							}
@@ -623,13 +624,18 @@ namespace Mac_MarcEdit
 							}
 
 							sw.Close();
+							reader.Close();
 							dtEnd = DateTime.Now;
 							tsProcess = dtEnd.Subtract(dtStart);
 							nCount = -1000;
 						}
-						catch
+						catch (Exception ex)
 						{
-
+							if (sw != null)
+							{
+								sw.Close();
+							}
+							h.MessageBox(this, ex.ToString(), "", false, false);
 						}
 
 						dtEnd = DateTime.Now;
@@ -647,6 +653,11 @@ namespace Mac_MarcEdit
 						{
 							dtStart = DateTime.Now;
 							nResult = ProcessProfileWizard(strFuncs);
+							// A failed profile has shown its error in the results field.
+							if (nResult < 0)
+							{
+								return;
+							}
 							dtEnd = DateTime.Now;
 							nCount = nResult;
 						}
@@ -1019,11 +1030,12 @@ namespace Mac_MarcEdit
 			int Result = 0;
 
 			string sTempFile = h.GenerateTempFile();
-			// A profile failure shows LastError on one line in red, and 0 is returned.
+			// A profile failure shows LastError on one line in red, and -1 is returned.
 			if (!objParse.ProcessProfile(sSource, sTempFile, myfunct.spath, sLimiters))
 			{
 				txtResults.TextColor = NSColor.Red;
 				txtResults.StringValue = "Error: " + objParse.LastError.Replace("\n", " ");
+				Result = -1;
 			}
 			else
 			{
@@ -1093,8 +1105,8 @@ namespace Mac_MarcEdit
 
 		#region Processing
 		/// <summary>
-		/// With the default "marc8", or "utf8", no codepage is set. Any other value must parse as a
-		/// codepage number.
+		/// With the default "marc8", or "utf8", no codepage is set. Any other value is taken as a
+		/// codepage number, and one that is not is ignored.
 		/// </summary>
 		private int ProcessMARCXML(string sSource, string sDest, out int lError, string sEncoding = "marc8")
 		{
@@ -1102,7 +1114,11 @@ namespace Mac_MarcEdit
 			var objMARCXML = h.CreateMARCEngine();
 			if (sEncoding != "marc8" && sEncoding != "utf8")
 			{
-				objMARCXML.UserDefined_Encoding = System.Text.Encoding.GetEncoding(Convert.ToInt32(sEncoding));
+				try
+				{
+					objMARCXML.UserDefined_Encoding = System.Text.Encoding.GetEncoding(Convert.ToInt32(sEncoding));
+				}
+				catch { }
 			}
 			return objMARCXML.ReadMARCXML(ref sSource, ref sDest, true, out lError);
 		}

@@ -97,10 +97,16 @@ namespace Mac_MarcEdit
         private void CmdOpenLocalFile_Activated(object sender, EventArgs e)
         {
             var h = new helpers();
-            lbLocalStatus.StringValue = "";
             string[] f = null;
             f = new string[3] { "rdf", "nt", "ttl" };
-            this.txtEndpoint.StringValue = h.OpenDialog((NSObject)sender, "Open File", "", f, true);
+            string sFile = h.OpenDialog((NSObject)sender, "Open File", "", f, true);
+            // A cancelled dialog leaves the endpoint and the loaded store as they were.
+            if (sFile.Trim().Length == 0)
+            {
+                return;
+            }
+            lbLocalStatus.StringValue = "";
+            this.txtEndpoint.StringValue = sFile;
             var frm = new frmStatusController();
 
             frm.Window.Center();
@@ -147,8 +153,9 @@ namespace Mac_MarcEdit
                     objSW.Write(this.txtResults.Value);
                     objSW.Close();
                 }
-                catch 
+                catch (Exception ex)
                 {
+                    h.MessageBox(this, ex.Message, "", false, false);
                     return; 
                 }
             }
@@ -243,9 +250,13 @@ namespace Mac_MarcEdit
                 return;
             }
 
-            // A relative path or other text that is not an absolute Uri makes this constructor
-            // throw, and nothing here catches it.
-            Uri objUri = new Uri(this.txtEndpoint.StringValue);
+            // A relative path or other text that is not an absolute Uri is refused.
+            Uri objUri;
+            if (!Uri.TryCreate(this.txtEndpoint.StringValue, UriKind.Absolute, out objUri))
+            {
+                objHelp.MessageBox(this, "You must define a valid SPARQL Endpoint.  Quitting.", "", false, false);
+                return;
+            }
             string SparqlQuery = this.txtQuery.Value;
             txtResults.Value = "";
             melinked_data.sparql.RESULT_FORMATS out_format;

@@ -53,16 +53,15 @@ namespace Mac_MarcEdit
             {
                 using(var sr = new StreamReader(h.ConfigPath() + "marcflavors.txt", new UTF8Encoding(false), true))
                 {
-                    // Each non-blank line is "name<TAB>stylesheet". A line without a tab makes
-                    // s[1] throw; the empty catch then silently stops loading, and entries read
-                    // before it are kept.
+                    // Each non-blank line is "name<TAB>stylesheet"; a line without a tab is
+                    // skipped.
                     while (sr.Peek() > -1)
                     {
                         string strLine = sr.ReadLine();
                         if (strLine.Trim().Length > 0)
                         {
                             string[] s = strLine.Split("\t".ToCharArray());
-                            if (!this.transform_rules.ContainsKey(s[0]))
+                            if (s.Length > 1 && !this.transform_rules.ContainsKey(s[0]))
                             {
                                 this.cmbSelectFormat.Add(NSObject.FromObject(s[0]));
                                 this.transform_rules.Add(s[0], s[1]);
@@ -133,11 +132,12 @@ namespace Mac_MarcEdit
             if (objMarc.ReadMARCXML(ref strSource, ref strTempFile, true, out outInt) > 0)
             {
                 var tmpEncoder = new UTF8Encoding(false);
-                // Opening the destination creates or truncates it even if no record converts.
-                var objSW = new StreamWriter(strDest, false, tmpEncoder);
+                StreamWriter objSW;
                 XmlTextReader objReader;
                 try
                 {
+                    // Opening the destination creates or truncates it even if no record converts.
+                    objSW = new StreamWriter(strDest, false, tmpEncoder);
                     objReader = new XmlTextReader(strTempFile);
                     objReader.XmlResolver = null;
                 }
@@ -262,6 +262,12 @@ namespace Mac_MarcEdit
                 }
             }
 
+            try
+            {
+                File.Delete(strTempFile);
+            }
+            catch
+            { }
             lbStatus.StringValue = "Finished";
             h.MessageBox(this, cnt.ToString() + " records have been processed.", "", false, false);
             this.lbStatus.Hidden = true;

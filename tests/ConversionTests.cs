@@ -17,10 +17,12 @@ namespace Tests
             string sUni = Path.Combine(sHome, "uni.mrc"), sBack = Path.Combine(sHome, "back.xml");
             string sSource = Harness.MarcFile("in.mrc", "001rec1\n008991231s1999    nyu           000 0 eng d\n1001 \u001faSmith, John,\u001fd1950-\n"
                 + "24510\u001faA history of Rome /\u001fcJohn Smith.\n260  \u001faNew York :\u001fbPress,\u001fc1999.");
-            string sOut = Harness.Run(Harness.Wizard + "click mnuToolsUnimarcTools\nclick cmdProcess\nfile " + sSource + "\nclick cmdOpen\nfile " + sUni + "\nclick cmdSave\npick cmbSelectFormat MARC21=>UNIMARC\nclick cmdProcess\n"
+            string sOut = Harness.Run(Harness.Wizard + "click mnuToolsUnimarcTools\nclick cmdProcess\nfile " + sSource + "\nclick cmdOpen\npick cmbSelectFormat MARC21=>UNIMARC\nclick cmdProcess\n"
+                + "file " + sUni + "\nclick cmdSave\nclick cmdProcess\n"
                 + "set txtSource " + sUni + "\nset txtDest " + sBack + "\npick cmbSelectFormat UNIMARC=>MARC21\nclick cmdProcess\nquit\n");
 
             Assert.Contains("alert: : Translation must be selected from the dropdown box.", sOut);
+            Assert.Contains("alert: : System.ArgumentException", sOut);
             string sUnimarc = File.ReadAllText(sUni);
             Assert.Contains("200003", sUnimarc);
             Assert.Contains("1 \u001faA history of Rome\u001ffJohn Smith.\u001e", sUnimarc);
@@ -36,12 +38,16 @@ namespace Tests
         {
             string sHome = Harness.NewHome();
             string sProfile = Path.Combine(sHome, "p.xprofile"), sMarc = Path.Combine(sHome, "s.mrc");
+            File.WriteAllText(Path.Combine(sHome, "n.xml"), "not XML\n");
             string sOut = Harness.Run(ToMappingPage(sHome) + "pick cmb_list 1\nset txt_map_to 245$a\nset txt_indicator 10\nclick cmd_add_arg\npick cmb_list 2\nset txt_map_to 100$a\nset txt_indicator 1\nclick cmd_add_arg\n"
                 + "check ck_const on\nset txt_map_to 500$a\nset txt_punc Made from XML.\nclick cmd_add_arg\nclick cmd_next_page3\nclose\nclick cmdClose\n"
-                + "set cmb_file_encoding utf8\nset txtSource " + sHome + "/s.xml\nset txtSave " + sMarc + "\npick cmbFunctionList From XML\nclick cmdExecute\nshow\nquit\n");
+                + "set cmb_file_encoding utf8\nset txtSource " + sHome + "/s.xml\nset txtSave " + sMarc + "\npick cmbFunctionList From XML\nclick cmdExecute\nshow\n"
+                + "set txtSource " + sHome + "/n.xml\nclick cmdExecute\nshow\nquit\n");
 
             Assert.Contains("From XML\t" + sProfile + "\t2\t0", File.ReadAllText(new Mac_MarcEdit.helpers().ConfigPath() + "function_list.dat"));
             Assert.Contains("txtResults (NSTextField): \"2 processed", sOut);
+            // a source that is not XML
+            Assert.Contains("txtResults (NSTextField): \"Error: ", sOut);
             string sRecords = File.ReadAllText(sMarc);
             Assert.Contains("10\u001faA history of Rome\u001e1 \u001faSmith, John\u001e  \u001faMade from XML.\u001e\u001d", sRecords);
             Assert.Contains("10\u001faRoman roads\u001e  \u001faMade from XML.\u001e\u001d", sRecords);
@@ -79,6 +85,9 @@ namespace Tests
             Assert.Contains("\u001faTitle b1\u001e", sMarc);
             Assert.Contains("\u001faTitle b2\u001e", sMarc);
             Assert.Contains("\u001faTitle b3\u001e", sMarc);
+
+            File.WriteAllText(sRdf, "<rdf:RDF xmlns:rdf=\"http://www.w3.org/1999/02/22-rdf-syntax-ns#\" xmlns:bf=\"http://id.loc.gov/ontologies/bibframe/\"><bf:Work/></rdf:RDF>");
+            Assert.Contains("alert: : System.NullReferenceException", Harness.Run("click MarcToolsButton\nset txtSource " + sRdf + "\nset txtSave " + sBack + "\npick cmbFunctionList BIBFrame RDF=>MARC\nclick cmdExecute\nquit\n"));
         }
 
         // Opens the profile wizard from MARC Tools on a two-record sample and goes to the mapping
@@ -185,10 +194,12 @@ namespace Tests
             string sTurtle = Path.Combine(Harness.NewHome(), "b.ttl");
             File.WriteAllText(sTurtle, "@prefix dc: <http://purl.org/dc/elements/1.1/> .\n<http://ex.org/b1> dc:title \"A history of Rome\" .\n<http://ex.org/b2> dc:title \"Roman roads\" .\n");
             string sOut = Harness.Run(Harness.Wizard + Sparql + "check ckUseLocalFile on\nclick ckUseLocalFile\nfile " + sTurtle + "\nclick cmdOpenLocalFile\nshow\n"
-                + "set txtQuery SELECT ?t WHERE { ?s <http://purl.org/dc/elements/1.1/title> ?t } ORDER BY ?t\npick cmbOutput csv\nclick cmdSearch\nshow\nquit\n");
+                + "set txtQuery SELECT ?t WHERE { ?s <http://purl.org/dc/elements/1.1/title> ?t } ORDER BY ?t\npick cmbOutput csv\nclick cmdSearch\nshow\n"
+                + "file " + sTurtle + ".none/r.csv\nclick cmdSave\nquit\n");
 
             Assert.Contains("lbLocalStatus (NSTextField): \"2 Triples Loaded.\"", sOut);
             Assert.Contains("  | t\n  | A history of Rome\n  | Roman roads\n", sOut.Replace("\r", ""));
+            Assert.Contains("alert: : Could not find a part of the path", sOut);
         }
 
         [Fact]
@@ -218,10 +229,12 @@ namespace Tests
                 });
                 objThread.IsBackground = true;
                 objThread.Start();
-                string sOut = Harness.Run(Harness.Wizard + Sparql + "set txtEndpoint http://127.0.0.1:" + iPort + "/sparql\nset txtQuery SELECT ?t WHERE { ?s ?p ?t }\npick cmbOutput json\nclick cmdSearch\nshow\n"
+                string sOut = Harness.Run(Harness.Wizard + Sparql + "set txtQuery SELECT ?t WHERE { ?s ?p ?t }\nset txtEndpoint 127.0.0.1:" + iPort + "/sparql\nclick cmdSearch\n"
+                    + "set txtEndpoint http://127.0.0.1:" + iPort + "/sparql\nset txtQuery SELECT ?t WHERE { ?s ?p ?t }\npick cmbOutput json\nclick cmdSearch\nshow\n"
                     + "set txtQuery SELEC\nclick cmdSearch\nshow\nquit\n");
                 Assert.True(objThread.Join(10000));
 
+                Assert.Contains("alert: : You must define a valid SPARQL Endpoint.", sOut);
                 Assert.Contains("SELECT ?t WHERE { ?s ?p ?t }|application/sparql-results+json", sSeen);
                 Assert.Contains("  | {\"results\":{\"bindings\":[{\"t\":{\"value\":\"Rome\"}}]}}", sOut);
                 Assert.Contains("  | The endpoint answered 400", sOut);

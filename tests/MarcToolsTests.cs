@@ -33,6 +33,8 @@ namespace Tests
             sOut = Tools("MarcMaker", sMrk, sBack);
             Assert.Contains("txtResults (NSTextField): \"3 processed in", sOut);
             Assert.Equal(File.ReadAllBytes(sSource), File.ReadAllBytes(sBack));
+            // an encoding typed without a label in parentheses
+            Assert.Contains("\"3 processed in", Tools("MarcBreaker\nset cmb_file_encoding utf-8", sSource, sMrk));
         }
 
         [Fact]
@@ -59,6 +61,7 @@ namespace Tests
             string sDest = Path.Combine(Harness.Home, "dc.xml");
 
             Assert.Contains("\"3 processed in", Tools("MARC=>MARCXML", sSource, sXml));
+            Assert.Contains("\"3 processed in", Tools("MARC=>MARCXML\nset cmb_file_encoding utf-8", sSource, sXml));
             Assert.Contains("<marc:subfield code=\"a\">M\u00FCller, Hans.</marc:subfield>", File.ReadAllText(sXml));
             // MARC-8 out, as the source was
             Tools("MARCXML=>MARC\ncheck ckMARC8 on", sXml, sBack);
