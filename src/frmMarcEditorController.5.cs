@@ -604,7 +604,7 @@ namespace Mac_MarcEdit
 		/// <summary>
 		/// Compiles the editor's mnemonic text into a binary file chosen in a save dialog. Without
 		/// a loaded file the text goes through a temp file. Otherwise it is first written over the
-		/// loaded file, except for XML, which gets a temp file instead. An error number above 0
+		/// loaded file, except for XML, which gets a temp file instead. A non-zero error number
 		/// shows a message and stops before the status line is set.
 		/// </summary>
 		private void CompileFile(int cOptions = 0)
@@ -690,7 +690,7 @@ namespace Mac_MarcEdit
 							record_count = mng.ReadMnemonic(ref temp_file, ref save_file, out error_num);
 							break;
 					}
-					if (error_num > 0)
+					if (error_num != 0)
 					{
                         my_Help.MessageBox(this , "Error Number: " + error_num, "Processing Error");
                         return;
@@ -773,7 +773,7 @@ namespace Mac_MarcEdit
 						record_count = mng.ReadMnemonic(ref sFFile, ref save_file, out error_num);
 						break;
 				}
-				if (error_num > 0)
+				if (error_num != 0)
 				{		
                     sResults = "Error Number: " + error_num;
                     my_Help.MessageBox(this , sResults, "Processing Error");

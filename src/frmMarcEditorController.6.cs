@@ -434,6 +434,8 @@ namespace Mac_MarcEdit {
 								tomein.LogString(logfilehandler, "-1", "", "", "Run Task: ParseTaskList End");
 								
 							}
+							else
+								tasks_in_process.Remove(testfile2);
 							break;
 						case "linkeddata":
 							string lfile = "";

@@ -183,24 +183,28 @@ namespace Mac_MarcEdit
                             }
 
                         }
+                        sr.Close();
                     }
                     else
                     {
                         Int32 ch_count = 0;
                         File_Positions = new ArrayList();
-                        // file_data was closed earlier, so reading its Position here throws and
-                        // control falls to the catch. As a result, non-mnemonic files are loaded
-                        // through the full StreamReader path.
+                        // file_data was closed after its length was read, so it is opened again
+                        // to be read in blocks.
+                        file_data = new FileStream(sfilename, FileMode.Open, FileAccess.Read, FileShare.Read);
+                        Decoder decoder = Encoding.GetEncoding(encoding).GetDecoder();
                         while (file_data.Position != file_data.Length)
                         {
 
                             byte[] buffer = new byte[read_buffer];
                             string str = "";
-                            if (file_data.Read(buffer, 0, read_buffer) > 0)
+                            Int32 bytes_read = file_data.Read(buffer, 0, read_buffer);
+                            if (bytes_read > 0)
                             {
-                                // Each block is decoded on its own. A multibyte character split
-                                // across a block boundary would be decoded wrongly.
-                                str = Encoding.GetEncoding(encoding).GetString(buffer);
+                                // Only the bytes read are decoded. A multibyte character split
+                                // across a block boundary is kept by the decoder for the next block.
+                                char[] chars = new char[decoder.GetCharCount(buffer, 0, bytes_read)];
+                                str = new string(chars, 0, decoder.GetChars(buffer, 0, bytes_read, chars, 0));
                                 objRich.Value = objRich.Value + str;
                                 if (ch_count >= 4)
                                 {
@@ -236,10 +240,10 @@ namespace Mac_MarcEdit
                 StringBuilder sb = new StringBuilder();
                 char[] buffer = new char[Convert.ToInt32(buffer_size_xml)];
                 StreamReader streamer = new StreamReader(sfilename, pEncoding);
-                // Reads at most buffer length minus one characters. The last slot keeps its
-                // default '\0', which is appended to the text.
-                streamer.ReadBlock(buffer, 0, buffer.Length - 1);
-                objRich.Value = sb.Append(buffer).ToString();
+                // Reads at most buffer length minus one characters, and only those read are
+                // appended to the text.
+                Int32 chars_read = streamer.ReadBlock(buffer, 0, buffer.Length - 1);
+                objRich.Value = sb.Append(buffer, 0, chars_read).ToString();
                 IsPreview = true;
                 streamer.Close();
                 try
@@ -831,7 +835,7 @@ namespace Mac_MarcEdit
                         }
                         // When errors occur, the method returns before the temp file is deleted,
                         // and the timer is not restarted.
-                        if (error_count > 0)
+                        if (error_count != 0)
                         {
                             x.MessageBox(this, "Error Number: " + error_count, "", false, false);
                             return;
@@ -956,7 +960,10 @@ namespace Mac_MarcEdit
                                             break;
                                     }
 
-                                    x.MessageBox(this, "Extracted data saved back to: " + previewed_mrc_file_name, "File Saved", false, false);
+                                    if (error_count != 0)
+                                        x.MessageBox(this, "Error Number: " + error_count, "", false, false);
+                                    else
+                                        x.MessageBox(this, "Extracted data saved back to: " + previewed_mrc_file_name, "File Saved", false, false);
                                 }
                                 else
                                 {
@@ -1034,7 +1041,10 @@ namespace Mac_MarcEdit
                                             engine.ReadMnemonic(ref array_DestFile, ref previewed_mrc_file_name, out error_count);
                                             break;
                                     }
-                                    x.MessageBox(this, "Extracted data saved back to: " + previewed_mrc_file_name, "File Saved", false, false);
+                                    if (error_count != 0)
+                                        x.MessageBox(this, "Error Number: " + error_count, "", false, false);
+                                    else
+                                        x.MessageBox(this, "Extracted data saved back to: " + previewed_mrc_file_name, "File Saved", false, false);
                                 }
                                 else
                                 {

@@ -100,11 +100,10 @@ namespace Mac_MarcEdit {
 							// Very short output skips the check, so a page of one or two bytes
 							// gets no separator added.
 							if (dataToWrite.Length > newline.Length + 1) {
-								// This tail check reads newline.Length + 1 bytes, so with a
-								// two-byte newline it compares three characters against a
-								// two-character string and the separator is written again.
+								// This tail check reads newline.Length + 1 bytes; a page that
+								// already ends with a blank line gets no second separator.
 								string last_char = System.Text.Encoding.GetEncoding(1252).GetString(dataToWrite, dataToWrite.Length - (newline.Length + 1), newline.Length + 1);
-								if (last_char != Environment.NewLine)
+								if (last_char != "\n" + Environment.NewLine)
 									fsWriter.Write(newline, 0, newline.Length);
 							}
 						} catch {}
@@ -401,6 +400,11 @@ namespace Mac_MarcEdit {
 					mengine60.mengine60 marcEngine = help.CreateMARCEngine();
 					int retVal = 0;
 					marcEngine.ReadMnemonic(ref sfilename, ref orgfilename, out retVal);
+					if (retVal != 0)
+					{
+						help.MessageBox(this, "Error Number: " + retVal, "");
+						return false;
+					}
 
 				}
 				else if (orgfilename.ToLower().EndsWith("rdf"))
@@ -459,6 +463,12 @@ namespace Mac_MarcEdit {
 
 					Int32 iRetVal = 0;
 					marcEngine.ReadXMLtoXML(ref xfilename, ref orgfilename, ref XslToSave, false, out iRetVal, oParms);
+					if (iRetVal != 0)
+					{
+						err = "Error Number: " + iRetVal;
+						help.MessageBox(this, err, "");
+						return false;
+					}
 				}
 				else if (orgfilename.ToLower().EndsWith("xml") || orgfilename.ToLower().EndsWith("mrcx"))
 				{

@@ -155,18 +155,26 @@ namespace Mac_MarcEdit
                             else
                                 objRich.Value = rslt;
                         }
+                        file.Close();
                     }
                     else
                     {
                         int rePos = 0;
                         File_Positions = new System.Collections.ArrayList();
+                        // The length check above closed objFile, so it is opened again to be read.
+                        objFile = new FileStream(sfilename, FileMode.Open, FileAccess.Read, FileShare.Read);
+                        Decoder objDecoder = System.Text.Encoding.GetEncoding(CodePage).GetDecoder();
                         while (objFile.Position != objFile.Length)
                         {
                             byte[] byteBuf = new byte[intBufferSize];
                             string temp = "";
-                            if (objFile.Read(byteBuf, 0, intBufferSize) > 0)
+                            int intRead = objFile.Read(byteBuf, 0, intBufferSize);
+                            if (intRead > 0)
                             {
-                                temp = System.Text.Encoding.GetEncoding(CodePage).GetString(byteBuf);
+                                // Only the bytes read are decoded; a character split between two
+                                // blocks is kept by the decoder for the next one.
+                                char[] charBuf = new char[objDecoder.GetCharCount(byteBuf, 0, intRead)];
+                                temp = new string(charBuf, 0, objDecoder.GetChars(byteBuf, 0, intRead, charBuf, 0));
                                 objRich.Value += temp.ToString();
                                 if (rePos >= 4) { rePos = 0; } else { rePos = rePos + 1; };
                             }
@@ -197,8 +205,8 @@ namespace Mac_MarcEdit
                 // read. For example, a size of 100 gives up to 99 characters.
                 char[] buf = new char[Convert.ToInt32(PreviewSize)];
                 StreamReader objRead2 = new StreamReader(sfilename, pEncoding);
-                objRead2.ReadBlock(buf, 0, buf.Length - 1);
-                objRich.Value = str.Append(buf).ToString();
+                int intChars = objRead2.ReadBlock(buf, 0, buf.Length - 1);
+                objRich.Value = str.Append(buf, 0, intChars).ToString();
                 IsPreview = true;
                 objRead2.Close();
                 try

@@ -204,6 +204,18 @@ namespace Tests
         }
 
         [Fact]
+        public void ATextFileOpensInItsCodePageAndAnOpenedFileIsLeftClosed()
+        {
+            string sHome = Setup("enable_legacy_paging", "1");
+            File.WriteAllBytes(Path.Combine(sHome, "t.txt"), Encoding.Latin1.GetBytes("caf\u00e9 one\n"));
+            Assert.Equal("caf\u00e9 one", Harness.Texts(Harness.Edit("t.txt", null, "show\n"))[0]);
+
+            string sFile = Path.Combine(Setup(), "t.mrk");
+            Harness.Edit("t.mrk", "=LDR  00000nam\\a2200000\\a\\4500\n=001  o1\n\n", "");
+            Assert.DoesNotContain(Directory.GetFiles("/proc/self/fd"), f => new FileInfo(f).LinkTarget == sFile);
+        }
+
+        [Fact]
         public void SaveAfterSaveAsRdfDoesNotWriteMnemonicTextOverIt()
         {
             string sHome = Harness.Started();
@@ -223,6 +235,29 @@ namespace Tests
             Assert.Contains("Are you sure you want to overwrite y.mrc", sOut);
             Assert.Contains("$aEDITED", Breaker(Path.Combine(sHome, "y.mrc"), out lCount));
             Assert.DoesNotContain("$aEDITED", Breaker(Path.Combine(sHome, "in.mrc"), out lCount));
+        }
+
+        [Fact]
+        public void ARecordTheEngineCannotWriteIsReportedBySaveAsCompileSaveAndExtractSave()
+        {
+            string sHome = Setup();
+            string sLong = "=LDR  00000nam a2200000 a 4500\\n=001  rec002\\n=520  \\\\$a" + new string('x', 10000) + "\\n\\n\n";
+            string sOut = Harness.Edit("in.mrc", null, "set rEdit " + sLong + "file " + sHome + "/y.mrc\nclick mnuFileSaveAs\nfile " + sHome + "/c.mrc\nclick mnuFileCompile\n");
+            Assert.Equal(2, sOut.Split("Error Number: -7").Length - 1);
+            Assert.DoesNotContain("y.mrc has been saved", sOut);
+
+            sOut = Harness.Edit("in.mrc", null, "click mnuFileExtractSelected\npick tableRecords 1\nclick cmdProcess\nset rEdit " + sLong + "click mnuFileSave\n");
+            Assert.Contains("alert: : Error Number: -7", sOut);
+            Assert.DoesNotContain("Extracted data saved back", sOut);
+
+            sOut = Harness.Edit("in.mrc", null, "set rEdit " + sLong + "answer 1\nclick mnuFileSave\nshow\n");
+            Assert.Contains("alert: : Error Number: -7", sOut);
+            Assert.Contains("=001  rec002", Harness.Texts(sOut)[0]);
+
+            Mac_MarcEdit.cxmlini.SaveSettings(Path.Combine(sHome, "marcedit35", "configs", "config.xml"), "settings", "bibframe_xslt", sHome + "/none.xsl");
+            sOut = Harness.Edit("in.mrc", null, "file " + sHome + "/x.rdf\nclick mnuFileSaveAs\n");
+            Assert.Contains("alert: : Error Number: -10", sOut);
+            Assert.DoesNotContain("x.rdf has been saved", sOut);
         }
 
         [Fact]
