@@ -562,7 +562,7 @@ namespace Mac_MarcEdit
                                         {
                                             File.Copy(txtReplaceFind.StringValue, newTaskPath, true);
                                         }
-                                        if (arrFiles[0].ToLower() != h.TaskListPath() + (new FileInfo(arrFiles[0]).Name).ToLower())
+                                        if (arrFiles[0].ToLower() != (h.TaskListPath() + new FileInfo(arrFiles[0]).Name).ToLower())
                                         {
                                             File.Copy(arrFiles[0], h.TaskListPath() + new FileInfo(arrFiles[0]).Name, true);
                                         }
@@ -570,7 +570,7 @@ namespace Mac_MarcEdit
                                         // The rewritten list points at the cached copies, so the
                                         // task stays usable even if the originals move.
                                         string sBatchTaskFile = h.TaskListPath() + new FileInfo(arrFiles[0]).Name + "\t";
-                                        if (arrFiles[1].ToLower() != h.TaskListPath() + (new FileInfo(arrFiles[1]).Name).ToLower())
+                                        if (arrFiles[1].ToLower() != (h.TaskListPath() + new FileInfo(arrFiles[1]).Name).ToLower())
                                         {
                                             File.Copy(arrFiles[1], h.TaskListPath() + new FileInfo(arrFiles[1]).Name, true);
                                         }
@@ -579,7 +579,7 @@ namespace Mac_MarcEdit
                                         // the conditional path is left out of the rewritten list.
                                         if (lEndFile != 0)
                                         {
-                                            if (arrFiles[2].ToLower() != h.TaskListPath() + (new FileInfo(arrFiles[2]).Name).ToLower())
+                                            if (arrFiles[2].ToLower() != (h.TaskListPath() + new FileInfo(arrFiles[2]).Name).ToLower())
                                             {
                                                 File.Copy(arrFiles[2], h.TaskListPath() + new FileInfo(arrFiles[2]).Name, true);
                                             }
@@ -640,7 +640,8 @@ namespace Mac_MarcEdit
                     else
                     {
                         // New task: the list and the files it names are copied into the cache,
-                        // using the next free name for the list itself.
+                        // using the next free name for the list itself. A named file already
+                        // cached under its name is replaced, as an update replaces it.
                         newTaskPath = h.NextAvailableFilename(newTaskPath);
                         string FindFile = "";
                         string ReplaceFile = "";
@@ -666,13 +667,13 @@ namespace Mac_MarcEdit
                             }
 
                             File.Copy(txtReplaceFind.StringValue, newTaskPath, false);
-                            File.Copy(FindFile, h.TaskListPath() + (new FileInfo(FindFile)).Name, false);
-                            File.Copy(ReplaceFile, h.TaskListPath() + (new FileInfo(ReplaceFile)).Name, false);
+                            File.Copy(FindFile, h.TaskListPath() + (new FileInfo(FindFile)).Name, true);
+                            File.Copy(ReplaceFile, h.TaskListPath() + (new FileInfo(ReplaceFile)).Name, true);
 
                             sBatTaskFile = FindFile + "\t" + ReplaceFile;
                             if (ConditionalFile != "")
                             {
-                                File.Copy(ConditionalFile, h.TaskListPath() + (new FileInfo(ConditionalFile)).Name, false);
+                                File.Copy(ConditionalFile, h.TaskListPath() + (new FileInfo(ConditionalFile)).Name, true);
                                 sBatTaskFile += "\t" + ConditionalFile;
                             }
 
@@ -748,14 +749,24 @@ namespace Mac_MarcEdit
                     lb_R_Status.StringValue = "Prepping for batch processing";
                     h.DoEvents();
                     
+                    // A list of lists names the find, replacement and condition lists, tab
+                    // separated, as a file task's cached list does.
+                    string[] arrFiles = File.ReadAllText(sFind).Split("\t");
+                    if (arrFiles.Length > 1 && File.Exists(arrFiles[0].Trim()))
+                    {
+                        sFind = arrFiles[0].Trim();
+                        sReplace = arrFiles[1].Trim();
+                        sCon = arrFiles.Length == 3 ? arrFiles[2].Trim() : sCon;
+                    }
+
                     // Lists are read with the editor's encoding so that their text compares
                     // against record data decoded the same way.
                     fr = new StreamReader(sFind, MarcEditor_Window.EditorEncoding, false);
                     fr2 = new StreamReader(sReplace, MarcEditor_Window.EditorEncoding, false);
-                    // A conditional list is opened only when the checkbox is on and a path was
-                    // given. Otherwise fr3 stays null, and the loop clears the condition on each
-                    // pass.
-                    if ((ckPerformConditional.State == NSCellStateValue.On) && (!string.IsNullOrEmpty(txtConditionalText.StringValue)))
+                    // A conditional list is opened only when a path was given, with the checkbox
+                    // on or in the list of lists. Otherwise fr3 stays null, and the loop clears the
+                    // condition on each pass.
+                    if (!string.IsNullOrEmpty(sCon))
                     {
                         fr3 = new StreamReader(sCon, MarcEditor_Window.EditorEncoding, false);
                     }

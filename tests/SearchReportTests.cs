@@ -113,15 +113,44 @@ namespace Tests
         }
 
         [Fact]
-        public void AddToTaskFromAListOfListsNamesTheCopyTheTaskUses()
+        public void ReplaceFromAListOfListsTakesTheListsItNames()
         {
             string sHome = Setup();
             File.WriteAllText(Path.Combine(sHome, "find.txt"), "book\n");
             File.WriteAllText(Path.Combine(sHome, "repl.txt"), "volume\n");
+            File.WriteAllText(Path.Combine(sHome, "cond.txt"), "rec5\n");
+            File.WriteAllText(Path.Combine(sHome, "lists.txt"), sHome + "/find.txt\t" + sHome + "/repl.txt\t" + sHome + "/cond.txt");
+            string sOut = Harness.Edit("in.mrk", null, "click mnuEditReplace\ncheck ckFile on\nclick ckFile\nfile " + sHome + "/lists.txt\nclick cmdROpen\nclick cmdReplaceAll\nfocus 2\nshow\n");
+
+            Assert.Contains("alert: Operation Completed: 1 modifications were made.", sOut);
+            Assert.Contains("| =245  10$aLast volume.", sOut);
+            Assert.Contains("| =245  14$aThe blue book.", sOut);
+        }
+
+        [Fact]
+        public void AddToTaskFromAListOfListsNamesTheCopyTheTaskUses()
+        {
+            string sHome = Setup();
+            // A task folder with capitals, as a home folder on a Mac has.
+            Directory.CreateDirectory(Path.Combine(sHome, "Tasks"));
+            Mac_MarcEdit.cxmlini.SaveSettings(Path.Combine(sHome, "marcedit35", "configs", "config.xml"), "network", "task_folder", sHome + "/Tasks/");
+            File.WriteAllText(Path.Combine(sHome, "find.txt"), "book\n");
+            File.WriteAllText(Path.Combine(sHome, "repl.txt"), "volume\n");
             File.WriteAllText(Path.Combine(sHome, "lists.txt"), sHome + "/find.txt\t" + sHome + "/repl.txt");
-            string sOut = Harness.Edit("in.mrk", null, "click mnuEditReplace\ncheck ckFile on\nclick ckFile\nfile " + sHome + "/lists.txt\nclick cmdROpen\nclick cmdAddToTask\n");
+            File.WriteAllText(Path.Combine(sHome, "lists2.txt"), sHome + "/find.txt\t" + sHome + "/repl.txt");
+            string sOut = Harness.Edit("in.mrk", null, "click mnuEditReplace\ncheck ckFile on\nclick ckFile\nfile " + sHome + "/lists.txt\nclick cmdROpen\nclick cmdAddToTask\n"
+                + "file " + sHome + "/lists2.txt\nclick cmdROpen\nclick cmdAddToTask\n");
 
             Assert.Contains("have been moved to: \n" + new Mac_MarcEdit.helpers().TaskListPath() + "lists.txt\nin order", sOut);
+            // A second list naming the same files is a new task too.
+            Assert.Contains("have been moved to: \n" + new Mac_MarcEdit.helpers().TaskListPath() + "lists2.txt\nin order", sOut);
+
+            // A changed list updates the cache twice: the second time the cache names its own copies.
+            File.AppendAllText(Path.Combine(sHome, "find.txt"), "blue\n");
+            sOut = Harness.Edit("in.mrk", null, "click mnuEditReplace\ncheck ckFile on\nclick ckFile\nfile " + sHome + "/lists.txt\nclick cmdROpen\nanswer 1\nclick cmdAddToTask\nanswer 1\nclick cmdAddToTask\n");
+
+            Assert.Equal(3, sOut.Split("Task has been copied to clipboard.").Length);
+            Assert.Equal("book\nblue\n", File.ReadAllText(Path.Combine(sHome, "Tasks", "lists", "find.txt")));
         }
 
         [Fact]
