@@ -2227,7 +2227,8 @@ namespace Mac_MarcEdit
             // flags are not passed on.
             if (this.ckbatchdelete.State == NSCellStateValue.Off)
             {
-                results = myFunction.DeleteField(ref source, ref origField, ref finddata, lTemp, sDedup_bool, sDedupAndKeep_bool, ref modifications, true);
+                results = myFunction.DeleteField(ref source, ref origField, ref finddata, lTemp, sDedup_bool, sDedupAndKeep_bool, ref modifications, true,
+                    this.ckDeleteByFieldPosition.State == NSCellStateValue.On, this.ck_DeleteField_delete_invalid_chars.State == NSCellStateValue.On);
             }
             else
             {

@@ -89,6 +89,18 @@ namespace Tests
         }
 
         [Fact]
+        public void DeletingByPositionOrOnlyWhereTheDataHoldsInvalidCharacters()
+        {
+            Harness.Started();
+            string sOut = Harness.Edit("in.mrk", "=LDR  00000nam\\a2200000\\a\\4500\n=245  10$aTitle one.\n=500  \\\\$aNote.\n=500  \\\\$aBad\uFFFDnote.\n=650  \\0$aCats.\n=650  \\0$aDogs.\n",
+                "click mnuToolsAddDeleteField\nset cmdAddDeleteField 650\nset txtAddDeleteFieldData 2\ncheck ckDeleteByFieldPosition on\nclick cmdAddDelete_DeleteField\ncheck ckDeleteByFieldPosition off\n"
+                + "set cmdAddDeleteField 500\nset txtAddDeleteFieldData \ncheck ck_DeleteField_delete_invalid_chars on\nclick cmdAddDelete_DeleteField\nfocus 2\nshow\n");
+
+            Assert.Equal(3, sOut.Split("alert: Batch Process Complete: 1 fields were deleted.").Length);
+            Assert.Equal("=LDR  00000nam\\a2200000\\a\\4500\n=245  10$aTitle one.\n=500  \\\\$aNote.\n=650  \\0$aCats.", Text(sOut));
+        }
+
+        [Fact]
         public void DeletingDuplicatesAndTheFieldsListedInAFile()
         {
             string sOut = Run("mnuToolsAddDeleteField", @"set cmdAddDeleteField 650

@@ -240,7 +240,7 @@ namespace me_taskbroker
                     if (Bool(Col(t, 6)))
                         sOut = oEdit.DeleteFieldBatch(ref sSrc, ref sField, ref sFind, Int(Col(t, 3)), ref iCount);
                     else
-                        sOut = oEdit.DeleteField(ref sSrc, ref sField, ref sFind, Int(Col(t, 3)), Bool(Col(t, 4)), Bool(Col(t, 5)), ref iCount, true);
+                        sOut = oEdit.DeleteField(ref sSrc, ref sField, ref sFind, Int(Col(t, 3)), Bool(Col(t, 4)), Bool(Col(t, 5)), ref iCount, true, Bool(Col(t, 7)), Bool(Col(t, 8)));
                     break;
                 }
                 case "COPY":

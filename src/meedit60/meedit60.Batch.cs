@@ -59,9 +59,10 @@ namespace meedit60
         /// Deletes fields with tag sField whose data matches sFind (all of them when sFind is
         /// empty). sFind may end in "{me_dedup_option}keep". bDedup removes repeated fields of the
         /// tag, keeping the first, or the one that matches "keep"; bDedupKeep removes the fields that
-        /// do not match sFind.
+        /// do not match sFind. bPosition takes sFind as the 1-based positions ("2", "1,3") of the
+        /// tag's fields in each record; bInvalid deletes only fields holding invalid characters.
         /// </summary>
-        public string DeleteField(ref string sSource, ref string sField, ref string sFind, int lOption, bool bDedup, bool bDedupKeep, ref int lCount, bool bLog)
+        public string DeleteField(ref string sSource, ref string sField, ref string sFind, int lOption, bool bDedup, bool bDedupKeep, ref int lCount, bool bLog, bool bPosition = false, bool bInvalid = false)
         {
             bLogOn = bLog;
             string sTag = CleanTag(sField);
@@ -75,17 +76,28 @@ namespace meedit60
             }
             Regex rx = sData.Length > 0 ? BuildRegex(Norm(sData), lOption) : null;
             Regex rxKeep = sKeep.Length > 0 ? BuildRegex(Norm(sKeep), lOption) : null;
+            List<string> lPositions = new List<string>(sData.Replace(" ", "").Split(','));
             int iCount = 0;
             string sResult = ProcessRecords(sSource, (lRec, iRec) =>
             {
                 Dictionary<string, int> dKeep = new Dictionary<string, int>();
                 bool[] bDelete = new bool[lRec.Count];
+                int iPosition = 0;
                 for (int i = 0; i < lRec.Count; i++)
                 {
                     if (!TagMatch(Tag(lRec[i]), sTag))
                         continue;
                     string sFieldData = ParseField(lRec[i]).Data;
-                    if (bDedup)
+                    iPosition++;
+                    if (bPosition)
+                    {
+                        bDelete[i] = lPositions.Contains(iPosition.ToString());
+                    }
+                    else if (bInvalid)
+                    {
+                        bDelete[i] = (rx == null || rx.IsMatch(sFieldData)) && StripInvalid(sFieldData) != sFieldData;
+                    }
+                    else if (bDedup)
                     {
                         if (rx != null && !rx.IsMatch(sFieldData))
                             continue;
