@@ -109,7 +109,8 @@ namespace Mac_MarcEdit
 				  StreamReader sr = new StreamReader(tempFile,Encoding.UTF8);
 				  while (sr.Peek() > -1){
 					  temp = sr.ReadLine();
-					  if (temp.Trim().Length >0){
+					  // A line of fewer than four characters holds no tag and is not counted.
+					  if (temp.Trim().Length >3){
 						  // The leader line reads "=LDR", which the report lists as 000.
 						  if (temp.Substring(0,4).ToLower() == "=ldr"){
 							  temp = "=000" + temp.Substring(4);
@@ -143,6 +144,8 @@ namespace Mac_MarcEdit
 								  // at 1 and takes the first character of each piece as the
 								  // subfield code.
 								  for (i = 1; i < TempArray.Length; i++){
+									  // An empty piece (a field ending in "$") has no code.
+									  if (TempArray[i].Length == 0){continue;}
 									  if (SFlds[Convert.ToInt32(TempFieldCount)].ContainsKey(TempArray[i].Substring(0,1))){
 										  SFlds[Convert.ToInt32(TempFieldCount)][TempArray[i].Substring(0,1)] = Convert.ToInt32(SFlds[(Convert.ToInt32(temp.Substring(1,3)))][TempArray[i].Substring(0,1)].ToString()) + 1;
 									  }else{
@@ -220,7 +223,8 @@ namespace Mac_MarcEdit
 		    StreamReader sr = new StreamReader(tempFile, Encoding.UTF8);
 		    while (sr.Peek() > -1){
 			    outString = sr.ReadLine();
-			    if (outString.Trim().Length >0){
+			    // As in the count, a line of fewer than four characters holds no tag.
+			    if (outString.Trim().Length >3){
 			        // The leader line carries "LDR" in place of a numeric tag, so it is renamed to
 			        // 000 and sorts first.
 			        if (outString.Substring(0,4).ToLower() == "=ldr"){
@@ -232,6 +236,8 @@ namespace Mac_MarcEdit
 				    // sees null.
 				    if(!FieldSub.ContainsKey(temp)){FieldSub.Add(temp,new Hashtable());}
 				    for (i = 1; i < tempArray.Length;i++){
+						// An empty piece (a field ending in "$") has no code.
+						if (tempArray[i].Length == 0){continue;}
 						Hashtable dummy = (Hashtable) FieldSub[temp];
 					    if (dummy.ContainsKey(tempArray[i].Substring(0,1))){
 					    	dummy[tempArray[i].Substring(0,1)] = Convert.ToInt32(dummy[tempArray[i].Substring(0,1)].ToString()) + 1;

@@ -42,7 +42,8 @@ namespace Mac_MarcEdit
 			while (sr.Peek() > - 1)
 			{
 				line = sr.ReadLine();
-				if (line.Trim().Length != 0 || (line.Trim().Length != 0 && sr.Peek() ==- 1))
+				// A line of fewer than four characters holds no tag and is not counted.
+				if (line.Trim().Length > 3 || (line.Trim().Length > 3 && sr.Peek() ==- 1))
 				{
 					if (line.Substring(0, 4).ToLower() == "=ldr" || line.Substring(0, 4).ToLower() == "=000")
 					{

@@ -108,6 +108,8 @@ namespace Mac_MarcEdit {
 			// The saved "save" folder seeds the dialog, defaulting to the shared Documents folder.
 			cxmlini.GetSettings(hp.XMLPath(), "settings", "save", System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDocuments), ref tmpPath);
             string tmp_path = hp.SaveDialog(Window, "Save File", tmpPath, new string[] { "txt", "*.*" });
+            // A cancelled dialog gives no path, and nothing is written.
+            if (string.IsNullOrEmpty(tmp_path)) { return; }
             // UTF-8 without a byte order mark; an existing file is overwritten.
             using (StreamWriter write = new StreamWriter(tmp_path, false, new UTF8Encoding(false)))
             {

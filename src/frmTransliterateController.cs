@@ -876,6 +876,7 @@ namespace Mac_MarcEdit
 				}
 				
 				if (tw != null) { tw.Close();}
+				tr.Close();
 			}
 			else
 			{			

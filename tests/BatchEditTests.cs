@@ -292,6 +292,8 @@ namespace Tests
                 show
                 set txtSearchData two
                 click cmdSearchData
+                file
+                click cmdSaveResults
                 file HOME/rows.txt
                 click cmdSaveResults
                 show");
@@ -302,6 +304,9 @@ namespace Tests
             Assert.Contains("  [1] 2 | Field edited: =245  10$aTitle two => =245  10$aName two |", sOut);
             Assert.Contains("listresults (NSTableView): 2 rows, selected 1", sOut);
             Assert.Equal(2, File.ReadAllLines(Path.Combine(Harness.Home, "rows.txt")).Length);
+            // A cancelled save writes nothing and says nothing.
+            Assert.Equal(2, sOut.Split("Data has been saved to:").Length);
+            Assert.DoesNotContain("error:", sOut);
             Assert.Equal(MRK.TrimEnd('\n'), Text(sOut));
         }
 

@@ -165,6 +165,13 @@ namespace Tests
             Assert.Contains("\tInd2 --  0: 2", sOut);
             string sReport = File.ReadAllText(Path.Combine(sHome, "count.txt"));
             Assert.Contains("650\t\t1\t2\n\t$a\t\t2", sReport.Replace("\r", ""));
+
+            // A field ending in "$" and a line too short to hold a tag are counted without them.
+            File.WriteAllText(Path.Combine(sHome, "in.mrk"), File.ReadAllText(Path.Combine(sHome, "in.mrk")).Replace("=245  10$aLast book.\n", "=245  10$aLast book.\n=500  \\\\$aNote.$\nxx\n"));
+            sOut = Harness.Edit("in.mrk", null, "click mnuReportsFieldCount\npick tableView 6\nfile " + sHome + "/count.txt\nclick cmdGenerateReport\n");
+
+            Assert.Contains("alert: Count Results: Field 500: 1\n\tInd1 --  \\: 1\n\tInd2 --  \\: 1\n\t$a: 1\n", sOut);
+            Assert.Contains("500\t\t1\t1\n\t$a\t\t1\n650", File.ReadAllText(Path.Combine(sHome, "count.txt")).Replace("\r", ""));
         }
 
         [Fact]

@@ -22,12 +22,15 @@ namespace Tests
         {
             Harness.NewHome();
             string sOut = Harness.Run(Harness.Wizard + "click MarcEditorButton\nclick fromGreekTransliterate\nset txtSourceData =245  10$aὍμηρος ἄγγελος\\n=500  \\\\$aΣημείωση\nclick cmdProcess\nshow\nclose\n"
+                + "click fromGreekTransliterate\nset txtSourceData Ὅμηρος\nclick cmdProcess\nshow\nclose\n"
                 + "click mnuToolsTransliterateFromArabic\nset txtSourceData كِتاب محمّد سهل\nclick cmdProcess\nshow\nquit\n");
 
             string sGreek = sOut.Substring(sOut.IndexOf("txtDestinationData"));
             Assert.Contains("| =245  10$6880-01$aὍμηρος ἄγγελος", sGreek);
             Assert.Contains("| =500  \\\\$aΣημείωση", sGreek);
             Assert.Contains("| =880  10$6245-01$aHom\u0113ros angelos", sGreek);
+            // Text without a leading "=" takes the plain path.
+            Assert.Contains("| Hom\u0113ros\n", sGreek);
             // A shadda doubles its letter; a prime parts s+h from the digraph sh.
             Assert.Contains("| kit\u0101b m\u1E25mmd", sOut.Substring(sOut.LastIndexOf("txtDestinationData")));
             Assert.Contains("s\u02B9hl", sOut.Substring(sOut.LastIndexOf("txtDestinationData")));
