@@ -89,6 +89,18 @@ namespace Tests
         }
 
         [Fact]
+        public void DeletingByPositionOrOnlyWhereTheDataHoldsInvalidCharacters()
+        {
+            Harness.Started();
+            string sOut = Harness.Edit("in.mrk", "=LDR  00000nam\\a2200000\\a\\4500\n=245  10$aTitle one.\n=500  \\\\$aNote.\n=500  \\\\$aBad\uFFFDnote.\n=650  \\0$aCats.\n=650  \\0$aDogs.\n",
+                "click mnuToolsAddDeleteField\nset cmdAddDeleteField 650\nset txtAddDeleteFieldData 2\ncheck ckDeleteByFieldPosition on\nclick cmdAddDelete_DeleteField\ncheck ckDeleteByFieldPosition off\n"
+                + "set cmdAddDeleteField 500\nset txtAddDeleteFieldData \ncheck ck_DeleteField_delete_invalid_chars on\nclick cmdAddDelete_DeleteField\nfocus 2\nshow\n");
+
+            Assert.Equal(3, sOut.Split("alert: Batch Process Complete: 1 fields were deleted.").Length);
+            Assert.Equal("=LDR  00000nam\\a2200000\\a\\4500\n=245  10$aTitle one.\n=500  \\\\$aNote.\n=650  \\0$aCats.", Text(sOut));
+        }
+
+        [Fact]
         public void DeletingDuplicatesAndTheFieldsListedInAFile()
         {
             string sOut = Run("mnuToolsAddDeleteField", @"set cmdAddDeleteField 650
@@ -280,6 +292,8 @@ namespace Tests
                 show
                 set txtSearchData two
                 click cmdSearchData
+                file
+                click cmdSaveResults
                 file HOME/rows.txt
                 click cmdSaveResults
                 show");
@@ -290,6 +304,9 @@ namespace Tests
             Assert.Contains("  [1] 2 | Field edited: =245  10$aTitle two => =245  10$aName two |", sOut);
             Assert.Contains("listresults (NSTableView): 2 rows, selected 1", sOut);
             Assert.Equal(2, File.ReadAllLines(Path.Combine(Harness.Home, "rows.txt")).Length);
+            // A cancelled save writes nothing and says nothing.
+            Assert.Equal(2, sOut.Split("Data has been saved to:").Length);
+            Assert.DoesNotContain("error:", sOut);
             Assert.Equal(MRK.TrimEnd('\n'), Text(sOut));
         }
 
