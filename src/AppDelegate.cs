@@ -38,7 +38,6 @@ namespace Mac_MarcEdit
 
 		void MnuSharedPluginManager_Activated(object sender, EventArgs e)
 		{
-            helpers clsHelper = new helpers();
             frmPluginManagerController pm = new frmPluginManagerController();
             pm.Window.Center();
             pm.ShowWindow(clsGlobal.global_main_window_object);
@@ -75,7 +74,6 @@ namespace Mac_MarcEdit
             {
                 if (Environment.OSVersion.Version.Major >= 18)
                 {
-                    helpers clsHelper = new helpers();
                     string systemMode = NSUserDefaults.StandardUserDefaults.StringForKey("AppleInterfaceStyle");
                     if (!string.IsNullOrEmpty(systemMode) && systemMode.ToLower() == "dark")
                         NSApplication.SharedApplication.SetAppearance(NSAppearance.GetAppearance(NSAppearance.NameAqua));
@@ -187,7 +185,6 @@ namespace Mac_MarcEdit
 		/// </Summary>
 		void MnuHelpRestoreConfigFromBackup_Activated(object sender, EventArgs e)
 		{
-			helpers clsHelper = new helpers();
 			frmRestoreFromBackupController restore_config = new frmRestoreFromBackupController();
 			restore_config.Window.Center();
 			restore_config.ShowWindow(clsGlobal.global_main_window_object);
@@ -319,7 +316,6 @@ namespace Mac_MarcEdit
 
 		void MnuSharedExportIntegration_Activated(object sender, EventArgs e)
 		{			
-			helpers clsHelper = new helpers();
 			frmIntegratedSettingsController integrated_prefs = new frmIntegratedSettingsController();
 			integrated_prefs.Window.Center();
 			integrated_prefs.ShowWindow(clsGlobal.global_main_window_object);
@@ -403,7 +399,6 @@ namespace Mac_MarcEdit
 
 		void MnuShareMainExport_Activated(object sender, EventArgs e)
 		{
-			helpers clsHelper = new helpers();
 			frmExportSettingsController export_prefs = new frmExportSettingsController();
 			export_prefs.Window.Center();
 			export_prefs.ShowWindow(clsGlobal.global_main_window_object);
@@ -764,7 +759,6 @@ namespace Mac_MarcEdit
 
 		public override bool OpenFile(NSApplication sender, string filename)
         {
-            helpers clsHelper = new helpers();
             //If it is a mrk file... then open that
             if (filename.EndsWith("mrc"))
             {

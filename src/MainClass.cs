@@ -159,7 +159,6 @@ namespace Mac_MarcEdit {
     }
 
     static Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args) {
-      helpers _help = new helpers();
       return null;
     }
 

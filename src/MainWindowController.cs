@@ -1020,8 +1020,7 @@ namespace Mac_MarcEdit
                                 }
                                 else
                                 {
-                                    helpers objH1 = new helpers();
-                                    objH1.OpenInSystemViewer(url);
+                                    objH.OpenInSystemViewer(url);
                                 }
                             }
 
@@ -1550,7 +1549,6 @@ namespace Mac_MarcEdit
 
         private void CmdClustering_Activated(object sender, EventArgs e)
         {
-            helpers objH = new helpers();
             frmClusteringController frm = new frmClusteringController();
             frm.Window.Center();
             frm.ShowWindow(this);
@@ -1565,8 +1563,6 @@ namespace Mac_MarcEdit
 
         private void CmbOmniHelp_Activated(object sender, EventArgs e)
         {
-            helpers objH = new helpers();
-            string strValue = cmbOmniHelp.StringValue;
             clsOmniHelp objHelp = new clsOmniHelp();
             // This looks up the typed text in pContext_Hash, which LoadOmniHelp filled from the
             // toolbar.
@@ -1618,7 +1614,6 @@ namespace Mac_MarcEdit
 
         private void MnuPluginOpenPluginManager_Activated(object sender, EventArgs e)
         {
-            helpers objH = new helpers();
             frmPluginManagerController frm = new frmPluginManagerController();
             // The plug-in manager keeps this controller so it can call ReloadPluginMenu after
             // plug-ins change.
@@ -1661,7 +1656,6 @@ namespace Mac_MarcEdit
         private void MnuAdvancedLogManagement_Activated(object sender, EventArgs e)
         {
             frmLogManagerController frm = new frmLogManagerController();
-            helpers objH = new helpers();
 
             frm.Window.Center();
             frm.LoadWindow();
@@ -1938,7 +1932,6 @@ namespace Mac_MarcEdit
 
         private void RDAButton_Activated(object sender, EventArgs e)
         {
-            helpers objH = new helpers();
             frmRDAHelperController objForm = new frmRDAHelperController();
             objForm.Window.Center();
             objForm.ShowWindow(this);

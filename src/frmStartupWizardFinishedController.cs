@@ -40,11 +40,10 @@ namespace Mac_MarcEdit
 
 		/// <summary>
 		/// StopModal ends the modal session that the wizard runs, and only then does Close hide
-		/// this page; the unused helpers instance is left as it stands.
+		/// this page.
 		/// </summary>
 		void CmdFinished_Activated(object sender, EventArgs e)
 		{
-			helpers h = new helpers();
 			NSApplication.SharedApplication.StopModal();
 			this.Close();
 		}
