@@ -696,9 +696,9 @@ namespace Mac_MarcEdit
 
             RDAButton.Activated += RDAButton_Activated;
             GoHome.Activated += GoHome_Activated;
-            ((NSControl)cmdPreferences).Activated += CmdPreferences_Activated;
-            ((NSControl)cmdZ3950).Activated += CmdZ3950_Activated;
-            ((NSControl)MARCNextButton).Activated += MARCNextButton_Activated;
+            cmdPreferences.Activated += CmdPreferences_Activated;
+            cmdZ3950.Activated += CmdZ3950_Activated;
+            MARCNextButton.Activated += MARCNextButton_Activated;
 
             //add OCLC menu options
             mnuOCLCDownloader.Activated += MnuOCLCDownloader_Activated;
@@ -709,8 +709,8 @@ namespace Mac_MarcEdit
             mnuPluginOpenPluginManager.Activated += MnuPluginOpenPluginManager_Activated;
 
             //help
-            ((NSControl)cmbOmniHelp).Activated += CmbOmniHelp_Activated;          
-            ((NSTextField)cmbOmniHelp).Changed += CmbOmniHelp_Changed;
+            cmbOmniHelp.Activated += CmbOmniHelp_Activated;          
+            cmbOmniHelp.Changed += CmbOmniHelp_Changed;
 
             string sActive = "0";
             // The OCLC menu is enabled only when the integration config marks the API setup as
@@ -820,7 +820,7 @@ namespace Mac_MarcEdit
             {
                 // Items are removed from the end backwards, so removing one does not shift the
                 // index of the next one to remove.
-                for (int i = (int)count - 1; i >= 3; i--)
+                for (int i = count - 1; i >= 3; i--)
                     mnuPlugins.Menu.RemoveItemAt(i);
             }
 
@@ -1096,7 +1096,7 @@ namespace Mac_MarcEdit
             frmStatusController objFormStatus = new frmStatusController();
             objFormStatus.Window.Center();
             objFormStatus.ShowWindow(this);
-            objFormStatus.Window.Title = ("Generating Report");
+            objFormStatus.Window.Title = "Generating Report";
             objFormStatus.SetStatus("MarcEdit: Generating Report");
             objH.DoEvents();
 
@@ -1358,7 +1358,7 @@ namespace Mac_MarcEdit
             string lsource = "";
 
             cxmlini.GetSettings(objH.XMLPath(), "settings", "open", objH.UserDataPath(), ref spath);
-            lsource = objH.OpenDialog(this, "Select File for Report", spath, new string[] { "*.mrc" }, true); ;
+            lsource = objH.OpenDialog(this, "Select File for Report", spath, new string[] { "*.mrc" }, true);
 
             if (string.IsNullOrEmpty(lsource))
                 return;
@@ -1399,7 +1399,7 @@ namespace Mac_MarcEdit
             frmStatusController objFormStatus = new frmStatusController();
             objFormStatus.Window.Center();
             objFormStatus.ShowWindow(this);
-            objFormStatus.Window.Title = ("Generating Report");
+            objFormStatus.Window.Title = "Generating Report";
             objFormStatus.SetStatus("MarcEdit: Generating Report");
             objH.DoEvents();
 
@@ -2056,7 +2056,7 @@ namespace Mac_MarcEdit
             }
             // This runs only when the assembly lookup succeeded. Failures have already returned
             // above.
-            objH.RunPlugin(cAssembly, (NSWindowController)this);
+            objH.RunPlugin(cAssembly, this);
         }
         #endregion
     }
