@@ -1266,16 +1266,16 @@ namespace Mac_MarcEdit
                         {
                             // Splitting on '$' leaves each subfield code as the first character of
                             // its piece, so the $h piece starts with "h".
-                            string[] ar260 = scur.Split("$".ToCharArray());
+                            string[] ar245 = scur.Split("$".ToCharArray());
 
-                            foreach (string ss260 in ar260)
+                            foreach (string ss245 in ar245)
                             {
-                                if (ss260.StartsWith("h"))
+                                if (ss245.StartsWith("h"))
                                 {
                                     // Brackets and trailing ISBD punctuation are removed, and then
                                     // the first letter is upper-cased. For example, "h[electronic
                                     // resource] /" becomes "Electronic resource".
-                                    gmd = ss260.Substring(1).Replace("[", "").Replace("]", "").TrimEnd(" /.:;".ToCharArray());
+                                    gmd = ss245.Substring(1).Replace("[", "").Replace("]", "").TrimEnd(" /.:;".ToCharArray());
                                     gmd = gmd.Substring(0, 1).ToUpper() + gmd.Substring(1);
                                     break;
                                 }
@@ -1788,20 +1788,20 @@ namespace Mac_MarcEdit
             // skips it.
             if (strValue.ToLower() == "yes")
             {
-                helpers.YAZ_STATUS boo = objH.Check4Z3950();
-                if (boo == helpers.YAZ_STATUS.missing)
+                helpers.YAZ_STATUS yazStatus = objH.Check4Z3950();
+                if (yazStatus == helpers.YAZ_STATUS.missing)
                 {
                     objH.MessageBox(this, "Potential Z39.50 Dependency Error!!!!\n\n" +
                         "It appears that yaz has not been installed.  Z39.50 is only officially supported when installing via HomeBrew using the following commands: \n" +
                         "brew update \n" +
                         "brew install yaz --without-icu4c\n\n", "Z39.50 Dependency Error", false, false);
-                    bool sReturn = objH.MessageBox(this, "Have you installed Yaz via another method (manual compile or MacPorts)? \n" +
+                    bool bOtherInstall = objH.MessageBox(this, "Have you installed Yaz via another method (manual compile or MacPorts)? \n" +
                         "If yes, MarcEdit will disable this dependency check.  Please be aware however, the preference is " +
                         "for the library to be compiled as the universal (preferred) or 64-bit binary and must be able" +
                         " to be found as: libyaz.dylib", "Z39.50 Dependency Error", true, true);
                     // Confirming another install method turns the check off permanently in the
                     // config file, and then the client opens.
-                    if (sReturn)
+                    if (bOtherInstall)
                     {
                         cxmlini.SaveSettings(objH.XMLPath(), "z3950", "dependency_check", "no");
                     }
@@ -1811,7 +1811,7 @@ namespace Mac_MarcEdit
                         return;
                     }
                 }
-                else if (boo == helpers.YAZ_STATUS.not_universal)
+                else if (yazStatus == helpers.YAZ_STATUS.not_universal)
                 {
                     objH.MessageBox(this, "Potential Z39.50 Dependency Error!!!!\n\n" +
                        "It appears that yaz has been installed but not as a universal install.  Z39.50 is only officially supported when installing via HomeBrew as a universal image.  Reinstall yaz using the following commands: \n" +
