@@ -19,7 +19,7 @@ public static class NpoiExtensions
                     {
                         // The rich text form keeps the whole run text; if reading it throws, the
                         // plain string value is used instead.
-                        return ((object)cell.RichStringCellValue).ToString();
+                        return cell.RichStringCellValue.ToString();
                     }
                     catch
                     {

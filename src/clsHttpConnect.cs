@@ -22,8 +22,7 @@ namespace Mac_MarcEdit {
 			try {
 				ServicePointManager.Expect100Continue = true;
 				ServicePointManager.CheckCertificateRevocationList = false;
-				// Zero lets the framework pick the protocol versions instead of pinning one.
-				ServicePointManager.SecurityProtocol = ((SecurityProtocolType)0);
+				ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
 			} catch {
 
 			}
@@ -36,7 +35,7 @@ namespace Mac_MarcEdit {
 		internal async Task<string> PostData(string sURL, string str_useragent = "MarcEdit 3.5 Client", List<KeyValuePair<string, string>> post_vals = null, Dictionary<string, string> customHeaders = null)
 		{
 			this.SetUp();
-			using HttpClient httpClient = new HttpClient((HttpMessageHandler)(object)new HttpClientHandler
+			using HttpClient httpClient = new HttpClient(new HttpClientHandler
 			{
 				AllowAutoRedirect = true,
 				CheckCertificateRevocationList = false
@@ -47,13 +46,13 @@ namespace Mac_MarcEdit {
 			{
 				foreach (KeyValuePair<string, string> customHeader in customHeaders)
 				{
-					((System.Net.Http.Headers.HttpHeaders)httpClient.DefaultRequestHeaders).Add( customHeader.Key, customHeader.Value);
+					httpClient.DefaultRequestHeaders.Add( customHeader.Key, customHeader.Value);
 				}
 			}
 			FormUrlEncodedContent formUrlEncodedContent = null;
 			if (post_vals != null)
 			{
-				formUrlEncodedContent = new FormUrlEncodedContent((IEnumerable<KeyValuePair<string, string>>)post_vals);
+				formUrlEncodedContent = new FormUrlEncodedContent(post_vals);
 			}
 			// The status code is never checked, so an error page comes back as if it were the
 			// result.
@@ -64,7 +63,7 @@ namespace Mac_MarcEdit {
 		internal async Task<string> GetUrlString(string sURL, string str_useragent = "MarcEdit 3.5 Client", Dictionary<string, string> customHeaders = null)
 		{
 			this.SetUp();
-			using HttpClient httpClient = new HttpClient((HttpMessageHandler)(object)new HttpClientHandler
+			using HttpClient httpClient = new HttpClient(new HttpClientHandler
 			{
 				AllowAutoRedirect = true,
 				CheckCertificateRevocationList = false
@@ -74,7 +73,7 @@ namespace Mac_MarcEdit {
 			{
 				foreach (KeyValuePair<string, string> customHeader in customHeaders)
 				{
-					((System.Net.Http.Headers.HttpHeaders)httpClient.DefaultRequestHeaders).Add( customHeader.Key, customHeader.Value);
+					httpClient.DefaultRequestHeaders.Add( customHeader.Key, customHeader.Value);
 				}
 			}
 			// GetStringAsync throws on a non-success status, unlike PostData.
@@ -89,7 +88,7 @@ namespace Mac_MarcEdit {
 		{
 			helpers hp = new helpers();
 			this.SetUp();
-			using HttpClient httpClient = new HttpClient((HttpMessageHandler)(object)new HttpClientHandler
+			using HttpClient httpClient = new HttpClient(new HttpClientHandler
 			{
 				AllowAutoRedirect = true,
 				CheckCertificateRevocationList = false
@@ -102,7 +101,7 @@ namespace Mac_MarcEdit {
 			{
 				foreach (KeyValuePair<string, string> customHeader in customHeaders)
 				{
-					((System.Net.Http.Headers.HttpHeaders)httpClient.DefaultRequestHeaders).Add( customHeader.Key, customHeader.Value);
+					httpClient.DefaultRequestHeaders.Add( customHeader.Key, customHeader.Value);
 				}
 			}
 			using Stream stream = await httpClient.GetStreamAsync(sURL).ConfigureAwait(continueOnCapturedContext: false);
