@@ -15,17 +15,17 @@ namespace Mac_MarcEdit
 			
 			// Digits in even positions weigh 1 and odd positions weigh 3.
 			int a = Convert.ToInt32(TempString.Substring(0,1));
-			int b = Convert.ToInt32(Convert.ToInt32(TempString.Substring(1,1)) * 3);
+			int b = Convert.ToInt32(TempString.Substring(1,1)) * 3;
 			int c = Convert.ToInt32(TempString.Substring(2,1));
-			int d = Convert.ToInt32(Convert.ToInt32(TempString.Substring(3,1)) * 3);
+			int d = Convert.ToInt32(TempString.Substring(3,1)) * 3;
 			int e = Convert.ToInt32(TempString.Substring(4,1));
-			int f = Convert.ToInt32(Convert.ToInt32(TempString.Substring(5,1)) * 3);
+			int f = Convert.ToInt32(TempString.Substring(5,1)) * 3;
 			int g = Convert.ToInt32(TempString.Substring(6,1));
-			int h = Convert.ToInt32(Convert.ToInt32(TempString.Substring(7,1)) * 3);
+			int h = Convert.ToInt32(TempString.Substring(7,1)) * 3;
 			int i = Convert.ToInt32(TempString.Substring(8,1));
-			int j = Convert.ToInt32(Convert.ToInt32(TempString.Substring(9,1)) * 3);
+			int j = Convert.ToInt32(TempString.Substring(9,1)) * 3;
 			int k = Convert.ToInt32(TempString.Substring(10,1));
-			int l = Convert.ToInt32(Convert.ToInt32(TempString.Substring(11,1)) * 3);
+			int l = Convert.ToInt32(TempString.Substring(11,1)) * 3;
 			// For example 978030640615 gives a weighted sum of 93, so the result is 10 - 3 = 7,
 			// producing 9780306406157.
 			int Sum = 10 - (((a + b + c + d + e + f + g + h + i + j + k + l) % 10));
