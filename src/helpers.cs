@@ -777,7 +777,7 @@ namespace Mac_MarcEdit
                 showAlert = true;
             }
 
-            return Tuple.Create(d_last.ToShortDateString().ToString(), showAlert);
+            return Tuple.Create(d_last.ToShortDateString(), showAlert);
         }
 
         #endregion
@@ -1530,7 +1530,7 @@ namespace Mac_MarcEdit
         #region Windows Loader
         public YAZ_STATUS Check4Z3950()
         {
-			if (!Directory.Exists(@"/usr/local/Cellar/yaz") && !Directory.Exists(YAZ_CELLAR) && !Directory.Exists(YAZ_CELLAR_UNIVERSAL_TAP) && !File.Exists(AppDomain.CurrentDomain.BaseDirectory + "libyaz.dylib"))
+			if (!Directory.Exists(YAZ_CELLAR_M1) && !Directory.Exists(YAZ_CELLAR) && !Directory.Exists(YAZ_CELLAR_UNIVERSAL_TAP) && !File.Exists(AppDomain.CurrentDomain.BaseDirectory + "libyaz.dylib"))
             {
                 try
                 {
@@ -2343,7 +2343,7 @@ namespace Mac_MarcEdit
 			{
 				bDebug = true;
 				objResults = new frmResultsController();
-				objResults.ShowWindow((NSObject)clsGlobal.global_main_window_object);
+				objResults.ShowWindow(clsGlobal.global_main_window_object);
 			}
 
 			int iProcessed = 0;
@@ -2429,7 +2429,7 @@ namespace Mac_MarcEdit
 			if (bDebug)
 			{
 				objResults = new frmResultsController();
-				objResults.ShowWindow((NSObject)clsGlobal.global_main_window_object);
+				objResults.ShowWindow(clsGlobal.global_main_window_object);
 			}
 
 			int iProcessed = 0;
