@@ -258,7 +258,6 @@ namespace Mac_MarcEdit
         /// <returns></returns>
         public string TaskDataPath(bool bforce_local = false)
         {
-            helpers oHelper = new helpers();
             string spath = "";
 
             if (bforce_local)
@@ -274,7 +273,7 @@ namespace Mac_MarcEdit
                 }
                 catch
                 {
-                    oHelper.MessageBox(clsGlobal.global_main_window_object, "Task Data Path appears to include an invalid environmental variable.");
+                    MessageBox(clsGlobal.global_main_window_object, "Task Data Path appears to include an invalid environmental variable.");
                 }
             }
 
@@ -1637,14 +1636,13 @@ namespace Mac_MarcEdit
 
         public mengine60.mengine60 CreateMARCEngine()
         {
-			helpers oHelper = new helpers();
 			mengine60.mengine60 oEngine = new mengine60.mengine60();
 			oEngine.UTFNormalization = clsGlobal.UTF8Normalization;
 			oEngine.IsMARC21 = clsGlobal.IsMARC21;
-			oEngine.local_TempPath = oHelper.GetTempPath();
+			oEngine.local_TempPath = GetTempPath();
 
 			string sXsltEngine = "";
-			cxmlini.GetSettings(oHelper.XMLPath(), "settings", "xslt_engine", "msxml", ref sXsltEngine);
+			cxmlini.GetSettings(XMLPath(), "settings", "xslt_engine", "msxml", ref sXsltEngine);
 			if (sXsltEngine.ToLower() == "saxon")
 				oEngine.Set_XSLT_Engine = mengine60.mengine60.XSLT_ENGINE.SAXON;
 			else
@@ -1652,8 +1650,8 @@ namespace Mac_MarcEdit
 
 			string sDiacritics = "";
 			string sEncoding = "";
-			cxmlini.GetSettings(oHelper.XMLPath(), "settings", "diacritics", "1", ref sDiacritics);
-			cxmlini.GetSettings(oHelper.XMLPath(), "settings", "defaultencoding", "marc8", ref sEncoding);
+			cxmlini.GetSettings(XMLPath(), "settings", "diacritics", "1", ref sDiacritics);
+			cxmlini.GetSettings(XMLPath(), "settings", "defaultencoding", "marc8", ref sEncoding);
 
 			if (sEncoding.ToLower() == "marc8/utf8")
 				sEncoding = "marc8";
@@ -1662,7 +1660,7 @@ namespace Mac_MarcEdit
 			{
 				try
 				{
-					if (!oHelper.IsNumeric(sEncoding, ""))
+					if (!IsNumeric(sEncoding, ""))
 						sEncoding = sEncoding.Substring(0, sEncoding.IndexOf("(") - 1).Trim();
 					oEngine.UserDefined_Encoding = Encoding.GetEncoding(Convert.ToInt32(sEncoding));
 				}
@@ -1672,14 +1670,14 @@ namespace Mac_MarcEdit
 			}
 
 			string sSmartQuotes = "1";
-			cxmlini.GetSettings(oHelper.XMLPath(), "settings", "engine_fix_smart_quotes", "1", ref sSmartQuotes);
+			cxmlini.GetSettings(XMLPath(), "settings", "engine_fix_smart_quotes", "1", ref sSmartQuotes);
 			if (sSmartQuotes == "1")
 				oEngine.ReplaceSmartCharacters = true;
 			else
 				oEngine.ReplaceSmartCharacters = false;
 
 			string sFixMnemonics = "1";
-			cxmlini.GetSettings(oHelper.XMLPath(), "settings", "engine_fix_lcub_rcub", "1", ref sFixMnemonics);
+			cxmlini.GetSettings(XMLPath(), "settings", "engine_fix_lcub_rcub", "1", ref sFixMnemonics);
 			if (sFixMnemonics == "1")
 				oEngine.CorrectIncorrectMnemonics = true;
 			else
@@ -1986,7 +1984,6 @@ namespace Mac_MarcEdit
 		}
         public void InstallPlugins()
         {
-			helpers oHelper = new helpers();
 			string sTmpPath = UserDataPath() + "plugins" + Path.DirectorySeparatorChar + "tmp" + Path.DirectorySeparatorChar;
 			foreach (string sFile in Directory.GetFiles(sTmpPath))
 			{
@@ -2001,10 +1998,10 @@ namespace Mac_MarcEdit
 						}
 						catch
 						{
-							oHelper.MessageBox(clsGlobal.global_main_window_object, "Unable to install plugins");
+							MessageBox(clsGlobal.global_main_window_object, "Unable to install plugins");
 						}
 					}
-					oHelper.MessageBox(clsGlobal.global_main_window_object, "This plugin will be activated the next time MarcEdit restarts.");
+					MessageBox(clsGlobal.global_main_window_object, "This plugin will be activated the next time MarcEdit restarts.");
 				}
 			}
 		}
@@ -2049,10 +2046,9 @@ namespace Mac_MarcEdit
 
         public void LoadPlugins()
         {
-			helpers oHelper = new helpers();
 			string sPluginPath = PluginPath();
 			string sMessage = "";
-			string sPluginList = oHelper.ConfigPath() + "plugins35.txt";
+			string sPluginList = ConfigPath() + "plugins35.txt";
 
 			if (!Directory.Exists(sPluginPath))
 			{
@@ -2748,12 +2744,11 @@ namespace Mac_MarcEdit
 		/// <returns></returns>
 		public oclc_profile LoadCurrentOCLCProfile(string sprofile = "")
 		{
-			helpers oHelper = new helpers();
 			oclc_profile objProfile = new oclc_profile();
 			string sValue = "";
 
 			if (string.IsNullOrEmpty(sprofile))
-				cxmlini.GetSettings(oHelper.IntegrationConfigPath(), "oclcapi", "default_profile", "default", ref sprofile);
+				cxmlini.GetSettings(IntegrationConfigPath(), "oclcapi", "default_profile", "default", ref sprofile);
 
 			objProfile.current_profile = sprofile;
 
@@ -2761,34 +2756,34 @@ namespace Mac_MarcEdit
 			if (sprofile != "default")
 				sPrefix = sprofile + "_";
 
-			cxmlini.GetSettings(oHelper.IntegrationConfigPath(), "oclcapi", sPrefix + "searchkey", "", ref sValue);
-			objProfile.search_key = oHelper.Decrypt(sValue, PASSWORD_CIPHER);
+			cxmlini.GetSettings(IntegrationConfigPath(), "oclcapi", sPrefix + "searchkey", "", ref sValue);
+			objProfile.search_key = Decrypt(sValue, PASSWORD_CIPHER);
 
-			cxmlini.GetSettings(oHelper.IntegrationConfigPath(), "oclcapi", sPrefix + "metadatakey", "", ref sValue);
-			objProfile.metadata_key = oHelper.Decrypt(sValue, PASSWORD_CIPHER);
+			cxmlini.GetSettings(IntegrationConfigPath(), "oclcapi", sPrefix + "metadatakey", "", ref sValue);
+			objProfile.metadata_key = Decrypt(sValue, PASSWORD_CIPHER);
 
-			cxmlini.GetSettings(oHelper.IntegrationConfigPath(), "oclcapi", sPrefix + "secretkey", "", ref sValue);
-			objProfile.secret_key = oHelper.Decrypt(sValue, PASSWORD_CIPHER);
+			cxmlini.GetSettings(IntegrationConfigPath(), "oclcapi", sPrefix + "secretkey", "", ref sValue);
+			objProfile.secret_key = Decrypt(sValue, PASSWORD_CIPHER);
 
-			cxmlini.GetSettings(oHelper.IntegrationConfigPath(), "oclcapi", sPrefix + "principalID", "", ref sValue);
-			objProfile.principalID = oHelper.Decrypt(sValue, PASSWORD_CIPHER);
+			cxmlini.GetSettings(IntegrationConfigPath(), "oclcapi", sPrefix + "principalID", "", ref sValue);
+			objProfile.principalID = Decrypt(sValue, PASSWORD_CIPHER);
 
-			cxmlini.GetSettings(oHelper.IntegrationConfigPath(), "oclcapi", sPrefix + "principalIDNS", "", ref sValue);
-			objProfile.principalDNS = oHelper.Decrypt(sValue, PASSWORD_CIPHER);
+			cxmlini.GetSettings(IntegrationConfigPath(), "oclcapi", sPrefix + "principalIDNS", "", ref sValue);
+			objProfile.principalDNS = Decrypt(sValue, PASSWORD_CIPHER);
 
-			cxmlini.GetSettings(oHelper.IntegrationConfigPath(), "oclcapi", sPrefix + "instcode", "", ref sValue);
+			cxmlini.GetSettings(IntegrationConfigPath(), "oclcapi", sPrefix + "instcode", "", ref sValue);
 			objProfile.inst_code = sValue;
 
-			cxmlini.GetSettings(oHelper.IntegrationConfigPath(), "oclcapi", sPrefix + "holdingscode", "", ref sValue);
+			cxmlini.GetSettings(IntegrationConfigPath(), "oclcapi", sPrefix + "holdingscode", "", ref sValue);
 			objProfile.holdings_code = sValue;
 
-			cxmlini.GetSettings(oHelper.IntegrationConfigPath(), "oclcapi", sPrefix + "affil_inst_code", "", ref sValue);
+			cxmlini.GetSettings(IntegrationConfigPath(), "oclcapi", sPrefix + "affil_inst_code", "", ref sValue);
 			if (!string.IsNullOrEmpty(sValue))
 				objProfile.affiliate_code = sValue;
 			else
 				objProfile.affiliate_code = objProfile.inst_code;
 
-			cxmlini.GetSettings(oHelper.IntegrationConfigPath(), "oclcapi", sPrefix + "schema", "Library Of Congress", ref sValue);
+			cxmlini.GetSettings(IntegrationConfigPath(), "oclcapi", sPrefix + "schema", "Library Of Congress", ref sValue);
 			objProfile.schema = Regex.Replace(sValue, " ([a-zA-Z])", m => m.ToString().ToUpper().TrimStart());
 
 			return objProfile;
