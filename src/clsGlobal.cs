@@ -53,12 +53,12 @@ namespace Mac_MarcEdit {
             set
             {
                 MarcEdit.Essentials.StringNormalizations.bForceNormalization = value;
-                pbForceNormalizeation = value;
+                pbForceNormalization = value;
             }
             get
             {
-                MarcEdit.Essentials.StringNormalizations.bForceNormalization = pbForceNormalizeation;
-                return pbForceNormalizeation;
+                MarcEdit.Essentials.StringNormalizations.bForceNormalization = pbForceNormalization;
+                return pbForceNormalization;
             }
         }
      
@@ -131,6 +131,6 @@ namespace Mac_MarcEdit {
         /// property is read or set.
         /// </summary>
         public static bool pb880SpecialRules = false;
-        internal static bool pbForceNormalizeation = false;
+        internal static bool pbForceNormalization = false;
     }
 }
