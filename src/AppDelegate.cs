@@ -153,10 +153,10 @@ namespace Mac_MarcEdit
 			sOut += ".NET Framework Versions Installed: \n" + "Mono Runtime Framework\n";
 
 			sOut += "UserDataPath: \n" + clsHelper.UserDataPath() + "\n";
-            NSObject i = NSBundle.MainBundle.InfoDictionary["CFBundleVersion"];
-            NSObject sv = NSBundle.MainBundle.InfoDictionary["CFBundleShortVersionString"];
+            NSObject currentBuild = NSBundle.MainBundle.InfoDictionary["CFBundleVersion"];
+            NSObject currentRelease = NSBundle.MainBundle.InfoDictionary["CFBundleShortVersionString"];
 
-			sOut += "AutoUpdate Version : " + sv.ToString() + "." + i.ToString() + "\n";
+			sOut += "AutoUpdate Version : " + currentRelease.ToString() + "." + currentBuild.ToString() + "\n";
 			string loaded_assemblies = "Loaded Assemblies:\n\n";
 			foreach (System.Reflection.Assembly a in AppDomain.CurrentDomain.GetAssemblies())
 			{
