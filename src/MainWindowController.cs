@@ -696,9 +696,9 @@ namespace Mac_MarcEdit
 
             RDAButton.Activated += RDAButton_Activated;
             GoHome.Activated += GoHome_Activated;
-            ((NSControl)cmdPreferences).Activated += CmdPreferences_Activated;
-            ((NSControl)cmdZ3950).Activated += CmdZ3950_Activated;
-            ((NSControl)MARCNextButton).Activated += MARCNextButton_Activated;
+            cmdPreferences.Activated += CmdPreferences_Activated;
+            cmdZ3950.Activated += CmdZ3950_Activated;
+            MARCNextButton.Activated += MARCNextButton_Activated;
 
             //add OCLC menu options
             mnuOCLCDownloader.Activated += MnuOCLCDownloader_Activated;
@@ -709,8 +709,8 @@ namespace Mac_MarcEdit
             mnuPluginOpenPluginManager.Activated += MnuPluginOpenPluginManager_Activated;
 
             //help
-            ((NSControl)cmbOmniHelp).Activated += CmbOmniHelp_Activated;          
-            ((NSTextField)cmbOmniHelp).Changed += CmbOmniHelp_Changed;
+            cmbOmniHelp.Activated += CmbOmniHelp_Activated;          
+            cmbOmniHelp.Changed += CmbOmniHelp_Changed;
 
             string sActive = "0";
             // The OCLC menu is enabled only when the integration config marks the API setup as
@@ -820,7 +820,7 @@ namespace Mac_MarcEdit
             {
                 // Items are removed from the end backwards, so removing one does not shift the
                 // index of the next one to remove.
-                for (int i = (int)count - 1; i >= 3; i--)
+                for (int i = count - 1; i >= 3; i--)
                     mnuPlugins.Menu.RemoveItemAt(i);
             }
 
@@ -1020,8 +1020,7 @@ namespace Mac_MarcEdit
                                 }
                                 else
                                 {
-                                    helpers objH1 = new helpers();
-                                    objH1.OpenInSystemViewer(url);
+                                    objH.OpenInSystemViewer(url);
                                 }
                             }
 
@@ -1097,7 +1096,7 @@ namespace Mac_MarcEdit
             frmStatusController objFormStatus = new frmStatusController();
             objFormStatus.Window.Center();
             objFormStatus.ShowWindow(this);
-            objFormStatus.Window.Title = ("Generating Report");
+            objFormStatus.Window.Title = "Generating Report";
             objFormStatus.SetStatus("MarcEdit: Generating Report");
             objH.DoEvents();
 
@@ -1267,16 +1266,16 @@ namespace Mac_MarcEdit
                         {
                             // Splitting on '$' leaves each subfield code as the first character of
                             // its piece, so the $h piece starts with "h".
-                            string[] ar260 = scur.Split("$".ToCharArray());
+                            string[] ar245 = scur.Split("$".ToCharArray());
 
-                            foreach (string ss260 in ar260)
+                            foreach (string ss245 in ar245)
                             {
-                                if (ss260.StartsWith("h"))
+                                if (ss245.StartsWith("h"))
                                 {
                                     // Brackets and trailing ISBD punctuation are removed, and then
                                     // the first letter is upper-cased. For example, "h[electronic
                                     // resource] /" becomes "Electronic resource".
-                                    gmd = ss260.Substring(1).Replace("[", "").Replace("]", "").TrimEnd(" /.:;".ToCharArray());
+                                    gmd = ss245.Substring(1).Replace("[", "").Replace("]", "").TrimEnd(" /.:;".ToCharArray());
                                     gmd = gmd.Substring(0, 1).ToUpper() + gmd.Substring(1);
                                     break;
                                 }
@@ -1359,7 +1358,7 @@ namespace Mac_MarcEdit
             string lsource = "";
 
             cxmlini.GetSettings(objH.XMLPath(), "settings", "open", objH.UserDataPath(), ref spath);
-            lsource = objH.OpenDialog(this, "Select File for Report", spath, new string[] { "*.mrc" }, true); ;
+            lsource = objH.OpenDialog(this, "Select File for Report", spath, new string[] { "*.mrc" }, true);
 
             if (string.IsNullOrEmpty(lsource))
                 return;
@@ -1400,7 +1399,7 @@ namespace Mac_MarcEdit
             frmStatusController objFormStatus = new frmStatusController();
             objFormStatus.Window.Center();
             objFormStatus.ShowWindow(this);
-            objFormStatus.Window.Title = ("Generating Report");
+            objFormStatus.Window.Title = "Generating Report";
             objFormStatus.SetStatus("MarcEdit: Generating Report");
             objH.DoEvents();
 
@@ -1550,7 +1549,6 @@ namespace Mac_MarcEdit
 
         private void CmdClustering_Activated(object sender, EventArgs e)
         {
-            helpers objH = new helpers();
             frmClusteringController frm = new frmClusteringController();
             frm.Window.Center();
             frm.ShowWindow(this);
@@ -1565,8 +1563,6 @@ namespace Mac_MarcEdit
 
         private void CmbOmniHelp_Activated(object sender, EventArgs e)
         {
-            helpers objH = new helpers();
-            string strValue = cmbOmniHelp.StringValue;
             clsOmniHelp objHelp = new clsOmniHelp();
             // This looks up the typed text in pContext_Hash, which LoadOmniHelp filled from the
             // toolbar.
@@ -1618,7 +1614,6 @@ namespace Mac_MarcEdit
 
         private void MnuPluginOpenPluginManager_Activated(object sender, EventArgs e)
         {
-            helpers objH = new helpers();
             frmPluginManagerController frm = new frmPluginManagerController();
             // The plug-in manager keeps this controller so it can call ReloadPluginMenu after
             // plug-ins change.
@@ -1661,7 +1656,6 @@ namespace Mac_MarcEdit
         private void MnuAdvancedLogManagement_Activated(object sender, EventArgs e)
         {
             frmLogManagerController frm = new frmLogManagerController();
-            helpers objH = new helpers();
 
             frm.Window.Center();
             frm.LoadWindow();
@@ -1794,20 +1788,20 @@ namespace Mac_MarcEdit
             // skips it.
             if (strValue.ToLower() == "yes")
             {
-                helpers.YAZ_STATUS boo = objH.Check4Z3950();
-                if (boo == helpers.YAZ_STATUS.missing)
+                helpers.YAZ_STATUS yazStatus = objH.Check4Z3950();
+                if (yazStatus == helpers.YAZ_STATUS.missing)
                 {
                     objH.MessageBox(this, "Potential Z39.50 Dependency Error!!!!\n\n" +
                         "It appears that yaz has not been installed.  Z39.50 is only officially supported when installing via HomeBrew using the following commands: \n" +
                         "brew update \n" +
                         "brew install yaz --without-icu4c\n\n", "Z39.50 Dependency Error", false, false);
-                    bool sReturn = objH.MessageBox(this, "Have you installed Yaz via another method (manual compile or MacPorts)? \n" +
+                    bool bOtherInstall = objH.MessageBox(this, "Have you installed Yaz via another method (manual compile or MacPorts)? \n" +
                         "If yes, MarcEdit will disable this dependency check.  Please be aware however, the preference is " +
                         "for the library to be compiled as the universal (preferred) or 64-bit binary and must be able" +
                         " to be found as: libyaz.dylib", "Z39.50 Dependency Error", true, true);
                     // Confirming another install method turns the check off permanently in the
                     // config file, and then the client opens.
-                    if (sReturn)
+                    if (bOtherInstall)
                     {
                         cxmlini.SaveSettings(objH.XMLPath(), "z3950", "dependency_check", "no");
                     }
@@ -1817,7 +1811,7 @@ namespace Mac_MarcEdit
                         return;
                     }
                 }
-                else if (boo == helpers.YAZ_STATUS.not_universal)
+                else if (yazStatus == helpers.YAZ_STATUS.not_universal)
                 {
                     objH.MessageBox(this, "Potential Z39.50 Dependency Error!!!!\n\n" +
                        "It appears that yaz has been installed but not as a universal install.  Z39.50 is only officially supported when installing via HomeBrew as a universal image.  Reinstall yaz using the following commands: \n" +
@@ -1938,7 +1932,6 @@ namespace Mac_MarcEdit
 
         private void RDAButton_Activated(object sender, EventArgs e)
         {
-            helpers objH = new helpers();
             frmRDAHelperController objForm = new frmRDAHelperController();
             objForm.Window.Center();
             objForm.ShowWindow(this);
@@ -2063,7 +2056,7 @@ namespace Mac_MarcEdit
             }
             // This runs only when the assembly lookup succeeded. Failures have already returned
             // above.
-            objH.RunPlugin(cAssembly, (NSWindowController)this);
+            objH.RunPlugin(cAssembly, this);
         }
         #endregion
     }
