@@ -77,7 +77,7 @@ namespace Mac_MarcEdit
 
 			try{
 				string tempFile = "";
-				IDictionaryEnumerator automatic;
+				IDictionaryEnumerator enumerator;
 				  // The selected row text is expected to start with "Field", then the tag, then a
 				  // colon; the tag between them is kept, so a row without a colon throws and lands
 				  // in the catch below.
@@ -137,9 +137,6 @@ namespace Mac_MarcEdit
 									  }
 								  // get the subfields
 								  TempArray = temp.Split("$".ToCharArray());
-								  // This reuses the loop counter from the table setup; the loop
-								  // below sets it again.
-								  i = 1;
 								  // Element 0 is the text before the first "$", so counting starts
 								  // at 1 and takes the first character of each piece as the
 								  // subfield code.
@@ -162,18 +159,18 @@ namespace Mac_MarcEdit
 				  sr.Close();
 				  File.Delete(tempFile);
 				  string tmpOut;
-		 		  automatic = Ind1[Convert.ToInt32(TempFieldCount)].GetEnumerator();
+		 		  enumerator = Ind1[Convert.ToInt32(TempFieldCount)].GetEnumerator();
 				  tmpOut = "Field " + TempFieldCount + ": " + FieldCounter[Convert.ToInt32(TempFieldCount)] + Environment.NewLine;
-				  while (automatic.MoveNext()){
-					  tmpOut = tmpOut + "\t" + "Ind1 -- " + " " + automatic.Key +  ": " + automatic.Value + Environment.NewLine;
+				  while (enumerator.MoveNext()){
+					  tmpOut = tmpOut + "\t" + "Ind1 -- " + " " + enumerator.Key +  ": " + enumerator.Value + Environment.NewLine;
 				  }
-  				  automatic = Ind2[Convert.ToInt32(TempFieldCount)].GetEnumerator();
-				  while (automatic.MoveNext()){
-					  tmpOut = tmpOut + "\t" + "Ind2 -- " + " " + automatic.Key +  ": " + automatic.Value + Environment.NewLine;
+  				  enumerator = Ind2[Convert.ToInt32(TempFieldCount)].GetEnumerator();
+				  while (enumerator.MoveNext()){
+					  tmpOut = tmpOut + "\t" + "Ind2 -- " + " " + enumerator.Key +  ": " + enumerator.Value + Environment.NewLine;
 				  }
-  				  automatic = SFlds[Convert.ToInt32(TempFieldCount)].GetEnumerator();
-				  while (automatic.MoveNext()){
-					  tmpOut = tmpOut + "\t" + "$" + automatic.Key +  ": " + automatic.Value + Environment.NewLine;
+  				  enumerator = SFlds[Convert.ToInt32(TempFieldCount)].GetEnumerator();
+				  while (enumerator.MoveNext()){
+					  tmpOut = tmpOut + "\t" + "$" + enumerator.Key +  ": " + enumerator.Value + Environment.NewLine;
 				  }
 				  help.MessageBox(this,tmpOut,"Count Results",false,false);
 			} 
@@ -208,7 +205,7 @@ namespace Mac_MarcEdit
 			// FileMode.Create truncates an existing file of the same name.
 			FileStream fs = new FileStream(fileName, FileMode.Create, FileAccess.Write);
 
-			IDictionaryEnumerator automatic;
+			IDictionaryEnumerator enumerator;
 			Hashtable RecsHash = new Hashtable();
 			int i = 0;
 			string temp = "";
@@ -238,13 +235,13 @@ namespace Mac_MarcEdit
 				    for (i = 1; i < tempArray.Length;i++){
 						// An empty piece (a field ending in "$") has no code.
 						if (tempArray[i].Length == 0){continue;}
-						Hashtable dummy = (Hashtable) FieldSub[temp];
-					    if (dummy.ContainsKey(tempArray[i].Substring(0,1))){
-					    	dummy[tempArray[i].Substring(0,1)] = Convert.ToInt32(dummy[tempArray[i].Substring(0,1)].ToString()) + 1;
-							FieldSub[temp] = dummy;
+						Hashtable tagSubfields = (Hashtable) FieldSub[temp];
+					    if (tagSubfields.ContainsKey(tempArray[i].Substring(0,1))){
+					    	tagSubfields[tempArray[i].Substring(0,1)] = Convert.ToInt32(tagSubfields[tempArray[i].Substring(0,1)].ToString()) + 1;
+							FieldSub[temp] = tagSubfields;
 					    }else{
-					    	dummy.Add(tempArray[i].Substring(0,1),1);
-							FieldSub[temp] = dummy;
+					    	tagSubfields.Add(tempArray[i].Substring(0,1),1);
+							FieldSub[temp] = tagSubfields;
 					    }
 
 				    }
@@ -265,7 +262,7 @@ namespace Mac_MarcEdit
 		    Array.Sort(strArray);
 		    i = 0;
 
-			outString = FIELD.ToString() + "\t" + SUBFIELD.ToString() + "\t" + RECORDTOTAL + "\t" + TOTAL  + Environment.NewLine;
+			outString = FIELD + "\t" + SUBFIELD + "\t" + RECORDTOTAL + "\t" + TOTAL  + Environment.NewLine;
 		    foreach(string strTemp in strArray){
 				if (Convert.ToInt32(RecsHash[strTemp].ToString()) > 0){
 					// Row i of the table is assumed to line up with the i-th sorted tag; the "In
@@ -276,12 +273,12 @@ namespace Mac_MarcEdit
 	                temp = temp.Substring(0,temp.IndexOf(" ")).Trim();
 					i++;
 
-				    automatic = ((Hashtable) FieldSub[strTemp]).GetEnumerator();
+				    enumerator = ((Hashtable) FieldSub[strTemp]).GetEnumerator();
 				    // The subfield rows follow their tag row, each prefixed with a tab so the
 				    // columns line up in the tab-separated output.
-				    outString = outString + strTemp.ToString().PadRight(3,'0') + "\t\t"  + temp + "\t" + RecsHash[strTemp].ToString() + Environment.NewLine;
-				    while (automatic.MoveNext()){
-					    outString = outString + "\t" + "$" + automatic.Key + "\t\t" + automatic.Value + Environment.NewLine;
+				    outString = outString + strTemp.PadRight(3,'0') + "\t\t"  + temp + "\t" + RecsHash[strTemp].ToString() + Environment.NewLine;
+				    while (enumerator.MoveNext()){
+					    outString = outString + "\t" + "$" + enumerator.Key + "\t\t" + enumerator.Value + Environment.NewLine;
 				    }
 				}
 		    }
