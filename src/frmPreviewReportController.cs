@@ -38,7 +38,7 @@ namespace Mac_MarcEdit {
 			listresults.DataSource = DataSource;
 			listresults.Delegate = new TableViewDelegate(this, DataSource);
 		
-			cmdSaveResults.Activated += CmdSaveResults_Activated1;
+			cmdSaveResults.Activated += CmdSaveResults_Activated;
 			cmdLoadMore.Activated += CmdLoadMore_Activated;
 			cmdSearchData.Activated += CmdSearchData_Activated;
 			base.AwakeFromNib ();
@@ -46,17 +46,17 @@ namespace Mac_MarcEdit {
 
 		void CmdSearchData_Activated (object sender, EventArgs e)
 		{
-			int I = 0;
+			int iStart = 0;
 			int iCount = (int)DataSource.GetRowCount(listresults);
-			if ((int)listresults.SelectedRow > -1) {
+			if (listresults.SelectedRow > -1) {
 				// Search starts just after the selection so repeated clicks step to the next
 				// match; it does not wrap.
-				I = ((int)listresults.SelectedRow) + 1;
+				iStart = ((int)listresults.SelectedRow) + 1;
 			}
 
-			for (int i = I; i < iCount; i++) {
-				// Matches only column 1 (the data text), case-sensitive and ordinal by culture
-				// rules of IndexOf.
+			for (int i = iStart; i < iCount; i++) {
+				// Matches only column 1 (the data text), case-sensitive by the culture rules of
+				// IndexOf.
 				if (DataSource.GetItem(i, 1).IndexOf(txtSearchData.StringValue) > -1){
 					listresults.SelectRow(i,true);
 					return;
@@ -67,7 +67,6 @@ namespace Mac_MarcEdit {
 		void CmdLoadMore_Activated (object sender, EventArgs e)
 		{
             helpers hp = new helpers();
-            int count = 0;
 
 			int ictr = next_load_start;
 			int iEnd = 0;
@@ -84,8 +83,7 @@ namespace Mac_MarcEdit {
 			
 			for (int i = ictr; i < iEnd; i++){
                 meedit60.meedit60.Preview_Results_Type item = pre_results.list_results[i];
-                string[] args = { item.id.ToString(), item.data };
-                TObject o = new TObject(args[0], args[1], "","","","","","","","");
+                TObject o = new TObject(item.id.ToString(), item.data, "","","","","","","","");
 				DataSource.AddRow(o, false);
 				// Every 100th row updates status and pumps events so the window stays responsive
 				// during long loads.
@@ -93,7 +91,6 @@ namespace Mac_MarcEdit {
 					lbStatus.StringValue = "Status: " + (i + 1).ToString() + " of " + this.pre_results.iPotentialChanges.ToString() + " processed." ;
 					hp.DoEvents();
 				}
-				count += 1;
 			}
 
 			listresults.ReloadData();
@@ -101,25 +98,24 @@ namespace Mac_MarcEdit {
 
 		}
 
-		void CmdSaveResults_Activated1 (object sender, EventArgs e)
+		void CmdSaveResults_Activated (object sender, EventArgs e)
 		{
             helpers hp = new helpers();
-            string tmpPath = "";
+            string start_folder = "";
 			// The saved "save" folder seeds the dialog, defaulting to the shared Documents folder.
-			cxmlini.GetSettings(hp.XMLPath(), "settings", "save", System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDocuments), ref tmpPath);
-            string tmp_path = hp.SaveDialog(Window, "Save File", tmpPath, new string[] { "txt", "*.*" });
+			cxmlini.GetSettings(hp.XMLPath(), "settings", "save", System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDocuments), ref start_folder);
+            string save_path = hp.SaveDialog(Window, "Save File", start_folder, new string[] { "txt", "*.*" });
             // A cancelled dialog gives no path, and nothing is written.
-            if (string.IsNullOrEmpty(tmp_path)) { return; }
+            if (string.IsNullOrEmpty(save_path)) { return; }
             // UTF-8 without a byte order mark; an existing file is overwritten.
-            using (StreamWriter write = new StreamWriter(tmp_path, false, new UTF8Encoding(false)))
+            using (StreamWriter write = new StreamWriter(save_path, false, new UTF8Encoding(false)))
             {
                 for (int i = 0; i < (int)DataSource.GetRowCount(listresults); i++) {
-                    string line = "";
-                    line = DataSource.GetItem(i, 0) + "\t" + DataSource.GetItem(i, 1);
+                    string line = DataSource.GetItem(i, 0) + "\t" + DataSource.GetItem(i, 1);
                     write.WriteLine(line);
                 }
             }
-            hp.MessageBox(this, "Data has been saved to: " + tmp_path, "", false, false);
+            hp.MessageBox(this, "Data has been saved to: " + save_path, "", false, false);
 		}
 
 		public new frmPreviewReport Window {
@@ -163,18 +159,15 @@ namespace Mac_MarcEdit {
 				iCount = iEnd;
 			}
 
-			int count = 0;
 			for (int i = start_load; i <= iCount; i++){
 				meedit60.meedit60.Preview_Results_Type item = pre_results.list_results[i];
-                string[] args = { item.id.ToString(), item.data };
                 
-                TObject o = new TObject(args[0], args[1], "", "", "", "", "", "", "", "");
+                TObject o = new TObject(item.id.ToString(), item.data, "", "", "", "", "", "", "", "");
 				DataSource.AddRow(o, false);
 				if (i % 100 == 0) {
 					lbStatus.StringValue = "Status: " + (i + 1).ToString() + " of " + this.pre_results.iPotentialChanges.ToString() + " processed.";
 					hp.DoEvents();
 				}
-				count += 1;
 			}
 
 			listresults.ReloadData();
