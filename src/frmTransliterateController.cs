@@ -105,8 +105,7 @@ namespace Mac_MarcEdit
 			if (!string.IsNullOrEmpty(sValue))
 			{
 				gIncludeFields = sValue;
-				string[] gFields = gIncludeFields.Split(",".ToCharArray());
-				gFields_List.AddRange(gFields);
+				gFields_List.AddRange(gIncludeFields.Split(",".ToCharArray()));
 			}
 			
 			
@@ -128,8 +127,7 @@ namespace Mac_MarcEdit
 			if (!string.IsNullOrEmpty(sValue)) 
 			{
 				gExcludeByTag = sValue;	
-				string[] gByTag = gExcludeByTag.Split(",".ToCharArray());
-				gExclude_By_Tag_List.AddRange(gByTag);					
+				gExclude_By_Tag_List.AddRange(gExcludeByTag.Split(",".ToCharArray()));
 			}
 		}
 
@@ -163,8 +161,6 @@ namespace Mac_MarcEdit
 			string Source = txtSourceData.Value;
 			
 			var oNewLine = System.Environment.NewLine;
-			
-			string Results = "";
 			
 			int nCount = 1;
 			
@@ -885,44 +881,34 @@ namespace Mac_MarcEdit
 				switch(gTranType) 
 				{
 					case Transliterate_Type.arabic2latin:
-						Results = oArabic.Arabic2Transliterated(Source);
-						txtDestinationData.Value = Results;
+						txtDestinationData.Value = oArabic.Arabic2Transliterated(Source);
 						break;
 					case Transliterate_Type.latin2arabic:
-						Results = oArabic.Transliterated2Arabic(Source);
-						txtDestinationData.Value = Results;
+						txtDestinationData.Value = oArabic.Transliterated2Arabic(Source);
 						break;
 					case Transliterate_Type.russian2latin:
-						Results = oRussian.Russian2Transliterated(Source);
-						txtDestinationData.Value = Results;
+						txtDestinationData.Value = oRussian.Russian2Transliterated(Source);
 						break;
 					case Transliterate_Type.latin2russion:
-						Results = oRussian.Transliterated2Russian(Source);
-						txtDestinationData.Value = Results;
+						txtDestinationData.Value = oRussian.Transliterated2Russian(Source);
 						break;
 					case Transliterate_Type.bulgarian2latin:
-						Results = oBulgarian.Bulgarian2Transliterated(Source);
-						txtDestinationData.Value = Results;
+						txtDestinationData.Value = oBulgarian.Bulgarian2Transliterated(Source);
 						break;
 					case Transliterate_Type.latin2bulgarian:
-						Results = oBulgarian.Transliterated2Bulgarian(Source);
-						txtDestinationData.Value = Results;
+						txtDestinationData.Value = oBulgarian.Transliterated2Bulgarian(Source);
 						break;
 					case Transliterate_Type.belorussian2latin:
-						Results = oBelorussion.Belorussian2Transliterated(Source);
-						txtDestinationData.Value = Results;
+						txtDestinationData.Value = oBelorussion.Belorussian2Transliterated(Source);
 						break;
 					case Transliterate_Type.latin2belorussian:
-						Results = oBelorussion.Transliterated2Belorussian(Source);
-						txtDestinationData.Value = Results;
+						txtDestinationData.Value = oBelorussion.Transliterated2Belorussian(Source);
 						break;
 					case Transliterate_Type.ukrainian2latin:
-						Results = oUkranian.Ukrainian2Transliterated(Source);
-						txtDestinationData.Value = Results;
+						txtDestinationData.Value = oUkranian.Ukrainian2Transliterated(Source);
 						break;
 					case Transliterate_Type.latin2ukrainian:
-						Results = oUkranian.Transliterated2Ukrainian(Source);
-						txtDestinationData.Value = Results;
+						txtDestinationData.Value = oUkranian.Transliterated2Ukrainian(Source);
 						break;
 					case Transliterate_Type.classicalgreek2latin:
 						txtDestinationData.Value = oGreek.Greek2Transliterated(Source);
@@ -931,12 +917,10 @@ namespace Mac_MarcEdit
 						txtDestinationData.Value = oGreek.Transliterated2Greek(Source);
 						break;
 					case Transliterate_Type.serbian2latin:
-						Results = oSerbian.Serbian2Transliterated(Source);
-						txtDestinationData.Value = Results;
+						txtDestinationData.Value = oSerbian.Serbian2Transliterated(Source);
 						break;
 					case Transliterate_Type.latin2serbian:
-						Results = oSerbian.Transliterated2Serbian(Source);
-						txtDestinationData.Value = Results;
+						txtDestinationData.Value = oSerbian.Transliterated2Serbian(Source);
 						break;
 					default:
 						break;
