@@ -712,11 +712,11 @@ namespace Mac_MarcEdit
             // ticked. Only one value ends up in lOption[0].
             if (ckEditSubfieldsDeleteSubfield.State == NSCellStateValue.On)
             {
-                lOption[0] = Convert.ToInt32(107);
+                lOption[0] = 107;
             }
             else if (ck_SubfieldEdit_Delete_invalid_chars.State == NSCellStateValue.On)
             {
-                lOption[0] = Convert.ToInt32(109);
+                lOption[0] = 109;
             }
             else
             {
@@ -734,7 +734,7 @@ namespace Mac_MarcEdit
             if (ckDeleteDuplicateSubfields.State == NSCellStateValue.On)
             {
                 lOption[2] = 1;
-                lOption[0] = Convert.ToInt32(107);
+                lOption[0] = 107;
                 editsubfld_delinvalidchar = 9;
             }
             else
@@ -913,15 +913,15 @@ namespace Mac_MarcEdit
                 int temp = 0;
                 if (ckEditSubfieldsNewSubfieldOnly.State == NSCellStateValue.On)
                 {
-                    temp = Convert.ToInt32(102);
+                    temp = 102;
                 }
                 else if (ckEditSubfieldsAddSubfieldIfNotPresent.State == NSCellStateValue.On)
                 {
-                    temp = Convert.ToInt32(101);
+                    temp = 101;
                 }
                 else if (ckEditSubfieldMoveSubfieldData.State == NSCellStateValue.On)
                 {
-                    temp = Convert.ToInt32(103);
+                    temp = 103;
                 }
 
                 // The field order is tag, subfield, find, replace, then "special|compare".
@@ -1961,11 +1961,11 @@ namespace Mac_MarcEdit
             // mutual-exclusion handlers normally keep just one of them on.
             if (this.ckAddDeleteInsertBefore.State == NSCellStateValue.On)
             {
-                lTemp = Convert.ToInt32(100);
+                lTemp = 100;
             }
             else if (this.ckAddDeleteAddIfNotPresent.State == NSCellStateValue.On)
             {
-                lTemp = Convert.ToInt32(101);
+                lTemp = 101;
             }
             else if (this.ck_A_addifnotduplicate.State == NSCellStateValue.On)
             {
@@ -1973,11 +1973,11 @@ namespace Mac_MarcEdit
             }
             else if (this.ckAddDeleteInsertLast.State == NSCellStateValue.On)
             {
-                lTemp = Convert.ToInt32(105);
+                lTemp = 105;
             }
             else if (this.ckAddFieldIfPresent.State == NSCellStateValue.On)
             {
-                lTemp = Convert.ToInt32(106);
+                lTemp = 106;
                 // With regex on, the if-present text is wrapped in slashes inside the form itself.
                 // For example, "abc" becomes "/abc/". PopulateAddDelete uses that wrapping to tick
                 // the regex box again when a task reloads. Text already wrapped is not wrapped
@@ -2301,28 +2301,28 @@ namespace Mac_MarcEdit
 
                     // The values mirror the ones CmdAddDelete_AddField_Activated writes. Any value
                     // that is not listed, as 0 for none of them, leaves the insert boxes clear.
-                    if (Convert.ToInt32(100) == lOption)
+                    if (100 == lOption)
                     {
                         this.ckAddDeleteInsertBefore.State = NSCellStateValue.On;
                         this.ckAddDeleteAddIfNotPresent.State = NSCellStateValue.Off;
                         this.ck_A_addifnotduplicate.State = NSCellStateValue.Off;
                         this.ckAddDeleteInsertLast.State = NSCellStateValue.Off;
                     }
-                    else if (Convert.ToInt32(101) == lOption)
+                    else if (101 == lOption)
                     {
                         this.ckAddDeleteInsertBefore.State = NSCellStateValue.Off;
                         this.ckAddDeleteAddIfNotPresent.State = NSCellStateValue.On;
                         this.ck_A_addifnotduplicate.State = NSCellStateValue.Off;
                         this.ckAddDeleteInsertLast.State = NSCellStateValue.Off;
                     }
-                    else if (Convert.ToInt32(105) == lOption)
+                    else if (105 == lOption)
                     {
                         this.ckAddDeleteInsertBefore.State = NSCellStateValue.Off;
                         this.ckAddDeleteAddIfNotPresent.State = NSCellStateValue.Off;
                         this.ck_A_addifnotduplicate.State = NSCellStateValue.Off;
                         this.ckAddDeleteInsertLast.State = NSCellStateValue.On;
                     }
-                    else if (Convert.ToInt32(106) == lOption)
+                    else if (106 == lOption)
                     {
                         this.ckAddFieldIfPresent.State = NSCellStateValue.On;
                         this.ckAddDeleteInsertBefore.State = NSCellStateValue.Off;
@@ -2339,7 +2339,7 @@ namespace Mac_MarcEdit
                         }
                         this.txtAddDeleteIfPresent.StringValue = bDup;
                     }
-                    else if (Convert.ToInt32(108) == lOption)
+                    else if (108 == lOption)
                     {
                         this.ckAddFieldIfPresent.State = NSCellStateValue.Off;
                         this.ckAddDeleteInsertBefore.State = NSCellStateValue.Off;
@@ -2396,12 +2396,12 @@ namespace Mac_MarcEdit
                     this.cmdAddDeleteField.StringValue = sField;
                     this.txtAddDeleteFieldData.StringValue = sField_Data;
 
-                    if (Convert.ToInt32(meedit60.meedit60.TextCompare.CaseSensitive_Literal) == Convert.ToInt32(lOption))
+                    if (Convert.ToInt32(meedit60.meedit60.TextCompare.CaseSensitive_Literal) == lOption)
                     {
                         ckAddDeleteMatchCase.State = NSCellStateValue.On;
                         ckAddDeleteUseRegularExpressions.State = NSCellStateValue.Off;
                     }
-                    else if (Convert.ToInt32(meedit60.meedit60.TextCompare.RegexComparison) == Convert.ToInt32(lOption))
+                    else if (Convert.ToInt32(meedit60.meedit60.TextCompare.RegexComparison) == lOption)
                     {
                         ckAddDeleteMatchCase.State = NSCellStateValue.Off;
                         ckAddDeleteUseRegularExpressions.State = NSCellStateValue.On;
@@ -2527,7 +2527,7 @@ namespace Mac_MarcEdit
             this.txtEditSubfieldSubfield.StringValue = sSubfield;
             this.txtEditSubfieldFieldData.StringValue = sFind;
             this.SuppressMessages = true;
-            if (Convert.ToInt32(107) == iSpecial)
+            if (107 == iSpecial)
             {
                 this.ckEditSubfieldsNewSubfieldOnly.State = NSCellStateValue.Off;
                 this.ckEditSubfieldsAddSubfieldIfNotPresent.State = NSCellStateValue.Off;
@@ -2545,7 +2545,7 @@ namespace Mac_MarcEdit
                 this.ckDeleteDuplicateSubfields.State = NSCellStateValue.On;
                 this.ck_SubfieldEdit_Delete_invalid_chars.State = NSCellStateValue.Off;
             }
-            else if (Convert.ToInt32(109) == iSpecial)
+            else if (109 == iSpecial)
             {
                 this.ckEditSubfieldsNewSubfieldOnly.State = NSCellStateValue.Off;
                 this.ckEditSubfieldsAddSubfieldIfNotPresent.State = NSCellStateValue.Off;
@@ -2555,13 +2555,13 @@ namespace Mac_MarcEdit
                 this.ck_SubfieldEdit_Delete_invalid_chars.State = NSCellStateValue.On;
             }
 
-            if (Convert.ToInt32(meedit60.meedit60.TextCompare.RegexComparison) == Convert.ToInt32(lOption) || Convert.ToInt32(meedit60.meedit60.TextCompare.Regexes_UseGroups) == lOption)
+            if (Convert.ToInt32(meedit60.meedit60.TextCompare.RegexComparison) == lOption || Convert.ToInt32(meedit60.meedit60.TextCompare.Regexes_UseGroups) == lOption)
             {
                 this.ckEditSubfieldsMatchCase.State = NSCellStateValue.Off;
                 this.ckEditSubfieldsUseRegularExpressions.State = NSCellStateValue.On;
                 this.ckEditSubfieldRegExRemoveSubfieldCodeFromScope.State = Convert.ToInt32(meedit60.meedit60.TextCompare.Regexes_UseGroups) == lOption ? NSCellStateValue.On : NSCellStateValue.Off;
             }
-            else if (Convert.ToInt32(meedit60.meedit60.TextCompare.CaseSensitive_Literal) == Convert.ToInt32(lOption))
+            else if (Convert.ToInt32(meedit60.meedit60.TextCompare.CaseSensitive_Literal) == lOption)
             {
                 this.ckEditSubfieldsMatchCase.State = NSCellStateValue.On;
                 this.ckEditSubfieldsUseRegularExpressions.State = NSCellStateValue.Off;
@@ -2606,13 +2606,13 @@ namespace Mac_MarcEdit
             this.SuppressMessages = true;
 
             // The use-groups regex mode is regex with the subfield code taken out of scope.
-            if (Convert.ToInt32(meedit60.meedit60.TextCompare.RegexComparison) == Convert.ToInt32(lOption) || Convert.ToInt32(meedit60.meedit60.TextCompare.Regexes_UseGroups) == lOption)
+            if (Convert.ToInt32(meedit60.meedit60.TextCompare.RegexComparison) == lOption || Convert.ToInt32(meedit60.meedit60.TextCompare.Regexes_UseGroups) == lOption)
             {
                 this.ckEditSubfieldsMatchCase.State = NSCellStateValue.Off;
                 this.ckEditSubfieldsUseRegularExpressions.State = NSCellStateValue.On;
                 this.ckEditSubfieldRegExRemoveSubfieldCodeFromScope.State = Convert.ToInt32(meedit60.meedit60.TextCompare.Regexes_UseGroups) == lOption ? NSCellStateValue.On : NSCellStateValue.Off;
             }
-            else if (Convert.ToInt32(meedit60.meedit60.TextCompare.CaseSensitive_Literal) == Convert.ToInt32(lOption))
+            else if (Convert.ToInt32(meedit60.meedit60.TextCompare.CaseSensitive_Literal) == lOption)
             {
                 this.ckEditSubfieldsMatchCase.State = NSCellStateValue.On;
                 this.ckEditSubfieldsUseRegularExpressions.State = NSCellStateValue.Off;
@@ -2623,21 +2623,21 @@ namespace Mac_MarcEdit
                 this.ckEditSubfieldsUseRegularExpressions.State = NSCellStateValue.Off;
             }
 
-            if (Convert.ToInt32(102) == iSpecial)
+            if (102 == iSpecial)
             {
                 this.ckEditSubfieldsNewSubfieldOnly.State = NSCellStateValue.On;
                 this.ckEditSubfieldsAddSubfieldIfNotPresent.State = NSCellStateValue.Off;
                 this.ckEditSubfieldMoveSubfieldData.State = NSCellStateValue.Off;
                 this.ckEditSubfieldsDeleteSubfield.State = NSCellStateValue.Off;
             }
-            else if (Convert.ToInt32(101) == iSpecial)
+            else if (101 == iSpecial)
             {
                 this.ckEditSubfieldsNewSubfieldOnly.State = NSCellStateValue.Off;
                 this.ckEditSubfieldsAddSubfieldIfNotPresent.State = NSCellStateValue.On;
                 this.ckEditSubfieldMoveSubfieldData.State = NSCellStateValue.Off;
                 this.ckEditSubfieldsDeleteSubfield.State = NSCellStateValue.Off;
             }
-            else if (Convert.ToInt32(103) == iSpecial)
+            else if (103 == iSpecial)
             {
                 this.ckEditSubfieldsNewSubfieldOnly.State = NSCellStateValue.Off;
                 this.ckEditSubfieldsAddSubfieldIfNotPresent.State = NSCellStateValue.Off;
