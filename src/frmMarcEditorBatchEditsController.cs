@@ -681,12 +681,12 @@ namespace Mac_MarcEdit
             // actually goes into sSFOption[1] and the task line.
             sTemp = sTemp.Trim(new char[] { '$', ' ' }); //Trim $ character if included
 
-            string invalidposition = this.txtEditSubfieldField.StringValue;
+            string sField = this.txtEditSubfieldField.StringValue;
 
             //Data fields expect a single subfield code.
-            if (invalidposition.ToLower() != "ldr")
+            if (sField.ToLower() != "ldr")
             {
-                if (!help.IsNumeric(invalidposition) || Convert.ToInt32(invalidposition) >= 10)
+                if (!help.IsNumeric(sField) || Convert.ToInt32(sField) >= 10)
                 {
                     //Operation not valid.
                     if (sTemp.Length > 1 && sTemp.IndexOf("[") == -1 && sTemp.IndexOf(":") == -1)  //Adding a check to see if regular expressions are being used. 
@@ -910,25 +910,25 @@ namespace Mac_MarcEdit
                 // The task value follows the checkbox precedence new-subfield-only, then
                 // add-if-not-present, then move. Zero means none of them. Unlike the run path
                 // below, it ignores a find text that starts with "^c".
-                int temp = 0;
+                int iSpecial = 0;
                 if (ckEditSubfieldsNewSubfieldOnly.State == NSCellStateValue.On)
                 {
-                    temp = 102;
+                    iSpecial = 102;
                 }
                 else if (ckEditSubfieldsAddSubfieldIfNotPresent.State == NSCellStateValue.On)
                 {
-                    temp = 101;
+                    iSpecial = 101;
                 }
                 else if (ckEditSubfieldMoveSubfieldData.State == NSCellStateValue.On)
                 {
-                    temp = 103;
+                    iSpecial = 103;
                 }
 
                 // The field order is tag, subfield, find, replace, then "special|compare".
                 // PopulateSubfieldReplace receives these as sField, sSubfield, sFind, sReplace,
                 // iSpecial and lOption.
                 string Astr = "SUBFIELD_EDIT" + "\t" + this.txtEditSubfieldField.StringValue + "\t" + this.txtEditSubfieldSubfield.StringValue + 
-                    "\t" + this.txtEditSubfieldFieldData.StringValue + "\t" + this.txtEditSubfieldReplaceWith.StringValue + "\t" + temp + "|" + lOption[1];
+                    "\t" + this.txtEditSubfieldFieldData.StringValue + "\t" + this.txtEditSubfieldReplaceWith.StringValue + "\t" + iSpecial + "|" + lOption[1];
 
                 if (bCopyTask == true)
                 {
@@ -2150,10 +2150,10 @@ namespace Mac_MarcEdit
                 sDedupAndKeep = "true";
             }
 
-            var sIfPresent = "false";
+            var sByPosition = "false";
             if (this.ckDeleteByFieldPosition.State == NSCellStateValue.On)
             {
-                sIfPresent = "true";
+                sByPosition = "true";
             }
 
             if (this.ckbatchdelete.State == NSCellStateValue.On)
@@ -2180,7 +2180,7 @@ namespace Mac_MarcEdit
                 // dedup-and-keep, batch, by-position, invalid-chars. It differs from the parameter
                 // order of PopulateAddDelete, where bBatch comes before byPosition.
                 string Astr = "DELETE" + "\t" + this.cmdAddDeleteField.StringValue + "\t" + finddata + "\t" + lTemp.ToString() + "\t" + sDedup + "\t" + sDedupAndKeep 
-                    + "\t" + BatchDelete + "\t" + sIfPresent + "\t" + deleteinvalidchar;
+                    + "\t" + BatchDelete + "\t" + sByPosition + "\t" + deleteinvalidchar;
                 if (bCopyTask == true)
                 {
                     clsGlobal._TaskClipboard.CopyData(Astr);
