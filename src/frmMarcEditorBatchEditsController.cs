@@ -656,7 +656,7 @@ namespace Mac_MarcEdit
         {
             helpers help = new helpers();
             StreamWriter sw = null;
-            string filepath = help.GenerateTempFile(); ;
+            string filepath = help.GenerateTempFile();
             meedit60.meedit60 myFunction = new meedit60.meedit60("");
             string destinationFile = "";
             string results = "";
@@ -1451,7 +1451,7 @@ namespace Mac_MarcEdit
         {
             helpers help = new helpers();
             StreamWriter sw = null;
-            string filepath = help.GenerateTempFile(); ;
+            string filepath = help.GenerateTempFile();
             string results = "";
             string sSource;
             int modifications = 0;
@@ -1785,7 +1785,6 @@ namespace Mac_MarcEdit
         private void CmdCopyClose_Activated(object sender, EventArgs e)
         {
             this.Close();
-            return;
         }
 
         #endregion
@@ -2017,7 +2016,7 @@ namespace Mac_MarcEdit
             else
             {
                 sw = new System.IO.StreamWriter(filepath, false, new System.Text.UTF8Encoding(false));
-                myFunction.LogFileHandle = sw;;
+                myFunction.LogFileHandle = sw;
             }
 
             myFunction.FileEncoding = pCaller.pEncoding;
@@ -2143,7 +2142,7 @@ namespace Mac_MarcEdit
             if (this.ckAddDeleteRemoveDuplicateData.State == NSCellStateValue.On)
             {
                 sDedup = "true";
-            };
+            }
 
             if (this.ckAddDeleteRemoveIfDataDoesNotMatch.State == NSCellStateValue.On)
             {
@@ -2202,7 +2201,7 @@ namespace Mac_MarcEdit
                 else 
                 {
                     sw = new System.IO.StreamWriter(filepath, false, new System.Text.UTF8Encoding(false));
-                    myFunction.LogFileHandle = sw;;
+                    myFunction.LogFileHandle = sw;
                 }
 
 
@@ -2215,7 +2214,7 @@ namespace Mac_MarcEdit
             if (this.ckAddDeleteRemoveDuplicateData.State == NSCellStateValue.On)
             {
                 sDedup_bool = true;
-            };
+            }
 
             if (this.ckAddDeleteRemoveIfDataDoesNotMatch.State == NSCellStateValue.On)
             {
