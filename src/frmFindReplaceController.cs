@@ -255,11 +255,11 @@ namespace Mac_MarcEdit
             }
             try
             {
-                bool b = this.pCaller.txt_change;
+                bool bChanged = this.pCaller.txt_change;
                 // The search runs on a saved temporary copy. If the editor has unsaved edits, that
                 // copy is also loaded back, so match positions refer to the text being shown.
                 MarcEditor_Window.SaveFile(sMarcList, false, false);
-                MarcEditor_Window.txt_change = b;
+                MarcEditor_Window.txt_change = bChanged;
                 if (MarcEditor_Window.txt_change)
                 {
                     h.UpdateModFile(MarcEditor_Window, sMarcList);
@@ -510,8 +510,8 @@ namespace Mac_MarcEdit
                         string[] arrFiles = File.ReadAllText(newTaskPath).Split("\t");
                         try
                         {
-                            long lReplaceFile = new FileInfo(sFind).Length;
-                            long lReplaceCache = new FileInfo(newTaskPath).Length;
+                            long lBatchFile = new FileInfo(sFind).Length;
+                            long lBatchCache = new FileInfo(newTaskPath).Length;
                             // If the first entry is not an existing file, the list is not a batch
                             // of paths. It is copied into the cache as is.
                             if (!File.Exists(arrFiles[0]))
@@ -520,36 +520,36 @@ namespace Mac_MarcEdit
                             }
                             else
                             {
-                                long lReplaceListFile = new FileInfo(arrFiles[0]).Length;
-                                long lReplaceListCache = 0;
+                                long lFindFile = new FileInfo(arrFiles[0]).Length;
+                                long lFindCache = 0;
                                 if (File.Exists(h.TaskListPath() + new FileInfo(arrFiles[0]).Name))
                                 {
-                                    lReplaceListCache = new FileInfo(h.TaskListPath() + new FileInfo(arrFiles[0]).Name).Length;
+                                    lFindCache = new FileInfo(h.TaskListPath() + new FileInfo(arrFiles[0]).Name).Length;
                                 }
 
-                                long lConFile = new FileInfo(arrFiles[1]).Length;
-                                long lConCache = 0;
+                                long lReplaceFile = new FileInfo(arrFiles[1]).Length;
+                                long lReplaceCache = 0;
                                 if (File.Exists(h.TaskListPath() + new FileInfo(arrFiles[1]).Name))
                                 {
-                                    lConCache = new FileInfo(h.TaskListPath() + new FileInfo(arrFiles[1]).Name).Length;
+                                    lReplaceCache = new FileInfo(h.TaskListPath() + new FileInfo(arrFiles[1]).Name).Length;
                                 }
-                                long lEndFile = 0;
-                                long lEndCache = 0;
+                                long lConFile = 0;
+                                long lConCache = 0;
                                 if (arrFiles.Length == 3)
                                 {
                                     if (arrFiles[2].Trim().Length > 0)
                                     {
-                                        lEndFile = new FileInfo(arrFiles[2]).Length;
-                                        lEndCache = 0;
+                                        lConFile = new FileInfo(arrFiles[2]).Length;
+                                        lConCache = 0;
                                         if (File.Exists(h.TaskListPath() + new FileInfo(arrFiles[2]).Name))
                                         {
-                                            lEndCache = new FileInfo(h.TaskListPath() + new FileInfo(arrFiles[2]).Name).Length;
+                                            lConCache = new FileInfo(h.TaskListPath() + new FileInfo(arrFiles[2]).Name).Length;
                                         }
                                     }
                                 }
                                 // Change detection compares file sizes only. An edit that keeps a
                                 // file's length is not noticed.
-                                if (lReplaceFile != lReplaceCache || lReplaceListFile != lReplaceListCache || lConFile != lConCache || lEndFile != lEndCache)
+                                if (lBatchFile != lBatchCache || lFindFile != lFindCache || lReplaceFile != lReplaceCache || lConFile != lConCache)
                                 {
 
                                     // "Yes" overwrites the cached copies under their current
@@ -577,7 +577,7 @@ namespace Mac_MarcEdit
                                         sBatchTaskFile += h.TaskListPath() + new FileInfo(arrFiles[1]).Name;
                                         // A zero length here means no third entry was present, so
                                         // the conditional path is left out of the rewritten list.
-                                        if (lEndFile != 0)
+                                        if (lConFile != 0)
                                         {
                                             if (arrFiles[2].ToLower() != (h.TaskListPath() + new FileInfo(arrFiles[2]).Name).ToLower())
                                             {
@@ -613,7 +613,7 @@ namespace Mac_MarcEdit
                                         }
                                         sBatchTaskFile += sNewBatch;
 
-                                        if (lEndFile != 0)
+                                        if (lConFile != 0)
                                         {
 
                                             sNewBatch = h.TaskListPath() + new FileInfo(arrFiles[2]).Name;
