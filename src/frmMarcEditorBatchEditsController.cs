@@ -1939,7 +1939,7 @@ namespace Mac_MarcEdit
             string origField;
             string results;
             Int32 modifications = 0;
-            Int32 lTemp = 0;
+            Int32 lOption = 0;
             meedit60.meedit60 myFunction = new meedit60.meedit60("");
 
             if (this.cmdAddDeleteField.StringValue.Trim().Length == 0)
@@ -1960,23 +1960,23 @@ namespace Mac_MarcEdit
             // mutual-exclusion handlers normally keep just one of them on.
             if (this.ckAddDeleteInsertBefore.State == NSCellStateValue.On)
             {
-                lTemp = 100;
+                lOption = 100;
             }
             else if (this.ckAddDeleteAddIfNotPresent.State == NSCellStateValue.On)
             {
-                lTemp = 101;
+                lOption = 101;
             }
             else if (this.ck_A_addifnotduplicate.State == NSCellStateValue.On)
             {
-                lTemp = 108;
+                lOption = 108;
             }
             else if (this.ckAddDeleteInsertLast.State == NSCellStateValue.On)
             {
-                lTemp = 105;
+                lOption = 105;
             }
             else if (this.ckAddFieldIfPresent.State == NSCellStateValue.On)
             {
-                lTemp = 106;
+                lOption = 106;
                 // With regex on, the if-present text is wrapped in slashes inside the form itself.
                 // For example, "abc" becomes "/abc/". PopulateAddDelete uses that wrapping to tick
                 // the regex box again when a task reloads. Text already wrapped is not wrapped
@@ -1994,7 +1994,7 @@ namespace Mac_MarcEdit
 
             if (IsTask || bCopyTask == true)
             {
-                string Astr = "ADD" + "\t" + this.cmdAddDeleteField.StringValue + "\t" + this.txtAddDeleteFieldData.StringValue + "\t" + lTemp.ToString() + "\t" + (lTemp == 106 ? this.txtAddDeleteIfPresent.StringValue : "");
+                string Astr = "ADD" + "\t" + this.cmdAddDeleteField.StringValue + "\t" + this.txtAddDeleteFieldData.StringValue + "\t" + lOption.ToString() + "\t" + (lOption == 106 ? this.txtAddDeleteIfPresent.StringValue : "");
 
                 if (bCopyTask == true)
                 {
@@ -2025,14 +2025,14 @@ namespace Mac_MarcEdit
             MarcEditor_Window.SaveFile(source, false,false);
             // The control-string overload is used only when add-if-present is the option and its box
             // holds non-blank text. Otherwise the add runs without a condition.
-            if (lTemp == 106 && this.txtAddDeleteIfPresent.StringValue.Trim().Length > 0)
+            if (lOption == 106 && this.txtAddDeleteIfPresent.StringValue.Trim().Length > 0)
             {
                 string cntl = this.txtAddDeleteIfPresent.StringValue;
-                results = myFunction.AddField(ref source, ref origField, lTemp, cntl, ref modifications, true);
+                results = myFunction.AddField(ref source, ref origField, lOption, cntl, ref modifications, true);
             }
             else
             {
-                results = myFunction.AddField(ref source, ref origField, lTemp, ref modifications);
+                results = myFunction.AddField(ref source, ref origField, lOption, ref modifications);
             }
 
             if (gbPreview == false)
@@ -2098,7 +2098,7 @@ namespace Mac_MarcEdit
             string results;
             string finddata;
             int modifications = 0;
-            int lTemp = 0;
+            int lOption = 0;
             meedit60.meedit60 myFunction = help.CreateMEditObject();
 
             if (this.cmdAddDeleteField.StringValue.Length == 0)
@@ -2111,7 +2111,7 @@ namespace Mac_MarcEdit
             // Case is off.
             if (this.ckAddDeleteMatchCase.State == NSCellStateValue.On)
             {
-                lTemp = Convert.ToInt32(meedit60.meedit60.TextCompare.CaseSensitive_Literal);
+                lOption = Convert.ToInt32(meedit60.meedit60.TextCompare.CaseSensitive_Literal);
             }
             else if (this.ckAddDeleteUseRegularExpressions.State == NSCellStateValue.On)
             {
@@ -2123,12 +2123,12 @@ namespace Mac_MarcEdit
                 }
                 else
                 {
-                    lTemp = Convert.ToInt32(meedit60.meedit60.TextCompare.RegexComparison);
+                    lOption = Convert.ToInt32(meedit60.meedit60.TextCompare.RegexComparison);
                 }
             }
             else
             {
-                lTemp = Convert.ToInt32(meedit60.meedit60.TextCompare.CaseInsesitive);
+                lOption = Convert.ToInt32(meedit60.meedit60.TextCompare.CaseInsesitive);
             }
             finddata = this.txtAddDeleteFieldData.StringValue;
             origField = "=" + this.cmdAddDeleteField.StringValue;
@@ -2178,7 +2178,7 @@ namespace Mac_MarcEdit
                 // The column order is tag, find data (with the dedup part), compare mode, dedup,
                 // dedup-and-keep, batch, by-position, invalid-chars. It differs from the parameter
                 // order of PopulateAddDelete, where bBatch comes before byPosition.
-                string Astr = "DELETE" + "\t" + this.cmdAddDeleteField.StringValue + "\t" + finddata + "\t" + lTemp.ToString() + "\t" + sDedup + "\t" + sDedupAndKeep 
+                string Astr = "DELETE" + "\t" + this.cmdAddDeleteField.StringValue + "\t" + finddata + "\t" + lOption.ToString() + "\t" + sDedup + "\t" + sDedupAndKeep 
                     + "\t" + BatchDelete + "\t" + sByPosition + "\t" + deleteinvalidchar;
                 if (bCopyTask == true)
                 {
@@ -2226,12 +2226,12 @@ namespace Mac_MarcEdit
             // flags are not passed on.
             if (this.ckbatchdelete.State == NSCellStateValue.Off)
             {
-                results = myFunction.DeleteField(ref source, ref origField, ref finddata, lTemp, sDedup_bool, sDedupAndKeep_bool, ref modifications, true,
+                results = myFunction.DeleteField(ref source, ref origField, ref finddata, lOption, sDedup_bool, sDedupAndKeep_bool, ref modifications, true,
                     this.ckDeleteByFieldPosition.State == NSCellStateValue.On, this.ck_DeleteField_delete_invalid_chars.State == NSCellStateValue.On);
             }
             else
             {
-                results = myFunction.DeleteFieldBatch(ref source, ref origField, ref finddata, lTemp, ref modifications);
+                results = myFunction.DeleteFieldBatch(ref source, ref origField, ref finddata, lOption, ref modifications);
             }
 
 
