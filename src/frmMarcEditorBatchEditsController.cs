@@ -676,10 +676,10 @@ namespace Mac_MarcEdit
                 return;
             }
 
-            string sTemp = this.txtEditSubfieldSubfield.StringValue;
+            string sSubfield = this.txtEditSubfieldSubfield.StringValue;
             // The trimmed copy is used only for the validation below. The untrimmed text is what
             // actually goes into sSFOption[1] and the task line.
-            sTemp = sTemp.Trim(new char[] { '$', ' ' }); //Trim $ character if included
+            sSubfield = sSubfield.Trim(new char[] { '$', ' ' }); //Trim $ character if included
 
             string sField = this.txtEditSubfieldField.StringValue;
 
@@ -689,7 +689,7 @@ namespace Mac_MarcEdit
                 if (!help.IsNumeric(sField) || Convert.ToInt32(sField) >= 10)
                 {
                     //Operation not valid.
-                    if (sTemp.Length > 1 && sTemp.IndexOf("[") == -1 && sTemp.IndexOf(":") == -1)  //Adding a check to see if regular expressions are being used. 
+                    if (sSubfield.Length > 1 && sSubfield.IndexOf("[") == -1 && sSubfield.IndexOf(":") == -1)  //Adding a check to see if regular expressions are being used. 
                     {
                         help.MessageBox(this, "Subfield format is invalid. Field expects a single subfield code.", "User Input Error");
                         return;
@@ -1496,7 +1496,7 @@ namespace Mac_MarcEdit
                 }
             }
 
-            string sTemp = this.txtEditFieldField.StringValue;
+            string sField = this.txtEditFieldField.StringValue;
 
 
             if (IsTask || bCopyTask == true)
@@ -1548,12 +1548,12 @@ namespace Mac_MarcEdit
 
             // The position is attached to the tag only for the leader and numeric tags below 10.
             // For example, "008" with "1:4" becomes "008|1:4". Data-field tags are sent bare.
-            if ((help.IsNumeric(sTemp, "") == true && Convert.ToInt32(sTemp) < 10) || (sTemp.ToLower() == "ldr"))
+            if ((help.IsNumeric(sField, "") == true && Convert.ToInt32(sField) < 10) || (sField.ToLower() == "ldr"))
             {
-                sTemp = sTemp + "|" + this.txtEditFieldPosition.StringValue;
+                sField = sField + "|" + this.txtEditFieldPosition.StringValue;
             }
 
-            results = myFunction.Edit_Field(ref sSource, ref sTemp, ref sFind, ref sReplace, lOption, ref modifications, true);
+            results = myFunction.Edit_Field(ref sSource, ref sField, ref sFind, ref sReplace, lOption, ref modifications, true);
             if (gbPreview == false)
             {
                 if ((modifications > 0) && !(String.IsNullOrEmpty(results)))
