@@ -81,9 +81,9 @@ namespace Mac_MarcEdit
 				  // The selected row text is expected to start with "Field", then the tag, then a
 				  // colon; the tag between them is kept, so a row without a colon throws and lands
 				  // in the catch below.
-				  string TempFieldCount = tableController.GetItem((int) tableView.SelectedRow, 0);
-				  TempFieldCount = TempFieldCount.Replace("Field","").Trim();
-				  TempFieldCount = TempFieldCount.Substring(0,TempFieldCount.IndexOf(":")).TrimEnd(':');
+				  string SelectedTag = tableController.GetItem((int) tableView.SelectedRow, 0);
+				  SelectedTag = SelectedTag.Replace("Field","").Trim();
+				  SelectedTag = SelectedTag.Substring(0,SelectedTag.IndexOf(":")).TrimEnd(':');
 
 				  // Sized 1000 so that any three-digit numeric tag, 000 through 999, indexes
 				  // directly; a non-numeric tag makes Convert.ToInt32 throw.
@@ -117,23 +117,23 @@ namespace Mac_MarcEdit
 						  }
 						  // Lines are read in mnemonic form, "=" followed by a three-digit tag, so
 						  // characters 1 to 3 hold the tag.
-						  if (temp.Substring(1,3) == TempFieldCount){
+						  if (temp.Substring(1,3) == SelectedTag){
 							  // Only lines containing "$" have indicators and subfields; control
 							  // fields skip to the occurrence count below.
 							  if (temp.IndexOf("$") > -1){
 								  //Count Ind1
 								  string TempString = temp.Substring(6,2);
-									  if(Ind1[Convert.ToInt32(TempFieldCount)].ContainsKey(TempString[0].ToString())){
-										  Ind1[Convert.ToInt32(TempFieldCount)][TempString[0].ToString()] = Convert.ToInt32(Ind1[(Convert.ToInt32(temp.Substring(1,3)))][TempString[0].ToString()].ToString()) + 1;
+									  if(Ind1[Convert.ToInt32(SelectedTag)].ContainsKey(TempString[0].ToString())){
+										  Ind1[Convert.ToInt32(SelectedTag)][TempString[0].ToString()] = Convert.ToInt32(Ind1[(Convert.ToInt32(temp.Substring(1,3)))][TempString[0].ToString()].ToString()) + 1;
 									  }else{
-										  Ind1[Convert.ToInt32(TempFieldCount)].Add(TempString[0].ToString(),1);
+										  Ind1[Convert.ToInt32(SelectedTag)].Add(TempString[0].ToString(),1);
 									  }
 
 									  //Count Ind2
-									  if(Ind2[Convert.ToInt32(TempFieldCount)].ContainsKey(TempString[1].ToString())){
-										  Ind2[Convert.ToInt32(TempFieldCount)][TempString[1].ToString()] = Convert.ToInt32(Ind2[(Convert.ToInt32(temp.Substring(1,3)))][TempString[1].ToString()].ToString()) + 1;
+									  if(Ind2[Convert.ToInt32(SelectedTag)].ContainsKey(TempString[1].ToString())){
+										  Ind2[Convert.ToInt32(SelectedTag)][TempString[1].ToString()] = Convert.ToInt32(Ind2[(Convert.ToInt32(temp.Substring(1,3)))][TempString[1].ToString()].ToString()) + 1;
 									  }else{
-										  Ind2[Convert.ToInt32(TempFieldCount)].Add(TempString[1].ToString(),1);
+										  Ind2[Convert.ToInt32(SelectedTag)].Add(TempString[1].ToString(),1);
 									  }
 								  // get the subfields
 								  TempArray = temp.Split("$".ToCharArray());
@@ -143,10 +143,10 @@ namespace Mac_MarcEdit
 								  for (i = 1; i < TempArray.Length; i++){
 									  // An empty piece (a field ending in "$") has no code.
 									  if (TempArray[i].Length == 0){continue;}
-									  if (SFlds[Convert.ToInt32(TempFieldCount)].ContainsKey(TempArray[i].Substring(0,1))){
-										  SFlds[Convert.ToInt32(TempFieldCount)][TempArray[i].Substring(0,1)] = Convert.ToInt32(SFlds[(Convert.ToInt32(temp.Substring(1,3)))][TempArray[i].Substring(0,1)].ToString()) + 1;
+									  if (SFlds[Convert.ToInt32(SelectedTag)].ContainsKey(TempArray[i].Substring(0,1))){
+										  SFlds[Convert.ToInt32(SelectedTag)][TempArray[i].Substring(0,1)] = Convert.ToInt32(SFlds[(Convert.ToInt32(temp.Substring(1,3)))][TempArray[i].Substring(0,1)].ToString()) + 1;
 									  }else{
-										  SFlds[Convert.ToInt32(TempFieldCount)].Add(TempArray[i].Substring(0,1),1);
+										  SFlds[Convert.ToInt32(SelectedTag)].Add(TempArray[i].Substring(0,1),1);
 									  }
 								  }
 							  }
@@ -159,16 +159,16 @@ namespace Mac_MarcEdit
 				  sr.Close();
 				  File.Delete(tempFile);
 				  string tmpOut;
-		 		  enumerator = Ind1[Convert.ToInt32(TempFieldCount)].GetEnumerator();
-				  tmpOut = "Field " + TempFieldCount + ": " + FieldCounter[Convert.ToInt32(TempFieldCount)] + Environment.NewLine;
+		 		  enumerator = Ind1[Convert.ToInt32(SelectedTag)].GetEnumerator();
+				  tmpOut = "Field " + SelectedTag + ": " + FieldCounter[Convert.ToInt32(SelectedTag)] + Environment.NewLine;
 				  while (enumerator.MoveNext()){
 					  tmpOut = tmpOut + "\t" + "Ind1 -- " + " " + enumerator.Key +  ": " + enumerator.Value + Environment.NewLine;
 				  }
-  				  enumerator = Ind2[Convert.ToInt32(TempFieldCount)].GetEnumerator();
+  				  enumerator = Ind2[Convert.ToInt32(SelectedTag)].GetEnumerator();
 				  while (enumerator.MoveNext()){
 					  tmpOut = tmpOut + "\t" + "Ind2 -- " + " " + enumerator.Key +  ": " + enumerator.Value + Environment.NewLine;
 				  }
-  				  enumerator = SFlds[Convert.ToInt32(TempFieldCount)].GetEnumerator();
+  				  enumerator = SFlds[Convert.ToInt32(SelectedTag)].GetEnumerator();
 				  while (enumerator.MoveNext()){
 					  tmpOut = tmpOut + "\t" + "$" + enumerator.Key +  ": " + enumerator.Value + Environment.NewLine;
 				  }
