@@ -19,7 +19,6 @@ namespace Mac_MarcEdit
         {
         }
 
-        //Start AwakeFromNib
         public override void AwakeFromNib ()
         {
             base.AwakeFromNib ();
