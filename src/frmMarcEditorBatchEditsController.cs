@@ -1528,8 +1528,6 @@ namespace Mac_MarcEdit
             sFind = this.txtEditFieldFind.StringValue;
             sReplace = this.txtEditFieldReplace.StringValue;
 
-                // This handler reads pCaller.pEncoding where the other handlers read
-                // EditorEncoding.
                 myFunction.FileEncoding = pCaller.pEncoding;
             if (gbPreview == false)
                 myFunction.LogFileHandle = pCaller.logfilehandler;
