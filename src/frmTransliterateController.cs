@@ -263,7 +263,9 @@ namespace Mac_MarcEdit
 
 								// Every case below follows the same pattern. Only the converter
 								// call differs, plus a fixed suffix on the 880's $6 in the
-								// latin2arabic and latin2classicalgreek cases.
+								// latin2arabic and latin2classicalgreek cases, and the
+								// latin-to-script cases add no line break to Source for a
+								// field without "$".
 								switch(gTranType) 
 								{
 									case Transliterate_Type.arabic2latin:
