@@ -77,13 +77,13 @@ namespace Mac_MarcEdit
 
 			try{
 				string tempFile = "";
-				IDictionaryEnumerator automatic;
+				IDictionaryEnumerator enumerator;
 				  // The selected row text is expected to start with "Field", then the tag, then a
 				  // colon; the tag between them is kept, so a row without a colon throws and lands
 				  // in the catch below.
-				  string TempFieldCount = tableController.GetItem((int) tableView.SelectedRow, 0);
-				  TempFieldCount = TempFieldCount.Replace("Field","").Trim();
-				  TempFieldCount = TempFieldCount.Substring(0,TempFieldCount.IndexOf(":")).TrimEnd(':');
+				  string SelectedTag = tableController.GetItem((int) tableView.SelectedRow, 0);
+				  SelectedTag = SelectedTag.Replace("Field","").Trim();
+				  SelectedTag = SelectedTag.Substring(0,SelectedTag.IndexOf(":")).TrimEnd(':');
 
 				  // Sized 1000 so that any three-digit numeric tag, 000 through 999, indexes
 				  // directly; a non-numeric tag makes Convert.ToInt32 throw.
@@ -117,39 +117,36 @@ namespace Mac_MarcEdit
 						  }
 						  // Lines are read in mnemonic form, "=" followed by a three-digit tag, so
 						  // characters 1 to 3 hold the tag.
-						  if (temp.Substring(1,3) == TempFieldCount){
+						  if (temp.Substring(1,3) == SelectedTag){
 							  // Only lines containing "$" have indicators and subfields; control
 							  // fields skip to the occurrence count below.
 							  if (temp.IndexOf("$") > -1){
 								  //Count Ind1
 								  string TempString = temp.Substring(6,2);
-									  if(Ind1[Convert.ToInt32(TempFieldCount)].ContainsKey(TempString[0].ToString())){
-										  Ind1[Convert.ToInt32(TempFieldCount)][TempString[0].ToString()] = Convert.ToInt32(Ind1[(Convert.ToInt32(temp.Substring(1,3)))][TempString[0].ToString()].ToString()) + 1;
+									  if(Ind1[Convert.ToInt32(SelectedTag)].ContainsKey(TempString[0].ToString())){
+										  Ind1[Convert.ToInt32(SelectedTag)][TempString[0].ToString()] = Convert.ToInt32(Ind1[(Convert.ToInt32(temp.Substring(1,3)))][TempString[0].ToString()].ToString()) + 1;
 									  }else{
-										  Ind1[Convert.ToInt32(TempFieldCount)].Add(TempString[0].ToString(),1);
+										  Ind1[Convert.ToInt32(SelectedTag)].Add(TempString[0].ToString(),1);
 									  }
 
 									  //Count Ind2
-									  if(Ind2[Convert.ToInt32(TempFieldCount)].ContainsKey(TempString[1].ToString())){
-										  Ind2[Convert.ToInt32(TempFieldCount)][TempString[1].ToString()] = Convert.ToInt32(Ind2[(Convert.ToInt32(temp.Substring(1,3)))][TempString[1].ToString()].ToString()) + 1;
+									  if(Ind2[Convert.ToInt32(SelectedTag)].ContainsKey(TempString[1].ToString())){
+										  Ind2[Convert.ToInt32(SelectedTag)][TempString[1].ToString()] = Convert.ToInt32(Ind2[(Convert.ToInt32(temp.Substring(1,3)))][TempString[1].ToString()].ToString()) + 1;
 									  }else{
-										  Ind2[Convert.ToInt32(TempFieldCount)].Add(TempString[1].ToString(),1);
+										  Ind2[Convert.ToInt32(SelectedTag)].Add(TempString[1].ToString(),1);
 									  }
 								  // get the subfields
 								  TempArray = temp.Split("$".ToCharArray());
-								  // This reuses the loop counter from the table setup; the loop
-								  // below sets it again.
-								  i = 1;
 								  // Element 0 is the text before the first "$", so counting starts
 								  // at 1 and takes the first character of each piece as the
 								  // subfield code.
 								  for (i = 1; i < TempArray.Length; i++){
 									  // An empty piece (a field ending in "$") has no code.
 									  if (TempArray[i].Length == 0){continue;}
-									  if (SFlds[Convert.ToInt32(TempFieldCount)].ContainsKey(TempArray[i].Substring(0,1))){
-										  SFlds[Convert.ToInt32(TempFieldCount)][TempArray[i].Substring(0,1)] = Convert.ToInt32(SFlds[(Convert.ToInt32(temp.Substring(1,3)))][TempArray[i].Substring(0,1)].ToString()) + 1;
+									  if (SFlds[Convert.ToInt32(SelectedTag)].ContainsKey(TempArray[i].Substring(0,1))){
+										  SFlds[Convert.ToInt32(SelectedTag)][TempArray[i].Substring(0,1)] = Convert.ToInt32(SFlds[(Convert.ToInt32(temp.Substring(1,3)))][TempArray[i].Substring(0,1)].ToString()) + 1;
 									  }else{
-										  SFlds[Convert.ToInt32(TempFieldCount)].Add(TempArray[i].Substring(0,1),1);
+										  SFlds[Convert.ToInt32(SelectedTag)].Add(TempArray[i].Substring(0,1),1);
 									  }
 								  }
 							  }
@@ -162,18 +159,18 @@ namespace Mac_MarcEdit
 				  sr.Close();
 				  File.Delete(tempFile);
 				  string tmpOut;
-		 		  automatic = Ind1[Convert.ToInt32(TempFieldCount)].GetEnumerator();
-				  tmpOut = "Field " + TempFieldCount + ": " + FieldCounter[Convert.ToInt32(TempFieldCount)] + Environment.NewLine;
-				  while (automatic.MoveNext()){
-					  tmpOut = tmpOut + "\t" + "Ind1 -- " + " " + automatic.Key +  ": " + automatic.Value + Environment.NewLine;
+		 		  enumerator = Ind1[Convert.ToInt32(SelectedTag)].GetEnumerator();
+				  tmpOut = "Field " + SelectedTag + ": " + FieldCounter[Convert.ToInt32(SelectedTag)] + Environment.NewLine;
+				  while (enumerator.MoveNext()){
+					  tmpOut = tmpOut + "\t" + "Ind1 -- " + " " + enumerator.Key +  ": " + enumerator.Value + Environment.NewLine;
 				  }
-  				  automatic = Ind2[Convert.ToInt32(TempFieldCount)].GetEnumerator();
-				  while (automatic.MoveNext()){
-					  tmpOut = tmpOut + "\t" + "Ind2 -- " + " " + automatic.Key +  ": " + automatic.Value + Environment.NewLine;
+  				  enumerator = Ind2[Convert.ToInt32(SelectedTag)].GetEnumerator();
+				  while (enumerator.MoveNext()){
+					  tmpOut = tmpOut + "\t" + "Ind2 -- " + " " + enumerator.Key +  ": " + enumerator.Value + Environment.NewLine;
 				  }
-  				  automatic = SFlds[Convert.ToInt32(TempFieldCount)].GetEnumerator();
-				  while (automatic.MoveNext()){
-					  tmpOut = tmpOut + "\t" + "$" + automatic.Key +  ": " + automatic.Value + Environment.NewLine;
+  				  enumerator = SFlds[Convert.ToInt32(SelectedTag)].GetEnumerator();
+				  while (enumerator.MoveNext()){
+					  tmpOut = tmpOut + "\t" + "$" + enumerator.Key +  ": " + enumerator.Value + Environment.NewLine;
 				  }
 				  help.MessageBox(this,tmpOut,"Count Results",false,false);
 			} 
@@ -208,7 +205,7 @@ namespace Mac_MarcEdit
 			// FileMode.Create truncates an existing file of the same name.
 			FileStream fs = new FileStream(fileName, FileMode.Create, FileAccess.Write);
 
-			IDictionaryEnumerator automatic;
+			IDictionaryEnumerator enumerator;
 			Hashtable RecsHash = new Hashtable();
 			int i = 0;
 			string temp = "";
@@ -238,13 +235,13 @@ namespace Mac_MarcEdit
 				    for (i = 1; i < tempArray.Length;i++){
 						// An empty piece (a field ending in "$") has no code.
 						if (tempArray[i].Length == 0){continue;}
-						Hashtable dummy = (Hashtable) FieldSub[temp];
-					    if (dummy.ContainsKey(tempArray[i].Substring(0,1))){
-					    	dummy[tempArray[i].Substring(0,1)] = Convert.ToInt32(dummy[tempArray[i].Substring(0,1)].ToString()) + 1;
-							FieldSub[temp] = dummy;
+						Hashtable tagSubfields = (Hashtable) FieldSub[temp];
+					    if (tagSubfields.ContainsKey(tempArray[i].Substring(0,1))){
+					    	tagSubfields[tempArray[i].Substring(0,1)] = Convert.ToInt32(tagSubfields[tempArray[i].Substring(0,1)].ToString()) + 1;
+							FieldSub[temp] = tagSubfields;
 					    }else{
-					    	dummy.Add(tempArray[i].Substring(0,1),1);
-							FieldSub[temp] = dummy;
+					    	tagSubfields.Add(tempArray[i].Substring(0,1),1);
+							FieldSub[temp] = tagSubfields;
 					    }
 
 				    }
@@ -265,7 +262,7 @@ namespace Mac_MarcEdit
 		    Array.Sort(strArray);
 		    i = 0;
 
-			outString = FIELD.ToString() + "\t" + SUBFIELD.ToString() + "\t" + RECORDTOTAL + "\t" + TOTAL  + Environment.NewLine;
+			outString = FIELD + "\t" + SUBFIELD + "\t" + RECORDTOTAL + "\t" + TOTAL  + Environment.NewLine;
 		    foreach(string strTemp in strArray){
 				if (Convert.ToInt32(RecsHash[strTemp].ToString()) > 0){
 					// Row i of the table is assumed to line up with the i-th sorted tag; the "In
@@ -276,12 +273,12 @@ namespace Mac_MarcEdit
 	                temp = temp.Substring(0,temp.IndexOf(" ")).Trim();
 					i++;
 
-				    automatic = ((Hashtable) FieldSub[strTemp]).GetEnumerator();
+				    enumerator = ((Hashtable) FieldSub[strTemp]).GetEnumerator();
 				    // The subfield rows follow their tag row, each prefixed with a tab so the
 				    // columns line up in the tab-separated output.
-				    outString = outString + strTemp.ToString().PadRight(3,'0') + "\t\t"  + temp + "\t" + RecsHash[strTemp].ToString() + Environment.NewLine;
-				    while (automatic.MoveNext()){
-					    outString = outString + "\t" + "$" + automatic.Key + "\t\t" + automatic.Value + Environment.NewLine;
+				    outString = outString + strTemp.PadRight(3,'0') + "\t\t"  + temp + "\t" + RecsHash[strTemp].ToString() + Environment.NewLine;
+				    while (enumerator.MoveNext()){
+					    outString = outString + "\t" + "$" + enumerator.Key + "\t\t" + enumerator.Value + Environment.NewLine;
 				    }
 				}
 		    }

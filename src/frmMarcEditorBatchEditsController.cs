@@ -656,7 +656,7 @@ namespace Mac_MarcEdit
         {
             helpers help = new helpers();
             StreamWriter sw = null;
-            string filepath = help.GenerateTempFile(); ;
+            string filepath = help.GenerateTempFile();
             meedit60.meedit60 myFunction = new meedit60.meedit60("");
             string destinationFile = "";
             string results = "";
@@ -676,20 +676,20 @@ namespace Mac_MarcEdit
                 return;
             }
 
-            string sTemp = this.txtEditSubfieldSubfield.StringValue;
+            string sSubfield = this.txtEditSubfieldSubfield.StringValue;
             // The trimmed copy is used only for the validation below. The untrimmed text is what
             // actually goes into sSFOption[1] and the task line.
-            sTemp = sTemp.Trim(new char[] { '$', ' ' }); //Trim $ character if included
+            sSubfield = sSubfield.Trim(new char[] { '$', ' ' }); //Trim $ character if included
 
-            string invalidposition = this.txtEditSubfieldField.StringValue;
+            string sField = this.txtEditSubfieldField.StringValue;
 
             //Data fields expect a single subfield code.
-            if (invalidposition.ToLower() != "ldr")
+            if (sField.ToLower() != "ldr")
             {
-                if (!help.IsNumeric(invalidposition) || Convert.ToInt32(invalidposition) >= 10)
+                if (!help.IsNumeric(sField) || Convert.ToInt32(sField) >= 10)
                 {
                     //Operation not valid.
-                    if (sTemp.Length > 1 && sTemp.IndexOf("[") == -1 && sTemp.IndexOf(":") == -1)  //Adding a check to see if regular expressions are being used. 
+                    if (sSubfield.Length > 1 && sSubfield.IndexOf("[") == -1 && sSubfield.IndexOf(":") == -1)  //Adding a check to see if regular expressions are being used. 
                     {
                         help.MessageBox(this, "Subfield format is invalid. Field expects a single subfield code.", "User Input Error");
                         return;
@@ -712,11 +712,11 @@ namespace Mac_MarcEdit
             // ticked. Only one value ends up in lOption[0].
             if (ckEditSubfieldsDeleteSubfield.State == NSCellStateValue.On)
             {
-                lOption[0] = Convert.ToInt32(107);
+                lOption[0] = 107;
             }
             else if (ck_SubfieldEdit_Delete_invalid_chars.State == NSCellStateValue.On)
             {
-                lOption[0] = Convert.ToInt32(109);
+                lOption[0] = 109;
             }
             else
             {
@@ -734,7 +734,7 @@ namespace Mac_MarcEdit
             if (ckDeleteDuplicateSubfields.State == NSCellStateValue.On)
             {
                 lOption[2] = 1;
-                lOption[0] = Convert.ToInt32(107);
+                lOption[0] = 107;
                 editsubfld_delinvalidchar = 9;
             }
             else
@@ -910,25 +910,25 @@ namespace Mac_MarcEdit
                 // The task value follows the checkbox precedence new-subfield-only, then
                 // add-if-not-present, then move. Zero means none of them. Unlike the run path
                 // below, it ignores a find text that starts with "^c".
-                int temp = 0;
+                int iSpecial = 0;
                 if (ckEditSubfieldsNewSubfieldOnly.State == NSCellStateValue.On)
                 {
-                    temp = Convert.ToInt32(102);
+                    iSpecial = 102;
                 }
                 else if (ckEditSubfieldsAddSubfieldIfNotPresent.State == NSCellStateValue.On)
                 {
-                    temp = Convert.ToInt32(101);
+                    iSpecial = 101;
                 }
                 else if (ckEditSubfieldMoveSubfieldData.State == NSCellStateValue.On)
                 {
-                    temp = Convert.ToInt32(103);
+                    iSpecial = 103;
                 }
 
                 // The field order is tag, subfield, find, replace, then "special|compare".
                 // PopulateSubfieldReplace receives these as sField, sSubfield, sFind, sReplace,
                 // iSpecial and lOption.
                 string Astr = "SUBFIELD_EDIT" + "\t" + this.txtEditSubfieldField.StringValue + "\t" + this.txtEditSubfieldSubfield.StringValue + 
-                    "\t" + this.txtEditSubfieldFieldData.StringValue + "\t" + this.txtEditSubfieldReplaceWith.StringValue + "\t" + temp + "|" + lOption[1];
+                    "\t" + this.txtEditSubfieldFieldData.StringValue + "\t" + this.txtEditSubfieldReplaceWith.StringValue + "\t" + iSpecial + "|" + lOption[1];
 
                 if (bCopyTask == true)
                 {
@@ -1451,7 +1451,7 @@ namespace Mac_MarcEdit
         {
             helpers help = new helpers();
             StreamWriter sw = null;
-            string filepath = help.GenerateTempFile(); ;
+            string filepath = help.GenerateTempFile();
             string results = "";
             string sSource;
             int modifications = 0;
@@ -1496,7 +1496,7 @@ namespace Mac_MarcEdit
                 }
             }
 
-            string sTemp = this.txtEditFieldField.StringValue;
+            string sField = this.txtEditFieldField.StringValue;
 
 
             if (IsTask || bCopyTask == true)
@@ -1528,8 +1528,6 @@ namespace Mac_MarcEdit
             sFind = this.txtEditFieldFind.StringValue;
             sReplace = this.txtEditFieldReplace.StringValue;
 
-                // This handler reads pCaller.pEncoding where the other handlers read
-                // EditorEncoding.
                 myFunction.FileEncoding = pCaller.pEncoding;
             if (gbPreview == false)
                 myFunction.LogFileHandle = pCaller.logfilehandler;
@@ -1548,12 +1546,12 @@ namespace Mac_MarcEdit
 
             // The position is attached to the tag only for the leader and numeric tags below 10.
             // For example, "008" with "1:4" becomes "008|1:4". Data-field tags are sent bare.
-            if ((help.IsNumeric(sTemp, "") == true && Convert.ToInt32(sTemp) < 10) || (sTemp.ToLower() == "ldr"))
+            if ((help.IsNumeric(sField, "") == true && Convert.ToInt32(sField) < 10) || (sField.ToLower() == "ldr"))
             {
-                sTemp = sTemp + "|" + this.txtEditFieldPosition.StringValue;
+                sField = sField + "|" + this.txtEditFieldPosition.StringValue;
             }
 
-            results = myFunction.Edit_Field(ref sSource, ref sTemp, ref sFind, ref sReplace, lOption, ref modifications, true);
+            results = myFunction.Edit_Field(ref sSource, ref sField, ref sFind, ref sReplace, lOption, ref modifications, true);
             if (gbPreview == false)
             {
                 if ((modifications > 0) && !(String.IsNullOrEmpty(results)))
@@ -1785,7 +1783,6 @@ namespace Mac_MarcEdit
         private void CmdCopyClose_Activated(object sender, EventArgs e)
         {
             this.Close();
-            return;
         }
 
         #endregion
@@ -1940,7 +1937,7 @@ namespace Mac_MarcEdit
             string origField;
             string results;
             Int32 modifications = 0;
-            Int32 lTemp = 0;
+            Int32 lOption = 0;
             meedit60.meedit60 myFunction = new meedit60.meedit60("");
 
             if (this.cmdAddDeleteField.StringValue.Trim().Length == 0)
@@ -1961,23 +1958,23 @@ namespace Mac_MarcEdit
             // mutual-exclusion handlers normally keep just one of them on.
             if (this.ckAddDeleteInsertBefore.State == NSCellStateValue.On)
             {
-                lTemp = Convert.ToInt32(100);
+                lOption = 100;
             }
             else if (this.ckAddDeleteAddIfNotPresent.State == NSCellStateValue.On)
             {
-                lTemp = Convert.ToInt32(101);
+                lOption = 101;
             }
             else if (this.ck_A_addifnotduplicate.State == NSCellStateValue.On)
             {
-                lTemp = 108;
+                lOption = 108;
             }
             else if (this.ckAddDeleteInsertLast.State == NSCellStateValue.On)
             {
-                lTemp = Convert.ToInt32(105);
+                lOption = 105;
             }
             else if (this.ckAddFieldIfPresent.State == NSCellStateValue.On)
             {
-                lTemp = Convert.ToInt32(106);
+                lOption = 106;
                 // With regex on, the if-present text is wrapped in slashes inside the form itself.
                 // For example, "abc" becomes "/abc/". PopulateAddDelete uses that wrapping to tick
                 // the regex box again when a task reloads. Text already wrapped is not wrapped
@@ -1995,7 +1992,7 @@ namespace Mac_MarcEdit
 
             if (IsTask || bCopyTask == true)
             {
-                string Astr = "ADD" + "\t" + this.cmdAddDeleteField.StringValue + "\t" + this.txtAddDeleteFieldData.StringValue + "\t" + lTemp.ToString() + "\t" + (lTemp == 106 ? this.txtAddDeleteIfPresent.StringValue : "");
+                string Astr = "ADD" + "\t" + this.cmdAddDeleteField.StringValue + "\t" + this.txtAddDeleteFieldData.StringValue + "\t" + lOption.ToString() + "\t" + (lOption == 106 ? this.txtAddDeleteIfPresent.StringValue : "");
 
                 if (bCopyTask == true)
                 {
@@ -2017,7 +2014,7 @@ namespace Mac_MarcEdit
             else
             {
                 sw = new System.IO.StreamWriter(filepath, false, new System.Text.UTF8Encoding(false));
-                myFunction.LogFileHandle = sw;;
+                myFunction.LogFileHandle = sw;
             }
 
             myFunction.FileEncoding = pCaller.pEncoding;
@@ -2026,14 +2023,14 @@ namespace Mac_MarcEdit
             MarcEditor_Window.SaveFile(source, false,false);
             // The control-string overload is used only when add-if-present is the option and its box
             // holds non-blank text. Otherwise the add runs without a condition.
-            if (lTemp == 106 && this.txtAddDeleteIfPresent.StringValue.Trim().Length > 0)
+            if (lOption == 106 && this.txtAddDeleteIfPresent.StringValue.Trim().Length > 0)
             {
                 string cntl = this.txtAddDeleteIfPresent.StringValue;
-                results = myFunction.AddField(ref source, ref origField, lTemp, cntl, ref modifications, true);
+                results = myFunction.AddField(ref source, ref origField, lOption, cntl, ref modifications, true);
             }
             else
             {
-                results = myFunction.AddField(ref source, ref origField, lTemp, ref modifications);
+                results = myFunction.AddField(ref source, ref origField, lOption, ref modifications);
             }
 
             if (gbPreview == false)
@@ -2099,7 +2096,7 @@ namespace Mac_MarcEdit
             string results;
             string finddata;
             int modifications = 0;
-            int lTemp = 0;
+            int lOption = 0;
             meedit60.meedit60 myFunction = help.CreateMEditObject();
 
             if (this.cmdAddDeleteField.StringValue.Length == 0)
@@ -2112,7 +2109,7 @@ namespace Mac_MarcEdit
             // Case is off.
             if (this.ckAddDeleteMatchCase.State == NSCellStateValue.On)
             {
-                lTemp = Convert.ToInt32(meedit60.meedit60.TextCompare.CaseSensitive_Literal);
+                lOption = Convert.ToInt32(meedit60.meedit60.TextCompare.CaseSensitive_Literal);
             }
             else if (this.ckAddDeleteUseRegularExpressions.State == NSCellStateValue.On)
             {
@@ -2124,12 +2121,12 @@ namespace Mac_MarcEdit
                 }
                 else
                 {
-                    lTemp = Convert.ToInt32(meedit60.meedit60.TextCompare.RegexComparison);
+                    lOption = Convert.ToInt32(meedit60.meedit60.TextCompare.RegexComparison);
                 }
             }
             else
             {
-                lTemp = Convert.ToInt32(meedit60.meedit60.TextCompare.CaseInsesitive);
+                lOption = Convert.ToInt32(meedit60.meedit60.TextCompare.CaseInsesitive);
             }
             finddata = this.txtAddDeleteFieldData.StringValue;
             origField = "=" + this.cmdAddDeleteField.StringValue;
@@ -2143,17 +2140,17 @@ namespace Mac_MarcEdit
             if (this.ckAddDeleteRemoveDuplicateData.State == NSCellStateValue.On)
             {
                 sDedup = "true";
-            };
+            }
 
             if (this.ckAddDeleteRemoveIfDataDoesNotMatch.State == NSCellStateValue.On)
             {
                 sDedupAndKeep = "true";
             }
 
-            var sIfPresent = "false";
+            var sByPosition = "false";
             if (this.ckDeleteByFieldPosition.State == NSCellStateValue.On)
             {
-                sIfPresent = "true";
+                sByPosition = "true";
             }
 
             if (this.ckbatchdelete.State == NSCellStateValue.On)
@@ -2179,8 +2176,8 @@ namespace Mac_MarcEdit
                 // The column order is tag, find data (with the dedup part), compare mode, dedup,
                 // dedup-and-keep, batch, by-position, invalid-chars. It differs from the parameter
                 // order of PopulateAddDelete, where bBatch comes before byPosition.
-                string Astr = "DELETE" + "\t" + this.cmdAddDeleteField.StringValue + "\t" + finddata + "\t" + lTemp.ToString() + "\t" + sDedup + "\t" + sDedupAndKeep 
-                    + "\t" + BatchDelete + "\t" + sIfPresent + "\t" + deleteinvalidchar;
+                string Astr = "DELETE" + "\t" + this.cmdAddDeleteField.StringValue + "\t" + finddata + "\t" + lOption.ToString() + "\t" + sDedup + "\t" + sDedupAndKeep 
+                    + "\t" + BatchDelete + "\t" + sByPosition + "\t" + deleteinvalidchar;
                 if (bCopyTask == true)
                 {
                     clsGlobal._TaskClipboard.CopyData(Astr);
@@ -2202,7 +2199,7 @@ namespace Mac_MarcEdit
                 else 
                 {
                     sw = new System.IO.StreamWriter(filepath, false, new System.Text.UTF8Encoding(false));
-                    myFunction.LogFileHandle = sw;;
+                    myFunction.LogFileHandle = sw;
                 }
 
 
@@ -2215,7 +2212,7 @@ namespace Mac_MarcEdit
             if (this.ckAddDeleteRemoveDuplicateData.State == NSCellStateValue.On)
             {
                 sDedup_bool = true;
-            };
+            }
 
             if (this.ckAddDeleteRemoveIfDataDoesNotMatch.State == NSCellStateValue.On)
             {
@@ -2227,12 +2224,12 @@ namespace Mac_MarcEdit
             // flags are not passed on.
             if (this.ckbatchdelete.State == NSCellStateValue.Off)
             {
-                results = myFunction.DeleteField(ref source, ref origField, ref finddata, lTemp, sDedup_bool, sDedupAndKeep_bool, ref modifications, true,
+                results = myFunction.DeleteField(ref source, ref origField, ref finddata, lOption, sDedup_bool, sDedupAndKeep_bool, ref modifications, true,
                     this.ckDeleteByFieldPosition.State == NSCellStateValue.On, this.ck_DeleteField_delete_invalid_chars.State == NSCellStateValue.On);
             }
             else
             {
-                results = myFunction.DeleteFieldBatch(ref source, ref origField, ref finddata, lTemp, ref modifications);
+                results = myFunction.DeleteFieldBatch(ref source, ref origField, ref finddata, lOption, ref modifications);
             }
 
 
@@ -2301,28 +2298,28 @@ namespace Mac_MarcEdit
 
                     // The values mirror the ones CmdAddDelete_AddField_Activated writes. Any value
                     // that is not listed, as 0 for none of them, leaves the insert boxes clear.
-                    if (Convert.ToInt32(100) == lOption)
+                    if (100 == lOption)
                     {
                         this.ckAddDeleteInsertBefore.State = NSCellStateValue.On;
                         this.ckAddDeleteAddIfNotPresent.State = NSCellStateValue.Off;
                         this.ck_A_addifnotduplicate.State = NSCellStateValue.Off;
                         this.ckAddDeleteInsertLast.State = NSCellStateValue.Off;
                     }
-                    else if (Convert.ToInt32(101) == lOption)
+                    else if (101 == lOption)
                     {
                         this.ckAddDeleteInsertBefore.State = NSCellStateValue.Off;
                         this.ckAddDeleteAddIfNotPresent.State = NSCellStateValue.On;
                         this.ck_A_addifnotduplicate.State = NSCellStateValue.Off;
                         this.ckAddDeleteInsertLast.State = NSCellStateValue.Off;
                     }
-                    else if (Convert.ToInt32(105) == lOption)
+                    else if (105 == lOption)
                     {
                         this.ckAddDeleteInsertBefore.State = NSCellStateValue.Off;
                         this.ckAddDeleteAddIfNotPresent.State = NSCellStateValue.Off;
                         this.ck_A_addifnotduplicate.State = NSCellStateValue.Off;
                         this.ckAddDeleteInsertLast.State = NSCellStateValue.On;
                     }
-                    else if (Convert.ToInt32(106) == lOption)
+                    else if (106 == lOption)
                     {
                         this.ckAddFieldIfPresent.State = NSCellStateValue.On;
                         this.ckAddDeleteInsertBefore.State = NSCellStateValue.Off;
@@ -2339,7 +2336,7 @@ namespace Mac_MarcEdit
                         }
                         this.txtAddDeleteIfPresent.StringValue = bDup;
                     }
-                    else if (Convert.ToInt32(108) == lOption)
+                    else if (108 == lOption)
                     {
                         this.ckAddFieldIfPresent.State = NSCellStateValue.Off;
                         this.ckAddDeleteInsertBefore.State = NSCellStateValue.Off;
@@ -2396,12 +2393,12 @@ namespace Mac_MarcEdit
                     this.cmdAddDeleteField.StringValue = sField;
                     this.txtAddDeleteFieldData.StringValue = sField_Data;
 
-                    if (Convert.ToInt32(meedit60.meedit60.TextCompare.CaseSensitive_Literal) == Convert.ToInt32(lOption))
+                    if (Convert.ToInt32(meedit60.meedit60.TextCompare.CaseSensitive_Literal) == lOption)
                     {
                         ckAddDeleteMatchCase.State = NSCellStateValue.On;
                         ckAddDeleteUseRegularExpressions.State = NSCellStateValue.Off;
                     }
-                    else if (Convert.ToInt32(meedit60.meedit60.TextCompare.RegexComparison) == Convert.ToInt32(lOption))
+                    else if (Convert.ToInt32(meedit60.meedit60.TextCompare.RegexComparison) == lOption)
                     {
                         ckAddDeleteMatchCase.State = NSCellStateValue.Off;
                         ckAddDeleteUseRegularExpressions.State = NSCellStateValue.On;
@@ -2527,7 +2524,7 @@ namespace Mac_MarcEdit
             this.txtEditSubfieldSubfield.StringValue = sSubfield;
             this.txtEditSubfieldFieldData.StringValue = sFind;
             this.SuppressMessages = true;
-            if (Convert.ToInt32(107) == iSpecial)
+            if (107 == iSpecial)
             {
                 this.ckEditSubfieldsNewSubfieldOnly.State = NSCellStateValue.Off;
                 this.ckEditSubfieldsAddSubfieldIfNotPresent.State = NSCellStateValue.Off;
@@ -2545,7 +2542,7 @@ namespace Mac_MarcEdit
                 this.ckDeleteDuplicateSubfields.State = NSCellStateValue.On;
                 this.ck_SubfieldEdit_Delete_invalid_chars.State = NSCellStateValue.Off;
             }
-            else if (Convert.ToInt32(109) == iSpecial)
+            else if (109 == iSpecial)
             {
                 this.ckEditSubfieldsNewSubfieldOnly.State = NSCellStateValue.Off;
                 this.ckEditSubfieldsAddSubfieldIfNotPresent.State = NSCellStateValue.Off;
@@ -2555,13 +2552,13 @@ namespace Mac_MarcEdit
                 this.ck_SubfieldEdit_Delete_invalid_chars.State = NSCellStateValue.On;
             }
 
-            if (Convert.ToInt32(meedit60.meedit60.TextCompare.RegexComparison) == Convert.ToInt32(lOption) || Convert.ToInt32(meedit60.meedit60.TextCompare.Regexes_UseGroups) == lOption)
+            if (Convert.ToInt32(meedit60.meedit60.TextCompare.RegexComparison) == lOption || Convert.ToInt32(meedit60.meedit60.TextCompare.Regexes_UseGroups) == lOption)
             {
                 this.ckEditSubfieldsMatchCase.State = NSCellStateValue.Off;
                 this.ckEditSubfieldsUseRegularExpressions.State = NSCellStateValue.On;
                 this.ckEditSubfieldRegExRemoveSubfieldCodeFromScope.State = Convert.ToInt32(meedit60.meedit60.TextCompare.Regexes_UseGroups) == lOption ? NSCellStateValue.On : NSCellStateValue.Off;
             }
-            else if (Convert.ToInt32(meedit60.meedit60.TextCompare.CaseSensitive_Literal) == Convert.ToInt32(lOption))
+            else if (Convert.ToInt32(meedit60.meedit60.TextCompare.CaseSensitive_Literal) == lOption)
             {
                 this.ckEditSubfieldsMatchCase.State = NSCellStateValue.On;
                 this.ckEditSubfieldsUseRegularExpressions.State = NSCellStateValue.Off;
@@ -2606,13 +2603,13 @@ namespace Mac_MarcEdit
             this.SuppressMessages = true;
 
             // The use-groups regex mode is regex with the subfield code taken out of scope.
-            if (Convert.ToInt32(meedit60.meedit60.TextCompare.RegexComparison) == Convert.ToInt32(lOption) || Convert.ToInt32(meedit60.meedit60.TextCompare.Regexes_UseGroups) == lOption)
+            if (Convert.ToInt32(meedit60.meedit60.TextCompare.RegexComparison) == lOption || Convert.ToInt32(meedit60.meedit60.TextCompare.Regexes_UseGroups) == lOption)
             {
                 this.ckEditSubfieldsMatchCase.State = NSCellStateValue.Off;
                 this.ckEditSubfieldsUseRegularExpressions.State = NSCellStateValue.On;
                 this.ckEditSubfieldRegExRemoveSubfieldCodeFromScope.State = Convert.ToInt32(meedit60.meedit60.TextCompare.Regexes_UseGroups) == lOption ? NSCellStateValue.On : NSCellStateValue.Off;
             }
-            else if (Convert.ToInt32(meedit60.meedit60.TextCompare.CaseSensitive_Literal) == Convert.ToInt32(lOption))
+            else if (Convert.ToInt32(meedit60.meedit60.TextCompare.CaseSensitive_Literal) == lOption)
             {
                 this.ckEditSubfieldsMatchCase.State = NSCellStateValue.On;
                 this.ckEditSubfieldsUseRegularExpressions.State = NSCellStateValue.Off;
@@ -2623,21 +2620,21 @@ namespace Mac_MarcEdit
                 this.ckEditSubfieldsUseRegularExpressions.State = NSCellStateValue.Off;
             }
 
-            if (Convert.ToInt32(102) == iSpecial)
+            if (102 == iSpecial)
             {
                 this.ckEditSubfieldsNewSubfieldOnly.State = NSCellStateValue.On;
                 this.ckEditSubfieldsAddSubfieldIfNotPresent.State = NSCellStateValue.Off;
                 this.ckEditSubfieldMoveSubfieldData.State = NSCellStateValue.Off;
                 this.ckEditSubfieldsDeleteSubfield.State = NSCellStateValue.Off;
             }
-            else if (Convert.ToInt32(101) == iSpecial)
+            else if (101 == iSpecial)
             {
                 this.ckEditSubfieldsNewSubfieldOnly.State = NSCellStateValue.Off;
                 this.ckEditSubfieldsAddSubfieldIfNotPresent.State = NSCellStateValue.On;
                 this.ckEditSubfieldMoveSubfieldData.State = NSCellStateValue.Off;
                 this.ckEditSubfieldsDeleteSubfield.State = NSCellStateValue.Off;
             }
-            else if (Convert.ToInt32(103) == iSpecial)
+            else if (103 == iSpecial)
             {
                 this.ckEditSubfieldsNewSubfieldOnly.State = NSCellStateValue.Off;
                 this.ckEditSubfieldsAddSubfieldIfNotPresent.State = NSCellStateValue.Off;
