@@ -733,26 +733,26 @@ namespace Mac_MarcEdit
         }
 
         /// <summary>
-        /// Opens the transliteration window with latin2serbian, preloaded with the current editor
+        /// Opens the transliteration window with latin2serbian, preloaded with the selected editor
         /// text when there is any.
         /// </summary>
         private void ToSerbianMenuItem_Activated(object sender, System.EventArgs e)
         {
             var cHelper = new helpers();
-            string strTempfilename = "", strOriginalFile = "";
+            string strSelectedText = "", strLDR = "";
             if (rEdit.Value.Length != 0)
             {
                 try
                 {
-                    // This writes the editor text to a temporary file for the transliteration
-                    // window. Errors are swallowed, so a failure leaves strTempfilename empty and
-                    // the window opens with no data.
-                    GetTextFromEditor(ref strTempfilename, ref strOriginalFile, rEdit, true);
+                    // This reads the selected editor text for the transliteration window. Errors
+                    // are swallowed, so a failure leaves strSelectedText empty and the window
+                    // opens with no data.
+                    GetTextFromEditor(ref strSelectedText, ref strLDR, rEdit, true);
                 }
                 catch { }
             }
 
-            if (string.IsNullOrEmpty(strTempfilename))
+            if (string.IsNullOrEmpty(strSelectedText))
             {
                 // With nothing to load, the window is centred and opened empty.
                 frmTransliterateController frmTransliterate = new frmTransliterateController();
@@ -769,7 +769,7 @@ namespace Mac_MarcEdit
                 // ShowWindow runs before LoadData so the window and its controls are loaded from
                 // the nib before data is put into them.
                 frmTransliterate.ShowWindow(this);
-                frmTransliterate.LoadData(strTempfilename);
+                frmTransliterate.LoadData(strSelectedText);
             }
         }
 
@@ -780,18 +780,18 @@ namespace Mac_MarcEdit
         private void FrmSerbianMenuItem_Activated(object sender, System.EventArgs e)
         {
             var cHelper = new helpers();
-            string strTempfilename = "", strOriginalFile = "";
+            string strSelectedText = "", strLDR = "";
             if (rEdit.Value.Length != 0)
             {
                 try
                 {
-                    GetTextFromEditor(ref strTempfilename, ref strOriginalFile, rEdit, true);
+                    GetTextFromEditor(ref strSelectedText, ref strLDR, rEdit, true);
 
                 }
                 catch { }
             }
 
-            if (string.IsNullOrEmpty(strTempfilename))
+            if (string.IsNullOrEmpty(strSelectedText))
             {
                 frmTransliterateController frmTransliterate = new frmTransliterateController();
                 frmTransliterate.gTranType = frmTransliterateController.Transliterate_Type.serbian2latin;
@@ -805,7 +805,7 @@ namespace Mac_MarcEdit
                 frmTransliterate.gTranType = frmTransliterateController.Transliterate_Type.serbian2latin;
                 frmTransliterate.gEditor = this;
                 frmTransliterate.ShowWindow(this);
-                frmTransliterate.LoadData(strTempfilename);
+                frmTransliterate.LoadData(strSelectedText);
             }
         }
 
@@ -816,18 +816,18 @@ namespace Mac_MarcEdit
         private void ToGreekTransliterate_Activated(object sender, System.EventArgs e)
         {
             var cHelper = new helpers();
-            string strTempfilename = "", strOriginalFile = "";
+            string strSelectedText = "", strLDR = "";
             if (rEdit.Value.Length != 0)
             {
                 try
                 {
-                    GetTextFromEditor(ref strTempfilename, ref strOriginalFile, rEdit, true);
+                    GetTextFromEditor(ref strSelectedText, ref strLDR, rEdit, true);
 
                 }
                 catch { }
             }
 
-            if (string.IsNullOrEmpty(strTempfilename))
+            if (string.IsNullOrEmpty(strSelectedText))
             {
                 frmTransliterateController frmTransliterate = new frmTransliterateController();
                 frmTransliterate.gTranType = frmTransliterateController.Transliterate_Type.latin2classicalgreek;
@@ -842,7 +842,7 @@ namespace Mac_MarcEdit
                 frmTransliterate.gEditor = this;
 
                 frmTransliterate.ShowWindow(this);
-                frmTransliterate.LoadData(strTempfilename);
+                frmTransliterate.LoadData(strSelectedText);
             }
         }
 
@@ -853,18 +853,18 @@ namespace Mac_MarcEdit
         private void FromGreekTransliterate_Activated(object sender, System.EventArgs e)
         {
             var cHelper = new helpers();
-            string strTempfilename = "", strOriginalFile = "";
+            string strSelectedText = "", strLDR = "";
             if (rEdit.Value.Length != 0)
             {
                 try
                 {
-                    GetTextFromEditor(ref strTempfilename, ref strOriginalFile, rEdit, true);
+                    GetTextFromEditor(ref strSelectedText, ref strLDR, rEdit, true);
 
                 }
                 catch { }
             }
 
-            if (string.IsNullOrEmpty(strTempfilename))
+            if (string.IsNullOrEmpty(strSelectedText))
             {
                 frmTransliterateController frmTransliterate = new frmTransliterateController();
                 frmTransliterate.gTranType = frmTransliterateController.Transliterate_Type.classicalgreek2latin;
@@ -878,7 +878,7 @@ namespace Mac_MarcEdit
                 frmTransliterate.gTranType = frmTransliterateController.Transliterate_Type.classicalgreek2latin;
                 frmTransliterate.gEditor = this;
                 frmTransliterate.ShowWindow(this);
-                frmTransliterate.LoadData(strTempfilename);
+                frmTransliterate.LoadData(strSelectedText);
             }
         }
 
@@ -888,18 +888,18 @@ namespace Mac_MarcEdit
         private void ToUkrainianMenu_Activated(object sender, System.EventArgs e)
         {
             var cHelper = new helpers();
-            string strTempfilename = "", strOriginalFile = "";
+            string strSelectedText = "", strLDR = "";
             if (rEdit.Value.Length != 0)
             {
                 try
                 {
-                    GetTextFromEditor(ref strTempfilename, ref strOriginalFile, rEdit, true);
+                    GetTextFromEditor(ref strSelectedText, ref strLDR, rEdit, true);
 
                 }
                 catch { }
             }
 
-            if (string.IsNullOrEmpty(strTempfilename))
+            if (string.IsNullOrEmpty(strSelectedText))
             {
                 frmTransliterateController frmTransliterate = new frmTransliterateController();
                 frmTransliterate.gTranType = frmTransliterateController.Transliterate_Type.latin2ukrainian;
@@ -915,7 +915,7 @@ namespace Mac_MarcEdit
                 // ShowWindow again comes before LoadData, so the nib is loaded before the data
                 // arrives.
                 frmTransliterate.ShowWindow(this);
-                frmTransliterate.LoadData(strTempfilename);
+                frmTransliterate.LoadData(strSelectedText);
             }
         }
 
