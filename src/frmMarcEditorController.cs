@@ -213,7 +213,7 @@ namespace Mac_MarcEdit
         public override void AwakeFromNib()
         {
 
-            string path = "";
+            string sEncoding = "";
             helpers cHelp = new helpers();
             // Each editor window gets its own autosave file name from a new GUID, so several open
             // windows do not write over each other's autosave.
@@ -357,18 +357,18 @@ namespace Mac_MarcEdit
             this.mnuILSSearch.Activated += MnuILSSearch_Activated;
             this.mnuILSUpdate.Activated += MnuILSUpdate_Activated;
             System.String retVal = "";
-            cxmlini.GetSettings((string)System.IO.Path.Combine(new helpers().IntegrationConfigPath()), "integrations", "ils_enabled", "0", ref retVal);
+            cxmlini.GetSettings(System.IO.Path.Combine(new helpers().IntegrationConfigPath()), "integrations", "ils_enabled", "0", ref retVal);
             // The ILS menu is shown only when ils_enabled is exactly "1", and it then takes its
             // title from ils_name.
             if (retVal == "1")
             {
-                cxmlini.GetSettings((string)System.IO.Path.Combine(new helpers().IntegrationConfigPath()), "integrations", "ils_name", "", ref retVal);
+                cxmlini.GetSettings(System.IO.Path.Combine(new helpers().IntegrationConfigPath()), "integrations", "ils_name", "", ref retVal);
                 this.mnuILSParent.Title = retVal;
                 this.mnuILSParentButton.Hidden = false;
             }
             // retVal is reset so the ILS lookup's value is not carried into the OCLC flag check.
             retVal = "0";
-            cxmlini.GetSettings((string)System.IO.Path.Combine(new helpers().IntegrationConfigPath()), "oclcapi", "IsValidate", "0", ref retVal);
+            cxmlini.GetSettings(System.IO.Path.Combine(new helpers().IntegrationConfigPath()), "oclcapi", "IsValidate", "0", ref retVal);
             // The OCLC menu is hidden only for "0". Any other stored value shows it.
             if (retVal == "0")
             {
@@ -411,26 +411,26 @@ namespace Mac_MarcEdit
             this.cmdPrevious.Activated += CmdPrevious_Activated;
 
             //Get encoding value
-            cxmlini.GetSettings(cHelp.XMLPath(), "settings", "editor_encoding", "UTF8", ref path);
+            cxmlini.GetSettings(cHelp.XMLPath(), "settings", "editor_encoding", "UTF8", ref sEncoding);
 
             // These are the same parsing rules as SetEncoding, applied to the saved
             // "editor_encoding" setting. Its default "UTF8" gives UTF-8 without a BOM. Keep the
             // two blocks in step when the rules change.
             System.Text.Encoding tempEncoding = new System.Text.UTF8Encoding(false);
-            if (path != "" && path.ToLower() != "ansel" && path.ToLower() != "utf8")
+            if (sEncoding != "" && sEncoding.ToLower() != "ansel" && sEncoding.ToLower() != "utf8")
             {
                 try
                 {
-                    if (path.IndexOf("(", 0) > -1)
+                    if (sEncoding.IndexOf("(", 0) > -1)
                     {
-                        path = path.Substring(0, (path.IndexOf("(", 0) - 1)).Trim();
+                        sEncoding = sEncoding.Substring(0, (sEncoding.IndexOf("(", 0) - 1)).Trim();
                     }
                     else
                     {
-                        path = path.Trim();
+                        sEncoding = sEncoding.Trim();
                     }
                     int intEncoding = 0;
-                    intEncoding = Convert.ToInt32(path);
+                    intEncoding = Convert.ToInt32(sEncoding);
                     if (intEncoding == CP_UTF8)
                     {
                         tempEncoding = new System.Text.UTF8Encoding(false);
@@ -445,7 +445,7 @@ namespace Mac_MarcEdit
                     tempEncoding = new System.Text.UTF8Encoding(false);
                 }
             }
-            else if (path.ToLower() == "utf8")
+            else if (sEncoding.ToLower() == "utf8")
             {
                 tempEncoding = new System.Text.UTF8Encoding(false);
             }
@@ -479,12 +479,12 @@ namespace Mac_MarcEdit
 
             //get preference whether or not to run the logging feature
 
-            System.String tempFile = "";
-            cxmlini.GetSettings(cHelp.XMLPath(), "settings", "logging_editor", "false", ref tempFile);
+            System.String sLogging = "";
+            cxmlini.GetSettings(cHelp.XMLPath(), "settings", "logging_editor", "false", ref sLogging);
 
             // Only "false", in any case, turns logging off. An empty or unexpected value turns it
             // on.
-            if (tempFile.ToLower() == "false")
+            if (sLogging.ToLower() == "false")
             {
                 bRunLogging = false;
             }
@@ -531,13 +531,12 @@ namespace Mac_MarcEdit
 
                 if (System.IO.Directory.Exists(cHelp.AutoSavePath()))
                 {
-                    string[] myDirs = System.IO.Directory.GetFiles(cHelp.AutoSavePath());
-                    if (myDirs.Length > 0)
+                    string[] myFiles = System.IO.Directory.GetFiles(cHelp.AutoSavePath());
+                    if (myFiles.Length > 0)
                     {
-                        for (int i = 0; i < myDirs.Length; i++)
+                        for (int i = 0; i < myFiles.Length; i++)
                         {
-                            System.IO.FileInfo f = new System.IO.FileInfo(myDirs[i]);
-                            string fName = myDirs[i];
+                            string fName = myFiles[i];
                             if (fName.Length > 0)
                             {
                                 // Names starting with "." are hidden files on macOS and do not
