@@ -254,7 +254,7 @@ namespace Mac_MarcEdit
             this.mnuEdit006VM.Activated += MnuEdit006VM_Activated;
             this.mnuEdit006Edit.Activated += MnuEdit006Edit_Activated;
             this.mnuEditVirtualKeyboard.Activated += MnuEditVirtualKeyboard_Activated;
-            this.mnuEditDeleteRecordByRange.Activated += MnuEditDeletRecordByRange_Activated;
+            this.mnuEditDeleteRecordByRange.Activated += MnuEditDeleteRecordByRange_Activated;
             this.mnuEditDeleteRecordByBadUTF8.Activated += MnuEditDeleteRecordByBadUTF8_Activated;
             this.mnuEditChangeCasetoLower.Activated += MnuEditChangeCasetoLower_Activated;
             this.mnuEditChangeCaseInitial.Activated += MnuEditChangeCaseInitial_Activated;
@@ -629,7 +629,7 @@ namespace Mac_MarcEdit
                 rEditContainer.HasHorizontalScroller = true;
             }
         }
-        private void MnuEditDeletRecordByRange_Activated(object sender, EventArgs e)
+        private void MnuEditDeleteRecordByRange_Activated(object sender, EventArgs e)
         {
             helpers cHelper = new helpers();
             string toDelete;
