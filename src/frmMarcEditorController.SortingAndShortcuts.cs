@@ -253,7 +253,7 @@ namespace Mac_MarcEdit
             helpers pCaller = new helpers();
 
             string tempFileName = "";
-            string errMsg;
+            string sortedFile;
             string[] fieldsToSort;
             List<string> fields = new List<string>();
             // The answer is expanded into a tag list. A blank answer exits before anything is
@@ -321,10 +321,10 @@ namespace Mac_MarcEdit
             cxmlini.SaveSettings(pCaller.XMLPath(), "settings", "customsort", sortList);
             // SortCustomFields works on the temp file by reference. Only a non-empty return
             // reaches SetSpecialUndo.
-            errMsg = mEdit.SortCustomFields(ref tempFileName, ref fieldsToSort);
-            if (errMsg.Length > 0)
+            sortedFile = mEdit.SortCustomFields(ref tempFileName, ref fieldsToSort);
+            if (sortedFile.Length > 0)
             {
-                pCaller.SetSpecialUndo(this, 1, tempFileName, errMsg);
+                pCaller.SetSpecialUndo(this, 1, tempFileName, sortedFile);
             }
         }
 
@@ -335,7 +335,7 @@ namespace Mac_MarcEdit
 
             meedit60.meedit60 mEdit = pCaller.CreateMEditObject(null);
             string tempFileName = "";
-            string msg = "";
+            string sortedFile = "";
             string seting = "";
             bool f880order = false;
             bool f880inuse = false;
@@ -362,11 +362,11 @@ namespace Mac_MarcEdit
             // The editor text is saved to a temp file first because the sorter takes a file name,
             // not the editor buffer.
             this.SaveFile(tempFileName, false, false);
-            msg = mEdit.SortFields(ref tempFileName, f880order, f880inuse, true);
+            sortedFile = mEdit.SortFields(ref tempFileName, f880order, f880inuse, true);
 
-            if (msg.Length > 0)
+            if (sortedFile.Length > 0)
             {
-                pCaller.SetSpecialUndo(this, 1, tempFileName, msg);
+                pCaller.SetSpecialUndo(this, 1, tempFileName, sortedFile);
             }
             // This message shows whether or not the sorter returned anything.
             pCaller.MessageBox(this, "The file has been sorted.", "");
@@ -384,14 +384,14 @@ namespace Mac_MarcEdit
             meedit60.meedit60 mEdit = pCaller.CreateMEditObject(null);
 
             string tempFileName = "";
-            string errMsg;
+            string sortedFile;
             mEdit.FileEncoding = pEncoding;
             tempFileName = pCaller.GenerateTempFile();
             this.SaveFile(tempFileName, false, false);
-            errMsg = mEdit.SortFields(ref tempFileName, false, false, false);
-            if (errMsg.Length > 0)
+            sortedFile = mEdit.SortFields(ref tempFileName, false, false, false);
+            if (sortedFile.Length > 0)
             {
-                pCaller.SetSpecialUndo(this, 1, tempFileName, errMsg);
+                pCaller.SetSpecialUndo(this, 1, tempFileName, sortedFile);
             }
         }
         private void MnuRecordOrderCustom_Activated(object sender, EventArgs e)
@@ -401,16 +401,16 @@ namespace Mac_MarcEdit
             meedit60.meedit60 mEdit = pCaller.CreateMEditObject(null);
 
             string tempFileName = "";
-            string errMsg;
+            string sortedFile;
             mEdit.FileEncoding = pEncoding;
             string customtag = pCaller.InputBox(this.Window, "Custom Record Order Sort", "Enter Custom Sort field (i.e. 035$a", "");
             customtag = customtag.PadLeft(5);
             tempFileName = pCaller.GenerateTempFile();
             this.SaveFile(tempFileName, false, false);
-            errMsg = mEdit.SortByTitle(ref tempFileName, customtag, true, false);
-            if (errMsg.Length > 0)
+            sortedFile = mEdit.SortByTitle(ref tempFileName, customtag, true, false);
+            if (sortedFile.Length > 0)
             {
-                pCaller.SetSpecialUndo(this, 1, tempFileName, errMsg);
+                pCaller.SetSpecialUndo(this, 1, tempFileName, sortedFile);
             }
         }
         private void MnuRecordOrderTitle_Activated(object sender, EventArgs e)
@@ -423,14 +423,14 @@ namespace Mac_MarcEdit
             meedit60.meedit60 mEdit = pCaller.CreateMEditObject(null);
 
             string tempFileName = "";
-            string errMsg;
+            string sortedFile;
             mEdit.FileEncoding = pEncoding;
             tempFileName = pCaller.GenerateTempFile();
             this.SaveFile(tempFileName, false, false);
-            errMsg = mEdit.SortByTitle(ref tempFileName, sTitleTag, true, false);
-            if (errMsg.Length > 0)
+            sortedFile = mEdit.SortByTitle(ref tempFileName, sTitleTag, true, false);
+            if (sortedFile.Length > 0)
             {
-                pCaller.SetSpecialUndo(this, 1, tempFileName, errMsg);
+                pCaller.SetSpecialUndo(this, 1, tempFileName, sortedFile);
             }
         }
 
@@ -444,15 +444,15 @@ namespace Mac_MarcEdit
             meedit60.meedit60 mEdit = pCaller.CreateMEditObject(null);
 
             string tempFileName = "";
-            string errMsg;
+            string sortedFile;
 
             mEdit.FileEncoding = pEncoding;
             tempFileName = pCaller.GenerateTempFile();
             this.SaveFile(tempFileName, false, false);
-            errMsg = mEdit.SortByControlNumber(ref tempFileName, sControlTag);
-            if (errMsg.Length > 0)
+            sortedFile = mEdit.SortByControlNumber(ref tempFileName, sControlTag);
+            if (sortedFile.Length > 0)
             {
-                pCaller.SetSpecialUndo(this, 1, tempFileName, errMsg);
+                pCaller.SetSpecialUndo(this, 1, tempFileName, sortedFile);
             }
         }
 
@@ -467,16 +467,16 @@ namespace Mac_MarcEdit
             meedit60.meedit60 mEdit = pCaller.CreateMEditObject(null);
 
             string tempFileName = "";
-            string errMsg = "";
+            string sortedFile = "";
 
             mEdit.FileEncoding = pEncoding;
             tempFileName = pCaller.GenerateTempFile();
             this.SaveFile(tempFileName, false, false);
 
-            errMsg = mEdit.SortByCall(ref tempFileName, sCallTag);
-            if (errMsg.Length > 0)
+            sortedFile = mEdit.SortByCall(ref tempFileName, sCallTag);
+            if (sortedFile.Length > 0)
             {
-                pCaller.SetSpecialUndo(this, 1, tempFileName, errMsg);
+                pCaller.SetSpecialUndo(this, 1, tempFileName, sortedFile);
             }
         }
 
@@ -494,14 +494,14 @@ namespace Mac_MarcEdit
             meedit60.meedit60 mEdit = pCaller.CreateMEditObject(null);
 
             string tempFileName = "";
-            string errMsg = "";
+            string sortedFile = "";
             mEdit.FileEncoding = pEncoding;
             tempFileName = pCaller.GenerateTempFile();
             this.SaveFile(tempFileName, false, false);
-            errMsg = mEdit.SortByAuthor(ref tempFileName, sAuthorTag, sTitleTag);
-            if (errMsg.Length > 0)
+            sortedFile = mEdit.SortByAuthor(ref tempFileName, sAuthorTag, sTitleTag);
+            if (sortedFile.Length > 0)
             {
-                pCaller.SetSpecialUndo(this, 1, tempFileName, errMsg);
+                pCaller.SetSpecialUndo(this, 1, tempFileName, sortedFile);
             }
         }
 
