@@ -31,14 +31,14 @@ namespace Mac_MarcEdit
         {
             helpers pCaller = new helpers();
             string input = "";
-            string inputmode = "";
+            string ldr = "";
             // Text is taken from the editor only when it is non-empty. Any failure in
             // GetTextFromEditor is swallowed and leaves input empty, which opens the empty dialog.
             if (this.rEdit.Value.Length != 0)
             {
                 try
                 {
-                    GetTextFromEditor(ref input, ref inputmode, this.rEdit, true);
+                    GetTextFromEditor(ref input, ref ldr, this.rEdit, true);
                 }
                 catch
                 {
@@ -66,12 +66,12 @@ namespace Mac_MarcEdit
         {
             helpers pCaller = new helpers();
             string input = "";
-            string inputmode = "";
+            string ldr = "";
             if (this.rEdit.Value.Length != 0)
             {
                 try
                 {
-                    GetTextFromEditor(ref input, ref inputmode, this.rEdit, true);
+                    GetTextFromEditor(ref input, ref ldr, this.rEdit, true);
                 }
                 catch
                 {
@@ -97,12 +97,12 @@ namespace Mac_MarcEdit
         {
             helpers pCaller = new helpers();
             string input = "";
-            string inputmode = "";
+            string ldr = "";
             if (this.rEdit.Value.Length != 0)
             {
                 try
                 {
-                    GetTextFromEditor(ref input, ref inputmode, this.rEdit, true);
+                    GetTextFromEditor(ref input, ref ldr, this.rEdit, true);
                 }
                 catch
                 {
@@ -128,12 +128,12 @@ namespace Mac_MarcEdit
         {
             helpers pCaller = new helpers();
             string input = "";
-            string inputmode = "";
+            string ldr = "";
             if (this.rEdit.Value.Length != 0)
             {
                 try
                 {
-                    GetTextFromEditor(ref input, ref inputmode, this.rEdit, true);
+                    GetTextFromEditor(ref input, ref ldr, this.rEdit, true);
                 }
                 catch
                 {
@@ -159,12 +159,12 @@ namespace Mac_MarcEdit
         {
             helpers pCaller = new helpers();
             string input = "";
-            string inputmode = "";
+            string ldr = "";
             if (this.rEdit.Value.Length != 0)
             {
                 try
                 {
-                    GetTextFromEditor(ref input, ref inputmode, this.rEdit, true);
+                    GetTextFromEditor(ref input, ref ldr, this.rEdit, true);
                 }
                 catch
                 {
@@ -190,12 +190,12 @@ namespace Mac_MarcEdit
         {
             helpers pCaller = new helpers();
             string input = "";
-            string inputmode = "";
+            string ldr = "";
             if (this.rEdit.Value.Length != 0)
             {
                 try
                 {
-                    GetTextFromEditor(ref input, ref inputmode, this.rEdit, true);
+                    GetTextFromEditor(ref input, ref ldr, this.rEdit, true);
                 }
                 catch
                 {
@@ -221,12 +221,12 @@ namespace Mac_MarcEdit
         {
             helpers pCaller = new helpers();
             string input = "";
-            string inputmode = "";
+            string ldr = "";
             if (this.rEdit.Value.Length != 0)
             {
                 try
                 {
-                    GetTextFromEditor(ref input, ref inputmode, this.rEdit, true);
+                    GetTextFromEditor(ref input, ref ldr, this.rEdit, true);
                 }
                 catch
                 {
@@ -993,14 +993,14 @@ namespace Mac_MarcEdit
         {
             helpers pCaller = new helpers();
             string input = "";
-            string inputmode = "";
+            string ldr = "";
 
            
             if (this.rEdit.Value.Length != 0)
             {
                 try
                 {
-                    GetTextFromEditor(ref input, ref inputmode, this.rEdit, true);
+                    GetTextFromEditor(ref input, ref ldr, this.rEdit, true);
                 }
                 catch
                 {
@@ -1031,14 +1031,14 @@ namespace Mac_MarcEdit
         {
             helpers pCaller = new helpers();
             string input = "";
-            string inputmode = "";
+            string ldr = "";
 
            
             if (this.rEdit.Value.Length != 0)
             {
                 try
                 {
-                    GetTextFromEditor(ref input, ref inputmode, this.rEdit, true);
+                    GetTextFromEditor(ref input, ref ldr, this.rEdit, true);
                 }
                 catch
                 {
