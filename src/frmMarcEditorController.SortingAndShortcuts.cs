@@ -522,29 +522,29 @@ namespace Mac_MarcEdit
                 return;
             }
 
-            string sTempXMLFile = pCaller.GenerateTempFile();
+            string sTempFile = pCaller.GenerateTempFile();
 
-            this.SaveFile(sTempXMLFile, false, false);
+            this.SaveFile(sTempFile, false, false);
             int nReported = 0;
-            string sReturnedFile = pCaller.CreateMEditObject(this.pEncoding).LDR_AddField(ref sTempXMLFile, ref use_this_record, ref nReported);
+            string sReturnedFile = pCaller.CreateMEditObject(this.pEncoding).LDR_AddField(ref sTempFile, ref use_this_record, ref nReported);
 
             // nReported is how many records received the LDR. With zero, SetSpecialUndo is not
             // called and the temp files are deleted.
-            if (nReported > 0 && sTempXMLFile.Length > 0)
+            if (nReported > 0 && sTempFile.Length > 0)
             {
-                pCaller.SetSpecialUndo(this, nReported, sTempXMLFile, sReturnedFile);
+                pCaller.SetSpecialUndo(this, nReported, sTempFile, sReturnedFile);
             }
             else
             {
                 // The returned file is deleted only when a name came back.
                 if (sReturnedFile.Length > 0)
                 {
-                    System.IO.File.Delete(sTempXMLFile);
+                    System.IO.File.Delete(sTempFile);
                     System.IO.File.Delete(sReturnedFile);
                 }
                 else
                 {
-                    System.IO.File.Delete(sTempXMLFile);
+                    System.IO.File.Delete(sTempFile);
                 }
             }
             pCaller.DoEvents();
@@ -643,7 +643,7 @@ namespace Mac_MarcEdit
                         string sNewLine = "";
                         for (int y = 1; y < s.Length; y++)
                         {
-                            string sFive = "";
+                            string sIsbn13 = "";
                             if (s[y].StartsWith(sLimit))
                             {
                                 // Matches ten characters, nine digits followed by a digit or X,
@@ -662,19 +662,19 @@ namespace Mac_MarcEdit
                                         // The ISBN-13 keeps the first nine digits of the ISBN-10
                                         // behind the 978 prefix. The old check digit, which may be
                                         // X, is dropped and a new one is computed below.
-                                        sFive = "978" + temp.Substring(0, 9);
+                                        sIsbn13 = "978" + temp.Substring(0, 9);
                                         int sum = 0;
                                         // Even positions weigh 1 and odd positions weigh 3. For
                                         // 0306406152 the twelve digits 978030640615 sum to 93.
-                                        for (int z = 0; z < sFive.Length; z++)
+                                        for (int z = 0; z < sIsbn13.Length; z++)
                                         {
                                             if (z % 2 == 0)
                                             {
-                                                sum += Convert.ToInt32(sFive[z].ToString());
+                                                sum += Convert.ToInt32(sIsbn13[z].ToString());
                                             }
                                             else
                                             {
-                                                sum += Convert.ToInt32(sFive[z].ToString()) * 3;
+                                                sum += Convert.ToInt32(sIsbn13[z].ToString()) * 3;
                                             }
                                         }
                                         // The check digit is (10 - sum % 10) % 10. A sum of 93
@@ -685,7 +685,7 @@ namespace Mac_MarcEdit
                                         {
                                             sum = 10 - sum;
                                         }
-                                        sNewLine += "$" + sLimit + sFive + sum.ToString();
+                                        sNewLine += "$" + sLimit + sIsbn13 + sum.ToString();
                                     }
                                     catch
                                     {
