@@ -173,16 +173,16 @@ namespace Mac_MarcEdit
 		}
 
 		/// <summary>
-		/// Copies g to v only if g exists and v does not. Copy errors are swallowed, so a missing
-		/// file only leaves a gap in the package.
+		/// Copies source to destination only if source exists and destination does not. Copy
+		/// errors are swallowed, so a missing file only leaves a gap in the package.
 		/// </summary>
-		private void Copy2DebugPackage(string g, string v)
+		private void Copy2DebugPackage(string source, string destination)
 		{
 			try
 			{
-				if (System.IO.File.Exists(g) && !System.IO.File.Exists(v))
+				if (System.IO.File.Exists(source) && !System.IO.File.Exists(destination))
 				{
-					System.IO.File.Copy(g, v, false);
+					System.IO.File.Copy(source, destination, false);
 				}
 			}
 			catch
