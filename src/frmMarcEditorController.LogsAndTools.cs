@@ -786,15 +786,15 @@ namespace Mac_MarcEdit
 
 			//If we haven't exited...we are starting to process...
 			string minSec = p.Substring((p.Length) - 4);
-			string Minute = p.Substring(0, p.Length - minSec.Length);
-			decimal Mintues = new decimal();
+			string Degrees = p.Substring(0, p.Length - minSec.Length);
+			decimal Minutes = new decimal();
 			decimal Seconds = new decimal();
 
-			Mintues = System.Convert.ToDecimal(minSec.Substring(0, 2)) / 60;
+			Minutes = System.Convert.ToDecimal(minSec.Substring(0, 2)) / 60;
 			Seconds = System.Convert.ToDecimal(minSec.Substring(2)) / 3600;
 
 			// Degrees plus the minutes and seconds as fractions of a degree, to four places.
-			return strDir + (System.Convert.ToDecimal(Minute) + Mintues + Seconds).ToString("000.0000", System.Globalization.CultureInfo.InvariantCulture);
+			return strDir + (System.Convert.ToDecimal(Degrees) + Minutes + Seconds).ToString("000.0000", System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		private void MnuEditEditShortcutsFindDuplicateTags_Activated (object sender, EventArgs e)
