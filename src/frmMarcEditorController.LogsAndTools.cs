@@ -861,7 +861,7 @@ namespace Mac_MarcEdit
 			bool bFirstTime = false;
 			bool bHandled = false;
 			
-			List<Find_Enum> bytePointers = new List<Find_Enum>();
+			List<Find_Enum> foundRecords = new List<Find_Enum>();
 
 			while (strData != null)
 			{
@@ -883,7 +883,7 @@ namespace Mac_MarcEdit
 								Find_Enum tmpFind = new Find_Enum();
 								tmpFind.found_line = FirstRecordData;
 								tmpFind.record_number = Record;
-								bytePointers.Add(tmpFind);
+								foundRecords.Add(tmpFind);
 								TargetsFound = true;
 							}
 						}
@@ -942,7 +942,7 @@ namespace Mac_MarcEdit
 		{
 			frmJumpListController screen = new frmJumpListController();
 			screen.MarcEditor_Window = this;
-			screen.enums = new ArrayList(bytePointers);
+			screen.enums = new ArrayList(foundRecords);
 			screen.Window.Center();
 			screen.ShowWindow(this);
 		}
@@ -1064,7 +1064,7 @@ namespace Mac_MarcEdit
 		private void MnuToolsCuttersSanborn3_Activated(object sender, EventArgs e)
 		{
 			frmGenerateCuttersController calcCutters = new frmGenerateCuttersController();
-			calcCutters.MarcEditor_Window = (Mac_MarcEdit.frmMarcEditorController)this;
+			calcCutters.MarcEditor_Window = this;
 			calcCutters.myCutter = frmGenerateCuttersController.Cutter_Type.sanborn;
 			calcCutters.Window.Center();
 			calcCutters.ShowWindow(this);
