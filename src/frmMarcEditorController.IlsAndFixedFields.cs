@@ -957,7 +957,6 @@ namespace Mac_MarcEdit
 			NSRange tmp_lineRange = lineRange;
 			string tmp_sLine = "";
 
-				string sLine_comp = "";
 			if (arrBefore.Count > 0)
 			{
 				NSRange selRange = arrBefore.GetItem<NSValue>(0).RangeValue;
@@ -965,14 +964,12 @@ namespace Mac_MarcEdit
 				// at location 0 so the leader search does not run.
 				if (bJustSelected && selRange.Length > 0)
 				{
-					sLine_comp = sStart.Substring((int)selRange.Location, (int)selRange.Length);
-					sLine = sLine_comp;
+					sLine = sStart.Substring((int)selRange.Location, (int)selRange.Length);
 				}
 				else if (bJustSelected == false)
 				{
 					lineRange = str.LineRangeForRange(new NSRange(selRange.Location + selRange.Length, 0));
-					sLine_comp = sStart.Substring((int)lineRange.Location, (int)lineRange.Length);
-					sLine = sLine_comp;
+					sLine = sStart.Substring((int)lineRange.Location, (int)lineRange.Length);
 				}
 
 				tmp_lineRange = lineRange;
@@ -1202,7 +1199,6 @@ namespace Mac_MarcEdit
             {
 
                 NSAlert alert;
-                long alertResult;
 
                 alert = new NSAlert();
                 alert.AlertStyle = NSAlertStyle.Informational;
@@ -1214,7 +1210,7 @@ namespace Mac_MarcEdit
                 // RunSheetModal returns 1000 for the first added button, 1001 for the second and
                 // 1002 for the third. These map to Save, Cancel and Close in the order they were
                 // added, so reordering AddButton calls changes which case runs.
-                switch (alertResult = (long)alert.RunSheetModal(this.Window))
+                switch (alert.RunSheetModal(this.Window))
                 {
                     case 1000:
                         //close and save
