@@ -583,15 +583,15 @@ namespace Mac_MarcEdit
 
                                     // Need to determine if the record already exists..
                                     // to do this we need to pass the data and field/subfield
-                                    string uPath = bibActions.GetRecordId(sFields, field_data, field_subfield);
+                                    string foundID = bibActions.GetRecordId(sFields, field_data, field_subfield);
 
-                                    if (uPath.Trim() == "")
+                                    if (foundID.Trim() == "")
                                     {
                                         bibActions.CreateRecord(sFields);
                                     }
                                     else
                                     {
-                                        bibActions.UpdateRecord(sFields, uPath, bOverride);
+                                        bibActions.UpdateRecord(sFields, foundID, bOverride);
                                     }
                                 }
 
@@ -1134,11 +1134,11 @@ namespace Mac_MarcEdit
         {
             helpers oHelper = new helpers();
 
-            string Argument1 = oHelper.GenerateTempFile();
+            string sSource = oHelper.GenerateTempFile();
             string tFile = oHelper.GenerateTempFile();
 
-            SaveFile(Argument1, false, false);
-            StreamReader sr = new StreamReader(Argument1, EditorEncoding, false);
+            SaveFile(sSource, false, false);
+            StreamReader sr = new StreamReader(sSource, EditorEncoding, false);
             StreamWriter sw = new StreamWriter(tFile, false, EditorEncoding);
 
             int iCount = 0;
@@ -1176,7 +1176,7 @@ namespace Mac_MarcEdit
 
             // Undo is registered only if at least one leader was found.
             if (bFound)
-                oHelper.SetSpecialUndo(this, 1, Argument1, tFile);
+                oHelper.SetSpecialUndo(this, 1, sSource, tFile);
 
             oHelper.MessageBox(this, "Records have been marked.  Marked data has been created as comments and will not be present when compiling records back to MARC.",
                                "Mark Records", false, false);
