@@ -21,7 +21,7 @@ namespace Mac_MarcEdit {
 
             int counter = 0;
             string temp_file = "";
-            string urlvar = "";
+            string strLine = "";
             string subfield = "";
             string subfield_search = "";
 
@@ -39,14 +39,14 @@ namespace Mac_MarcEdit {
 
             System.IO.StreamReader sr = new System.IO.StreamReader(temp_file, pEncoding);
             while (sr.Peek() > -1) {
-                urlvar = sr.ReadLine();
-                if (urlvar.Trim().Length == 0) { continue; }
+                strLine = sr.ReadLine();
+                if (strLine.Trim().Length == 0) { continue; }
 
-                if (urlvar.Substring(0, 4).ToLower() == "=ldr" || urlvar.Substring(0, 4).ToLower() == "=000") {
+                if (strLine.Substring(0, 4).ToLower() == "=ldr" || strLine.Substring(0, 4).ToLower() == "=000") {
                     counter++;
                     continue;
-                } else if (urlvar.Substring(0, 4) == "=" + search_field) {
-                    string[] array = urlvar.Substring(("=" + search_field).Length + 5).Split("$".ToCharArray());
+                } else if (strLine.Substring(0, 4) == "=" + search_field) {
+                    string[] array = strLine.Substring(("=" + search_field).Length + 5).Split("$".ToCharArray());
                     foreach (string s in array) {
                         if (subfield_search.Length > 0) {
                             if (!s.StartsWith(subfield_search)) { continue; }
@@ -113,7 +113,7 @@ namespace Mac_MarcEdit {
 
             int counter = 0;
             string temp_file = "";
-            string urlvar = "";
+            string strLine = "";
             string subfield = "";
             string subfield_search = "";
 
@@ -129,16 +129,16 @@ namespace Mac_MarcEdit {
                 RePageDocument(temp_file);
             }
 
-            System.IO.StreamReader sr = new System.IO.StreamReader(temp_file, pEncoding); ;
+            System.IO.StreamReader sr = new System.IO.StreamReader(temp_file, pEncoding);
             while (sr.Peek() > -1) {
-                urlvar = sr.ReadLine();
-                if (urlvar.Trim().Length == 0) { continue; }
+                strLine = sr.ReadLine();
+                if (strLine.Trim().Length == 0) { continue; }
 
-                if (urlvar.Substring(0, 4).ToLower() == "=ldr" || urlvar.Substring(0, 4).ToLower() == "=000") {
+                if (strLine.Substring(0, 4).ToLower() == "=ldr" || strLine.Substring(0, 4).ToLower() == "=000") {
                     counter++;
                     continue;
-                } else if (urlvar.Substring(0, 4) == "=" + search_field) {
-                    string[] array = urlvar.Substring(("=" + search_field).Length + 5).Split("$".ToCharArray());
+                } else if (strLine.Substring(0, 4) == "=" + search_field) {
+                    string[] array = strLine.Substring(("=" + search_field).Length + 5).Split("$".ToCharArray());
                     foreach (string s in array) {
                         if (subfield_search.Length > 0) {
                             if (!s.StartsWith(subfield_search)) { continue; }
