@@ -192,7 +192,7 @@ namespace Mac_MarcEdit
                         string sFilename = oHelper.GenerateTempFile();
                         SaveFile(sFilename, false, false);
 
-                        string sFileXML = oHelper.GenerateTempFile();
+                        string sFileMARC = oHelper.GenerateTempFile();
 
 
                         mengine60.mengine60 mAPI = oHelper.CreateMARCEngine();
@@ -201,7 +201,7 @@ namespace Mac_MarcEdit
 
                         // Conversion to MARC happens before any network call. A zero count or any
                         // error stops here and removes both temp files.
-                        long lCnt = mAPI.ReadMnemonic(ref sFilename, ref sFileXML, out error);
+                        long lCnt = mAPI.ReadMnemonic(ref sFilename, ref sFileMARC, out error);
                         if (lCnt <= 0 || error != 0)
                         {
                             oHelper.MessageBox(this, "While processing this data to MARCXML, some of the data reported as invalid.  Validate these records and try again.",
@@ -212,8 +212,8 @@ namespace Mac_MarcEdit
                             {
                                 if (File.Exists(sFilename))
                                     File.Delete(sFilename);
-                                if (File.Exists(sFileXML))
-                                    File.Delete(sFileXML);
+                                if (File.Exists(sFileMARC))
+                                    File.Delete(sFileMARC);
 
                             }
                             catch (Exception)
@@ -272,7 +272,7 @@ namespace Mac_MarcEdit
                         string sTempMARCXMLRecord = oHelper.GenerateTempFile();
                         string sFile = oHelper.GenerateTempFile();
 
-                        System.IO.Stream stream = new FileStream(sFileXML, FileMode.Open, FileAccess.Read);
+                        System.IO.Stream stream = new FileStream(sFileMARC, FileMode.Open, FileAccess.Read);
                         StreamReader sr;
 
                         // The MARC file is read, and each record is written back, with the same
@@ -402,7 +402,7 @@ namespace Mac_MarcEdit
                         stream.Close();
                         frmStatus.Close();
                         oHelper.DeleteFile(sFile, true);
-                        oHelper.DeleteFile(sFileXML, true);
+                        oHelper.DeleteFile(sFileMARC, true);
                         oHelper.DeleteFile(sFilename, true);
                         oHelper.DeleteFile(sTempMARCXMLRecord, true);
 
@@ -438,7 +438,7 @@ namespace Mac_MarcEdit
                         string tmpFile = oHelper.GenerateTempFile();
                         SaveFile(tmpFile, false, false);
 
-                        string sFileXML = oHelper.GenerateTempFile();
+                        string sFileMARC = oHelper.GenerateTempFile();
 
 
                         mengine60.mengine60 mAPI = oHelper.CreateMARCEngine();
@@ -447,7 +447,7 @@ namespace Mac_MarcEdit
 
                         // Conversion runs before authorisation. A zero count or an error ends the
                         // upload before Koha is contacted, after removing both temp files.
-                        long lCnt = mAPI.ReadMnemonic(ref tmpFile, ref sFileXML, out error);
+                        long lCnt = mAPI.ReadMnemonic(ref tmpFile, ref sFileMARC, out error);
 
                         if (lCnt <= 0 || error != 0)
                         {
@@ -467,9 +467,9 @@ namespace Mac_MarcEdit
 
                             try
                             {
-                                if (File.Exists(sFileXML))
+                                if (File.Exists(sFileMARC))
                                 {
-                                    File.Delete(sFileXML);
+                                    File.Delete(sFileMARC);
                                 }
                             }
                             catch (Exception)
@@ -535,7 +535,7 @@ namespace Mac_MarcEdit
                         string sFile = oHelper.GenerateTempFile();
                         string sNewMARCXMLRecord = oHelper.GenerateTempFile();
 
-                        System.IO.Stream stream = new FileStream(sFileXML, FileMode.Open, FileAccess.Read);
+                        System.IO.Stream stream = new FileStream(sFileMARC, FileMode.Open, FileAccess.Read);
                         StreamReader sr = new StreamReader(stream, Encoding.GetEncoding(1252));
 
                         StringBuilder sBuilder = new StringBuilder(4000);
@@ -626,9 +626,9 @@ namespace Mac_MarcEdit
 
                         try
                         {
-                            if (File.Exists(sFileXML))
+                            if (File.Exists(sFileMARC))
                             {
-                                File.Delete(sFileXML);
+                                File.Delete(sFileMARC);
                             }
                         }
                         catch (Exception)
