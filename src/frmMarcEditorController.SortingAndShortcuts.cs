@@ -31,14 +31,14 @@ namespace Mac_MarcEdit
         {
             helpers pCaller = new helpers();
             string input = "";
-            string inputmode = "";
+            string ldr = "";
             // Text is taken from the editor only when it is non-empty. Any failure in
             // GetTextFromEditor is swallowed and leaves input empty, which opens the empty dialog.
             if (this.rEdit.Value.Length != 0)
             {
                 try
                 {
-                    GetTextFromEditor(ref input, ref inputmode, this.rEdit, true);
+                    GetTextFromEditor(ref input, ref ldr, this.rEdit, true);
                 }
                 catch
                 {
@@ -66,12 +66,12 @@ namespace Mac_MarcEdit
         {
             helpers pCaller = new helpers();
             string input = "";
-            string inputmode = "";
+            string ldr = "";
             if (this.rEdit.Value.Length != 0)
             {
                 try
                 {
-                    GetTextFromEditor(ref input, ref inputmode, this.rEdit, true);
+                    GetTextFromEditor(ref input, ref ldr, this.rEdit, true);
                 }
                 catch
                 {
@@ -97,12 +97,12 @@ namespace Mac_MarcEdit
         {
             helpers pCaller = new helpers();
             string input = "";
-            string inputmode = "";
+            string ldr = "";
             if (this.rEdit.Value.Length != 0)
             {
                 try
                 {
-                    GetTextFromEditor(ref input, ref inputmode, this.rEdit, true);
+                    GetTextFromEditor(ref input, ref ldr, this.rEdit, true);
                 }
                 catch
                 {
@@ -128,12 +128,12 @@ namespace Mac_MarcEdit
         {
             helpers pCaller = new helpers();
             string input = "";
-            string inputmode = "";
+            string ldr = "";
             if (this.rEdit.Value.Length != 0)
             {
                 try
                 {
-                    GetTextFromEditor(ref input, ref inputmode, this.rEdit, true);
+                    GetTextFromEditor(ref input, ref ldr, this.rEdit, true);
                 }
                 catch
                 {
@@ -159,12 +159,12 @@ namespace Mac_MarcEdit
         {
             helpers pCaller = new helpers();
             string input = "";
-            string inputmode = "";
+            string ldr = "";
             if (this.rEdit.Value.Length != 0)
             {
                 try
                 {
-                    GetTextFromEditor(ref input, ref inputmode, this.rEdit, true);
+                    GetTextFromEditor(ref input, ref ldr, this.rEdit, true);
                 }
                 catch
                 {
@@ -190,12 +190,12 @@ namespace Mac_MarcEdit
         {
             helpers pCaller = new helpers();
             string input = "";
-            string inputmode = "";
+            string ldr = "";
             if (this.rEdit.Value.Length != 0)
             {
                 try
                 {
-                    GetTextFromEditor(ref input, ref inputmode, this.rEdit, true);
+                    GetTextFromEditor(ref input, ref ldr, this.rEdit, true);
                 }
                 catch
                 {
@@ -221,12 +221,12 @@ namespace Mac_MarcEdit
         {
             helpers pCaller = new helpers();
             string input = "";
-            string inputmode = "";
+            string ldr = "";
             if (this.rEdit.Value.Length != 0)
             {
                 try
                 {
-                    GetTextFromEditor(ref input, ref inputmode, this.rEdit, true);
+                    GetTextFromEditor(ref input, ref ldr, this.rEdit, true);
                 }
                 catch
                 {
@@ -253,7 +253,7 @@ namespace Mac_MarcEdit
             helpers pCaller = new helpers();
 
             string tempFileName = "";
-            string errMsg;
+            string sortedFile;
             string[] fieldsToSort;
             List<string> fields = new List<string>();
             // The answer is expanded into a tag list. A blank answer exits before anything is
@@ -321,10 +321,10 @@ namespace Mac_MarcEdit
             cxmlini.SaveSettings(pCaller.XMLPath(), "settings", "customsort", sortList);
             // SortCustomFields works on the temp file by reference. Only a non-empty return
             // reaches SetSpecialUndo.
-            errMsg = mEdit.SortCustomFields(ref tempFileName, ref fieldsToSort);
-            if (errMsg.Length > 0)
+            sortedFile = mEdit.SortCustomFields(ref tempFileName, ref fieldsToSort);
+            if (sortedFile.Length > 0)
             {
-                pCaller.SetSpecialUndo(this, 1, tempFileName, errMsg);
+                pCaller.SetSpecialUndo(this, 1, tempFileName, sortedFile);
             }
         }
 
@@ -335,7 +335,7 @@ namespace Mac_MarcEdit
 
             meedit60.meedit60 mEdit = pCaller.CreateMEditObject(null);
             string tempFileName = "";
-            string msg = "";
+            string sortedFile = "";
             string seting = "";
             bool f880order = false;
             bool f880inuse = false;
@@ -362,11 +362,11 @@ namespace Mac_MarcEdit
             // The editor text is saved to a temp file first because the sorter takes a file name,
             // not the editor buffer.
             this.SaveFile(tempFileName, false, false);
-            msg = mEdit.SortFields(ref tempFileName, f880order, f880inuse, true);
+            sortedFile = mEdit.SortFields(ref tempFileName, f880order, f880inuse, true);
 
-            if (msg.Length > 0)
+            if (sortedFile.Length > 0)
             {
-                pCaller.SetSpecialUndo(this, 1, tempFileName, msg);
+                pCaller.SetSpecialUndo(this, 1, tempFileName, sortedFile);
             }
             // This message shows whether or not the sorter returned anything.
             pCaller.MessageBox(this, "The file has been sorted.", "");
@@ -384,14 +384,14 @@ namespace Mac_MarcEdit
             meedit60.meedit60 mEdit = pCaller.CreateMEditObject(null);
 
             string tempFileName = "";
-            string errMsg;
+            string sortedFile;
             mEdit.FileEncoding = pEncoding;
             tempFileName = pCaller.GenerateTempFile();
             this.SaveFile(tempFileName, false, false);
-            errMsg = mEdit.SortFields(ref tempFileName, false, false, false);
-            if (errMsg.Length > 0)
+            sortedFile = mEdit.SortFields(ref tempFileName, false, false, false);
+            if (sortedFile.Length > 0)
             {
-                pCaller.SetSpecialUndo(this, 1, tempFileName, errMsg);
+                pCaller.SetSpecialUndo(this, 1, tempFileName, sortedFile);
             }
         }
         private void MnuRecordOrderCustom_Activated(object sender, EventArgs e)
@@ -401,16 +401,16 @@ namespace Mac_MarcEdit
             meedit60.meedit60 mEdit = pCaller.CreateMEditObject(null);
 
             string tempFileName = "";
-            string errMsg;
+            string sortedFile;
             mEdit.FileEncoding = pEncoding;
             string customtag = pCaller.InputBox(this.Window, "Custom Record Order Sort", "Enter Custom Sort field (i.e. 035$a", "");
             customtag = customtag.PadLeft(5);
             tempFileName = pCaller.GenerateTempFile();
             this.SaveFile(tempFileName, false, false);
-            errMsg = mEdit.SortByTitle(ref tempFileName, customtag, true, false);
-            if (errMsg.Length > 0)
+            sortedFile = mEdit.SortByTitle(ref tempFileName, customtag, true, false);
+            if (sortedFile.Length > 0)
             {
-                pCaller.SetSpecialUndo(this, 1, tempFileName, errMsg);
+                pCaller.SetSpecialUndo(this, 1, tempFileName, sortedFile);
             }
         }
         private void MnuRecordOrderTitle_Activated(object sender, EventArgs e)
@@ -423,14 +423,14 @@ namespace Mac_MarcEdit
             meedit60.meedit60 mEdit = pCaller.CreateMEditObject(null);
 
             string tempFileName = "";
-            string errMsg;
+            string sortedFile;
             mEdit.FileEncoding = pEncoding;
             tempFileName = pCaller.GenerateTempFile();
             this.SaveFile(tempFileName, false, false);
-            errMsg = mEdit.SortByTitle(ref tempFileName, sTitleTag, true, false);
-            if (errMsg.Length > 0)
+            sortedFile = mEdit.SortByTitle(ref tempFileName, sTitleTag, true, false);
+            if (sortedFile.Length > 0)
             {
-                pCaller.SetSpecialUndo(this, 1, tempFileName, errMsg);
+                pCaller.SetSpecialUndo(this, 1, tempFileName, sortedFile);
             }
         }
 
@@ -444,15 +444,15 @@ namespace Mac_MarcEdit
             meedit60.meedit60 mEdit = pCaller.CreateMEditObject(null);
 
             string tempFileName = "";
-            string errMsg;
+            string sortedFile;
 
             mEdit.FileEncoding = pEncoding;
             tempFileName = pCaller.GenerateTempFile();
             this.SaveFile(tempFileName, false, false);
-            errMsg = mEdit.SortByControlNumber(ref tempFileName, sControlTag);
-            if (errMsg.Length > 0)
+            sortedFile = mEdit.SortByControlNumber(ref tempFileName, sControlTag);
+            if (sortedFile.Length > 0)
             {
-                pCaller.SetSpecialUndo(this, 1, tempFileName, errMsg);
+                pCaller.SetSpecialUndo(this, 1, tempFileName, sortedFile);
             }
         }
 
@@ -467,16 +467,16 @@ namespace Mac_MarcEdit
             meedit60.meedit60 mEdit = pCaller.CreateMEditObject(null);
 
             string tempFileName = "";
-            string errMsg = "";
+            string sortedFile = "";
 
             mEdit.FileEncoding = pEncoding;
             tempFileName = pCaller.GenerateTempFile();
             this.SaveFile(tempFileName, false, false);
 
-            errMsg = mEdit.SortByCall(ref tempFileName, sCallTag);
-            if (errMsg.Length > 0)
+            sortedFile = mEdit.SortByCall(ref tempFileName, sCallTag);
+            if (sortedFile.Length > 0)
             {
-                pCaller.SetSpecialUndo(this, 1, tempFileName, errMsg);
+                pCaller.SetSpecialUndo(this, 1, tempFileName, sortedFile);
             }
         }
 
@@ -494,14 +494,14 @@ namespace Mac_MarcEdit
             meedit60.meedit60 mEdit = pCaller.CreateMEditObject(null);
 
             string tempFileName = "";
-            string errMsg = "";
+            string sortedFile = "";
             mEdit.FileEncoding = pEncoding;
             tempFileName = pCaller.GenerateTempFile();
             this.SaveFile(tempFileName, false, false);
-            errMsg = mEdit.SortByAuthor(ref tempFileName, sAuthorTag, sTitleTag);
-            if (errMsg.Length > 0)
+            sortedFile = mEdit.SortByAuthor(ref tempFileName, sAuthorTag, sTitleTag);
+            if (sortedFile.Length > 0)
             {
-                pCaller.SetSpecialUndo(this, 1, tempFileName, errMsg);
+                pCaller.SetSpecialUndo(this, 1, tempFileName, sortedFile);
             }
         }
 
@@ -522,29 +522,29 @@ namespace Mac_MarcEdit
                 return;
             }
 
-            string sTempXMLFile = pCaller.GenerateTempFile();
+            string sTempFile = pCaller.GenerateTempFile();
 
-            this.SaveFile(sTempXMLFile, false, false);
+            this.SaveFile(sTempFile, false, false);
             int nReported = 0;
-            string sReturnedFile = pCaller.CreateMEditObject(this.pEncoding).LDR_AddField(ref sTempXMLFile, ref use_this_record, ref nReported);
+            string sReturnedFile = pCaller.CreateMEditObject(this.pEncoding).LDR_AddField(ref sTempFile, ref use_this_record, ref nReported);
 
             // nReported is how many records received the LDR. With zero, SetSpecialUndo is not
             // called and the temp files are deleted.
-            if (nReported > 0 && sTempXMLFile.Length > 0)
+            if (nReported > 0 && sTempFile.Length > 0)
             {
-                pCaller.SetSpecialUndo(this, nReported, sTempXMLFile, sReturnedFile);
+                pCaller.SetSpecialUndo(this, nReported, sTempFile, sReturnedFile);
             }
             else
             {
                 // The returned file is deleted only when a name came back.
                 if (sReturnedFile.Length > 0)
                 {
-                    System.IO.File.Delete(sTempXMLFile);
+                    System.IO.File.Delete(sTempFile);
                     System.IO.File.Delete(sReturnedFile);
                 }
                 else
                 {
-                    System.IO.File.Delete(sTempXMLFile);
+                    System.IO.File.Delete(sTempFile);
                 }
             }
             pCaller.DoEvents();
@@ -643,7 +643,7 @@ namespace Mac_MarcEdit
                         string sNewLine = "";
                         for (int y = 1; y < s.Length; y++)
                         {
-                            string sFive = "";
+                            string sIsbn13 = "";
                             if (s[y].StartsWith(sLimit))
                             {
                                 // Matches ten characters, nine digits followed by a digit or X,
@@ -662,19 +662,19 @@ namespace Mac_MarcEdit
                                         // The ISBN-13 keeps the first nine digits of the ISBN-10
                                         // behind the 978 prefix. The old check digit, which may be
                                         // X, is dropped and a new one is computed below.
-                                        sFive = "978" + temp.Substring(0, 9);
+                                        sIsbn13 = "978" + temp.Substring(0, 9);
                                         int sum = 0;
                                         // Even positions weigh 1 and odd positions weigh 3. For
                                         // 0306406152 the twelve digits 978030640615 sum to 93.
-                                        for (int z = 0; z < sFive.Length; z++)
+                                        for (int z = 0; z < sIsbn13.Length; z++)
                                         {
                                             if (z % 2 == 0)
                                             {
-                                                sum += Convert.ToInt32(sFive[z].ToString());
+                                                sum += Convert.ToInt32(sIsbn13[z].ToString());
                                             }
                                             else
                                             {
-                                                sum += Convert.ToInt32(sFive[z].ToString()) * 3;
+                                                sum += Convert.ToInt32(sIsbn13[z].ToString()) * 3;
                                             }
                                         }
                                         // The check digit is (10 - sum % 10) % 10. A sum of 93
@@ -685,7 +685,7 @@ namespace Mac_MarcEdit
                                         {
                                             sum = 10 - sum;
                                         }
-                                        sNewLine += "$" + sLimit + sFive + sum.ToString();
+                                        sNewLine += "$" + sLimit + sIsbn13 + sum.ToString();
                                     }
                                     catch
                                     {
@@ -993,14 +993,14 @@ namespace Mac_MarcEdit
         {
             helpers pCaller = new helpers();
             string input = "";
-            string inputmode = "";
+            string ldr = "";
 
            
             if (this.rEdit.Value.Length != 0)
             {
                 try
                 {
-                    GetTextFromEditor(ref input, ref inputmode, this.rEdit, true);
+                    GetTextFromEditor(ref input, ref ldr, this.rEdit, true);
                 }
                 catch
                 {
@@ -1031,14 +1031,14 @@ namespace Mac_MarcEdit
         {
             helpers pCaller = new helpers();
             string input = "";
-            string inputmode = "";
+            string ldr = "";
 
            
             if (this.rEdit.Value.Length != 0)
             {
                 try
                 {
-                    GetTextFromEditor(ref input, ref inputmode, this.rEdit, true);
+                    GetTextFromEditor(ref input, ref ldr, this.rEdit, true);
                 }
                 catch
                 {

@@ -192,7 +192,7 @@ namespace Mac_MarcEdit
                         string sFilename = oHelper.GenerateTempFile();
                         SaveFile(sFilename, false, false);
 
-                        string sFileXML = oHelper.GenerateTempFile();
+                        string sFileMARC = oHelper.GenerateTempFile();
 
 
                         mengine60.mengine60 mAPI = oHelper.CreateMARCEngine();
@@ -201,7 +201,7 @@ namespace Mac_MarcEdit
 
                         // Conversion to MARC happens before any network call. A zero count or any
                         // error stops here and removes both temp files.
-                        long lCnt = mAPI.ReadMnemonic(ref sFilename, ref sFileXML, out error);
+                        long lCnt = mAPI.ReadMnemonic(ref sFilename, ref sFileMARC, out error);
                         if (lCnt <= 0 || error != 0)
                         {
                             oHelper.MessageBox(this, "While processing this data to MARCXML, some of the data reported as invalid.  Validate these records and try again.",
@@ -212,8 +212,8 @@ namespace Mac_MarcEdit
                             {
                                 if (File.Exists(sFilename))
                                     File.Delete(sFilename);
-                                if (File.Exists(sFileXML))
-                                    File.Delete(sFileXML);
+                                if (File.Exists(sFileMARC))
+                                    File.Delete(sFileMARC);
 
                             }
                             catch (Exception)
@@ -272,7 +272,7 @@ namespace Mac_MarcEdit
                         string sTempMARCXMLRecord = oHelper.GenerateTempFile();
                         string sFile = oHelper.GenerateTempFile();
 
-                        System.IO.Stream stream = new FileStream(sFileXML, FileMode.Open, FileAccess.Read);
+                        System.IO.Stream stream = new FileStream(sFileMARC, FileMode.Open, FileAccess.Read);
                         StreamReader sr;
 
                         // The MARC file is read, and each record is written back, with the same
@@ -402,7 +402,7 @@ namespace Mac_MarcEdit
                         stream.Close();
                         frmStatus.Close();
                         oHelper.DeleteFile(sFile, true);
-                        oHelper.DeleteFile(sFileXML, true);
+                        oHelper.DeleteFile(sFileMARC, true);
                         oHelper.DeleteFile(sFilename, true);
                         oHelper.DeleteFile(sTempMARCXMLRecord, true);
 
@@ -438,7 +438,7 @@ namespace Mac_MarcEdit
                         string tmpFile = oHelper.GenerateTempFile();
                         SaveFile(tmpFile, false, false);
 
-                        string sFileXML = oHelper.GenerateTempFile();
+                        string sFileMARC = oHelper.GenerateTempFile();
 
 
                         mengine60.mengine60 mAPI = oHelper.CreateMARCEngine();
@@ -447,7 +447,7 @@ namespace Mac_MarcEdit
 
                         // Conversion runs before authorisation. A zero count or an error ends the
                         // upload before Koha is contacted, after removing both temp files.
-                        long lCnt = mAPI.ReadMnemonic(ref tmpFile, ref sFileXML, out error);
+                        long lCnt = mAPI.ReadMnemonic(ref tmpFile, ref sFileMARC, out error);
 
                         if (lCnt <= 0 || error != 0)
                         {
@@ -467,9 +467,9 @@ namespace Mac_MarcEdit
 
                             try
                             {
-                                if (File.Exists(sFileXML))
+                                if (File.Exists(sFileMARC))
                                 {
-                                    File.Delete(sFileXML);
+                                    File.Delete(sFileMARC);
                                 }
                             }
                             catch (Exception)
@@ -535,7 +535,7 @@ namespace Mac_MarcEdit
                         string sFile = oHelper.GenerateTempFile();
                         string sNewMARCXMLRecord = oHelper.GenerateTempFile();
 
-                        System.IO.Stream stream = new FileStream(sFileXML, FileMode.Open, FileAccess.Read);
+                        System.IO.Stream stream = new FileStream(sFileMARC, FileMode.Open, FileAccess.Read);
                         StreamReader sr = new StreamReader(stream, Encoding.GetEncoding(1252));
 
                         StringBuilder sBuilder = new StringBuilder(4000);
@@ -583,15 +583,15 @@ namespace Mac_MarcEdit
 
                                     // Need to determine if the record already exists..
                                     // to do this we need to pass the data and field/subfield
-                                    string uPath = bibActions.GetRecordId(sFields, field_data, field_subfield);
+                                    string foundID = bibActions.GetRecordId(sFields, field_data, field_subfield);
 
-                                    if (uPath.Trim() == "")
+                                    if (foundID.Trim() == "")
                                     {
                                         bibActions.CreateRecord(sFields);
                                     }
                                     else
                                     {
-                                        bibActions.UpdateRecord(sFields, uPath, bOverride);
+                                        bibActions.UpdateRecord(sFields, foundID, bOverride);
                                     }
                                 }
 
@@ -626,9 +626,9 @@ namespace Mac_MarcEdit
 
                         try
                         {
-                            if (File.Exists(sFileXML))
+                            if (File.Exists(sFileMARC))
                             {
-                                File.Delete(sFileXML);
+                                File.Delete(sFileMARC);
                             }
                         }
                         catch (Exception)
@@ -957,7 +957,6 @@ namespace Mac_MarcEdit
 			NSRange tmp_lineRange = lineRange;
 			string tmp_sLine = "";
 
-				string sLine_comp = "";
 			if (arrBefore.Count > 0)
 			{
 				NSRange selRange = arrBefore.GetItem<NSValue>(0).RangeValue;
@@ -965,14 +964,12 @@ namespace Mac_MarcEdit
 				// at location 0 so the leader search does not run.
 				if (bJustSelected && selRange.Length > 0)
 				{
-					sLine_comp = sStart.Substring((int)selRange.Location, (int)selRange.Length);
-					sLine = sLine_comp;
+					sLine = sStart.Substring((int)selRange.Location, (int)selRange.Length);
 				}
 				else if (bJustSelected == false)
 				{
 					lineRange = str.LineRangeForRange(new NSRange(selRange.Location + selRange.Length, 0));
-					sLine_comp = sStart.Substring((int)lineRange.Location, (int)lineRange.Length);
-					sLine = sLine_comp;
+					sLine = sStart.Substring((int)lineRange.Location, (int)lineRange.Length);
 				}
 
 				tmp_lineRange = lineRange;
@@ -1137,11 +1134,11 @@ namespace Mac_MarcEdit
         {
             helpers oHelper = new helpers();
 
-            string Argument1 = oHelper.GenerateTempFile();
+            string sSource = oHelper.GenerateTempFile();
             string tFile = oHelper.GenerateTempFile();
 
-            SaveFile(Argument1, false, false);
-            StreamReader sr = new StreamReader(Argument1, EditorEncoding, false);
+            SaveFile(sSource, false, false);
+            StreamReader sr = new StreamReader(sSource, EditorEncoding, false);
             StreamWriter sw = new StreamWriter(tFile, false, EditorEncoding);
 
             int iCount = 0;
@@ -1179,7 +1176,7 @@ namespace Mac_MarcEdit
 
             // Undo is registered only if at least one leader was found.
             if (bFound)
-                oHelper.SetSpecialUndo(this, 1, Argument1, tFile);
+                oHelper.SetSpecialUndo(this, 1, sSource, tFile);
 
             oHelper.MessageBox(this, "Records have been marked.  Marked data has been created as comments and will not be present when compiling records back to MARC.",
                                "Mark Records", false, false);
@@ -1202,7 +1199,6 @@ namespace Mac_MarcEdit
             {
 
                 NSAlert alert;
-                long alertResult;
 
                 alert = new NSAlert();
                 alert.AlertStyle = NSAlertStyle.Informational;
@@ -1214,7 +1210,7 @@ namespace Mac_MarcEdit
                 // RunSheetModal returns 1000 for the first added button, 1001 for the second and
                 // 1002 for the third. These map to Save, Cancel and Close in the order they were
                 // added, so reordering AddButton calls changes which case runs.
-                switch (alertResult = (long)alert.RunSheetModal(this.Window))
+                switch (alert.RunSheetModal(this.Window))
                 {
                     case 1000:
                         //close and save

@@ -173,16 +173,16 @@ namespace Mac_MarcEdit
 		}
 
 		/// <summary>
-		/// Copies g to v only if g exists and v does not. Copy errors are swallowed, so a missing
-		/// file only leaves a gap in the package.
+		/// Copies source to destination only if source exists and destination does not. Copy
+		/// errors are swallowed, so a missing file only leaves a gap in the package.
 		/// </summary>
-		private void Copy2DebugPackage(string g, string v)
+		private void Copy2DebugPackage(string source, string destination)
 		{
 			try
 			{
-				if (System.IO.File.Exists(g) && !System.IO.File.Exists(v))
+				if (System.IO.File.Exists(source) && !System.IO.File.Exists(destination))
 				{
-					System.IO.File.Copy(g, v, false);
+					System.IO.File.Copy(source, destination, false);
 				}
 			}
 			catch
@@ -786,15 +786,15 @@ namespace Mac_MarcEdit
 
 			//If we haven't exited...we are starting to process...
 			string minSec = p.Substring((p.Length) - 4);
-			string Minute = p.Substring(0, p.Length - minSec.Length);
-			decimal Mintues = new decimal();
+			string Degrees = p.Substring(0, p.Length - minSec.Length);
+			decimal Minutes = new decimal();
 			decimal Seconds = new decimal();
 
-			Mintues = System.Convert.ToDecimal(minSec.Substring(0, 2)) / 60;
+			Minutes = System.Convert.ToDecimal(minSec.Substring(0, 2)) / 60;
 			Seconds = System.Convert.ToDecimal(minSec.Substring(2)) / 3600;
 
 			// Degrees plus the minutes and seconds as fractions of a degree, to four places.
-			return strDir + (System.Convert.ToDecimal(Minute) + Mintues + Seconds).ToString("000.0000", System.Globalization.CultureInfo.InvariantCulture);
+			return strDir + (System.Convert.ToDecimal(Degrees) + Minutes + Seconds).ToString("000.0000", System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		private void MnuEditEditShortcutsFindDuplicateTags_Activated (object sender, EventArgs e)
@@ -861,7 +861,7 @@ namespace Mac_MarcEdit
 			bool bFirstTime = false;
 			bool bHandled = false;
 			
-			List<Find_Enum> bytePointers = new List<Find_Enum>();
+			List<Find_Enum> foundRecords = new List<Find_Enum>();
 
 			while (strData != null)
 			{
@@ -883,7 +883,7 @@ namespace Mac_MarcEdit
 								Find_Enum tmpFind = new Find_Enum();
 								tmpFind.found_line = FirstRecordData;
 								tmpFind.record_number = Record;
-								bytePointers.Add(tmpFind);
+								foundRecords.Add(tmpFind);
 								TargetsFound = true;
 							}
 						}
@@ -942,7 +942,7 @@ namespace Mac_MarcEdit
 		{
 			frmJumpListController screen = new frmJumpListController();
 			screen.MarcEditor_Window = this;
-			screen.enums = new ArrayList(bytePointers);
+			screen.enums = new ArrayList(foundRecords);
 			screen.Window.Center();
 			screen.ShowWindow(this);
 		}
@@ -1064,7 +1064,7 @@ namespace Mac_MarcEdit
 		private void MnuToolsCuttersSanborn3_Activated(object sender, EventArgs e)
 		{
 			frmGenerateCuttersController calcCutters = new frmGenerateCuttersController();
-			calcCutters.MarcEditor_Window = (Mac_MarcEdit.frmMarcEditorController)this;
+			calcCutters.MarcEditor_Window = this;
 			calcCutters.myCutter = frmGenerateCuttersController.Cutter_Type.sanborn;
 			calcCutters.Window.Center();
 			calcCutters.ShowWindow(this);
