@@ -21,12 +21,12 @@ namespace Mac_MarcEdit
         {
             helpers Helpers = new helpers();
             pbHasRight2Left = false;
-            string fileExtension = sfilename.ToLower();
+            string filename = sfilename.ToLower();
             objRich.Value = "";
 
             int CodePage = 1252;
   
-            if (fileExtension.EndsWith(".mrk") || fileExtension.EndsWith(".mrk8") || fileExtension.EndsWith(".tmp") || fileExtension.EndsWith(".xml") || fileExtension.EndsWith(".mrcx"))
+            if (filename.EndsWith(".mrk") || filename.EndsWith(".mrk8") || filename.EndsWith(".tmp") || filename.EndsWith(".xml") || filename.EndsWith(".mrcx"))
             {
                 if (pEncoding == null || pEncoding.CodePage == CP_UTF8)
                 {
@@ -37,18 +37,18 @@ namespace Mac_MarcEdit
                     CodePage = pEncoding.CodePage;
                 }
             }
-            else if (fileExtension.EndsWith(".bmrk"))
+            else if (filename.EndsWith(".bmrk"))
             {
                 CodePage = 1252;
             }
 
-            else if (fileExtension.EndsWith(".txt")) CodePage = 1252;
+            else if (filename.EndsWith(".txt")) CodePage = 1252;
             else
             {
                 CodePage = CP_UTF8;
             }
 
-            long FileStartPosition = 0;
+            long lFileLength = 0;
             Stream objRead = new FileStream(sfilename, FileMode.Open,FileAccess.Read);
 
             objRead.Seek(0, SeekOrigin.Begin);
@@ -57,15 +57,13 @@ namespace Mac_MarcEdit
             objRead.Close();
             // Only the first byte is checked. The mark is stripped before the file length is read,
             // so the size test below sees the file without it.
-            if ((int)byt[0] == 0xEF)
+            if (byt[0] == 0xEF)
             {
                 Helpers.FilterBom(sfilename);
             }
             FileStream objFile = new FileStream(sfilename, FileMode.Open, FileAccess.Read, FileShare.Read);
 
-            // This holds the file length in bytes, not a stream position; it is compared with the
-            // preview size below.
-            FileStartPosition = objFile.Length;
+            lFileLength = objFile.Length;
             objFile.Close();
 
             string strValue = "";
@@ -99,7 +97,7 @@ namespace Mac_MarcEdit
 
             // Load fully when preview is off, forced, or the file fits. For example, a 400000-byte
             // file with a 500000 preview size loads in full.
-            if (!IsPreview || LoadOverride || FileStartPosition <= Convert.ToInt32(PreviewSize))
+            if (!IsPreview || LoadOverride || lFileLength <= Convert.ToInt32(PreviewSize))
             {
                 IsPreview = false; // Only set this true if the file was loaded with the preview size setting.
                 try
@@ -175,7 +173,7 @@ namespace Mac_MarcEdit
                                 // blocks is kept by the decoder for the next one.
                                 char[] charBuf = new char[objDecoder.GetCharCount(byteBuf, 0, intRead)];
                                 temp = new string(charBuf, 0, objDecoder.GetChars(byteBuf, 0, intRead, charBuf, 0));
-                                objRich.Value += temp.ToString();
+                                objRich.Value += temp;
                                 if (rePos >= 4) { rePos = 0; } else { rePos = rePos + 1; };
                             }
                         }
