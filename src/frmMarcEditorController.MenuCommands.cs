@@ -1083,17 +1083,15 @@ namespace Mac_MarcEdit
 
 		public void JumpToRecord(int recordnum)
 		{
-			string sDelimText = Convert.ToString(clsGlobal.RECORDS_PER_PAGE);
+			string records_per_page = clsGlobal.RECORDS_PER_PAGE;
 
 			// Any exception is swallowed, so a failed jump shows no message.
 			try
 			{
-				int recordnumLocal = recordnum;
-
 				// Records map to 1-based pages by ceiling division. With 100 records per page,
 				// record 250 gives 2 remainder 50, so page 3; record 200 gives exactly page 2.
-				int page_num = (recordnumLocal / Convert.ToInt32(sDelimText));
-                if (recordnumLocal % Convert.ToInt32(sDelimText) != 0)
+				int page_num = (recordnum / Convert.ToInt32(records_per_page));
+                if (recordnum % Convert.ToInt32(records_per_page) != 0)
                     page_num++;
             
                 // CurrentPage is 0-based, so the page is reloaded only when it differs from the
@@ -1117,7 +1115,7 @@ namespace Mac_MarcEdit
 						// location counts leader lines already passed on this page, starting at 0.
 						// Only lines beginning exactly with "=LDR" or "=000" count, so a
 						// lower-case leader tag is skipped.
-						if ((recordnum - 1) % Convert.ToInt32(sDelimText) == location)
+						if ((recordnum - 1) % Convert.ToInt32(records_per_page) == location)
 						{
 							rEdit.ScrollRangeToVisible(new Foundation.NSRange(start_pos + 1, 1));
 							break;
@@ -1145,8 +1143,8 @@ namespace Mac_MarcEdit
 			
 			// Both change flags are saved and cleared during the page load, so the load is not
 			// taken as an edit, then restored.
-			bool temp = txt_change;
-			bool temp1 = manual_change;
+			bool saved_txt_change = txt_change;
+			bool saved_manual_change = manual_change;
 			
 			CheckChanges();
 			
@@ -1169,21 +1167,21 @@ namespace Mac_MarcEdit
 					txt_change = false;
 					manual_change = false;
                     LoadPage((string)Page_Table[CurrentPage.ToString()]);
-					txt_change = temp;
-					manual_change = temp1;
+					txt_change = saved_txt_change;
+					manual_change = saved_manual_change;
 				}
 				else
 				{
 
 					txt_change = false;
 					manual_change = false;
-					LoadFile(temp_file, false, false, temp);
-					txt_change = temp;
-					manual_change = temp1;
+					LoadFile(temp_file, false, false, saved_txt_change);
+					txt_change = saved_txt_change;
+					manual_change = saved_manual_change;
 				}
 			}
 
-			txt_change = temp;
+			txt_change = saved_txt_change;
 		}
 
 		#endregion
