@@ -19,9 +19,9 @@ namespace Mac_MarcEdit
 			helpers my_Help = new helpers();
 			string lf = "";
 			Hashtable field_track = new Hashtable();
-			Hashtable subfield_track = new Hashtable();
+			Hashtable record_track = new Hashtable();
 			Hashtable field_record_count = new Hashtable();
-			ArrayList revise_obj = new ArrayList();
+			ArrayList report_lines = new ArrayList();
 
 			int record_count = - 1;
             string temp_marc = "";
@@ -50,33 +50,33 @@ namespace Mac_MarcEdit
 						// "=LDR" and "=000" are both counted under tag 000.
 						line = "=000" + line.Substring(4);
 					}
-					// field_track holds totals for the whole file. subfield_track holds counts for
+					// field_track holds totals for the whole file. record_track holds counts for
 					// the current record only and is emptied at each record end.
 					if (field_track[line.Substring(1, 3)] == null)
 					{
 						field_track.Add(line.Substring(1, 3), 1);
-						subfield_track.Add(line.Substring(1, 3), 1);
+						record_track.Add(line.Substring(1, 3), 1);
 					}
 					else
 					{
 						field_track[line.Substring(1, 3)] = (int) (field_track[line.Substring(1, 3)] ) + 1;
 						// The tag may be known from an earlier record while still missing from
 						// this record's cleared table.
-						if (subfield_track[line.Substring(1, 3)] == null)
+						if (record_track[line.Substring(1, 3)] == null)
 						{
-							subfield_track.Add(line.Substring(1, 3), 1);
+							record_track.Add(line.Substring(1, 3), 1);
 						}
 						else
 						{
-							subfield_track[line.Substring(1, 3)] = (int) (subfield_track[line.Substring(1, 3)] ) + 1;
+							record_track[line.Substring(1, 3)] = (int) (record_track[line.Substring(1, 3)] ) + 1;
 						}
 					}
 				}
 				// End of file also closes a record, so the last record counts even without a
 				// trailing blank line.
-				if ((line.Trim().Length == 0 && subfield_track.Count > 0) || (sr.Peek() ==- 1 && subfield_track.Count > 0))
+				if ((line.Trim().Length == 0 && record_track.Count > 0) || (sr.Peek() ==- 1 && record_track.Count > 0))
 				{
-					foreach (DictionaryEntry item in subfield_track)
+					foreach (DictionaryEntry item in record_track)
 					{
 						if (item.Value != null && (int) item.Value > 0)
 						{
@@ -90,7 +90,7 @@ namespace Mac_MarcEdit
 							}
 						}
 					}
-					subfield_track.Clear();
+					record_track.Clear();
 					record_count += 1;
 				}
 			}
@@ -105,8 +105,7 @@ namespace Mac_MarcEdit
 					{
 						lf = lf + "  Found in " + field_record_count[item2.Key.ToString()].ToString() + " records.";
 					}
-					line = lf;
-					revise_obj.Add(line);
+					report_lines.Add(lf);
 				}
 			}
 			sr.Close();
@@ -115,9 +114,9 @@ namespace Mac_MarcEdit
 			if (temp_marc != gModFile)
 				System.IO.File.Delete(temp_marc);
 			// Every line shares the "Field " prefix, so sorting the text orders the report by tag.
-			revise_obj.Sort();
+			report_lines.Sort();
 			
-			frmFieldCountController m_frmFC = new frmFieldCountController() { MarcEditor_Window = this, FieldCount = revise_obj };
+			frmFieldCountController m_frmFC = new frmFieldCountController() { MarcEditor_Window = this, FieldCount = report_lines };
 			m_frmFC.Window.Center();
 			m_frmFC.ShowWindow(this);
 	    }
@@ -223,18 +222,18 @@ namespace Mac_MarcEdit
 			bool filter_has_been_found = false;
 			// field is reused for the title-tag setting; the user input was already split above.
 			cxmlini.GetSettings(my_Help.XMLPath(), "settings", "title_tag", "245$a", ref field);
-			string temp = field;
-			if (temp.IndexOf("$") > - 1)
+			string title_tag = field;
+			if (title_tag.IndexOf("$") > - 1)
 			{
 				try
 				{
 					// Only the three-character tag is kept; a setting shorter than three
 					// characters falls back to 245.
-					temp = temp.Substring(0, 3);
+					title_tag = title_tag.Substring(0, 3);
 				}
 				catch
 				{
-					temp = "245";
+					title_tag = "245";
 				}
 				
 			}
@@ -317,7 +316,7 @@ namespace Mac_MarcEdit
 						found_record_num += 1;
 					}
 
-					if (temp_line.StartsWith("=" + temp))
+					if (temp_line.StartsWith("=" + title_tag))
 					{
 						found_line = temp_line;
 					}
