@@ -75,7 +75,7 @@ namespace Mac_MarcEdit {
 				string mergefile = "";
 				// The broker works on this saved copy rather than the live text view.
 				SaveFile(tempfile, false, false);
-				int errorcode = 0;
+				int change_count = 0;
 				string errormessage = "";
 				ArrayList TaskList = new ArrayList();
 
@@ -92,14 +92,14 @@ namespace Mac_MarcEdit {
 
 				startDT = System.DateTime.Now;
 				taskadmin.LogFileHandle = logfilehandler;
-				bool haschanged = taskadmin.RunTaskBroker(tempfile, TaskList, ref mergefile, ref errormessage,ref errorcode);
+				bool haschanged = taskadmin.RunTaskBroker(tempfile, TaskList, ref mergefile, ref errormessage,ref change_count);
 				endDT = System.DateTime.Now;
 				TaskStatusMessage = errormessage;
 
-				// something has changed so 
-				if ((haschanged) && (errorcode > 0))
+				// Something has changed, so the run can be undone.
+				if ((haschanged) && (change_count > 0))
 				{
-					tomein.SetSpecialUndo(this, errorcode, tempfile, mergefile);
+					tomein.SetSpecialUndo(this, change_count, tempfile, mergefile);
 				}
 			}
 
@@ -207,7 +207,7 @@ namespace Mac_MarcEdit {
 			try
 			{
 				string tempstr = "";
-				ArrayList taskions = new ArrayList();
+				ArrayList task_lines = new ArrayList();
 				// Rooted paths are reduced to their file name, so task files are only ever read
 				// from the task data folder.
 				if (Path.IsPathRooted(lpath))
@@ -226,15 +226,15 @@ namespace Mac_MarcEdit {
 					tempstr = sr.ReadLine();
 					if (tempstr.Trim().Length > 0)
 					{
-						taskions.Add(tempstr);
+						task_lines.Add(tempstr);
 					}
 				}
 
 				sr.Close();
 
-				for (int i = 0; i < taskions.Count; i++)
+				for (int i = 0; i < task_lines.Count; i++)
 				{
-					string task = (string)taskions[i];
+					string task = (string)task_lines[i];
 					// Lines starting with "#" are comments, except "#OVERRIDE#", which sets the
 					// broker's override flag, and the loop and start/end markers, which are kept
 					// as tasks.
@@ -378,15 +378,14 @@ namespace Mac_MarcEdit {
 											
 											
 											foreach (Tuple<string, string, string> res in results) {
-												// taskarray is the same array as mtask, so each row
+												// mtask itself is reused, so each row
 												// overwrites columns 2, 3 and 5 in place; the line
 												// is joined before the next row overwrites it.
-												var taskarray = mtask;
-												taskarray[1] = res.Item1;
-												taskarray[2] = res.Item2;
-												taskarray[4] = res.Item3;
+												mtask[1] = res.Item1;
+												mtask[2] = res.Item2;
+												mtask[4] = res.Item3;
 
-												tasks.Add(string.Join("\t", taskarray));
+												tasks.Add(string.Join("\t", mtask));
 											}
 
 											// Skips adding the original replace line, since its
@@ -533,7 +532,7 @@ namespace Mac_MarcEdit {
 		{
 			// Rounds up to whole pages; for example, 250 records at 100 per page gives 2 pages
 			// plus 1 for the remainder, so 3. recsperpage must be nonzero.
-			MaxPage = (Convert.ToInt32(length / recsperpage));
+			MaxPage = length / recsperpage;
 			if ((length % (recsperpage) != 0))
 				MaxPage += 1;
 
@@ -561,8 +560,8 @@ namespace Mac_MarcEdit {
 		{
 			var tomein = new helpers();
 			
-			Stream fileout = new FileStream(sfilename, FileMode.Open, FileAccess.Read);
-			StreamReader srLoad = new StreamReader(fileout, pEncoding);
+			Stream filein = new FileStream(sfilename, FileMode.Open, FileAccess.Read);
+			StreamReader srLoad = new StreamReader(filein, pEncoding);
 			string everything = srLoad.ReadToEnd();
 			rEdit.Value = everything;
 
@@ -570,7 +569,7 @@ namespace Mac_MarcEdit {
 			// The page count comes from TotalRecords, not from the text just loaded.
 			SetMaxPage(Convert.ToInt32(recsPerPage), this.TotalRecords);
 			srLoad.Close();
-			fileout.Close();
+			filein.Close();
 		}
 
 		public string ModFile
