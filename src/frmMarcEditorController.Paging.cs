@@ -455,7 +455,7 @@ namespace Mac_MarcEdit
                 File_Positions.Clear();
                 Page_Table.Clear();
                 string line = source;
-                Int64 l = 0;
+                Int64 record_count = 0;
                 if (isFileName == true)
                 {
                     string strPreview = "";
@@ -473,25 +473,24 @@ namespace Mac_MarcEdit
                     strPreview = "1";
                     if (strPreview == "1")
                     {
-                        Int64 charCount = -1;
-                        // Positions recorded here are line indexes, not character offsets, because
-                        // charCount goes up once per line. ReadRichTextStream depends on this when
-                        // it uses Skip and Take on lines.
+                        Int64 line_index = -1;
+                        // Positions recorded here are line indexes, not character offsets.
+                        // ReadRichTextStream depends on this when it uses Skip and Take on lines.
                         foreach (var lline in File.ReadLines(source, Encoding.GetEncoding(1252)))
                         {
-                            charCount++;
+                            line_index++;
 
                             line = lline;
 
                             // A blank line after an open page closes that page only when the
-                            // record count l is a multiple of lpages. With lpages 100, pages close
+                            // record_count is a multiple of lpages. With lpages 100, pages close
                             // after records 100, 200, and so on. The end index is the blank line
                             // itself, and Take excludes it.
                             if (line.Trim().Length == 0 && pp.start_position > -1)
                             {
-                                if (l % lpages == 0)
+                                if (record_count % lpages == 0)
                                 {
-                                    pp.end_position = charCount;
+                                    pp.end_position = line_index;
                                     File_Positions.Add(pp);
                                     pp = new frmMarcEditorController.Page_Positions(-1, -1);
                                 }
@@ -510,9 +509,9 @@ namespace Mac_MarcEdit
                                             last_count = last_count + 1;
                                             if (pp.start_position == -1)
                                             {
-                                                pp.start_position = charCount;
+                                                pp.start_position = line_index;
                                             }
-                                            l = l + 1;
+                                            record_count = record_count + 1;
                                         }
                                     }
                                 }
@@ -524,7 +523,7 @@ namespace Mac_MarcEdit
                         // leaves out, or one past it when that line is not blank.
                         if (pp.start_position > -1)
                         {
-                            pp.end_position = charCount + (line.Trim().Length > 0 ? 1 : 0);
+                            pp.end_position = line_index + (line.Trim().Length > 0 ? 1 : 0);
                             File_Positions.Add(pp);
                             pp = new frmMarcEditorController.Page_Positions(-1, -1);
                         }
@@ -545,7 +544,7 @@ namespace Mac_MarcEdit
                             char_end = GetCharpos(viewreader);
                             if (line.Trim().Length == 0 && pp.start_position > -1)
                             {
-                                if (l % lpages == 0)
+                                if (record_count % lpages == 0)
                                 {
                                     pp.end_position = char_end;
                                     File_Positions.Add(pp);
@@ -585,7 +584,7 @@ namespace Mac_MarcEdit
                                                     {
                                                         pp.start_position = char_start;
                                                     }
-                                                    l = l + 1;
+                                                    record_count = record_count + 1;
                                                 }
                                             }
                                         }
@@ -599,7 +598,7 @@ namespace Mac_MarcEdit
                         view_stream.Close();
                         mmf.Dispose();
                     }
-                    return l;
+                    return record_count;
                 }
                 else
                 {
@@ -632,7 +631,7 @@ namespace Mac_MarcEdit
         /// no ending appears in the sample. A file shorter than the buffer leaves zero bytes after
         /// its data, and these are scanned too.
         /// </summary>
-        private int DetermineNewLine(string source, out string offset)
+        private int DetermineNewLine(string source, out string newline)
         {
             Stream reader = new FileStream(source, FileMode.Open, FileAccess.Read, FileShare.Read);
 
@@ -641,26 +640,26 @@ namespace Mac_MarcEdit
             reader.Close();
             if(IndexOf(read, new Byte[]{0x0d, 0x0a}) > -1)
             {
-                offset = '\r'.ToString() + '\n'.ToString();
+                newline = '\r'.ToString() + '\n'.ToString();
                 return 2;
             }
             else
             {   
                 if(IndexOf(read, new Byte[]{0x0a}) > -1)
                 {
-                offset = '\n'.ToString();
+                newline = '\n'.ToString();
                 return 1;
                     }
                 else
                 {
                     if(IndexOf(read, new Byte[]{0x0d}) > -1)
                     {
-                        offset = '\r'.ToString();
+                        newline = '\r'.ToString();
                         return 1;
                     }
                     else
                     {
-                        offset = "";
+                        newline = "";
                         return 0;
                     }
                 }
@@ -702,21 +701,21 @@ namespace Mac_MarcEdit
         /// </summary>
         private helpers.XMLTYPES GetXMLTypes(string sfilename)
         {
-            string filename = "";
+            string head = "";
             StringBuilder sb = new StringBuilder();
             char[] buffer = new char[2048];
             FileStream fs = new FileStream(sfilename, FileMode.Open, FileAccess.Read);
             StreamReader sr = new StreamReader(fs,  System.Text.Encoding.GetEncoding(1252));
             sr.ReadBlock(buffer, 0, buffer.Length);
-            filename = sb.Append(buffer).ToString();
+            head = sb.Append(buffer).ToString();
             sr.Close();
             fs.Close();
 
-            if (filename.ToLower().IndexOf("http://www.loc.gov/mods/v3") > -1)
+            if (head.ToLower().IndexOf("http://www.loc.gov/mods/v3") > -1)
                 return helpers.XMLTYPES.mods3;
-            else if (filename.ToLower().IndexOf("http://www.loc.gov/marc21/slim") > -1)
+            else if (head.ToLower().IndexOf("http://www.loc.gov/marc21/slim") > -1)
                 return helpers.XMLTYPES.marc21xml;
-            else if (filename.ToLower().IndexOf("http://purl.org/dc") > -1)
+            else if (head.ToLower().IndexOf("http://purl.org/dc") > -1)
                 return helpers.XMLTYPES.dc;
             else
                 return helpers.XMLTYPES.none;
