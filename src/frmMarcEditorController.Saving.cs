@@ -31,7 +31,7 @@ namespace Mac_MarcEdit {
 			int start_line = -1;
 			int end_line = -1;
 			bool found_line = false;
-			int max_line;
+			int last_page;
 			int line_pos = -1;
 
 			if (Page_Table.Count > 0) {
@@ -42,7 +42,7 @@ namespace Mac_MarcEdit {
 				byte[] bfr;
 				int bytesRead = 0;
 
-				max_line = File_Positions.Count - 1;
+				last_page = File_Positions.Count - 1;
 				StreamReader sr = new StreamReader(fs, this.pEncoding, false);
 
 				for (int i = 0; i < File_Positions.Count; i++) {
@@ -55,7 +55,7 @@ namespace Mac_MarcEdit {
 
 					// Page_Table keys are page indexes as strings; a missing key returns null from
 					// the Hashtable, which marks a page that is not held in a temp file.
-					if (Page_Table[(i + 1).ToString()] == null && i != max_line) {
+					if (Page_Table[(i + 1).ToString()] == null && i != last_page) {
 						
 						//If file processing is steady, we can get large with our chunks to improve performance
 						//null means that it was unloaded - so we probably can load give me more records
@@ -63,7 +63,7 @@ namespace Mac_MarcEdit {
 						if (end_line - start_line >= 50000000)
 							found_line = true;
 
-					} else if (i == max_line) {
+					} else if (i == last_page) {
 						end_line = (int)p.end_position;
 						found_line = true;
 					}
@@ -102,8 +102,8 @@ namespace Mac_MarcEdit {
 							if (dataToWrite.Length > newline.Length + 1) {
 								// This tail check reads newline.Length + 1 bytes; a page that
 								// already ends with a blank line gets no second separator.
-								string last_char = System.Text.Encoding.GetEncoding(1252).GetString(dataToWrite, dataToWrite.Length - (newline.Length + 1), newline.Length + 1);
-								if (last_char != "\n" + Environment.NewLine)
+								string tail = System.Text.Encoding.GetEncoding(1252).GetString(dataToWrite, dataToWrite.Length - (newline.Length + 1), newline.Length + 1);
+								if (tail != "\n" + Environment.NewLine)
 									fsWriter.Write(newline, 0, newline.Length);
 							}
 						} catch {}
@@ -123,8 +123,8 @@ namespace Mac_MarcEdit {
 								// Here only the last newline.Length bytes are compared; e.g. with
 								// "\r\n" the final two bytes must be CR LF or a separator is
 								// appended so the next page does not run into this one.
-								string last_char = System.Text.Encoding.GetEncoding(1252).GetString(dataToWrite, dataToWrite.Length - (newline.Length), newline.Length);
-								if (last_char != Environment.NewLine)
+								string tail = System.Text.Encoding.GetEncoding(1252).GetString(dataToWrite, dataToWrite.Length - (newline.Length), newline.Length);
+								if (tail != Environment.NewLine)
 									fsWriter.Write(newline, 0, newline.Length);
 							}
 
@@ -214,7 +214,7 @@ namespace Mac_MarcEdit {
 		private void SaveExtracted(string load_file, string dest_file) {
 			helpers help = new helpers();
 			string temp_file = help.GenerateTempFile();
-			StreamReader srsed = new StreamReader(dest_file, System.Text.Encoding.GetEncoding(1252));
+			StreamReader srdest = new StreamReader(dest_file, System.Text.Encoding.GetEncoding(1252));
 			StreamReader srload = new StreamReader(load_file, System.Text.Encoding.GetEncoding(1252));
 			StreamWriter sw = new StreamWriter(temp_file, false, System.Text.Encoding.GetEncoding(1252));
 			array_Extract.Sort();
@@ -222,9 +222,9 @@ namespace Mac_MarcEdit {
 			string sbuffer = "";
 			string stemp = "";
 			while (stemp != null) {
-				stemp = srsed.ReadLine();
+				stemp = srdest.ReadLine();
 				// A blank line or the end of the file (null) ends a record.
-				if (stemp == null || stemp.Trim().ToString().Length == 0) {
+				if (stemp == null || stemp.Trim().Length == 0) {
 					if (sbuffer != "") {
 						//Check to see if the record is flagged for editing:
 						if (array_Extract.IndexOf(iRec.ToString()) > -1) {
@@ -232,8 +232,8 @@ namespace Mac_MarcEdit {
 							string append_temp = "";
 							while (srload.Peek() > -1) {
 								append_temp = srload.ReadLine();
-								if (append_temp.Trim().ToString().Length == 0 || srload.Peek() == -1) {
-									if (append_temp.Trim().ToString().Length > 0) {
+								if (append_temp.Trim().Length == 0 || srload.Peek() == -1) {
+									if (append_temp.Trim().Length > 0) {
 										append_buffer = append_buffer + append_temp + Environment.NewLine;
 									}
 									if (append_buffer != "") {
@@ -264,7 +264,7 @@ namespace Mac_MarcEdit {
 					sbuffer = sbuffer + stemp + Environment.NewLine;
 				}
 			}
-			srsed.Close();
+			srdest.Close();
 			srload.Close();
 			sw.Close();
 
@@ -334,7 +334,7 @@ namespace Mac_MarcEdit {
 					if (this.txt_change || this.manual_change) {
 						CheckChanges();
 					}
-					string target = clsGlobal.RECORDS_PER_PAGE;
+					string records_per_page = clsGlobal.RECORDS_PER_PAGE;
 					string source = Loaded_File;
 
 					if (this.gModFile != "" && File.Exists(gModFile))
@@ -346,14 +346,14 @@ namespace Mac_MarcEdit {
 					if (source == sfilename)
 					{
 						sfilename = help.GenerateTempFile();
-						Consolidate_TempFiles(source, sfilename, Convert.ToInt32(target));
+						Consolidate_TempFiles(source, sfilename, Convert.ToInt32(records_per_page));
 						File.Copy(sfilename, orgfilename, true);
 
 						sfilename = orgfilename;
 					}
 					else
 					{
-						Consolidate_TempFiles(source, sfilename, Convert.ToInt32(target));
+						Consolidate_TempFiles(source, sfilename, Convert.ToInt32(records_per_page));
 					}
 
 					//Now delete the old gModFile
@@ -545,7 +545,7 @@ namespace Mac_MarcEdit {
 		public void SaveFile(string sfilename, bool showstatus = true, bool setFileName = true, bool bSetPages = false, bool AutoSave = false)
 		{
 			string stemp = "";
-			string target = clsGlobal.RECORDS_PER_PAGE;
+			string records_per_page = clsGlobal.RECORDS_PER_PAGE;
 			helpers help = new helpers();
 			if (sfilename.EndsWith(".mrk") || sfilename.EndsWith(".mrk8")) {
 				DateTime start = new DateTime();
@@ -565,7 +565,7 @@ namespace Mac_MarcEdit {
 					if (txt_change || manual_change) {
 						this.CheckChanges();
 					}
-					Consolidate_TempFiles(mod_source, sfilename, Convert.ToInt32(target), AutoSave);
+					Consolidate_TempFiles(mod_source, sfilename, Convert.ToInt32(records_per_page), AutoSave);
 					if (AutoSave == false)
 					{
 
@@ -593,7 +593,7 @@ namespace Mac_MarcEdit {
 			else if (sfilename.EndsWith(".xml") || sfilename.EndsWith(".mrcx")) {
 				string temp_work_in = help.GenerateTempFile();
 				string temp_intermediate = help.GenerateTempFile();
-				string temp1 = help.GenerateTempFile();
+				string temp_marcxml = help.GenerateTempFile();
 
 				int retVal = 0;
 				mengine60.mengine60 marcEngine = help.CreateMARCEngine();
@@ -638,7 +638,7 @@ namespace Mac_MarcEdit {
 					}
 					retVal = 0;
 					var trans_xslt = clsGlobal.MARCXMLPath;
-					marcEngine.ReadMARCXML(ref temp_intermediate, ref temp1, true, out retVal);
+					marcEngine.ReadMARCXML(ref temp_intermediate, ref temp_marcxml, true, out retVal);
 					if (retVal != 0) {
 						stemp = "Error Number: " + retVal;
 						help.MessageBox(this, stemp, "Processing Error");
@@ -649,7 +649,7 @@ namespace Mac_MarcEdit {
 					string custom_transform = "";
 					cxmlini.GetSettings(help.XMLPath(), "xslt", "translations/mods/toxml", "", ref custom_transform);
 					custom_transform = custom_transform.Replace("{XSLT}", help.XSLTPath().TrimEnd(Path.DirectorySeparatorChar));
-					marcEngine.ReadXMLtoXML(ref temp1, ref sfilename, ref custom_transform, out retVal);
+					marcEngine.ReadXMLtoXML(ref temp_marcxml, ref sfilename, ref custom_transform, out retVal);
 
 					if (retVal != 0) {
 						stemp = "Error Number: " + retVal;
@@ -669,8 +669,8 @@ namespace Mac_MarcEdit {
 				if (File.Exists(temp_intermediate)) {
 					File.Delete(temp_intermediate);
 				}
-				if (File.Exists(temp1)) {
-					File.Delete(temp1);
+				if (File.Exists(temp_marcxml)) {
+					File.Delete(temp_marcxml);
 				}
 				end = DateTime.Now;
 				ts = end.Subtract(start);
@@ -696,7 +696,7 @@ namespace Mac_MarcEdit {
 					if (txt_change || manual_change) {
 						CheckChanges();
 					}
-					Consolidate_TempFiles(mod_source, sfilename, Convert.ToInt32(target), AutoSave);
+					Consolidate_TempFiles(mod_source, sfilename, Convert.ToInt32(records_per_page), AutoSave);
 
 					if (bSetPages == false && AutoSave == false)
 					{
@@ -846,7 +846,7 @@ namespace Mac_MarcEdit {
 			helpers help = new helpers();
 			if (manual_change == true)
 				txt_change = true;
-			var tempvar = txt_change;
+			var saved_txt_change = txt_change;
 			// loadSilent stays set for the whole reload and is cleared at the end.
 			loadSilent = true;
 			Page_Table.Clear();
@@ -858,7 +858,7 @@ namespace Mac_MarcEdit {
 			pback_currentpage = 0;
 			txt_change = false;
 			this.LoadFile(sfilename, false, false, false);
-			txt_change = tempvar;
+			txt_change = saved_txt_change;
 			manual_change = false;
 			loadSilent = false;
 		}
@@ -937,7 +937,7 @@ namespace Mac_MarcEdit {
 				string newline = "";
 				string tnewline = "";
 				byte[] newlinebyte = new byte[2];
-				string temp = "";
+				string s_prev = "";
 				long lstart = 0;
 				long lend = 0;
 				string s = "";
@@ -963,10 +963,10 @@ namespace Mac_MarcEdit {
 						//handle processing smaller files in a more efficient manner.
 						string[] lines = System.IO.File.ReadAllLines(source, System.Text.Encoding.GetEncoding(1252));
 						int line_counter = 0;
-						for (int field_pos = 0; field_pos < lines.Length; field_pos++) {
+						for (int line_pos = 0; line_pos < lines.Length; line_pos++) {
 							line_counter++;
 
-							s = lines[field_pos];
+							s = lines[line_pos];
 							lstart = lend;
 							// Line offsets are rebuilt from byte counts because ReadAllLines drops
 							// line ends; the two bytes after each line show how many terminator
@@ -1029,7 +1029,7 @@ namespace Mac_MarcEdit {
 									if (s.Substring(0, 4) == "=LDR" || s.Substring(0, 4) == "=000") {
 										// A leader counts only if the previous line was blank, so
 										// a stray =LDR inside a record does not start a new one.
-										if (temp.Trim().Length == 0) {
+										if (s_prev.Trim().Length == 0) {
 											field_counter++;
 											if (page.start_position == -1) {
 												page.start_position = lstart;
@@ -1039,7 +1039,7 @@ namespace Mac_MarcEdit {
 									}
 								}
 							}
-							temp = s;
+							s_prev = s;
 						}
 					} else {
 						while (sr.Peek() > -1) {
@@ -1086,7 +1086,7 @@ namespace Mac_MarcEdit {
 							} else {
 								if (s.Length >= 4) {
 									if (s.Substring(0, 4) == "=LDR" || s.Substring(0, 4) == "=000") {
-										if (temp.Trim().Length == 0) {
+										if (s_prev.Trim().Length == 0) {
 											field_counter++;
 											if (page.start_position == -1) {
 												page.start_position = lstart;
@@ -1096,7 +1096,7 @@ namespace Mac_MarcEdit {
 									}
 								}
 							}
-							temp = s;
+							s_prev = s;
 
 						}
 					}
