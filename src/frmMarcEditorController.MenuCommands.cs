@@ -974,7 +974,7 @@ namespace Mac_MarcEdit
 			int[] comparison = new int[2];
 			int Count = 0;
 			comparison[0] = (int) meedit60.meedit60.TextCompare.vbBinaryCompare;
-			comparison[1] = System.Convert.ToInt32(meedit60.meedit60.TextCompare.vbTextCompare);
+			comparison[1] = (int) meedit60.meedit60.TextCompare.vbTextCompare;
 
             string sfile = meprc.Edit_Subfield(ref temp_file, ref Params, ref comparison, ref Count, true);
 			
@@ -1100,7 +1100,6 @@ namespace Mac_MarcEdit
 					JumpToPage(page_num);
 				}
 				
-				helpers my_Help = new helpers();
 				string text = rEdit.Value;
 				string[] stext = text.Split(Environment.NewLine, System.StringSplitOptions.None);
 

@@ -374,7 +374,6 @@ namespace Mac_MarcEdit
                             File.Copy(Loaded_File, tmpfile, true);
                         }
                     }
-                    Encoding enc = new UTF8Encoding(false);
                     StreamWriter sw = new StreamWriter(sfilename, false, pEncoding);
                     StreamReader sr = new StreamReader(tmpfile, pEncoding);
                     cxmlini.GetSettings(x.XMLPath(), "settings", "usePreviewSize", clsGlobal.PREVIEW_BUFFER_SIZE.ToString(), ref buffer_size_xml);

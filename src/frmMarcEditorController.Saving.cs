@@ -418,7 +418,6 @@ namespace Mac_MarcEdit {
 
 					Int32 retVal = 0;
 					mengine60.mengine60 marcEngine = help.CreateMARCEngine();
-					var start = DateTime.Now;
 
 					// RDF is produced in three steps: mnemonic to binary, binary to MARCXML, then
 					// an XSLT to BIBFRAME with the base URI, id field and serialization passed as
@@ -481,7 +480,6 @@ namespace Mac_MarcEdit {
 
 					Int32 retVal = 0;
 					mengine60.mengine60 marcEngine = help.CreateMARCEngine();
-					var start = DateTime.Now;
 
 					//Convert saved file back to original format
 					marcEngine.ReadMnemonic(ref mfilename_SaveXML,ref mfilename_XML,out retVal);
@@ -493,7 +491,6 @@ namespace Mac_MarcEdit {
 						return false;
 					}
 					retVal = 0;
-					var trans = clsGlobal.MARCXMLPath;
 					marcEngine.ReadMARCXML(ref mfilename_XML, ref orgfilename, true, out retVal);
 
 					if (retVal != 0)
@@ -617,7 +614,6 @@ namespace Mac_MarcEdit {
 						return;
 					}
 					retVal = 0;
-					var trans_xslt = clsGlobal.MARCXMLPath;
 					marcEngine.ReadMARCXML(ref temp_intermediate, ref sfilename, true, out retVal);
 					if (retVal != 0) {
 						stemp = "Error Number: " + retVal;
@@ -637,7 +633,6 @@ namespace Mac_MarcEdit {
 						return;
 					}
 					retVal = 0;
-					var trans_xslt = clsGlobal.MARCXMLPath;
 					marcEngine.ReadMARCXML(ref temp_intermediate, ref temp_marcxml, true, out retVal);
 					if (retVal != 0) {
 						stemp = "Error Number: " + retVal;
@@ -893,7 +888,7 @@ namespace Mac_MarcEdit {
 						fsWriter.Write(dataToWrite, 0, dataToWrite.Length);
 						fsWriter.Flush();
 					} else {
-						fsReader.Seek((long)pp.start_position, System.IO.SeekOrigin.Begin);
+						fsReader.Seek(pp.start_position, System.IO.SeekOrigin.Begin);
 						// The byte count is end minus start, so the end position is exclusive and
 						// the positions must be byte offsets in ssource.
 						bfr = new byte[pp.end_position - pp.start_position];

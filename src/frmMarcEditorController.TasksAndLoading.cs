@@ -558,8 +558,6 @@ namespace Mac_MarcEdit {
 
 		private void LoadPage(string sfilename)
 		{
-			var tomein = new helpers();
-			
 			Stream filein = new FileStream(sfilename, FileMode.Open, FileAccess.Read);
 			StreamReader srLoad = new StreamReader(filein, pEncoding);
 			string everything = srLoad.ReadToEnd();
