@@ -311,39 +311,39 @@ namespace Mac_MarcEdit {
 										if (File.Exists(filename))
 										{
 											//Read file
-											string[] testfile = System.IO.File.ReadAllText(filename).Split("\t");
+											string[] list_files = System.IO.File.ReadAllText(filename).Split("\t");
 											bool b1_disabled = false;
 
 											// If the first listed file is not in the task list
 											// folder, the paths are used as written and the rows
 											// are read directly from the task file instead of
 											// through BuildReplaceList.
-											string file1 = tomein.TaskListPath() + new System.IO.FileInfo(testfile[0]).Name;
+											string file1 = tomein.TaskListPath() + new System.IO.FileInfo(list_files[0]).Name;
 											if (System.IO.File.Exists(file1) == false)
 											{
-												file1 = testfile[0];
+												file1 = list_files[0];
 												b1_disabled = true;
 											}
 
-											string file2 = tomein.TaskListPath() + new System.IO.FileInfo(testfile[1]).Name;
+											string file2 = tomein.TaskListPath() + new System.IO.FileInfo(list_files[1]).Name;
 											if (System.IO.File.Exists(file2) == false)
 											{
 												if (b1_disabled == true)
 												{
-													file2 = testfile[1];
+													file2 = list_files[1];
 												}
 											}
 
 											int i1 = Convert.ToInt32(mtask[3]);
 											string file3 = "";
-											if (testfile.Length >= 3)
+											if (list_files.Length >= 3)
 											{
-												file3 = tomein.TaskListPath() + new System.IO.FileInfo(testfile[2]).Name;
+												file3 = tomein.TaskListPath() + new System.IO.FileInfo(list_files[2]).Name;
 												if (System.IO.File.Exists(file3) == false)
 												{
 													if (b1_disabled == true)
 													{
-														file3 = testfile[2];
+														file3 = list_files[2];
 													}
 												}
 											}
@@ -402,31 +402,31 @@ namespace Mac_MarcEdit {
 						case "task_list":
 							// A nested task list is resolved in the task data folder in the same
 							// way as the top-level path.
-							string testfile2 = mtask[2];
-							if (Path.IsPathRooted(testfile2))
-								testfile2 = Path.GetFileName(testfile2);
+							string task_list_file = mtask[2];
+							if (Path.IsPathRooted(task_list_file))
+								task_list_file = Path.GetFileName(task_list_file);
 
-							testfile2 = tomein.TaskDataPath(false) + testfile2;
+							task_list_file = tomein.TaskDataPath(false) + task_list_file;
 							// tasks_in_process holds the task lists currently being expanded. A
 							// list that is already open is refused, which stops a list from
 							// including itself directly or through another list.
-							if (tasks_in_process.ContainsKey(testfile2))
+							if (tasks_in_process.ContainsKey(task_list_file))
 							{
 								tomein.MessageBox(this, "You are attempting to run a task that is already running.\nTask: " + mtask[1] + "\nThis task will not be run.  Click OK to continue.");
 								break;
 							}
 							else {
-								tasks_in_process.Add(testfile2, mtask[0]);	
+								tasks_in_process.Add(task_list_file, mtask[0]);	
 							}
 							
 
-							if (File.Exists(testfile2))
+							if (File.Exists(task_list_file))
 							{
 								
 								tomein.LogString(logfilehandler,"-1", "", "", "Run Task: Parse TaskList Start");
 								// The nested list's lines are inserted in place, and the task_list
 								// line itself is still added after the switch.
-								tasks.AddRange(ParseTaskList(testfile2, taskBroker));
+								tasks.AddRange(ParseTaskList(task_list_file, taskBroker));
 								
 								
 								
@@ -434,7 +434,7 @@ namespace Mac_MarcEdit {
 								
 							}
 							else
-								tasks_in_process.Remove(testfile2);
+								tasks_in_process.Remove(task_list_file);
 							break;
 						case "linkeddata":
 							string lfile = "";
