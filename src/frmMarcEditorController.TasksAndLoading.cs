@@ -75,7 +75,7 @@ namespace Mac_MarcEdit {
 				string mergefile = "";
 				// The broker works on this saved copy rather than the live text view.
 				SaveFile(tempfile, false, false);
-				int errorcode = 0;
+				int change_count = 0;
 				string errormessage = "";
 				ArrayList TaskList = new ArrayList();
 
@@ -92,14 +92,14 @@ namespace Mac_MarcEdit {
 
 				startDT = System.DateTime.Now;
 				taskadmin.LogFileHandle = logfilehandler;
-				bool haschanged = taskadmin.RunTaskBroker(tempfile, TaskList, ref mergefile, ref errormessage,ref errorcode);
+				bool haschanged = taskadmin.RunTaskBroker(tempfile, TaskList, ref mergefile, ref errormessage,ref change_count);
 				endDT = System.DateTime.Now;
 				TaskStatusMessage = errormessage;
 
-				// something has changed so 
-				if ((haschanged) && (errorcode > 0))
+				// Something has changed, so the run can be undone.
+				if ((haschanged) && (change_count > 0))
 				{
-					tomein.SetSpecialUndo(this, errorcode, tempfile, mergefile);
+					tomein.SetSpecialUndo(this, change_count, tempfile, mergefile);
 				}
 			}
 
@@ -207,7 +207,7 @@ namespace Mac_MarcEdit {
 			try
 			{
 				string tempstr = "";
-				ArrayList taskions = new ArrayList();
+				ArrayList task_lines = new ArrayList();
 				// Rooted paths are reduced to their file name, so task files are only ever read
 				// from the task data folder.
 				if (Path.IsPathRooted(lpath))
@@ -226,15 +226,15 @@ namespace Mac_MarcEdit {
 					tempstr = sr.ReadLine();
 					if (tempstr.Trim().Length > 0)
 					{
-						taskions.Add(tempstr);
+						task_lines.Add(tempstr);
 					}
 				}
 
 				sr.Close();
 
-				for (int i = 0; i < taskions.Count; i++)
+				for (int i = 0; i < task_lines.Count; i++)
 				{
-					string task = (string)taskions[i];
+					string task = (string)task_lines[i];
 					// Lines starting with "#" are comments, except "#OVERRIDE#", which sets the
 					// broker's override flag, and the loop and start/end markers, which are kept
 					// as tasks.
@@ -311,39 +311,39 @@ namespace Mac_MarcEdit {
 										if (File.Exists(filename))
 										{
 											//Read file
-											string[] testfile = System.IO.File.ReadAllText(filename).Split("\t");
+											string[] list_files = System.IO.File.ReadAllText(filename).Split("\t");
 											bool b1_disabled = false;
 
 											// If the first listed file is not in the task list
 											// folder, the paths are used as written and the rows
 											// are read directly from the task file instead of
 											// through BuildReplaceList.
-											string file1 = tomein.TaskListPath() + new System.IO.FileInfo(testfile[0]).Name;
+											string file1 = tomein.TaskListPath() + new System.IO.FileInfo(list_files[0]).Name;
 											if (System.IO.File.Exists(file1) == false)
 											{
-												file1 = testfile[0];
+												file1 = list_files[0];
 												b1_disabled = true;
 											}
 
-											string file2 = tomein.TaskListPath() + new System.IO.FileInfo(testfile[1]).Name;
+											string file2 = tomein.TaskListPath() + new System.IO.FileInfo(list_files[1]).Name;
 											if (System.IO.File.Exists(file2) == false)
 											{
 												if (b1_disabled == true)
 												{
-													file2 = testfile[1];
+													file2 = list_files[1];
 												}
 											}
 
 											int i1 = Convert.ToInt32(mtask[3]);
 											string file3 = "";
-											if (testfile.Length >= 3)
+											if (list_files.Length >= 3)
 											{
-												file3 = tomein.TaskListPath() + new System.IO.FileInfo(testfile[2]).Name;
+												file3 = tomein.TaskListPath() + new System.IO.FileInfo(list_files[2]).Name;
 												if (System.IO.File.Exists(file3) == false)
 												{
 													if (b1_disabled == true)
 													{
-														file3 = testfile[2];
+														file3 = list_files[2];
 													}
 												}
 											}
@@ -378,15 +378,14 @@ namespace Mac_MarcEdit {
 											
 											
 											foreach (Tuple<string, string, string> res in results) {
-												// taskarray is the same array as mtask, so each row
+												// mtask itself is reused, so each row
 												// overwrites columns 2, 3 and 5 in place; the line
 												// is joined before the next row overwrites it.
-												var taskarray = mtask;
-												taskarray[1] = res.Item1;
-												taskarray[2] = res.Item2;
-												taskarray[4] = res.Item3;
+												mtask[1] = res.Item1;
+												mtask[2] = res.Item2;
+												mtask[4] = res.Item3;
 
-												tasks.Add(string.Join("\t", taskarray));
+												tasks.Add(string.Join("\t", mtask));
 											}
 
 											// Skips adding the original replace line, since its
@@ -403,31 +402,31 @@ namespace Mac_MarcEdit {
 						case "task_list":
 							// A nested task list is resolved in the task data folder in the same
 							// way as the top-level path.
-							string testfile2 = mtask[2];
-							if (Path.IsPathRooted(testfile2))
-								testfile2 = Path.GetFileName(testfile2);
+							string task_list_file = mtask[2];
+							if (Path.IsPathRooted(task_list_file))
+								task_list_file = Path.GetFileName(task_list_file);
 
-							testfile2 = tomein.TaskDataPath(false) + testfile2;
+							task_list_file = tomein.TaskDataPath(false) + task_list_file;
 							// tasks_in_process holds the task lists currently being expanded. A
 							// list that is already open is refused, which stops a list from
 							// including itself directly or through another list.
-							if (tasks_in_process.ContainsKey(testfile2))
+							if (tasks_in_process.ContainsKey(task_list_file))
 							{
 								tomein.MessageBox(this, "You are attempting to run a task that is already running.\nTask: " + mtask[1] + "\nThis task will not be run.  Click OK to continue.");
 								break;
 							}
 							else {
-								tasks_in_process.Add(testfile2, mtask[0]);	
+								tasks_in_process.Add(task_list_file, mtask[0]);	
 							}
 							
 
-							if (File.Exists(testfile2))
+							if (File.Exists(task_list_file))
 							{
 								
 								tomein.LogString(logfilehandler,"-1", "", "", "Run Task: Parse TaskList Start");
 								// The nested list's lines are inserted in place, and the task_list
 								// line itself is still added after the switch.
-								tasks.AddRange(ParseTaskList(testfile2, taskBroker));
+								tasks.AddRange(ParseTaskList(task_list_file, taskBroker));
 								
 								
 								
@@ -435,7 +434,7 @@ namespace Mac_MarcEdit {
 								
 							}
 							else
-								tasks_in_process.Remove(testfile2);
+								tasks_in_process.Remove(task_list_file);
 							break;
 						case "linkeddata":
 							string lfile = "";
@@ -533,7 +532,7 @@ namespace Mac_MarcEdit {
 		{
 			// Rounds up to whole pages; for example, 250 records at 100 per page gives 2 pages
 			// plus 1 for the remainder, so 3. recsperpage must be nonzero.
-			MaxPage = (Convert.ToInt32(length / recsperpage));
+			MaxPage = length / recsperpage;
 			if ((length % (recsperpage) != 0))
 				MaxPage += 1;
 
@@ -559,10 +558,8 @@ namespace Mac_MarcEdit {
 
 		private void LoadPage(string sfilename)
 		{
-			var tomein = new helpers();
-			
-			Stream fileout = new FileStream(sfilename, FileMode.Open, FileAccess.Read);
-			StreamReader srLoad = new StreamReader(fileout, pEncoding);
+			Stream filein = new FileStream(sfilename, FileMode.Open, FileAccess.Read);
+			StreamReader srLoad = new StreamReader(filein, pEncoding);
 			string everything = srLoad.ReadToEnd();
 			rEdit.Value = everything;
 
@@ -570,7 +567,7 @@ namespace Mac_MarcEdit {
 			// The page count comes from TotalRecords, not from the text just loaded.
 			SetMaxPage(Convert.ToInt32(recsPerPage), this.TotalRecords);
 			srLoad.Close();
-			fileout.Close();
+			filein.Close();
 		}
 
 		public string ModFile
