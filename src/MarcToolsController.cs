@@ -661,14 +661,14 @@ namespace Mac_MarcEdit
 							dtEnd = DateTime.Now;
 							nCount = nResult;
 						}
-						else if (strFuncs.start == 0 && strFuncs.end == helpers.xml_type.xmlmarc)
+						else if (strFuncs.start == helpers.xml_type.marc && strFuncs.end == helpers.xml_type.xmlmarc)
 						{
 							dtStart = DateTime.Now;
 							nResult = ProcessMARCXML(sSource, sDest, out nReturn, sEncoding);
 							dtEnd = DateTime.Now;
 							nCount = nResult;
 						}
-						else if (strFuncs.start == helpers.xml_type.xmlmarc && strFuncs.end == 0)
+						else if (strFuncs.start == helpers.xml_type.xmlmarc && strFuncs.end == helpers.xml_type.marc)
 						{
 							dtStart = DateTime.Now;
 							nResult = ProcessXMLMARC(sSource, sDest, out nReturn);
@@ -703,7 +703,7 @@ namespace Mac_MarcEdit
 									objengine.Set_XSLT_Engine = mengine60.mengine60.XSLT_ENGINE.SAXON;
 								}
 							}
-							if (strFuncs.start == 0 && strFuncs.end == helpers.xml_type.other)
+							if (strFuncs.start == helpers.xml_type.marc && strFuncs.end == helpers.xml_type.other)
 							{
 								string spath = strFuncs.spath;
 								// When the stored path is missing, a file with the same name in
@@ -823,7 +823,7 @@ namespace Mac_MarcEdit
 											}
 										}
 									}
-									else if (strFuncs.start == helpers.xml_type.json && strFuncs.end == 0)
+									else if (strFuncs.start == helpers.xml_type.json && strFuncs.end == helpers.xml_type.marc)
 									{
                                         string spath = strFuncs.spath;
                                         if (!File.Exists(spath))
@@ -891,7 +891,7 @@ namespace Mac_MarcEdit
                                             }
                                         }
                                     }
-									else if (strFuncs.start == helpers.xml_type.other && strFuncs.end == 0)
+									else if (strFuncs.start == helpers.xml_type.other && strFuncs.end == helpers.xml_type.marc)
 									{
 										string sTempDir = "";
 										// The marcxml entry in the xslt settings section supplies
@@ -1041,10 +1041,10 @@ namespace Mac_MarcEdit
 			{
 				var objDelimitedEngine = h.CreateMARCEngine();
 
-				// end 0 writes MARC directly from the generated mnemonic file. xmlmarc goes
+				// end marc writes MARC directly from the generated mnemonic file. xmlmarc goes
 				// mnemonic to MARC in a temp file and then to MARCXML. Any other end type leaves
 				// Result at 0.
-				if ((int)myfunct.end == 0)
+				if (myfunct.end == helpers.xml_type.marc)
 				{
 					Result = objDelimitedEngine.ReadMnemonic(ref sTempFile, ref sDestination, out lError);
 				}
