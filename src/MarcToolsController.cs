@@ -192,9 +192,9 @@ namespace Mac_MarcEdit
 
 		private void MnuToolsMARCJoin_Activated(object sender, EventArgs e)
 		{
-			frmMARCUtilitiesController batch_controller = new frmMARCUtilitiesController(frmMARCUtilitiesController.tabpages.join);
-			batch_controller.Window.Center();
-			batch_controller.ShowWindow(this);
+			frmMARCUtilitiesController join_controller = new frmMARCUtilitiesController(frmMARCUtilitiesController.tabpages.join);
+			join_controller.Window.Center();
+			join_controller.ShowWindow(this);
 
 		}
 
