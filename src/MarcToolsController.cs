@@ -893,12 +893,12 @@ namespace Mac_MarcEdit
                                     }
 									else if (strFuncs.start == helpers.xml_type.other && strFuncs.end == helpers.xml_type.marc)
 									{
-										string sTempDir = "";
+										string sMARCXMLXslt = "";
 										// The marcxml entry in the xslt settings section supplies
 										// the second stylesheet that ReadXMLtoMARC uses. It has
 										// the same {XSLT} substitution as the function list.
-										cxmlini.GetSettings(h.XMLPath(), "xslt", "marcxml", "", ref sTempDir);
-										sTempDir = sTempDir.Replace("{XSLT}", h.XSLTPath().TrimEnd(Path.DirectorySeparatorChar));
+										cxmlini.GetSettings(h.XMLPath(), "xslt", "marcxml", "", ref sMARCXMLXslt);
+										sMARCXMLXslt = sMARCXMLXslt.Replace("{XSLT}", h.XSLTPath().TrimEnd(Path.DirectorySeparatorChar));
 
 										string spath = strFuncs.spath;
 										if (!File.Exists(spath))
@@ -923,11 +923,11 @@ namespace Mac_MarcEdit
 										// 1.
 										if (strFuncs.toMarc8.ToLower() == "yes")
 										{
-											nResult = objengine.ReadXMLtoMARC(ref sSource, ref sDest, ref spath, ref sTempDir, bUseRemote, out nReturn, 3, null);
+											nResult = objengine.ReadXMLtoMARC(ref sSource, ref sDest, ref spath, ref sMARCXMLXslt, bUseRemote, out nReturn, 3, null);
 										}
 										else
 										{
-											nResult = objengine.ReadXMLtoMARC(ref sSource, ref sDest, ref spath, ref sTempDir, bUseRemote, out nReturn, 1, null);
+											nResult = objengine.ReadXMLtoMARC(ref sSource, ref sDest, ref spath, ref sMARCXMLXslt, bUseRemote, out nReturn, 1, null);
 										}
 										dtEnd = DateTime.Now;
 										if (nReturn < 0)
