@@ -160,16 +160,16 @@ namespace Mac_MarcEdit
                             o = "<?xml version=\"1.0\" encoding=\"UTF-8\" ?><marc:collection xmlns:marc=\"http://www.loc.gov/MARC21/slim\">" + 
                                 o.Replace("xmlns:marc=\"http://www.loc.gov/MARC21/slim\"","") + 
                                 " </marc:collection> "; 
-                            string strDebug = "";
-                            // A ".mrc" destination goes through a mnemonic conversion and then
-                            // back to binary MARC; any other extension gets a plain XML-to-XML
+                            string strConverted = "";
+                            // A ".mrc" destination is run through the stylesheet and then
+                            // converted to binary MARC; any other extension gets a plain XML-to-XML
                             // stylesheet transform.
                             if (strDest.ToLower().EndsWith(".mrc"))
                             {
-                                strDebug = objMarc.ReadMARCXMLStreamtoMnemonic(o, h.XSLTPath() + this.transform_rules[this.cmbSelectFormat.StringValue], false, out outInt, 2);
+                                strConverted = objMarc.ReadMARCXMLStreamtoMnemonic(o, h.XSLTPath() + this.transform_rules[this.cmbSelectFormat.StringValue], false, out outInt, 2);
                                 string strTempFile1 = h.GenerateTempFile();
                                 var tmpStream = new StreamWriter(strTempFile1, false, new UTF8Encoding(false));
-                                tmpStream.Write(strDebug);
+                                tmpStream.Write(strConverted);
                                 tmpStream.Close();
 
                                 string strTempFile2 = h.GenerateTempFile();
