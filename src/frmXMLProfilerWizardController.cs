@@ -327,7 +327,7 @@ namespace Mac_MarcEdit
           // with the delete loop, where removing from the end keeps the remaining indices valid.
           for (int x = (int)(this.arguments_table.GetRowCount()) - 1; x > -1; x--)
 			{
-			 if ((bool)table_view.IsRowSelected(x))
+			 if (table_view.IsRowSelected(x))
 				{
 					meparsemarkup.delimitedText.T_Fields fld = (meparsemarkup.delimitedText.T_Fields)arr_args[x];
 					// Each join adds join_level asterisks in front of the map-to field. The first
@@ -353,7 +353,7 @@ namespace Mac_MarcEdit
 			// the two lists stay in step.
 			for (int x = (int)(this.arguments_table.GetRowCount()) - 1; x > -1; x--)
 			{
-				if ((bool)table_view.IsRowSelected(x))
+				if (table_view.IsRowSelected(x))
 				{
 					arguments_table.DeleteItem(x);
 					arr_args.RemoveAt(x);
