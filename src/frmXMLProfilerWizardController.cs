@@ -412,14 +412,14 @@ namespace Mac_MarcEdit
 
 			//Now I need to register it.
 			string configFile = "";
-			string tempPath, backupPath;
+			string backupPath;
 				cxmlini.GetSettings(h.XMLPath(), "configs", "xml_function_list", "function_list.dat", ref configFile);
 			configFile = h.ConfigPath() + configFile;
 
-			tempPath = configFile + ".bak";
+			backupPath = configFile + ".bak";
 			// The function list is copied to a .bak file before the append. If the append throws,
 			// the copy is restored and the list is left as it was.
-			System.IO.File.Copy(configFile, tempPath, true);
+			System.IO.File.Copy(configFile, backupPath, true);
 			try
 			{
 				// The registration line holds the alias, the profile path, a literal 2 and the
@@ -434,7 +434,7 @@ namespace Mac_MarcEdit
 			}
 			catch
 			{
-				System.IO.File.Copy(tempPath, configFile, true);
+				System.IO.File.Copy(backupPath, configFile, true);
 				h.MessageBox(this, "An error occurred while resaving the list.  Last change was not made.", "", false, false);
 			}
 			ShowPage(pages.page4);
