@@ -237,7 +237,7 @@ namespace Mac_MarcEdit
 		{
 			helpers h = new helpers();
 			int x = 0;
-			string strFile;
+			string strLine;
 			string[] arrLine;
 			FileStream fs;
 			StreamReader sr;
@@ -250,35 +250,35 @@ namespace Mac_MarcEdit
 		
 			while(sr.Peek() > -1)
 			{
-				strFile = sr.ReadLine();
-				if (strFile.Trim().Length != 0)
+				strLine = sr.ReadLine();
+				if (strLine.Trim().Length != 0)
 				{
-					if (strFile == "***Repeatable")
+					if (strLine == "***Repeatable")
 					{
 						ck_repeated.State = NSCellStateValue.On;
 					}
-					else if (strFile.StartsWith("#RECORD_NODE"))
+					else if (strLine.StartsWith("#RECORD_NODE"))
 					{
 						// Keeps everything after the 13-character "#RECORD_NODE=" prefix. For
 						// example, "#RECORD_NODE=record " becomes "record".
-						pRecordNode2Parse = strFile.Substring((@"#RECORD_NODE=").Length).TrimEnd();
+						pRecordNode2Parse = strLine.Substring((@"#RECORD_NODE=").Length).TrimEnd();
 					}
-					else if (strFile.StartsWith("#CALC_NONFILING"))
+					else if (strLine.StartsWith("#CALC_NONFILING"))
 					{
 						ck_calc.State = NSCellStateValue.On;
 					}
-					else if (strFile.StartsWith("#SORT"))
+					else if (strLine.StartsWith("#SORT"))
 					{
 						ck_sort.State = NSCellStateValue.On;
 					}
-					else if (strFile.StartsWith("#") == false)
+					else if (strLine.StartsWith("#") == false)
 					{
-						if (strFile.IndexOf(Convert.ToChar(30)) > -1)
-						{ arrLine = strFile.Split(Convert.ToChar(30).ToString().ToCharArray()); }
-						else if (strFile.IndexOf("\\v") > -1)
-						{ arrLine = strFile.Split(Convert.ToChar(30).ToString().ToCharArray()); }
+						if (strLine.IndexOf(Convert.ToChar(30)) > -1)
+						{ arrLine = strLine.Split(Convert.ToChar(30).ToString().ToCharArray()); }
+						else if (strLine.IndexOf("\\v") > -1)
+						{ arrLine = strLine.Split(Convert.ToChar(30).ToString().ToCharArray()); }
 						else
-						{ arrLine = strFile.Split(Convert.ToChar(30).ToString().ToCharArray()); }
+						{ arrLine = strLine.Split(Convert.ToChar(30).ToString().ToCharArray()); }
 			
 						field.lng_Tab = Convert.ToInt32(arrLine[0]);
 						field.str_Indicators = arrLine[1];
