@@ -192,9 +192,9 @@ namespace Mac_MarcEdit
 
 		private void MnuToolsMARCJoin_Activated(object sender, EventArgs e)
 		{
-			frmMARCUtilitiesController batch_controller = new frmMARCUtilitiesController(frmMARCUtilitiesController.tabpages.join);
-			batch_controller.Window.Center();
-			batch_controller.ShowWindow(this);
+			frmMARCUtilitiesController join_controller = new frmMARCUtilitiesController(frmMARCUtilitiesController.tabpages.join);
+			join_controller.Window.Center();
+			join_controller.ShowWindow(this);
 
 		}
 
@@ -661,14 +661,14 @@ namespace Mac_MarcEdit
 							dtEnd = DateTime.Now;
 							nCount = nResult;
 						}
-						else if (strFuncs.start == 0 && strFuncs.end == helpers.xml_type.xmlmarc)
+						else if (strFuncs.start == helpers.xml_type.marc && strFuncs.end == helpers.xml_type.xmlmarc)
 						{
 							dtStart = DateTime.Now;
 							nResult = ProcessMARCXML(sSource, sDest, out nReturn, sEncoding);
 							dtEnd = DateTime.Now;
 							nCount = nResult;
 						}
-						else if (strFuncs.start == helpers.xml_type.xmlmarc && strFuncs.end == 0)
+						else if (strFuncs.start == helpers.xml_type.xmlmarc && strFuncs.end == helpers.xml_type.marc)
 						{
 							dtStart = DateTime.Now;
 							nResult = ProcessXMLMARC(sSource, sDest, out nReturn);
@@ -703,7 +703,7 @@ namespace Mac_MarcEdit
 									objengine.Set_XSLT_Engine = mengine60.mengine60.XSLT_ENGINE.SAXON;
 								}
 							}
-							if (strFuncs.start == 0 && strFuncs.end == helpers.xml_type.other)
+							if (strFuncs.start == helpers.xml_type.marc && strFuncs.end == helpers.xml_type.other)
 							{
 								string spath = strFuncs.spath;
 								// When the stored path is missing, a file with the same name in
@@ -823,7 +823,7 @@ namespace Mac_MarcEdit
 											}
 										}
 									}
-									else if (strFuncs.start == helpers.xml_type.json && strFuncs.end == 0)
+									else if (strFuncs.start == helpers.xml_type.json && strFuncs.end == helpers.xml_type.marc)
 									{
                                         string spath = strFuncs.spath;
                                         if (!File.Exists(spath))
@@ -891,14 +891,14 @@ namespace Mac_MarcEdit
                                             }
                                         }
                                     }
-									else if (strFuncs.start == helpers.xml_type.other && strFuncs.end == 0)
+									else if (strFuncs.start == helpers.xml_type.other && strFuncs.end == helpers.xml_type.marc)
 									{
-										string sTempDir = "";
+										string sMARCXMLXslt = "";
 										// The marcxml entry in the xslt settings section supplies
 										// the second stylesheet that ReadXMLtoMARC uses. It has
 										// the same {XSLT} substitution as the function list.
-										cxmlini.GetSettings(h.XMLPath(), "xslt", "marcxml", "", ref sTempDir);
-										sTempDir = sTempDir.Replace("{XSLT}", h.XSLTPath().TrimEnd(Path.DirectorySeparatorChar));
+										cxmlini.GetSettings(h.XMLPath(), "xslt", "marcxml", "", ref sMARCXMLXslt);
+										sMARCXMLXslt = sMARCXMLXslt.Replace("{XSLT}", h.XSLTPath().TrimEnd(Path.DirectorySeparatorChar));
 
 										string spath = strFuncs.spath;
 										if (!File.Exists(spath))
@@ -923,11 +923,11 @@ namespace Mac_MarcEdit
 										// 1.
 										if (strFuncs.toMarc8.ToLower() == "yes")
 										{
-											nResult = objengine.ReadXMLtoMARC(ref sSource, ref sDest, ref spath, ref sTempDir, bUseRemote, out nReturn, 3, null);
+											nResult = objengine.ReadXMLtoMARC(ref sSource, ref sDest, ref spath, ref sMARCXMLXslt, bUseRemote, out nReturn, 3, null);
 										}
 										else
 										{
-											nResult = objengine.ReadXMLtoMARC(ref sSource, ref sDest, ref spath, ref sTempDir, bUseRemote, out nReturn, 1, null);
+											nResult = objengine.ReadXMLtoMARC(ref sSource, ref sDest, ref spath, ref sMARCXMLXslt, bUseRemote, out nReturn, 1, null);
 										}
 										dtEnd = DateTime.Now;
 										if (nReturn < 0)
@@ -1041,10 +1041,10 @@ namespace Mac_MarcEdit
 			{
 				var objDelimitedEngine = h.CreateMARCEngine();
 
-				// end 0 writes MARC directly from the generated mnemonic file. xmlmarc goes
+				// end marc writes MARC directly from the generated mnemonic file. xmlmarc goes
 				// mnemonic to MARC in a temp file and then to MARCXML. Any other end type leaves
 				// Result at 0.
-				if ((int)myfunct.end == 0)
+				if (myfunct.end == helpers.xml_type.marc)
 				{
 					Result = objDelimitedEngine.ReadMnemonic(ref sTempFile, ref sDestination, out lError);
 				}

@@ -237,7 +237,7 @@ namespace Mac_MarcEdit
 		{
 			helpers h = new helpers();
 			int x = 0;
-			string strFile;
+			string strLine;
 			string[] arrLine;
 			FileStream fs;
 			StreamReader sr;
@@ -250,35 +250,35 @@ namespace Mac_MarcEdit
 		
 			while(sr.Peek() > -1)
 			{
-				strFile = sr.ReadLine();
-				if (strFile.Trim().Length != 0)
+				strLine = sr.ReadLine();
+				if (strLine.Trim().Length != 0)
 				{
-					if (strFile == "***Repeatable")
+					if (strLine == "***Repeatable")
 					{
 						ck_repeated.State = NSCellStateValue.On;
 					}
-					else if (strFile.StartsWith("#RECORD_NODE"))
+					else if (strLine.StartsWith("#RECORD_NODE"))
 					{
 						// Keeps everything after the 13-character "#RECORD_NODE=" prefix. For
 						// example, "#RECORD_NODE=record " becomes "record".
-						pRecordNode2Parse = strFile.Substring((@"#RECORD_NODE=").Length).TrimEnd();
+						pRecordNode2Parse = strLine.Substring((@"#RECORD_NODE=").Length).TrimEnd();
 					}
-					else if (strFile.StartsWith("#CALC_NONFILING"))
+					else if (strLine.StartsWith("#CALC_NONFILING"))
 					{
 						ck_calc.State = NSCellStateValue.On;
 					}
-					else if (strFile.StartsWith("#SORT"))
+					else if (strLine.StartsWith("#SORT"))
 					{
 						ck_sort.State = NSCellStateValue.On;
 					}
-					else if (strFile.StartsWith("#") == false)
+					else if (strLine.StartsWith("#") == false)
 					{
-						if (strFile.IndexOf(Convert.ToChar(30)) > -1)
-						{ arrLine = strFile.Split(Convert.ToChar(30).ToString().ToCharArray()); }
-						else if (strFile.IndexOf("\\v") > -1)
-						{ arrLine = strFile.Split(Convert.ToChar(30).ToString().ToCharArray()); }
+						if (strLine.IndexOf(Convert.ToChar(30)) > -1)
+						{ arrLine = strLine.Split(Convert.ToChar(30).ToString().ToCharArray()); }
+						else if (strLine.IndexOf("\\v") > -1)
+						{ arrLine = strLine.Split(Convert.ToChar(30).ToString().ToCharArray()); }
 						else
-						{ arrLine = strFile.Split(Convert.ToChar(30).ToString().ToCharArray()); }
+						{ arrLine = strLine.Split(Convert.ToChar(30).ToString().ToCharArray()); }
 			
 						field.lng_Tab = Convert.ToInt32(arrLine[0]);
 						field.str_Indicators = arrLine[1];
@@ -327,7 +327,7 @@ namespace Mac_MarcEdit
           // with the delete loop, where removing from the end keeps the remaining indices valid.
           for (int x = (int)(this.arguments_table.GetRowCount()) - 1; x > -1; x--)
 			{
-			 if ((bool)table_view.IsRowSelected(x))
+			 if (table_view.IsRowSelected(x))
 				{
 					meparsemarkup.delimitedText.T_Fields fld = (meparsemarkup.delimitedText.T_Fields)arr_args[x];
 					// Each join adds join_level asterisks in front of the map-to field. The first
@@ -353,7 +353,7 @@ namespace Mac_MarcEdit
 			// the two lists stay in step.
 			for (int x = (int)(this.arguments_table.GetRowCount()) - 1; x > -1; x--)
 			{
-				if ((bool)table_view.IsRowSelected(x))
+				if (table_view.IsRowSelected(x))
 				{
 					arguments_table.DeleteItem(x);
 					arr_args.RemoveAt(x);
@@ -412,14 +412,14 @@ namespace Mac_MarcEdit
 
 			//Now I need to register it.
 			string configFile = "";
-			string tempPath, backupPath;
+			string backupPath;
 				cxmlini.GetSettings(h.XMLPath(), "configs", "xml_function_list", "function_list.dat", ref configFile);
 			configFile = h.ConfigPath() + configFile;
 
-			tempPath = configFile + ".bak";
+			backupPath = configFile + ".bak";
 			// The function list is copied to a .bak file before the append. If the append throws,
 			// the copy is restored and the list is left as it was.
-			System.IO.File.Copy(configFile, tempPath, true);
+			System.IO.File.Copy(configFile, backupPath, true);
 			try
 			{
 				// The registration line holds the alias, the profile path, a literal 2 and the
@@ -434,7 +434,7 @@ namespace Mac_MarcEdit
 			}
 			catch
 			{
-				System.IO.File.Copy(tempPath, configFile, true);
+				System.IO.File.Copy(backupPath, configFile, true);
 				h.MessageBox(this, "An error occurred while resaving the list.  Last change was not made.", "", false, false);
 			}
 			ShowPage(pages.page4);
