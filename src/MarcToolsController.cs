@@ -641,18 +641,18 @@ namespace Mac_MarcEdit
 						dtEnd = DateTime.Now;
 						break;
 					default:
-						helpers.xml_funct strFuncs = new helpers.xml_funct();
-						strFuncs = (helpers.xml_funct)sortedList[cmbFunctionList.SelectedValue.ToString()];
-						if (strFuncs.getRemote.ToLower() == "yes")
+						helpers.xml_funct myfunct = new helpers.xml_funct();
+						myfunct = (helpers.xml_funct)sortedList[cmbFunctionList.SelectedValue.ToString()];
+						if (myfunct.getRemote.ToLower() == "yes")
 						{
 							bUseRemote = true;
 						}
 						// A path ending in .xprofile is a delimited-text profile, not a
 						// stylesheet. It takes precedence over the start and end types.
-						if (strFuncs.spath.ToLower().EndsWith(".xprofile"))
+						if (myfunct.spath.ToLower().EndsWith(".xprofile"))
 						{
 							dtStart = DateTime.Now;
-							nResult = ProcessProfileWizard(strFuncs);
+							nResult = ProcessProfileWizard(myfunct);
 							// A failed profile has shown its error in the results field.
 							if (nResult < 0)
 							{
@@ -661,14 +661,14 @@ namespace Mac_MarcEdit
 							dtEnd = DateTime.Now;
 							nCount = nResult;
 						}
-						else if (strFuncs.start == helpers.xml_type.marc && strFuncs.end == helpers.xml_type.xmlmarc)
+						else if (myfunct.start == helpers.xml_type.marc && myfunct.end == helpers.xml_type.xmlmarc)
 						{
 							dtStart = DateTime.Now;
 							nResult = ProcessMARCXML(sSource, sDest, out nReturn, sEncoding);
 							dtEnd = DateTime.Now;
 							nCount = nResult;
 						}
-						else if (strFuncs.start == helpers.xml_type.xmlmarc && strFuncs.end == helpers.xml_type.marc)
+						else if (myfunct.start == helpers.xml_type.xmlmarc && myfunct.end == helpers.xml_type.marc)
 						{
 							dtStart = DateTime.Now;
 							nResult = ProcessXMLMARC(sSource, sDest, out nReturn);
@@ -680,7 +680,7 @@ namespace Mac_MarcEdit
 							string nFlag = "";
 							// lEngine 0 defers to the xslt_engine setting, which defaults to
 							// msxml. 1 forces MSXML, and any other value forces SAXON.
-							if (strFuncs.lEngine == 0)
+							if (myfunct.lEngine == 0)
 							{
 								cxmlini.GetSettings(h.XMLPath(), "settings", "xslt_engine", "msxml", ref nFlag);
 								if (nFlag.ToLower() == "saxon")
@@ -694,7 +694,7 @@ namespace Mac_MarcEdit
 							}
 							else
 							{
-								if (strFuncs.lEngine == 1)
+								if (myfunct.lEngine == 1)
 								{
 									objengine.Set_XSLT_Engine = mengine60.mengine60.XSLT_ENGINE.MSXML;
 								}
@@ -703,19 +703,19 @@ namespace Mac_MarcEdit
 									objengine.Set_XSLT_Engine = mengine60.mengine60.XSLT_ENGINE.SAXON;
 								}
 							}
-							if (strFuncs.start == helpers.xml_type.marc && strFuncs.end == helpers.xml_type.other)
+							if (myfunct.start == helpers.xml_type.marc && myfunct.end == helpers.xml_type.other)
 							{
-								string spath = strFuncs.spath;
+								string spath = myfunct.spath;
 								// When the stored path is missing, a file with the same name in
 								// the current XSLT folder is used instead. Otherwise processing
 								// stops with a message.
 								if (!File.Exists(spath))
 								{
-									string func_name = Path.GetFileName(spath);
-									func_name = h.XSLTPath() + func_name;
-									if (File.Exists(func_name))
+									string sLocalPath = Path.GetFileName(spath);
+									sLocalPath = h.XSLTPath() + sLocalPath;
+									if (File.Exists(sLocalPath))
 									{
-										spath = func_name;
+										spath = sLocalPath;
 									}
 									else
 									{
@@ -748,16 +748,16 @@ namespace Mac_MarcEdit
 							}
 							else
 							{
-								if ((strFuncs.start == helpers.xml_type.xmlmarc || strFuncs.start == helpers.xml_type.other) && (strFuncs.end == helpers.xml_type.other || strFuncs.end == helpers.xml_type.xmlmarc))
+								if ((myfunct.start == helpers.xml_type.xmlmarc || myfunct.start == helpers.xml_type.other) && (myfunct.end == helpers.xml_type.other || myfunct.end == helpers.xml_type.xmlmarc))
 								{
-									string spath = strFuncs.spath;
+									string spath = myfunct.spath;
 									if (!File.Exists(spath))
 									{
-										string func_name = Path.GetFileName(spath);
-										func_name = h.XSLTPath() + func_name;
-										if (File.Exists(func_name))
+										string sLocalPath = Path.GetFileName(spath);
+										sLocalPath = h.XSLTPath() + sLocalPath;
+										if (File.Exists(sLocalPath))
 										{
-											spath = func_name;
+											spath = sLocalPath;
 										}
 										else
 										{
@@ -776,16 +776,16 @@ namespace Mac_MarcEdit
 								}
 								else
 								{
-									if (strFuncs.start == helpers.xml_type.json && (strFuncs.end == helpers.xml_type.xmlmarc || strFuncs.end == helpers.xml_type.other))
+									if (myfunct.start == helpers.xml_type.json && (myfunct.end == helpers.xml_type.xmlmarc || myfunct.end == helpers.xml_type.other))
 									{
-										string spath = strFuncs.spath;
+										string spath = myfunct.spath;
 										if (!File.Exists(spath))
 										{
-											string func_name = Path.GetFileName(spath);
-											func_name = h.XSLTPath() + func_name;
-											if (File.Exists(func_name))
+											string sLocalPath = Path.GetFileName(spath);
+											sLocalPath = h.XSLTPath() + sLocalPath;
+											if (File.Exists(sLocalPath))
 											{
-												spath = func_name;
+												spath = sLocalPath;
 											}
 											else
 											{
@@ -823,16 +823,16 @@ namespace Mac_MarcEdit
 											}
 										}
 									}
-									else if (strFuncs.start == helpers.xml_type.json && strFuncs.end == helpers.xml_type.marc)
+									else if (myfunct.start == helpers.xml_type.json && myfunct.end == helpers.xml_type.marc)
 									{
-                                        string spath = strFuncs.spath;
+                                        string spath = myfunct.spath;
                                         if (!File.Exists(spath))
                                         {
-                                            string func_name = Path.GetFileName(spath);
-                                            func_name = h.XSLTPath() + func_name;
-                                            if (File.Exists(func_name))
+                                            string sLocalPath = Path.GetFileName(spath);
+                                            sLocalPath = h.XSLTPath() + sLocalPath;
+                                            if (File.Exists(sLocalPath))
                                             {
-                                                spath = func_name;
+                                                spath = sLocalPath;
                                             }
                                             else
                                             {
@@ -866,7 +866,7 @@ namespace Mac_MarcEdit
 
                                             //Now we need to process this file to MARCXML
 
-                                            if (strFuncs.toMarc8.ToLower() == "yes")
+                                            if (myfunct.toMarc8.ToLower() == "yes")
                                             {
                                                 ckMARC8.State = NSCellStateValue.On;
                                                 ckMARC8.Enabled = true;
@@ -874,7 +874,7 @@ namespace Mac_MarcEdit
 
                                             ProcessXMLMARC(tmp2, sDest, out nReturn);
 
-                                            if (strFuncs.toMarc8.ToLower() == "yes")
+                                            if (myfunct.toMarc8.ToLower() == "yes")
                                             {
                                                 ckMARC8.State = NSCellStateValue.Off;
                                                 ckMARC8.Enabled = false;
@@ -891,7 +891,7 @@ namespace Mac_MarcEdit
                                             }
                                         }
                                     }
-									else if (strFuncs.start == helpers.xml_type.other && strFuncs.end == helpers.xml_type.marc)
+									else if (myfunct.start == helpers.xml_type.other && myfunct.end == helpers.xml_type.marc)
 									{
 										string sMARCXMLXslt = "";
 										// The marcxml entry in the xslt settings section supplies
@@ -900,14 +900,14 @@ namespace Mac_MarcEdit
 										cxmlini.GetSettings(h.XMLPath(), "xslt", "marcxml", "", ref sMARCXMLXslt);
 										sMARCXMLXslt = sMARCXMLXslt.Replace("{XSLT}", h.XSLTPath().TrimEnd(Path.DirectorySeparatorChar));
 
-										string spath = strFuncs.spath;
+										string spath = myfunct.spath;
 										if (!File.Exists(spath))
 										{
-											string func_name = Path.GetFileName(spath);
-											func_name = h.XSLTPath() + func_name;
-											if (File.Exists(func_name))
+											string sLocalPath = Path.GetFileName(spath);
+											sLocalPath = h.XSLTPath() + sLocalPath;
+											if (File.Exists(sLocalPath))
 											{
-												spath = func_name;
+												spath = sLocalPath;
 											}
 											else
 											{
@@ -921,7 +921,7 @@ namespace Mac_MarcEdit
 										dtStart = DateTime.Now;
 										// toMarc8 "yes" selects mode 3. Anything else selects mode
 										// 1.
-										if (strFuncs.toMarc8.ToLower() == "yes")
+										if (myfunct.toMarc8.ToLower() == "yes")
 										{
 											nResult = objengine.ReadXMLtoMARC(ref sSource, ref sDest, ref spath, ref sMARCXMLXslt, bUseRemote, out nReturn, 3, null);
 										}
