@@ -29,7 +29,7 @@ namespace Mac_MarcEdit
 
         private void FromUkrainianMenu_Activated(object sender, EventArgs e)
         {
-            helpers pCaller = new helpers();
+            helpers oHelper = new helpers();
             string input = "";
             string ldr = "";
             // Text is taken from the editor only when it is non-empty. Any failure in
@@ -64,7 +64,7 @@ namespace Mac_MarcEdit
 
         private void ToRussianMenu_Activated(object sender, EventArgs e)
         {
-            helpers pCaller = new helpers();
+            helpers oHelper = new helpers();
             string input = "";
             string ldr = "";
             if (this.rEdit.Value.Length != 0)
@@ -95,7 +95,7 @@ namespace Mac_MarcEdit
 
         private void FromRussianMenu_Activated(object sender, EventArgs e)
         {
-            helpers pCaller = new helpers();
+            helpers oHelper = new helpers();
             string input = "";
             string ldr = "";
             if (this.rEdit.Value.Length != 0)
@@ -126,7 +126,7 @@ namespace Mac_MarcEdit
 
         private void ToBulgarianMenu_Activated(object sender, EventArgs e)
         {
-            helpers pCaller = new helpers();
+            helpers oHelper = new helpers();
             string input = "";
             string ldr = "";
             if (this.rEdit.Value.Length != 0)
@@ -157,7 +157,7 @@ namespace Mac_MarcEdit
 
         private void FromBulgarianMenu_Activated(object sender, EventArgs e)
         {
-            helpers pCaller = new helpers();
+            helpers oHelper = new helpers();
             string input = "";
             string ldr = "";
             if (this.rEdit.Value.Length != 0)
@@ -188,7 +188,7 @@ namespace Mac_MarcEdit
 
         private void ToBelorussianMenu_Activated(object sender, EventArgs e)
         {
-            helpers pCaller = new helpers();
+            helpers oHelper = new helpers();
             string input = "";
             string ldr = "";
             if (this.rEdit.Value.Length != 0)
@@ -219,7 +219,7 @@ namespace Mac_MarcEdit
 
         private void FromBelorussianMenu_Activated(object sender, EventArgs e)
         {
-            helpers pCaller = new helpers();
+            helpers oHelper = new helpers();
             string input = "";
             string ldr = "";
             if (this.rEdit.Value.Length != 0)
@@ -250,7 +250,7 @@ namespace Mac_MarcEdit
 
         private void MnuRecordSortWithinCustom_Activated(object sender, EventArgs e)
         {
-            helpers pCaller = new helpers();
+            helpers oHelper = new helpers();
 
             string tempFileName = "";
             string sortedFile;
@@ -258,7 +258,7 @@ namespace Mac_MarcEdit
             List<string> fields = new List<string>();
             // The answer is expanded into a tag list. A blank answer exits before anything is
             // saved.
-            string pField = pCaller.InputBox(this.Window, "Fields to Exclude", "Enter fields to exclude. Ranges can be represented as 000-100, multiple fields delimited with a comma.  Example: 001,010-100", "");
+            string pField = oHelper.InputBox(this.Window, "Fields to Exclude", "Enter fields to exclude. Ranges can be represented as 000-100, multiple fields delimited with a comma.  Example: 001,010-100", "");
             if (pField.Trim().Length == 0)
             {
                 return;
@@ -287,7 +287,7 @@ namespace Mac_MarcEdit
 
                         // A range whose ends are not both numeric is dropped without notice. This
                         // includes "ldr" used as the end.
-                        if (pCaller.IsNumeric(sStart) && pCaller.IsNumeric(sEnd))
+                        if (oHelper.IsNumeric(sStart) && oHelper.IsNumeric(sEnd))
                         {
                             // Tag 000 is written as "LDR", so "ldr-003" yields LDR, 001, 002
                             // and 003.
@@ -308,8 +308,8 @@ namespace Mac_MarcEdit
                     }
                 }
             }
-            meedit60.meedit60 mEdit = pCaller.CreateMEditObject(null);
-            tempFileName = pCaller.GenerateTempFile();
+            meedit60.meedit60 mEdit = oHelper.CreateMEditObject(null);
+            tempFileName = oHelper.GenerateTempFile();
             this.SaveFile(tempFileName, false, false);
             string[] oSortData = new string[fields.Count];
             fields.CopyTo(oSortData);
@@ -318,30 +318,30 @@ namespace Mac_MarcEdit
             string sortList = string.Join(";", fieldsToSort);
             // The list is stored ";"-joined under settings/customsort before sorting, e.g.
             // "001;010;011".
-            cxmlini.SaveSettings(pCaller.XMLPath(), "settings", "customsort", sortList);
+            cxmlini.SaveSettings(oHelper.XMLPath(), "settings", "customsort", sortList);
             // SortCustomFields works on the temp file by reference. Only a non-empty return
             // reaches SetSpecialUndo.
             sortedFile = mEdit.SortCustomFields(ref tempFileName, ref fieldsToSort);
             if (sortedFile.Length > 0)
             {
-                pCaller.SetSpecialUndo(this, 1, tempFileName, sortedFile);
+                oHelper.SetSpecialUndo(this, 1, tempFileName, sortedFile);
             }
         }
 
         private void MnuRecordSortWithinAllFields_Activated(object sender, EventArgs e)
         {
-            helpers pCaller = new helpers();
+            helpers oHelper = new helpers();
 
 
-            meedit60.meedit60 mEdit = pCaller.CreateMEditObject(null);
+            meedit60.meedit60 mEdit = oHelper.CreateMEditObject(null);
             string tempFileName = "";
             string sortedFile = "";
             string seting = "";
             bool f880order = false;
             bool f880inuse = false;
 
-            cxmlini.GetSettings(pCaller.XMLPath(), "sorting", "f880sort", "1", ref seting);
-            if (!pCaller.IsNumeric(seting))
+            cxmlini.GetSettings(oHelper.XMLPath(), "sorting", "f880sort", "1", ref seting);
+            if (!oHelper.IsNumeric(seting))
             {
                 seting = "1";
             }
@@ -350,15 +350,15 @@ namespace Mac_MarcEdit
             // value falls back to "1", which is true.
             f880order = Convert.ToBoolean(Convert.ToInt32(seting));
 
-            cxmlini.GetSettings(pCaller.XMLPath(), "sorting", "f880sortinfile", "1", ref seting);
-            if (!pCaller.IsNumeric(seting))
+            cxmlini.GetSettings(oHelper.XMLPath(), "sorting", "f880sortinfile", "1", ref seting);
+            if (!oHelper.IsNumeric(seting))
             {
                 seting = "1";
             }
             f880inuse = Convert.ToBoolean(Convert.ToInt32(seting));
 
             mEdit.FileEncoding = pEncoding;
-            tempFileName = pCaller.GenerateTempFile();
+            tempFileName = oHelper.GenerateTempFile();
             // The editor text is saved to a temp file first because the sorter takes a file name,
             // not the editor buffer.
             this.SaveFile(tempFileName, false, false);
@@ -366,173 +366,173 @@ namespace Mac_MarcEdit
 
             if (sortedFile.Length > 0)
             {
-                pCaller.SetSpecialUndo(this, 1, tempFileName, sortedFile);
+                oHelper.SetSpecialUndo(this, 1, tempFileName, sortedFile);
             }
             // This message shows whether or not the sorter returned anything.
-            pCaller.MessageBox(this, "The file has been sorted.", "");
+            oHelper.MessageBox(this, "The file has been sorted.", "");
         }
 
         private void MnuRecordSortWithin0xxFields_Activated(object sender, EventArgs e)
         {
-            helpers pCaller = new helpers();
+            helpers oHelper = new helpers();
             string sTitleTag = "";
 
-            cxmlini.GetSettings(pCaller.XMLPath(), "settings", "title_tag", "245$a", ref sTitleTag);
+            cxmlini.GetSettings(oHelper.XMLPath(), "settings", "title_tag", "245$a", ref sTitleTag);
             // PadLeft(5) adds leading spaces only to values shorter than five characters. "245$a"
             // is already five long and passes unchanged.
             sTitleTag = sTitleTag.PadLeft(5);
-            meedit60.meedit60 mEdit = pCaller.CreateMEditObject(null);
+            meedit60.meedit60 mEdit = oHelper.CreateMEditObject(null);
 
             string tempFileName = "";
             string sortedFile;
             mEdit.FileEncoding = pEncoding;
-            tempFileName = pCaller.GenerateTempFile();
+            tempFileName = oHelper.GenerateTempFile();
             this.SaveFile(tempFileName, false, false);
             sortedFile = mEdit.SortFields(ref tempFileName, false, false, false);
             if (sortedFile.Length > 0)
             {
-                pCaller.SetSpecialUndo(this, 1, tempFileName, sortedFile);
+                oHelper.SetSpecialUndo(this, 1, tempFileName, sortedFile);
             }
         }
         private void MnuRecordOrderCustom_Activated(object sender, EventArgs e)
         {
-            helpers pCaller = new helpers();
+            helpers oHelper = new helpers();
 
-            meedit60.meedit60 mEdit = pCaller.CreateMEditObject(null);
+            meedit60.meedit60 mEdit = oHelper.CreateMEditObject(null);
 
             string tempFileName = "";
             string sortedFile;
             mEdit.FileEncoding = pEncoding;
-            string customtag = pCaller.InputBox(this.Window, "Custom Record Order Sort", "Enter Custom Sort field (i.e. 035$a", "");
+            string customtag = oHelper.InputBox(this.Window, "Custom Record Order Sort", "Enter Custom Sort field (i.e. 035$a", "");
             customtag = customtag.PadLeft(5);
-            tempFileName = pCaller.GenerateTempFile();
+            tempFileName = oHelper.GenerateTempFile();
             this.SaveFile(tempFileName, false, false);
             sortedFile = mEdit.SortByTitle(ref tempFileName, customtag, true, false);
             if (sortedFile.Length > 0)
             {
-                pCaller.SetSpecialUndo(this, 1, tempFileName, sortedFile);
+                oHelper.SetSpecialUndo(this, 1, tempFileName, sortedFile);
             }
         }
         private void MnuRecordOrderTitle_Activated(object sender, EventArgs e)
         {
-            helpers pCaller = new helpers();
+            helpers oHelper = new helpers();
 
             string sTitleTag = "";
-            cxmlini.GetSettings(pCaller.XMLPath(), "settings", "title_tag", "245$a", ref sTitleTag);
+            cxmlini.GetSettings(oHelper.XMLPath(), "settings", "title_tag", "245$a", ref sTitleTag);
             sTitleTag = sTitleTag.PadLeft(5);
-            meedit60.meedit60 mEdit = pCaller.CreateMEditObject(null);
+            meedit60.meedit60 mEdit = oHelper.CreateMEditObject(null);
 
             string tempFileName = "";
             string sortedFile;
             mEdit.FileEncoding = pEncoding;
-            tempFileName = pCaller.GenerateTempFile();
+            tempFileName = oHelper.GenerateTempFile();
             this.SaveFile(tempFileName, false, false);
             sortedFile = mEdit.SortByTitle(ref tempFileName, sTitleTag, true, false);
             if (sortedFile.Length > 0)
             {
-                pCaller.SetSpecialUndo(this, 1, tempFileName, sortedFile);
+                oHelper.SetSpecialUndo(this, 1, tempFileName, sortedFile);
             }
         }
 
         private void MnuRecordOrderControlNumber_Activated(object sender, EventArgs e)
         {
-            helpers pCaller = new helpers();
+            helpers oHelper = new helpers();
             string sControlTag = "";
 
             // The control tag is passed without padding, unlike the title, call and author tags.
-            cxmlini.GetSettings(pCaller.XMLPath(), "settings", "control_tag", "001", ref sControlTag);
-            meedit60.meedit60 mEdit = pCaller.CreateMEditObject(null);
+            cxmlini.GetSettings(oHelper.XMLPath(), "settings", "control_tag", "001", ref sControlTag);
+            meedit60.meedit60 mEdit = oHelper.CreateMEditObject(null);
 
             string tempFileName = "";
             string sortedFile;
 
             mEdit.FileEncoding = pEncoding;
-            tempFileName = pCaller.GenerateTempFile();
+            tempFileName = oHelper.GenerateTempFile();
             this.SaveFile(tempFileName, false, false);
             sortedFile = mEdit.SortByControlNumber(ref tempFileName, sControlTag);
             if (sortedFile.Length > 0)
             {
-                pCaller.SetSpecialUndo(this, 1, tempFileName, sortedFile);
+                oHelper.SetSpecialUndo(this, 1, tempFileName, sortedFile);
             }
         }
 
         private void MnuRecordOrderCallNumber_Activated(object sender, EventArgs e)
         {
-            helpers pCaller = new helpers();
+            helpers oHelper = new helpers();
             string sCallTag = "";
 
-            cxmlini.GetSettings(pCaller.XMLPath(), "settings", "call_tag", "090$a", ref sCallTag);
+            cxmlini.GetSettings(oHelper.XMLPath(), "settings", "call_tag", "090$a", ref sCallTag);
             // Same five-character padding as the title tag, so "90$a" becomes " 90$a".
             sCallTag = sCallTag.PadLeft(5);
-            meedit60.meedit60 mEdit = pCaller.CreateMEditObject(null);
+            meedit60.meedit60 mEdit = oHelper.CreateMEditObject(null);
 
             string tempFileName = "";
             string sortedFile = "";
 
             mEdit.FileEncoding = pEncoding;
-            tempFileName = pCaller.GenerateTempFile();
+            tempFileName = oHelper.GenerateTempFile();
             this.SaveFile(tempFileName, false, false);
 
             sortedFile = mEdit.SortByCall(ref tempFileName, sCallTag);
             if (sortedFile.Length > 0)
             {
-                pCaller.SetSpecialUndo(this, 1, tempFileName, sortedFile);
+                oHelper.SetSpecialUndo(this, 1, tempFileName, sortedFile);
             }
         }
 
         private void MnuRecordOrderAuthor_Activated(object sender, EventArgs e)
         {
-            helpers pCaller = new helpers();
+            helpers oHelper = new helpers();
             string sTitleTag = "";
             string sAuthorTag = "";
 
-            cxmlini.GetSettings(pCaller.XMLPath(), "settings", "title_tag", "245$a", ref sTitleTag);
+            cxmlini.GetSettings(oHelper.XMLPath(), "settings", "title_tag", "245$a", ref sTitleTag);
             sTitleTag = sTitleTag.PadLeft(5);
-            cxmlini.GetSettings(pCaller.XMLPath(), "settings", "author_tag", "1xx$a", ref sAuthorTag);
+            cxmlini.GetSettings(oHelper.XMLPath(), "settings", "author_tag", "1xx$a", ref sAuthorTag);
             sAuthorTag = sAuthorTag.PadLeft(5);
 
-            meedit60.meedit60 mEdit = pCaller.CreateMEditObject(null);
+            meedit60.meedit60 mEdit = oHelper.CreateMEditObject(null);
 
             string tempFileName = "";
             string sortedFile = "";
             mEdit.FileEncoding = pEncoding;
-            tempFileName = pCaller.GenerateTempFile();
+            tempFileName = oHelper.GenerateTempFile();
             this.SaveFile(tempFileName, false, false);
             sortedFile = mEdit.SortByAuthor(ref tempFileName, sAuthorTag, sTitleTag);
             if (sortedFile.Length > 0)
             {
-                pCaller.SetSpecialUndo(this, 1, tempFileName, sortedFile);
+                oHelper.SetSpecialUndo(this, 1, tempFileName, sortedFile);
             }
         }
 
         private void MnuEditShortcutsFieldInsertGenericLDR_Activated(object sender, EventArgs e)
         {
-            helpers pCaller = new helpers();
+            helpers oHelper = new helpers();
             // The prompt's default is a full mnemonic LDR line. Whatever the user returns is
             // passed as the record to insert.
-            string use_this_record = pCaller.InputBox(this.Window, "Insert Missing LDRs", "Generic LDR to be inserted: =LDR  00000nam  2200000   4500", "=LDR  00000nam  2200000   4500");
+            string use_this_record = oHelper.InputBox(this.Window, "Insert Missing LDRs", "Generic LDR to be inserted: =LDR  00000nam  2200000   4500", "=LDR  00000nam  2200000   4500");
 
 
-            pCaller.DoEvents();
+            oHelper.DoEvents();
 
             // An empty answer counts as a cancel. Nothing has been saved yet at this point.
             if (string.IsNullOrEmpty(use_this_record))
             {
-                pCaller.MessageBox(this, "Operation has been cancelled");
+                oHelper.MessageBox(this, "Operation has been cancelled");
                 return;
             }
 
-            string sTempFile = pCaller.GenerateTempFile();
+            string sTempFile = oHelper.GenerateTempFile();
 
             this.SaveFile(sTempFile, false, false);
             int nReported = 0;
-            string sReturnedFile = pCaller.CreateMEditObject(this.pEncoding).LDR_AddField(ref sTempFile, ref use_this_record, ref nReported);
+            string sReturnedFile = oHelper.CreateMEditObject(this.pEncoding).LDR_AddField(ref sTempFile, ref use_this_record, ref nReported);
 
             // nReported is how many records received the LDR. With zero, SetSpecialUndo is not
             // called and the temp files are deleted.
             if (nReported > 0 && sTempFile.Length > 0)
             {
-                pCaller.SetSpecialUndo(this, nReported, sTempFile, sReturnedFile);
+                oHelper.SetSpecialUndo(this, nReported, sTempFile, sReturnedFile);
             }
             else
             {
@@ -547,8 +547,8 @@ namespace Mac_MarcEdit
                     System.IO.File.Delete(sTempFile);
                 }
             }
-            pCaller.DoEvents();
-            pCaller.MessageBox(this, "Process has completed.", "");
+            oHelper.DoEvents();
+            oHelper.MessageBox(this, "Process has completed.", "");
         }
 
         private void MnuFileExtractSelected_Activated(object sender, EventArgs e)
@@ -585,15 +585,15 @@ namespace Mac_MarcEdit
 
         private void MnuEditShortCutISBN13_Activated(object sender, EventArgs e)
         {
-            helpers pCaller = new helpers();
+            helpers oHelper = new helpers();
 
             string sDetails = "";
-            sDetails = pCaller.InputBox(this.Window, "Paired ISBN", "Creating Paired ISBN-13 for data in field:", "020$a");
+            sDetails = oHelper.InputBox(this.Window, "Paired ISBN", "Creating Paired ISBN-13 for data in field:", "020$a");
 
             int x = 0;
             if (sDetails.Trim().Length == 0)
             {
-                pCaller.MessageBox(this, "Field/limit data cannot be left blank", "");
+                oHelper.MessageBox(this, "Field/limit data cannot be left blank", "");
                 return;
             }
             // Expects "tag$code". For example, "020$a" gives sField "020" and sLimit "a". A value
@@ -601,7 +601,7 @@ namespace Mac_MarcEdit
             string[] sSetting = sDetails.Split("$".ToCharArray());
             if (sSetting.Length < 2)
             {
-                pCaller.MessageBox(this, "Function requires a field/subfield pair.", "User Input Error");
+                oHelper.MessageBox(this, "Function requires a field/subfield pair.", "User Input Error");
                 return;
             }
             string sField = "";
@@ -609,8 +609,8 @@ namespace Mac_MarcEdit
             sField = sSetting[0];
             sLimit = sSetting[1];
 
-            string strTempFile = pCaller.GenerateTempFile();
-            string strTempFile2 = pCaller.GenerateTempFile();
+            string strTempFile = oHelper.GenerateTempFile();
+            string strTempFile2 = oHelper.GenerateTempFile();
 
             this.SaveFile(strTempFile, false, false);
             StreamReader sr = new StreamReader(strTempFile, pEncoding, false);
@@ -723,9 +723,9 @@ namespace Mac_MarcEdit
             // The count message shows even for zero.
             if (x > 0)
             {
-                pCaller.SetSpecialUndo(this, x, strTempFile, strTempFile2);
+                oHelper.SetSpecialUndo(this, x, strTempFile, strTempFile2);
             }
-            pCaller.MessageBox(this, "ISBN-13 Fields Created: " + x.ToString(), "");
+            oHelper.MessageBox(this, "ISBN-13 Fields Created: " + x.ToString(), "");
         }
 
         private void MnuReportsCustomReporting_Activated(object sender, EventArgs e)
@@ -747,11 +747,11 @@ namespace Mac_MarcEdit
                 this.Close();
                 return;
             }
-            helpers pCaller = new helpers();
+            helpers oHelper = new helpers();
             string tempFile = "";
-            tempFile = pCaller.GenerateTempFile();
+            tempFile = oHelper.GenerateTempFile();
             this.SaveFile(tempFile, false, false);
-            meedit60.meedit60 mEdit = pCaller.CreateMEditObject(null);
+            meedit60.meedit60 mEdit = oHelper.CreateMEditObject(null);
             mEdit.FileEncoding = pEncoding;
 
             string returnedFile = "";
@@ -763,7 +763,7 @@ namespace Mac_MarcEdit
 
             if (bFound == true && returnedFile.Length > 0)
             {
-                pCaller.SetSpecialUndo(this, count, tempFile, returnedFile);
+                oHelper.SetSpecialUndo(this, count, tempFile, returnedFile);
             }
 
             else
@@ -783,28 +783,28 @@ namespace Mac_MarcEdit
 
             if (bFound == true)
             {
-                pCaller.MessageBox(this, "HTML Entities in the following formats: &#[0-9];, &#x[0-9A-F];,&entity; have been replaced.");
+                oHelper.MessageBox(this, "HTML Entities in the following formats: &#[0-9];, &#x[0-9A-F];,&entity; have been replaced.");
             }
             else
             {
-                pCaller.MessageBox(this, "No Entities were identified so no changes were made.");
+                oHelper.MessageBox(this, "No Entities were identified so no changes were made.");
             }
         }
 
         internal void MnuEditShortcutCleanISBD_Activated(object sender, EventArgs e)
         {
-            helpers pCaller = new helpers();
+            helpers oHelper = new helpers();
 
             try
             {
                 // The default rules file is unpacked from embedded resources only when it is
                 // absent. Failures are ignored here because the existence check below stops the
                 // run.
-                if (File.Exists(pCaller.ConfigPath() + "remove_isbd_punc.txt") == false)
+                if (File.Exists(oHelper.ConfigPath() + "remove_isbd_punc.txt") == false)
                 {
                     try
                     {
-                        pCaller.ExtractEmbeddedResource(pCaller.ConfigPath(), "Mac_MarcEdit", new string[] { "remove_isbd_punc.txt" });
+                        oHelper.ExtractEmbeddedResource(oHelper.ConfigPath(), "Mac_MarcEdit", new string[] { "remove_isbd_punc.txt" });
                     }
                     catch
                     {
@@ -815,20 +815,20 @@ namespace Mac_MarcEdit
             {
             }
 
-            if (pCaller.MessageBox(this, "Would you like to Update the ISBD Punctuation Rules before Processing?", "ISBD Punctuation Cleanup", true) == true)
+            if (oHelper.MessageBox(this, "Would you like to Update the ISBD Punctuation Rules before Processing?", "ISBD Punctuation Cleanup", true) == true)
             {
                 System.Diagnostics.Process rulesEdit = new System.Diagnostics.Process();
-                rulesEdit.StartInfo.FileName = pCaller.ConfigPath() + "remove_isbd_punc.txt";
+                rulesEdit.StartInfo.FileName = oHelper.ConfigPath() + "remove_isbd_punc.txt";
                 rulesEdit.StartInfo.UseShellExecute = true;
                 // The default handler returns at once, so an alert waits until the user has saved
                 // the rules, and they are read only after that.
                 rulesEdit.Start();
-                pCaller.MessageBox(this, "Save your changes to the ISBD Punctuation Rules, then click OK to continue Processing.", "ISBD Punctuation Cleanup");
+                oHelper.MessageBox(this, "Save your changes to the ISBD Punctuation Rules, then click OK to continue Processing.", "ISBD Punctuation Cleanup");
             }
 
-            if (File.Exists(pCaller.ConfigPath() + "remove_isbd_punc.txt") == false)
+            if (File.Exists(oHelper.ConfigPath() + "remove_isbd_punc.txt") == false)
             {
-                pCaller.MessageBox(this, "Config file: " + pCaller.ConfigPath() + "remove_isbd_punc.txt\nwas not found...stopping");
+                oHelper.MessageBox(this, "Config file: " + oHelper.ConfigPath() + "remove_isbd_punc.txt\nwas not found...stopping");
                 return;
             }
 
@@ -849,11 +849,11 @@ namespace Mac_MarcEdit
 
         internal bool ProcessCleanISBDCharacters(string sValue, bool IsTask = false, bool bSilent = false)
         {
-            helpers pCaller = new helpers();
+            helpers oHelper = new helpers();
             Hashtable file_options = new Hashtable();
             // The rules file is read as UTF-8 regardless of pEncoding, which applies only to the
             // record file.
-            StreamReader sr = new StreamReader(pCaller.ConfigPath() + sValue, System.Text.Encoding.UTF8, false);
+            StreamReader sr = new StreamReader(oHelper.ConfigPath() + sValue, System.Text.Encoding.UTF8, false);
             string currentLine = "";
             while (sr.Peek() > -1)
             {
@@ -894,9 +894,9 @@ namespace Mac_MarcEdit
 
             sr.Close();
             string tempfileName = "";
-            tempfileName = pCaller.GenerateTempFile();
+            tempfileName = oHelper.GenerateTempFile();
             this.SaveFile(tempfileName, false, false);
-            meedit60.meedit60 mEdit = pCaller.CreateMEditObject(null);
+            meedit60.meedit60 mEdit = oHelper.CreateMEditObject(null);
             mEdit.FileEncoding = pEncoding;
 
             string returnedFile = "";
@@ -906,7 +906,7 @@ namespace Mac_MarcEdit
 
             if (bFound == true && returnedFile.Length > 0)
             {
-                pCaller.SetSpecialUndo(this, 1, returnedFile, tempfileName);
+                oHelper.SetSpecialUndo(this, 1, returnedFile, tempfileName);
             }
             else
             {
@@ -927,11 +927,11 @@ namespace Mac_MarcEdit
             if (bSilent == false || IsTask == false)
                 if (bFound == true)
                 {
-                    pCaller.MessageBox(this, "Defined ISBD Characters have been cleaned.\nReported Changed Characters: " + nCleaned.ToString(), "");
+                    oHelper.MessageBox(this, "Defined ISBD Characters have been cleaned.\nReported Changed Characters: " + nCleaned.ToString(), "");
                 }
                 else
                 {
-                    pCaller.MessageBox(this, "No ISBD Characters were identified in the file.", "");
+                    oHelper.MessageBox(this, "No ISBD Characters were identified in the file.", "");
                 }
             // Always returns true, whether or not anything was cleaned.
             return true;
@@ -939,14 +939,14 @@ namespace Mac_MarcEdit
 
         private void MnuEditShortCutMnemonicErrors_Activated(object sender, EventArgs e)
         {
-            helpers pCaller = new helpers();
+            helpers oHelper = new helpers();
 
             string strTempFile = "";
 
-            strTempFile = pCaller.GenerateTempFile();
+            strTempFile = oHelper.GenerateTempFile();
             this.SaveFile(strTempFile, false, false);
 
-            meedit60.meedit60 mEdit = pCaller.CreateMEditObject(null);
+            meedit60.meedit60 mEdit = oHelper.CreateMEditObject(null);
             mEdit.FileEncoding = pEncoding;
             string returnedFile = "";
             bool bFound = false;
@@ -954,7 +954,7 @@ namespace Mac_MarcEdit
             // Only a change that also produced a returned file goes to SetSpecialUndo.
             if (bFound == true && returnedFile.Length > 0)
             {
-                pCaller.SetSpecialUndo(this, 1, returnedFile, strTempFile);
+                oHelper.SetSpecialUndo(this, 1, returnedFile, strTempFile);
             }
             else
             {
@@ -971,11 +971,11 @@ namespace Mac_MarcEdit
 
             if (bFound == true)
             {
-                pCaller.MessageBox(this, "The process encountered and modified {lcub} and {rcub} values and have made the requested modifications.", "");
+                oHelper.MessageBox(this, "The process encountered and modified {lcub} and {rcub} values and have made the requested modifications.", "");
             }
             else
             {
-                pCaller.MessageBox(this, "No {lcub}/{rcub} pairs were identified so no changes were made.", "");
+                oHelper.MessageBox(this, "No {lcub}/{rcub} pairs were identified so no changes were made.", "");
             }
         }
 
@@ -991,7 +991,7 @@ namespace Mac_MarcEdit
 
         private void MnuToolsTransliterateToArabic_Activated(object sender, EventArgs e)
         {
-            helpers pCaller = new helpers();
+            helpers oHelper = new helpers();
             string input = "";
             string ldr = "";
 
@@ -1029,7 +1029,7 @@ namespace Mac_MarcEdit
 
         private void MnuToolsTransliterateFromArabic_Activated(object sender, EventArgs e)
         {
-            helpers pCaller = new helpers();
+            helpers oHelper = new helpers();
             string input = "";
             string ldr = "";
 
@@ -1109,7 +1109,7 @@ namespace Mac_MarcEdit
 
         private void MnuToolsExpressionStore_Activated(object sender, EventArgs e)
         {
-            helpers pCaller = new helpers();
+            helpers oHelper = new helpers();
            frmExpressionStoreController frmExpressionStoreController1 = new frmExpressionStoreController();
             frmExpressionStoreController1.Window.Center();
             frmExpressionStoreController1.ShowWindow(this);
@@ -1120,7 +1120,7 @@ namespace Mac_MarcEdit
 
         private void Item_Activated(object sender, EventArgs e)
         {
-            helpers pCaller = new helpers();
+            helpers oHelper = new helpers();
             System.Reflection.Assembly plugin = null;
             try
             {
@@ -1131,11 +1131,11 @@ namespace Mac_MarcEdit
             }
             catch (Exception ex)
             {
-                pCaller.MessageBox(this, "Unable to load the plug-in.  Error message to follow:\n" + ex.Message);
+                oHelper.MessageBox(this, "Unable to load the plug-in.  Error message to follow:\n" + ex.Message);
                 return;
             }
 
-            pCaller.RunPlugin(plugin, this);
+            oHelper.RunPlugin(plugin, this);
         }
        
         #endregion
@@ -1162,12 +1162,12 @@ namespace Mac_MarcEdit
         /// </summary>
         private void SaveOpenRecent(string sfilename)
         {
-            helpers pCaller = new helpers();
-            if (System.IO.File.Exists(pCaller.ConfigPath() + "openrecent.txt"))
+            helpers oHelper = new helpers();
+            if (System.IO.File.Exists(oHelper.ConfigPath() + "openrecent.txt"))
             {
                 try
                 {
-                    string[] recents = System.IO.File.ReadAllLines(pCaller.ConfigPath() + "openrecent.txt");
+                    string[] recents = System.IO.File.ReadAllLines(oHelper.ConfigPath() + "openrecent.txt");
                     // An existing but empty file is left as it is, so the new path is not
                     // recorded.
                     if (recents.Length > 0)
@@ -1189,7 +1189,7 @@ namespace Mac_MarcEdit
                         {
                             // A read or write failure leaves the stored list unchanged without any
                             // message.
-                            System.IO.File.WriteAllLines(pCaller.ConfigPath() + "openrecent.txt", (string[])update.ToArray(typeof(string)));
+                            System.IO.File.WriteAllLines(oHelper.ConfigPath() + "openrecent.txt", (string[])update.ToArray(typeof(string)));
                         }
                         catch { }
                     }
@@ -1198,18 +1198,18 @@ namespace Mac_MarcEdit
             }
             else
             {
-                System.IO.File.WriteAllLines(pCaller.ConfigPath() + "openrecent.txt", new string[] { sfilename });
+                System.IO.File.WriteAllLines(oHelper.ConfigPath() + "openrecent.txt", new string[] { sfilename });
             }
         }
 
         private void ProcessOpenRecent() 
         {
-            helpers pCaller = new helpers();
-            if (System.IO.File.Exists(pCaller.ConfigPath() + "openrecent.txt"))
+            helpers oHelper = new helpers();
+            if (System.IO.File.Exists(oHelper.ConfigPath() + "openrecent.txt"))
             {
                 try
                 {
-                    string[] recents = System.IO.File.ReadAllLines(pCaller.ConfigPath() + "openrecent.txt");
+                    string[] recents = System.IO.File.ReadAllLines(oHelper.ConfigPath() + "openrecent.txt");
                     if (recents.Length > 0)
                     {
                         int i = 1;
