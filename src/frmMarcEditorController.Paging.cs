@@ -24,9 +24,9 @@ namespace Mac_MarcEdit
         /// </summary>
         private void ReadRichTextStream(NSTextView objRich, string sfilename)
         {
-            helpers x = new helpers();
+            helpers oHelper = new helpers();
             string s = "";
-            cxmlini.GetSettings(x.XMLPath(), "settings", "enable_legacy_paging", "0", ref s);
+            cxmlini.GetSettings(oHelper.XMLPath(), "settings", "enable_legacy_paging", "0", ref s);
 
             if (s == "1")
             {
@@ -79,14 +79,14 @@ namespace Mac_MarcEdit
             // before reading. This changes the file's content, so any later offsets apply to the
             // stripped file.
             if (first[0] == ((Byte)0xEF))
-                x.FilterBom(sfilename);
+                oHelper.FilterBom(sfilename);
 
             FileStream file_data = new FileStream(sfilename, FileMode.Open, FileAccess.Read, FileShare.Read);
             file_size = file_data.Length;
             file_data.Close();
 
             string setting = "";
-            cxmlini.GetSettings(x.XMLPath(), "settings", "usePreview", "no", ref setting);
+            cxmlini.GetSettings(oHelper.XMLPath(), "settings", "usePreview", "no", ref setting);
             setting = setting.ToLower();
             // A preview state already set by the caller overrides the stored setting.
             if (IsPreview == true)
@@ -106,11 +106,11 @@ namespace Mac_MarcEdit
             }
 
             string buffer_size_xml = "";
-            cxmlini.GetSettings(x.XMLPath(), "settings", "usePreviewSize", clsGlobal.PREVIEW_BUFFER_SIZE.ToString(), ref buffer_size_xml);
+            cxmlini.GetSettings(oHelper.XMLPath(), "settings", "usePreviewSize", clsGlobal.PREVIEW_BUFFER_SIZE.ToString(), ref buffer_size_xml);
             string lpages = clsGlobal.RECORDS_PER_PAGE;
             this.lbTotalPages.StringValue = lpages;
 
-            if (x.IsNumeric(buffer_size_xml, "") == false)
+            if (oHelper.IsNumeric(buffer_size_xml, "") == false)
                 buffer_size_xml = clsGlobal.PREVIEW_BUFFER_SIZE.ToString();
 
             // A full load happens when preview is off, when forced, or when the file fits within
@@ -123,7 +123,7 @@ namespace Mac_MarcEdit
                 {
                     Int32 read_buffer = 1048576;
                     Encoding _encoding = Encoding.GetEncoding(encoding);
-                    if (x.IsMnemonicFile(sfilename) == true)
+                    if (oHelper.IsMnemonicFile(sfilename) == true)
                     {
                         // MaxPage <= 0 means no page table exists yet, so the records are counted
                         // and paged. Otherwise the stored TotalRecords is reused, which avoids
@@ -288,7 +288,7 @@ namespace Mac_MarcEdit
         /// </summary>
         private void WriteRichTextStream(NSTextView objRich, string sfilename, bool ClearMod)
         {
-            helpers x = new helpers();
+            helpers oHelper = new helpers();
             string filename = sfilename.ToLower();
             if (filename.EndsWith(".mrk") || filename.EndsWith(".mrk8") || filename.EndsWith(".tmp") || filename.EndsWith(".xml") || filename.EndsWith(".mrcx"))
             {
@@ -368,7 +368,7 @@ namespace Mac_MarcEdit
                     }
                     else
                     {
-                        tmpfile = x.GenerateTempFile();
+                        tmpfile = oHelper.GenerateTempFile();
                         if (File.Exists(Loaded_File) == true)
                         {
                             File.Copy(Loaded_File, tmpfile, true);
@@ -376,8 +376,8 @@ namespace Mac_MarcEdit
                     }
                     StreamWriter sw = new StreamWriter(sfilename, false, pEncoding);
                     StreamReader sr = new StreamReader(tmpfile, pEncoding);
-                    cxmlini.GetSettings(x.XMLPath(), "settings", "usePreviewSize", clsGlobal.PREVIEW_BUFFER_SIZE.ToString(), ref buffer_size_xml);
-                    if (x.IsNumeric(buffer_size_xml, "") == false)
+                    cxmlini.GetSettings(oHelper.XMLPath(), "settings", "usePreviewSize", clsGlobal.PREVIEW_BUFFER_SIZE.ToString(), ref buffer_size_xml);
+                    if (oHelper.IsNumeric(buffer_size_xml, "") == false)
                         buffer_size_xml = clsGlobal.PREVIEW_BUFFER_SIZE.ToString();
 
                     // Output is flushed every 1500 lines, so the builder's memory stays bounded
@@ -442,7 +442,7 @@ namespace Mac_MarcEdit
         internal Int64 RecordCount(string source, bool isFileName, long lpages, Encoding read_encoding)
         {
 
-            helpers x = new helpers();
+            helpers oHelper = new helpers();
             if (source != null)
             {
                 string s = "";
@@ -458,7 +458,7 @@ namespace Mac_MarcEdit
                 if (isFileName == true)
                 {
                     string strPreview = "";
-                    cxmlini.GetSettings(x.XMLPath(), "settings", "marceditor_enhanced_loading", "1", ref strPreview);
+                    cxmlini.GetSettings(oHelper.XMLPath(), "settings", "marceditor_enhanced_loading", "1", ref strPreview);
 
                     // The result is not used by the counting below. It only reads the file's first
                     // 8 KB.
@@ -775,7 +775,7 @@ namespace Mac_MarcEdit
         /// </summary>
         public void MnuFileSave_Activated(object sender, System.EventArgs e)
         {
-            helpers x = new helpers();
+            helpers oHelper = new helpers();
 
             StopTimer();
             // An empty name, or a .tmp file that is not an extract, has no real mnemonic target.
@@ -784,14 +784,14 @@ namespace Mac_MarcEdit
             {
                 if (!String.IsNullOrEmpty(this.previewed_mrc_file_name) && File.Exists(this.previewed_mrc_file_name))
                 {
-                    if (x.MessageBox(this, "Are you sure you want to overwrite " + Path.GetFileName(previewed_mrc_file_name), "Save MARC File", true, true))
+                    if (oHelper.MessageBox(this, "Are you sure you want to overwrite " + Path.GetFileName(previewed_mrc_file_name), "Save MARC File", true, true))
                     {
-                        string temp_file = x.GenerateTempFile();
+                        string temp_file = oHelper.GenerateTempFile();
                         SaveFile(temp_file, false, false);
 
                         Int32 encValue = 0;
                         string code = "";
-                        cxmlini.GetSettings(x.XMLPath(), "settings", "marceditoralwayssaveutf8", "0", ref code);
+                        cxmlini.GetSettings(oHelper.XMLPath(), "settings", "marceditoralwayssaveutf8", "0", ref code);
 
                         // The UTF-8 setting takes precedence over MARC-8. Settings 3 and 2 are
                         // passed to the engine swapped, as 2 and 3. Any other value uses the
@@ -802,12 +802,12 @@ namespace Mac_MarcEdit
                         }
                         else
                         {
-                            cxmlini.GetSettings(x.XMLPath(), "settings", "marceditoralwayssavemarc8", "0", ref code);
+                            cxmlini.GetSettings(oHelper.XMLPath(), "settings", "marceditoralwayssavemarc8", "0", ref code);
                             if (code == "1")
                                 encValue = 2;
                         }
 
-                        mengine60.mengine60 engine = x.CreateMARCEngine();
+                        mengine60.mengine60 engine = oHelper.CreateMARCEngine();
                         Int32 recordCount = 0;
                         Int32 error_count = 0;
                         DateTime datetime1, datetime2;
@@ -835,7 +835,7 @@ namespace Mac_MarcEdit
                         // and the timer is not restarted.
                         if (error_count != 0)
                         {
-                            x.MessageBox(this, "Error Number: " + error_count, "", false, false);
+                            oHelper.MessageBox(this, "Error Number: " + error_count, "", false, false);
                             return;
                         }
                         try
@@ -925,7 +925,7 @@ namespace Mac_MarcEdit
                                 {
                                     Int32 encValue = 0;
                                     string code = "";
-                                    cxmlini.GetSettings(x.XMLPath(), "settings", "marceditoralwayssaveutf8", "0", ref code);
+                                    cxmlini.GetSettings(oHelper.XMLPath(), "settings", "marceditoralwayssaveutf8", "0", ref code);
 
                                     if (code == "1")
                                     {
@@ -933,12 +933,12 @@ namespace Mac_MarcEdit
                                     }
                                     else
                                     {
-                                        cxmlini.GetSettings(x.XMLPath(), "settings", "marceditoralwayssavemarc8", "0", ref code);
+                                        cxmlini.GetSettings(oHelper.XMLPath(), "settings", "marceditoralwayssavemarc8", "0", ref code);
                                         if (code == "1")
                                             encValue = 2;
                                     }
 
-                                    mengine60.mengine60 engine = x.CreateMARCEngine();
+                                    mengine60.mengine60 engine = oHelper.CreateMARCEngine();
                                     Int32 error_count = 0;
 
                                     switch (encValue)
@@ -959,13 +959,13 @@ namespace Mac_MarcEdit
                                     }
 
                                     if (error_count != 0)
-                                        x.MessageBox(this, "Error Number: " + error_count, "", false, false);
+                                        oHelper.MessageBox(this, "Error Number: " + error_count, "", false, false);
                                     else
-                                        x.MessageBox(this, "Extracted data saved back to: " + previewed_mrc_file_name, "File Saved", false, false);
+                                        oHelper.MessageBox(this, "Extracted data saved back to: " + previewed_mrc_file_name, "File Saved", false, false);
                                 }
                                 else
                                 {
-                                    x.MessageBox(this, "Extracted data saved back to: " + array_DestFile, "File Saved", false, false);
+                                    oHelper.MessageBox(this, "Extracted data saved back to: " + array_DestFile, "File Saved", false, false);
                                 }
                                 Close();
                                 return;
@@ -1007,7 +1007,7 @@ namespace Mac_MarcEdit
                                 {
                                     Int32 encValue = 0;
                                     string code = "";
-                                    cxmlini.GetSettings(x.XMLPath(), "settings", "marceditoralwayssaveutf8", "0", ref code);
+                                    cxmlini.GetSettings(oHelper.XMLPath(), "settings", "marceditoralwayssaveutf8", "0", ref code);
 
                                     if (code == "1")
                                     {
@@ -1015,12 +1015,12 @@ namespace Mac_MarcEdit
                                     }
                                     else
                                     {
-                                        cxmlini.GetSettings(x.XMLPath(), "settings", "marceditoralwayssavemarc8", "0", ref code);
+                                        cxmlini.GetSettings(oHelper.XMLPath(), "settings", "marceditoralwayssavemarc8", "0", ref code);
                                         if (code == "1")
                                             encValue = 2;
                                     }
 
-                                    mengine60.mengine60 engine = x.CreateMARCEngine();
+                                    mengine60.mengine60 engine = oHelper.CreateMARCEngine();
                                     Int32 error_count = 0;
 
                                     switch (encValue)
@@ -1040,13 +1040,13 @@ namespace Mac_MarcEdit
                                             break;
                                     }
                                     if (error_count != 0)
-                                        x.MessageBox(this, "Error Number: " + error_count, "", false, false);
+                                        oHelper.MessageBox(this, "Error Number: " + error_count, "", false, false);
                                     else
-                                        x.MessageBox(this, "Extracted data saved back to: " + previewed_mrc_file_name, "File Saved", false, false);
+                                        oHelper.MessageBox(this, "Extracted data saved back to: " + previewed_mrc_file_name, "File Saved", false, false);
                                 }
                                 else
                                 {
-                                    x.MessageBox(this, "Extracted data saved back to: " + array_DestFile, "File Saved", false, false);
+                                    oHelper.MessageBox(this, "Extracted data saved back to: " + array_DestFile, "File Saved", false, false);
                                 }
                                 this.txt_change = false;
                                 this.bool_manual_edit = false;
@@ -1100,8 +1100,8 @@ namespace Mac_MarcEdit
         /// </summary>
         private void CheckChanges()
         {
-            helpers x = new helpers();
-            x.LogString(logfilehandler, "-99", "", "", "CheckChanges Run");
+            helpers oHelper = new helpers();
+            oHelper.LogString(logfilehandler, "-99", "", "", "CheckChanges Run");
             if (File_Positions.Count > 0)
             {
                 if (txt_change == true || manual_change == true)
@@ -1112,7 +1112,7 @@ namespace Mac_MarcEdit
                     }
                     else
                     {
-                        string temp_file = x.GenerateTempFile();
+                        string temp_file = oHelper.GenerateTempFile();
                         SavePageFile(temp_file);
                         Page_Table[CurrentPage.ToString()] = temp_file;
                     }
@@ -1136,7 +1136,7 @@ namespace Mac_MarcEdit
                     }
                     else
                     {
-                        string temp_file = x.GenerateTempFile();
+                        string temp_file = oHelper.GenerateTempFile();
                         SavePageFile(temp_file);
                         Page_Table[CurrentPage.ToString()] = temp_file;
                     }

@@ -23,7 +23,7 @@ namespace Mac_MarcEdit {
 		/// </summary>
 		internal void RunTask(string lpath, bool suppress, string tmplog = null, bool bSilent = false)
 		{
-			helpers tomein = new helpers();
+			helpers oHelper = new helpers();
 			// Counters are reset per run because the broker's record events increment them and the
 			// status text is built from them.
 			_pTaskCount = 0;
@@ -53,7 +53,7 @@ namespace Mac_MarcEdit {
 			// CaptureMods runs before parsing so the task list is built against the current edit
 			// state.
 			CaptureMods();
-			tomein.LogString(logfilehandler,"-1", "", "", "Run Task: Start");
+			oHelper.LogString(logfilehandler,"-1", "", "", "Run Task: Start");
 
 			if (!bSilent)
 			{
@@ -61,7 +61,7 @@ namespace Mac_MarcEdit {
 				_pStatus.SetStatus("Prepping Tasks...");
 				_pStatus.Window.Center();
 				_pStatus.ShowWindow(this);
-				tomein.DoEvents();
+				oHelper.DoEvents();
 
 			}
 
@@ -71,7 +71,7 @@ namespace Mac_MarcEdit {
 
 			if (tasks.Count > 0)
 			{
-				string tempfile = tomein.GenerateTempFile();
+				string tempfile = oHelper.GenerateTempFile();
 				string mergefile = "";
 				// The broker works on this saved copy rather than the live text view.
 				SaveFile(tempfile, false, false);
@@ -88,7 +88,7 @@ namespace Mac_MarcEdit {
 				_pTaskSteps = TaskList.Count;
 				_pTaskSteps_Finished = 0;
 				_pStatus.SetStatus("Initiating Task Broker...Processing beginning");
-				tomein.DoEvents();
+				oHelper.DoEvents();
 
 				startDT = System.DateTime.Now;
 				taskadmin.LogFileHandle = logfilehandler;
@@ -99,14 +99,14 @@ namespace Mac_MarcEdit {
 				// Something has changed, so the run can be undone.
 				if ((haschanged) && (change_count > 0))
 				{
-					tomein.SetSpecialUndo(this, change_count, tempfile, mergefile);
+					oHelper.SetSpecialUndo(this, change_count, tempfile, mergefile);
 				}
 			}
 
 			if (!bSilent)
 				status_window.Close();
 
-			tomein.LogString(logfilehandler,"-1", "", "", "Run Task: End");
+			oHelper.LogString(logfilehandler,"-1", "", "", "Run Task: End");
 
 			if (!suppress)
 			{
@@ -128,7 +128,7 @@ namespace Mac_MarcEdit {
 				}
 				else
 				{
-					tomein.MessageBox(this, "Task has completed.");
+					oHelper.MessageBox(this, "Task has completed.");
 				}
 
 			}
@@ -149,26 +149,26 @@ namespace Mac_MarcEdit {
 		/// changes.
 		/// </summary>
 		private void TaskBroker_StartedRecord(object sender, EventArgs e) {
-			helpers tmein = new helpers();
+			helpers oHelper = new helpers();
 			if (_pTaskObject.ProcessByFile)
 			{
 				if (_pTaskObject.CurrentTaskProcess.Length > 0)
 				{
 					_pStatus.SetStatus(_pTaskObject.CurrentTaskProcess + " started processing.");
 					_pStatus.ShowWindow(this);
-					tmein.DoEvents();
+					oHelper.DoEvents();
 				}
 			}
 			else
 			{
 				_pStatus.Window.Title = "Processing by Record";
-				tmein.DoEvents();
+				oHelper.DoEvents();
 			}
 
 		}
 
 		private void TaskBroker_CompletedRecord(object sender, EventArgs e) {
-			helpers tmein = new helpers();
+			helpers oHelper = new helpers();
 			_pTaskCount += 1;
 			_pTaskSteps_Finished += 1;
 			if (_pTaskObject.ProcessByFile)
@@ -180,7 +180,7 @@ namespace Mac_MarcEdit {
 				{
 					_pStatus.SetStatus(_pTaskObject.CurrentTaskProcess + " has been completed.");
 					_pStatus.ShowWindow(this);
-					tmein.DoEvents();
+					oHelper.DoEvents();
 				}
 			}
 			else
@@ -191,7 +191,7 @@ namespace Mac_MarcEdit {
 				// record 2000.
 				_pStatus.SetStatus("Record #: " + (_pTaskCount * me_taskbroker.TaskManager.RECORDS_TO_BUFFER).ToString() + " has been completed.");
 				_pStatus.ShowWindow(this);
-				tmein.DoEvents();
+				oHelper.DoEvents();
 			}
 		}
 
@@ -202,7 +202,7 @@ namespace Mac_MarcEdit {
 		/// </summary>
 		internal List<string> ParseTaskList(string lpath, me_taskbroker.TaskManager taskBroker)
 		{
-			helpers tomein = new helpers();
+			helpers oHelper = new helpers();
 			List<string> tasks = new List<string>();
 			try
 			{
@@ -212,11 +212,11 @@ namespace Mac_MarcEdit {
 				// from the task data folder.
 				if (Path.IsPathRooted(lpath))
 				{
-					lpath = tomein.TaskDataPath(false) + Path.GetFileName(lpath);
+					lpath = oHelper.TaskDataPath(false) + Path.GetFileName(lpath);
 				}
 				else
 				{
-					lpath = tomein.TaskDataPath(false) + lpath;
+					lpath = oHelper.TaskDataPath(false) + lpath;
 				}
 
 				StreamReader sr = new StreamReader(lpath);
@@ -255,7 +255,7 @@ namespace Mac_MarcEdit {
 					{
 						string inputbox = Regex.Match(task, "\\{inputbox_[^}]*\\}").ToString();
 						string textdata = "";
-						textdata = tomein.InputBox(this.Window, "User Data", "Enter data for " + inputbox.Replace("{inputbox_","").Replace("}",""), "");
+						textdata = oHelper.InputBox(this.Window, "User Data", "Enter data for " + inputbox.Replace("{inputbox_","").Replace("}",""), "");
 						if (textdata == null || textdata.Trim().Length == 0)
 							task = "";
 						else
@@ -302,7 +302,7 @@ namespace Mac_MarcEdit {
 								{
 									if (Convert.ToBoolean(mtask[6]) == true)
 									{
-										string filename = tomein.TaskListPath() + new System.IO.FileInfo(mtask[1]).Name;
+										string filename = oHelper.TaskListPath() + new System.IO.FileInfo(mtask[1]).Name;
 										if (File.Exists(filename) == false)
 										{
 											filename = mtask[1];
@@ -318,14 +318,14 @@ namespace Mac_MarcEdit {
 											// folder, the paths are used as written and the rows
 											// are read directly from the task file instead of
 											// through BuildReplaceList.
-											string file1 = tomein.TaskListPath() + new System.IO.FileInfo(list_files[0]).Name;
+											string file1 = oHelper.TaskListPath() + new System.IO.FileInfo(list_files[0]).Name;
 											if (System.IO.File.Exists(file1) == false)
 											{
 												file1 = list_files[0];
 												b1_disabled = true;
 											}
 
-											string file2 = tomein.TaskListPath() + new System.IO.FileInfo(list_files[1]).Name;
+											string file2 = oHelper.TaskListPath() + new System.IO.FileInfo(list_files[1]).Name;
 											if (System.IO.File.Exists(file2) == false)
 											{
 												if (b1_disabled == true)
@@ -338,7 +338,7 @@ namespace Mac_MarcEdit {
 											string file3 = "";
 											if (list_files.Length >= 3)
 											{
-												file3 = tomein.TaskListPath() + new System.IO.FileInfo(list_files[2]).Name;
+												file3 = oHelper.TaskListPath() + new System.IO.FileInfo(list_files[2]).Name;
 												if (System.IO.File.Exists(file3) == false)
 												{
 													if (b1_disabled == true)
@@ -406,13 +406,13 @@ namespace Mac_MarcEdit {
 							if (Path.IsPathRooted(task_list_file))
 								task_list_file = Path.GetFileName(task_list_file);
 
-							task_list_file = tomein.TaskDataPath(false) + task_list_file;
+							task_list_file = oHelper.TaskDataPath(false) + task_list_file;
 							// tasks_in_process holds the task lists currently being expanded. A
 							// list that is already open is refused, which stops a list from
 							// including itself directly or through another list.
 							if (tasks_in_process.ContainsKey(task_list_file))
 							{
-								tomein.MessageBox(this, "You are attempting to run a task that is already running.\nTask: " + mtask[1] + "\nThis task will not be run.  Click OK to continue.");
+								oHelper.MessageBox(this, "You are attempting to run a task that is already running.\nTask: " + mtask[1] + "\nThis task will not be run.  Click OK to continue.");
 								break;
 							}
 							else {
@@ -423,14 +423,14 @@ namespace Mac_MarcEdit {
 							if (File.Exists(task_list_file))
 							{
 								
-								tomein.LogString(logfilehandler,"-1", "", "", "Run Task: Parse TaskList Start");
+								oHelper.LogString(logfilehandler,"-1", "", "", "Run Task: Parse TaskList Start");
 								// The nested list's lines are inserted in place, and the task_list
 								// line itself is still added after the switch.
 								tasks.AddRange(ParseTaskList(task_list_file, taskBroker));
 								
 								
 								
-								tomein.LogString(logfilehandler, "-1", "", "", "Run Task: ParseTaskList End");
+								oHelper.LogString(logfilehandler, "-1", "", "", "Run Task: ParseTaskList End");
 								
 							}
 							else
@@ -438,16 +438,16 @@ namespace Mac_MarcEdit {
 							break;
 						case "linkeddata":
 							string lfile = "";
-							cxmlini.GetSettings(tomein.XMLPath(), "settings", "xmlrulesfile", tomein.ConfigPath() + "linked_data_profile.xml", ref lfile);
+							cxmlini.GetSettings(oHelper.XMLPath(), "settings", "xmlrulesfile", oHelper.ConfigPath() + "linked_data_profile.xml", ref lfile);
 
 							taskBroker.LinkedDataRulesFilePath = lfile;
 							break;
 						case "rdahelper":
-							taskBroker.AbbrevFieldFile = tomein.ConfigPath() + "rda_fields.txt";
-							taskBroker.AbbrevFile = tomein.ConfigPath() + "rda_abbrev.txt";
+							taskBroker.AbbrevFieldFile = oHelper.ConfigPath() + "rda_fields.txt";
+							taskBroker.AbbrevFile = oHelper.ConfigPath() + "rda_abbrev.txt";
 							break;
 						case "cleansmartcharacters":
-							taskBroker.SmartCharactersFile = tomein.ConfigPath() + mtask[1];
+							taskBroker.SmartCharactersFile = oHelper.ConfigPath() + mtask[1];
 							break;
 					}
 					tasks.Add(String.Join("\t", mtask));
@@ -583,7 +583,7 @@ namespace Mac_MarcEdit {
 		/// </summary>
 		public void LoadFile(string sfilename, bool showstatus = true, bool setFileName =  true, bool btext_changed = false)
 		{
-			helpers tomein = new helpers();
+			helpers oHelper = new helpers();
 			records_keys = null;
 			string status = "";
 			if ((!this.loadSilent))
@@ -595,7 +595,7 @@ namespace Mac_MarcEdit {
 			}
 			if (!File.Exists(sfilename))
 			{
-				tomein.MessageBox(this, sfilename + " cannot be found.", "File Not Found");
+				oHelper.MessageBox(this, sfilename + " cannot be found.", "File Not Found");
 				return;
 			}
 			if (setFileName == true)
@@ -608,13 +608,13 @@ namespace Mac_MarcEdit {
 			}
 
 			string runPreview = "1";
-			cxmlini.GetSettings(tomein.XMLPath(), "settings", "evaluate4preview", "1", ref runPreview);
+			cxmlini.GetSettings(oHelper.XMLPath(), "settings", "evaluate4preview", "1", ref runPreview);
 
 			// Files of 200,000,000 bytes or more prompt once for preview mode. bdecision records
 			// that the question was asked, so later loads do not ask again.
 			if ((runPreview == "1") && ((new System.IO.FileInfo(sfilename).Length >= 200000000) && ((!this.IsPreview) && (!this.bdecision))))
 			{
-				if ((tomein.MessageBox(this, "Loading large files in paging mode can take time.  Would you like to edit this file in preview mode?", "Loading large files", true, true)))
+				if ((oHelper.MessageBox(this, "Loading large files in paging mode can take time.  Would you like to edit this file in preview mode?", "Loading large files", true, true)))
 				{
 					this.IsPreview = true;
 				}
@@ -644,8 +644,8 @@ namespace Mac_MarcEdit {
 				int errorcode = 0;
 				int numberrecords = 0;
 				string tempfilename = "";
-				tempfilename = tomein.GenerateTempFile();
-				mengine60.mengine60 meInst = tomein.CreateMARCEngine();
+				tempfilename = oHelper.GenerateTempFile();
+				mengine60.mengine60 meInst = oHelper.CreateMARCEngine();
 				var startDT = new DateTime();
 				var endDT = new DateTime();
 				var diff = new TimeSpan();
@@ -655,7 +655,7 @@ namespace Mac_MarcEdit {
 					previewed_mrc_file_name = sfilename;
 
 					string diacritics = "1";
-					cxmlini.GetSettings(tomein.XMLPath(), "settings", "diacritics", "1", ref diacritics);
+					cxmlini.GetSettings(oHelper.XMLPath(), "settings", "diacritics", "1", ref diacritics);
 
 					if (diacritics == "0")
 					{
@@ -671,7 +671,7 @@ namespace Mac_MarcEdit {
 					if (errorcode <= 0)
 					{
 						status = "Undefined error.  Please make certain that this file is valid MARC.";
-						tomein.MessageBox(this, status, "Undefined Error");
+						oHelper.MessageBox(this, status, "Undefined Error");
 						return;
 					}
 
@@ -693,7 +693,7 @@ namespace Mac_MarcEdit {
 			}
 			else if (sfilename.ToLower().EndsWith(".xml") || sfilename.ToLower().EndsWith(".mrcx"))
 			{
-				mengine60.mengine60 meInst = tomein.CreateMARCEngine();
+				mengine60.mengine60 meInst = oHelper.CreateMARCEngine();
 				string tempfilename = "";
 				string MARCfile = "";
 				string MARCfile_utf8 = "";
@@ -707,7 +707,7 @@ namespace Mac_MarcEdit {
 				g_enumXML = GetXMLTypes(sfilename);
 
 				string xmlsax = "1";
-				cxmlini.GetSettings(tomein.XMLPath(), "settings", "marcxml_sax", "1", ref xmlsax);
+				cxmlini.GetSettings(oHelper.XMLPath(), "settings", "marcxml_sax", "1", ref xmlsax);
 
 				// With SAX processing on, no MARCXML stylesheet path is passed to the conversion.
 				if (xmlsax == "1")
@@ -715,15 +715,15 @@ namespace Mac_MarcEdit {
 
 				if ((g_enumXML == helpers.XMLTYPES.marc21xml))
 				{
-					tempfilename = tomein.GenerateTempFile();
+					tempfilename = oHelper.GenerateTempFile();
 					meInst.ReadMARCXMLtoMARC(ref sfilename, ref tempfilename, ref MARCXMLfile, out errorcode);
 					if (errorcode != 0)
 					{
 						status = "Error Number: " + errorcode.ToString();
-						tomein.MessageBox(this, status,"Processing Error");
+						oHelper.MessageBox(this, status,"Processing Error");
 						return;
 					}
-					MARCfile = tomein.GenerateTempFile();
+					MARCfile = oHelper.GenerateTempFile();
 					errorcode = 0;
 					// For MARCXML, errorcode is set by this call, and only 0 counts as success.
 					// This is unlike the .mrc branch.
@@ -731,7 +731,7 @@ namespace Mac_MarcEdit {
 					if (errorcode != 0)
 					{
 						status = "Error Number: " + errorcode.ToString();
-						tomein.MessageBox(this, status,"Processing Error");
+						oHelper.MessageBox(this, status,"Processing Error");
 						return;
 					}
 					g_enumXML = helpers.XMLTYPES.none;
@@ -771,31 +771,31 @@ namespace Mac_MarcEdit {
 						// MODS goes through the configured XSLT to MARCXML, then to binary MARC, then
 						// to mnemonic, with each step's output file feeding the next.
 						string xslt = "";
-						cxmlini.GetSettings(tomein.XMLPath(), "xslt", "translations/mods/tomarc", "", ref xslt);
-						xslt = xslt.Replace("{XSLT}", tomein.XSLTPath().TrimEnd(Path.DirectorySeparatorChar));
-						tempfilename = tomein.GenerateTempFile();
-						MARCfile = tomein.GenerateTempFile();
+						cxmlini.GetSettings(oHelper.XMLPath(), "xslt", "translations/mods/tomarc", "", ref xslt);
+						xslt = xslt.Replace("{XSLT}", oHelper.XSLTPath().TrimEnd(Path.DirectorySeparatorChar));
+						tempfilename = oHelper.GenerateTempFile();
+						MARCfile = oHelper.GenerateTempFile();
 						meInst.ReadXMLtoXML(ref sfilename, ref tempfilename, ref xslt, out errorcode);
 						if (errorcode != 0)
 						{
 							status = "Error Number: " + errorcode.ToString();
-							tomein.MessageBox(this, status,"Processing Error");
+							oHelper.MessageBox(this, status,"Processing Error");
 							return;
 						}
 						meInst.ReadMARCXMLtoMARC(ref tempfilename, ref MARCfile, ref MARCXMLfile, out errorcode);
 						if (errorcode != 0)
 						{
 							status = "Error Number: " + errorcode.ToString();
-							tomein.MessageBox(this,status,"Processing Error");
+							oHelper.MessageBox(this,status,"Processing Error");
 							return;
 						}
-						MARCfile_utf8 = tomein.GenerateTempFile();
+						MARCfile_utf8 = oHelper.GenerateTempFile();
 						errorcode = 0;
 						meInst.ReadMarc(ref MARCfile, ref MARCfile_utf8, out errorcode);
 						if (errorcode != 0)
 						{
 							status = "Error Number: " + errorcode.ToString();
-							tomein.MessageBox(this,status,"Processing Error");
+							oHelper.MessageBox(this,status,"Processing Error");
 							return;
 						}
 					}
@@ -839,10 +839,10 @@ namespace Mac_MarcEdit {
 				}
 			}
 			else if (sfilename.ToLower().EndsWith(".rdf")) {
-				mengine60.mengine60 meInst = tomein.CreateMARCEngine();
-				string tempFileName = tomein.GenerateTempFile();
-				string inputfile = tomein.GenerateTempFile();
-				string pathOut = tomein.GenerateTempFile();
+				mengine60.mengine60 meInst = oHelper.CreateMARCEngine();
+				string tempFileName = oHelper.GenerateTempFile();
+				string inputfile = oHelper.GenerateTempFile();
+				string pathOut = oHelper.GenerateTempFile();
 				int errorCode = 0;
 				XmlTextReader tr;
 				Dictionary<string, string> WorkDictionary = new Dictionary<string, string>();
@@ -860,7 +860,7 @@ namespace Mac_MarcEdit {
 						tr = new XmlTextReader(sfilename);
 						tr.XmlResolver = null;
 					} catch (Exception e) {
-						tomein.MessageBox(this, e.ToString(), "");
+						oHelper.MessageBox(this, e.ToString(), "");
 						return;
 					}
 					// After ReadOuterXml the reader already stands on the next Work or Instance,
@@ -885,7 +885,7 @@ namespace Mac_MarcEdit {
 
 								if (InstanceDictionary.ContainsKey(instanceId)) {
 									string inputDataSet = RDFheader + "\n" + ReadOuterRDF + "\n" + InstanceDictionary[instanceId] + "</rdf:RDF>";
-										tomein.ProcessBibFrameRecord(inputDataSet, sw, false, out errorCode);
+										oHelper.ProcessBibFrameRecord(inputDataSet, sw, false, out errorCode);
 									InstanceDictionary.Remove(instanceId);
 								} else {
 									WorkDictionary.Add(instanceId, ReadOuterRDF);	
@@ -901,7 +901,7 @@ namespace Mac_MarcEdit {
 								string ReadOuterRDF = tr.ReadOuterXml();
 								if (WorkDictionary.ContainsKey(instanceId)) {
 									string inputDataSet = RDFheader + "\n" + WorkDictionary[instanceId] + "\n" + ReadOuterRDF + "</rdf:RDF>";
-									tomein.ProcessBibFrameRecord(inputDataSet, sw, false, out errorCode);
+									oHelper.ProcessBibFrameRecord(inputDataSet, sw, false, out errorCode);
 									WorkDictionary.Remove(instanceId);
 								} else {
 									InstanceDictionary.Add(instanceId, ReadOuterRDF);	
@@ -916,7 +916,7 @@ namespace Mac_MarcEdit {
 
 					meInst.ReadMarc(ref pathOut, ref tempFileName, out errorCode);
 					if (errorCode != 0) {
-						tomein.MessageBox(this, "Error Number:" + errorCode.ToString() , "");
+						oHelper.MessageBox(this, "Error Number:" + errorCode.ToString() , "");
 						return;
 					}
 					
@@ -924,7 +924,7 @@ namespace Mac_MarcEdit {
 					ReadRichTextStream(rEdit, tempFileName);
 					sfilename = tempFileName;
 				} catch {
-					tomein.MessageBox(this, "Unable to process file for edit and view", "");
+					oHelper.MessageBox(this, "Unable to process file for edit and view", "");
 					return;
 				}
 			}
